@@ -1,0 +1,33 @@
+namespace GameTypes
+{
+    /// <summary>
+    /// Particle system kinds; appending new members at the end keeps the numeric values that are
+    /// already stored or indexed unchanged.
+    /// </summary>
+    public enum ParticleSystemType
+    {
+        BoostTrail,
+        EnergyBase,
+        ExplosionSmoke,
+        Explosion,
+        MineTrail,
+        FreezeExplosion,
+        FreezeExplosionSmoke,
+        LaserExplosionSmoke,
+        SmallEnergyGenerator,
+        MediumEnergyGenerator,
+        BigEnergyGenerator,
+        LaserBeam,
+        LightBeams,
+        SuperLaserBeam,
+        RopeMagnet,
+        CampFireSmoke,
+        SewerSteam,
+        Wreckage,
+        ColorSmoke,
+        EnergyBaseDriveOver,
+        GravityTrail,
+        LaserWeaponSmoke,
+        Rings
+    }
+}
