@@ -54,7 +54,7 @@ public sealed class GameHost : Game
         screenManager.AddScreen(new TitleScreen());
     }
 
-    protected override void OnExiting(object sender, EventArgs args)
+    protected override void OnExiting(object sender, ExitingEventArgs args)
     {
         // Config may never be assigned; settings are saved only when it exists.
         if (Config != null)
@@ -70,9 +70,19 @@ public sealed class GameHost : Game
 
     private static void Main()
     {
-        using (GameHost game = new GameHost())
+        try
         {
-            game.Run();
+            using (GameHost game = new GameHost())
+            {
+                game.Run();
+            }
+        }
+        catch (Exception exception)
+        {
+            using (ErrorGame game = new ErrorGame(exception))
+            {
+                game.Run();
+            }
         }
     }
 }

@@ -266,7 +266,7 @@ public sealed class MenuItem
 				DrawingManager.DrawOnHudLayer(this.captionRequest, 1, DrawingBlendingType.NonPremultiplied);
 			}
 
-			if (GameProgress.difficulty == ControlsType.Gamepad)
+			if (GameProgress.difficulty == GameProgress.GameDifficulty.Gamepad)
 			{
 				this.buttonOffset.Y = num2 + MenuItem.basePosition.Y - 10 * scale;
 

@@ -74,7 +74,7 @@ public static class NumberText
         position.Y += 2;
 
         // The shadow is drawn first so that the text drawn next at the same depth lands on top.
-        DrawingManager.DrawOnHudLayer(spriteFont, text, position, new Color(0, 0, 0, textColor.A), 0, Vector2.Zero,
+        DrawingManager.DrawOnHudLayer(spriteFont, text, position, new Color(0, 0, 0, (int)textColor.A), 0, Vector2.Zero,
             size, SpriteEffects.None, 1f, 1);
 
 

@@ -1,0 +1,6 @@
+namespace Abronium
+{
+  public abstract partial class Weapon
+  {
+  }
+}

@@ -1,0 +1,10 @@
+public sealed partial class GameProgress
+{
+	public enum GameDifficulty
+	{
+		Normal,
+		Gamepad,
+		Kiosk,
+		Showcase
+	}
+}

@@ -1,0 +1,14 @@
+public sealed partial class ScoreboardScreen
+{
+    public enum ScoreboardMode
+    {
+        Podium,
+        Summary,
+        Ranking,
+        Standings,
+        Standard,
+        Round,
+        Final,
+        Awards
+    }
+}
