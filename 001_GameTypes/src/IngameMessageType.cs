@@ -1,7 +1,7 @@
 namespace GameTypes
 {
     /// <summary>
-    /// Kinds of in-game message; everything after Text names a pickup, flag or weapon event.
+    /// Kinds of in-game message; after Text come pickup, flag and weapon events, then score popups.
     /// </summary>
     public enum IngameMessageType
     {
@@ -13,6 +13,12 @@ namespace GameTypes
         CTFFlag,
         EnergyPowerUp,
         ShieldPowerUp,
-        CustomWeapon
+        CustomWeapon,
+        Reward,
+        Assist,
+        Kill,
+        Bonus,
+        Capture,
+        Pickup
     }
 }

@@ -22,6 +22,18 @@ namespace GameTypes
         TeamSmoke,
         PowerupBoost,
         footballTrail,
-        Spinner
+        Spinner,
+        CheckPointTargetHit,
+        CrossTrail,
+        ExplosionSmoke,
+        FlameExplosion,
+        FlameImpact,
+        HookImpact,
+        PlasmaBlast,
+        ShieldEffect,
+        Sparks10x40,
+        Sparks20x100,
+        Twinkle,
+        Twinkle2
     }
 }

@@ -28,6 +28,22 @@ namespace GameTypes
         EnergyBaseDriveOver,
         GravityTrail,
         LaserWeaponSmoke,
-        Rings
+        Rings,
+        AfterBurner,
+        Blast01,
+        BombTrail,
+        CheckPointEffect,
+        Debris01,
+        FlameExplosion,
+        FlameImpact,
+        HeatSeeker,
+        HookImpact,
+        MortarImpact,
+        PlasmaBlast,
+        PlasmaBlast2,
+        Smoke,
+        Spark,
+        TorpedoExplosion,
+        fire_fireball
     }
 }

@@ -130,12 +130,9 @@ internal sealed class LocalizedStrings
 			return LocalizedStrings.ResourceManager.GetString(StringDecoder.GetString(279179164), LocalizedStrings.resourceCulture);
 		}
 	}
-	internal static string LocalizedText014
+	internal static string LocalizedText014()
 	{
-		get
-		{
-			return LocalizedStrings.ResourceManager.GetString(StringDecoder.GetString(279179199), LocalizedStrings.resourceCulture);
-		}
+		return LocalizedStrings.ResourceManager.GetString(StringDecoder.GetString(279179199), LocalizedStrings.resourceCulture);
 	}
 	internal static string LocalizedText015
 	{
@@ -1704,22 +1701,19 @@ public sealed class PlayerProfile
 	private byte level = 5;
 	public PlayerProfile()
 	{
-		this.Character = new PlayerShip();
+		this.Character(new PlayerShip());
 		this.character.IsDisabled = this.isActive;
 		this.character.ControllerSlot = this.player;
 		this.Level = (byte)AbroniumData.RandomMath.Random.Next(0, 9);
 		this.controller = new AiController(this.character);
 	}
-	public string Label
+	public string Label()
 	{
-		get
-		{
-			return this.label;
-		}
-		set
-		{
-			this.label = value;
-		}
+		return this.label;
+	}
+	public void Label(string value)
+	{
+		this.label = value;
 	}
 	public Texture2D Texture
 	{
@@ -1932,35 +1926,32 @@ public sealed class PlayerProfile
 		}
 		set
 		{
-			if (value < 0 || value >= PlayerShip.GetLevelCount())
+			if (value < 0 || value >= PlayerShip.GetMaxTeams())
 			{
 				throw new ArgumentOutOfRangeException(StringDecoder.GetString(279174141));
 			}
 			this.level = value;
 			if (this.character != null)
 			{
-				this.character.SetLevel((int)this.level);
+				this.character.SetShipIndex((int)this.level);
 			}
 		}
 	}
-	public PlayerShip Character
+	public PlayerShip Character()
 	{
-		get
+		return this.character;
+	}
+	public void Character(PlayerShip value)
+	{
+		this.character = value;
+		if (this.character != null)
 		{
-			return this.character;
-		}
-		set
-		{
-			this.character = value;
-			if (this.character != null)
-			{
-				this.character.SetLevel((int)this.level);
-				this.character.SetTeamColor(PlayerShip.TeamColors[(int)this.skin]);
-				this.character.IsDisabled = this.isActive;
-				this.character.ControllerSlot = this.player;
-				this.character.TeamSlot = this.shade;
-				this.character.VibrationEnabled = this.isLeader;
-			}
+			this.character.SetShipIndex((int)this.level);
+			this.character.SetTeamColor(PlayerShip.TeamColors[(int)this.skin]);
+			this.character.IsDisabled = this.isActive;
+			this.character.ControllerSlot = this.player;
+			this.character.TeamSlot = this.shade;
+			this.character.VibrationEnabled = this.isLeader;
 		}
 	}
 	public PlayerIndex Player

@@ -148,7 +148,7 @@ public sealed partial class AiController
         {
             this.opponentRefreshTimer -= elapsed;
         }
-        if (session.GetMatch().c.MapType == MapTypes.Chase)
+        if (session.GetMatch().map.MapType == MapTypes.CHASE)
         {
             // Obstacle rays are only needed for fleeing in Chase maps, and they are throttled to
             // one scan every 0.3 seconds.
@@ -161,12 +161,12 @@ public sealed partial class AiController
         }
         // Soccer, Aerie and Randomizer follow AI waypoints, so they need a starting point snapped
         // to the nearest one. Other modes use the grid pathfinder.
-        if (this.currentPoint == null && session.GetMatch().c.AIPointsHolder.Count > 0)
+        if (this.currentPoint == null && session.GetMatch().map.AIPointsHolder.Count > 0)
         {
-            if (session.GetMatch().c.MapType == MapTypes.Soccer || session.GetMatch().c.MapType == MapTypes.Aerie || session.GetMatch().c.MapType == MapTypes.Randomizer)
+            if (session.GetMatch().map.MapType == MapTypes.RACE || session.GetMatch().map.MapType == MapTypes.LAPRACE || session.GetMatch().map.MapType == MapTypes.FETCH)
             {
                 this.stateTimer = 0f;
-                this.currentPoint = session.GetMatch().c.AIPointsHolder.getClosestAIPoint(this.ship.Position);
+                this.currentPoint = session.GetMatch().map.AIPointsHolder.getClosestAIPoint(this.ship.Position);
             }
         }
         bool reachedGoal = false;
@@ -174,7 +174,7 @@ public sealed partial class AiController
         // stepped onto, so reachedGoal stays true and the route is not advanced past it.
         if (this.nextPoint != null && this.routePoint != null && Vector2.Distance(this.ship.Position, this.nextPoint.MapPosition) <= (float)this.nextPoint.Size)
         {
-            if (this.nextPoint == this.goalPoint && session.GetMatch().c.MapType == MapTypes.Randomizer)
+            if (this.nextPoint == this.goalPoint && session.GetMatch().map.MapType == MapTypes.FETCH)
             {
                 reachedGoal = true;
             }
@@ -182,7 +182,7 @@ public sealed partial class AiController
             {
                 this.stateTimer = 0f;
                 this.currentPoint = this.nextPoint;
-                this.nextPoint = session.GetMatch().c.AIPointsHolder.getNextAIPoint(this.currentPoint, this.routePoint, this.ship.StringLookup > 0f);
+                this.nextPoint = session.GetMatch().map.AIPointsHolder.getNextAIPoint(this.currentPoint, this.routePoint, this.ship.StringLookup > 0f);
             }
         }
         // Arriving at the goal clears goal and route. The state code then decides what to do next.
@@ -201,23 +201,23 @@ public sealed partial class AiController
             this.combatState = AiState.NotRecalculating;
         }
         this.stateTimer += elapsed;
-        switch (session.GetMatch().c.MapType)
+        switch (session.GetMatch().map.MapType)
         {
             case MapTypes.CTF:
                 {
                     // The next team after this ship's team is treated as the enemy. Objective 4 or
                     // 5 is picked by that team's index.
-                    int enemyTeamIndex = session.GetMatch().f.GetNextTeamA(session.GetMatch().f.GetTeamA(this.ship.GameContext.TeamNr)).TeamIndex;
+                    int enemyTeamIndex = session.GetMatch().teams.GetNextTeamA(session.GetMatch().teams.GetTeamA(this.ship.GameContext.TeamNr)).TeamIndex;
                     if (this.state == AiState.NotRecalculating || this.state == AiState.ControlTournament)
                     {
                         this.stateTimer = 0f;
                         if (enemyTeamIndex == 1)
                         {
-                            this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(4);
+                            this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(4);
                         }
                         else
                         {
-                            this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(5);
+                            this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(5);
                         }
                         // Map position to pathfinder grid cell with 64-unit cells offset by 32.
                         // For example, X = 352 gives (352 - 32) / 64 = 5. Convert.ToInt32 rounds
@@ -228,28 +228,28 @@ public sealed partial class AiController
                         this.state = AiState.CheckObjectives;
                     }
                     // Within 300 units of the enemy flag, steer at it and press Use to pick it up.
-                    CTFFlag enemyFlag = (CTFFlag)this.FindNearestNamedPowerUp(session, StringDecoder.GetString(279172245), enemyTeamIndex);
+                    WorldMapObject enemyFlag = (CTFFlag)this.FindNearestNamedPowerUp(session, StringDecoder.GetString(279172245), enemyTeamIndex);
                     if (enemyFlag != null && enemyFlag.IsInitialized && Vector2.Distance(this.ship.Position, enemyFlag.Position) < 300f)
                     {
                         // Grab the enemy flag only when three things hold: the ship is not already
                         // carrying a CTF flag, the flag is not already held by a teammate, and
                         // qh() is false.
-                        if ((this.ship.sg().qf() == null || !(this.ship.sg().qf().qj() is CTFFlag)) && (enemyFlag.IsSolid() == null || enemyFlag.IsSolid().GameContext != this.ship.GameContext || enemyFlag.IsSolid().sg().qf() == null || enemyFlag.IsSolid().sg().qf().qj() != enemyFlag) && !this.ship.sg().qh())
+                        if ((this.ship.GetRopeGun().GetMagnet() == null || !(this.ship.GetRopeGun().GetMagnet().GetAttached() is CTFFlag)) && (enemyFlag.IsSolid() == null || enemyFlag.IsSolid().GameContext != this.ship.GameContext || enemyFlag.IsSolid().GetRopeGun().GetMagnet() == null || enemyFlag.IsSolid().GetRopeGun().GetMagnet().GetAttached() != enemyFlag) && !this.ship.GetRopeGun().IsHeld())
                         {
                             Vector2 shipPosition = this.ship.Position;
                             Vector2 flagPosition = enemyFlag.Position;
                             // The aim angle is turned by 90 degrees before it is handed to the
                             // ship's rotation. The ship's zero heading is therefore a quarter turn
                             // from the +X axis that Atan2 measures from.
-                            this.ship.c((float)Math.Atan2((double)(flagPosition.Y - shipPosition.Y), (double)(flagPosition.X - shipPosition.X)) + MathHelper.ToRadians(90f));
+                            this.ship.SetObjectiveAngle((float)Math.Atan2((double)(flagPosition.Y - shipPosition.Y), (double)(flagPosition.X - shipPosition.X)) + MathHelper.ToRadians(90f));
                             result.Use = true;
                         }
                     }
-                    else if (this.ship.sf() != null && this.ship.sf().lo != null)
+                    else if (this.ship.GetWeapons() != null && this.ship.GetWeapons().SelectedWeapon != null)
                     {
                         // Fighting is considered only when not carrying a flag and the opponent is
                         // within 500, alive, and not under a tractor timer.
-                        if (this.ship.sg().qf() == null || this.ship.sg().qf().qj() == null || !(this.ship.sg().qf().qj() is CTFFlag))
+                        if (this.ship.GetRopeGun().GetMagnet() == null || this.ship.GetRopeGun().GetMagnet().GetAttached() == null || !(this.ship.GetRopeGun().GetMagnet().GetAttached() is CTFFlag))
                         {
                             if (this.opponent != null && Vector2.Distance(this.ship.Position, this.opponent.Character().Position) < 500f && !this.opponent.Character().IsDying && this.opponent.Character().tractorTimer <= 0f)
                             {
@@ -263,35 +263,35 @@ public sealed partial class AiController
                     }
                     break;
                 }
-            case MapTypes.Randomizer:
+            case MapTypes.FETCH:
                 {
                     if (this.state == AiState.NotRecalculating || this.state == AiState.ControlTournament)
                     {
                         this.stateTimer = 0f;
-                        this.currentPoint = session.GetMatch().c.AIPointsHolder.getClosestAIPoint(this.ship.Position);
+                        this.currentPoint = session.GetMatch().map.AIPointsHolder.getClosestAIPoint(this.ship.Position);
                         if (this.ship.GameContext.TeamIndex == 1)
                         {
-                            this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(6);
+                            this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(6);
                         }
                         else
                         {
-                            this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(7);
+                            this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(7);
                         }
                         this.PlanRoute(session);
                         this.state = AiState.RecalculationRandomizer;
                     }
-                    FetchObj fetchObject = (FetchObj)this.FindNearestNamedPowerUp(session, StringDecoder.GetString(279172263), 0);
+                    WorldMapObject fetchObject = (FetchObj)this.FindNearestNamedPowerUp(session, StringDecoder.GetString(279172263), 0);
                     if (fetchObject != null && Vector2.Distance(this.ship.Position, fetchObject.Position) < 300f)
                     {
-                        if ((this.ship.sg().qf() == null || !(this.ship.sg().qf().qj() is FetchObj)) && (fetchObject.IsSolid() == null || fetchObject.IsSolid().sg().qf() == null || fetchObject.IsSolid().sg().qf().qj() != fetchObject) && !this.ship.sg().qh())
+                        if ((this.ship.GetRopeGun().GetMagnet() == null || !(this.ship.GetRopeGun().GetMagnet().GetAttached() is FetchObj)) && (fetchObject.IsSolid() == null || fetchObject.IsSolid().GetRopeGun().GetMagnet() == null || fetchObject.IsSolid().GetRopeGun().GetMagnet().GetAttached() != fetchObject) && !this.ship.GetRopeGun().IsHeld())
                         {
                             Vector2 shipPosition = this.ship.Position;
                             Vector2 objectPosition = fetchObject.Position;
-                            this.ship.c((float)Math.Atan2((double)(objectPosition.Y - shipPosition.Y), (double)(objectPosition.X - shipPosition.X)) + MathHelper.ToRadians(90f));
+                            this.ship.SetObjectiveAngle((float)Math.Atan2((double)(objectPosition.Y - shipPosition.Y), (double)(objectPosition.X - shipPosition.X)) + MathHelper.ToRadians(90f));
                             result.Use = true;
                         }
                     }
-                    else if (this.ship.sg().qf() == null || !(this.ship.sg().qf().qj() is FetchObj))
+                    else if (this.ship.GetRopeGun().GetMagnet() == null || !(this.ship.GetRopeGun().GetMagnet().GetAttached() is FetchObj))
                     {
                         if (this.opponent != null && Vector2.Distance(this.ship.Position, this.opponent.Character().Position) < 500f && !this.opponent.Character().IsDying && this.opponent.Character().tractorTimer <= 0f)
                         {
@@ -304,8 +304,8 @@ public sealed partial class AiController
                     }
                     break;
                 }
-            case MapTypes.PurifyOne:
-            case MapTypes.PurifyTwo:
+            case MapTypes.CLAIM:
+            case MapTypes.RECLAIM:
                 {
                     if (this.state == AiState.NotRecalculating || this.state == AiState.ControlTournament)
                     {
@@ -324,7 +324,7 @@ public sealed partial class AiController
                             // A tower is eligible when nobody holds it. In PurifyTwo a tower held
                             // by another team (team match) or squad (free-for-all) is also
                             // eligible.
-                            if (((PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid() == null || (session.GetMatch().c.MapType == MapTypes.PurifyTwo && ((session.IsTeamMatch() && ((PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid().GameContext.TeamNr != this.ship.GameContext.TeamNr) || (!session.IsTeamMatch() && ((PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid().SquadId != this.ship.SquadId))))
+                            if (((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid() == null || (session.GetMatch().map.MapType == MapTypes.RECLAIM && ((session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid().GameContext.TeamNr != this.ship.GameContext.TeamNr) || (!session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid().SquadId != this.ship.SquadId))))
                             {
                                 float distance = Vector2.Distance(session.ObjectiveObjects[0][towerIndex].MapPosition, this.ship.Position);
                                 if (distance < nearestDistance)
@@ -332,15 +332,15 @@ public sealed partial class AiController
                                     nearestDistance = distance;
                                     nearestIndex = towerIndex;
                                 }
-                                if (distance < freeDistance || (session.GetMatch().c.MapType == MapTypes.PurifyTwo && distance < unclaimedDistance && ((PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid() == null))
+                                if (distance < freeDistance || (session.GetMatch().map.MapType == MapTypes.RECLAIM && distance < unclaimedDistance && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid() == null))
                                 {
                                     bool claimed = false;
                                     // Another active bot whose targetIndex is this tower already
                                     // covers it, so it is skipped for the free and unclaimed
                                     // picks.
-                                    for (int playerIndex = 0; playerIndex < session.GetMatch().e.Length; playerIndex++)
+                                    for (int playerIndex = 0; playerIndex < session.GetMatch().players.Length; playerIndex++)
                                     {
-                                        if (session.GetMatch().e[playerIndex] != null && session.GetMatch().e[playerIndex].IsActive() && session.GetMatch().e[playerIndex].Character() != this.ship && session.GetMatch().e[playerIndex].Controller().targetIndex == towerIndex)
+                                        if (session.GetMatch().players[playerIndex] != null && session.GetMatch().players[playerIndex].IsActive && session.GetMatch().players[playerIndex].Character() != this.ship && session.GetMatch().players[playerIndex].Controller.targetIndex == towerIndex)
                                         {
                                             claimed = true;
                                             break;
@@ -353,7 +353,7 @@ public sealed partial class AiController
                                             freeDistance = distance;
                                             freeIndex = towerIndex;
                                         }
-                                        if (session.GetMatch().c.MapType == MapTypes.PurifyTwo && distance < unclaimedDistance && ((PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid() == null)
+                                        if (session.GetMatch().map.MapType == MapTypes.RECLAIM && distance < unclaimedDistance && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid() == null)
                                         {
                                             unclaimedDistance = distance;
                                             unclaimedIndex = towerIndex;
@@ -393,14 +393,14 @@ public sealed partial class AiController
                     }
                     break;
                 }
-            case MapTypes.Soccer:
-            case MapTypes.Aerie:
+            case MapTypes.RACE:
+            case MapTypes.LAPRACE:
                 {
                     if (this.state == AiState.NotRecalculating || this.state == AiState.ControlTournament)
                     {
                         this.stateTimer = 0f;
-                        this.currentPoint = session.GetMatch().c.AIPointsHolder.getClosestAIPoint(this.ship.Position);
-                        this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(2);
+                        this.currentPoint = session.GetMatch().map.AIPointsHolder.getClosestAIPoint(this.ship.Position);
+                        this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(2);
                         this.PlanRoute(session);
                         this.state = AiState.FollowAIPoints;
                     }
@@ -414,14 +414,14 @@ public sealed partial class AiController
                     }
                     break;
                 }
-            case MapTypes.HuntTheShepherd:
+            case MapTypes.CHECKPOINTFREE:
                 // Repath whenever the tracked sheep changes. A negative index means there is no
                 // sheep to lead.
-                if (session.GetMatch().h.oh >= 0 && (this.targetIndex != session.GetMatch().h.oh || this.state == AiState.NotRecalculating || this.state == AiState.ControlTournament))
+                if (session.GetMatch().effectPool.selectedIndex >= 0 && (this.targetIndex != session.GetMatch().effectPool.selectedIndex || this.state == AiState.NotRecalculating || this.state == AiState.ControlTournament))
                 {
                     this.stateTimer = 0f;
-                    this.targetIndex = session.GetMatch().h.oh;
-                    this.pathfinder.SetGoal(new Point(Convert.ToInt32((session.GetMatch().h[session.GetMatch().h.oh].Position.X - 32f) / 64f), Convert.ToInt32((session.GetMatch().h[session.GetMatch().h.oh].Position.Y - 32f) / 64f)));
+                    this.targetIndex = session.GetMatch().effectPool.selectedIndex;
+                    this.pathfinder.SetGoal(new Point(Convert.ToInt32((session.GetMatch().effectPool[session.GetMatch().effectPool.selectedIndex].Position.X - 32f) / 64f), Convert.ToInt32((session.GetMatch().effectPool[session.GetMatch().effectPool.selectedIndex].Position.Y - 32f) / 64f)));
                     this.state = AiState.LeadSheep;
                 }
                 else if (this.targetIndex >= 0 && this.pathfinder.planState != Pathfinder.PathStatus.Searching && this.state == AiState.LeadSheep)
@@ -446,7 +446,7 @@ public sealed partial class AiController
                     this.combatState = AiState.NotRecalculating;
                 }
                 break;
-            case MapTypes.BattleOrder:
+            case MapTypes.DM:
                 {
                     // The weapon choice is reviewed once per second.
                     this.weaponSwitchTimer -= elapsed;
@@ -455,23 +455,23 @@ public sealed partial class AiController
                         this.weaponSwitchTimer = 1f;
                         // Only when rz() is false, there is more than one weapon, g() exceeds 5,
                         // and a weapon is selected.
-                        if (!this.ship.rz() && this.ship.sf().Count > 1 && this.ship.g() > 5f && this.ship.sf().lo != null)
+                        if (!this.ship.IsLinked() && this.ship.GetWeapons().Count > 1 && this.ship.IsSelected() > 5f && this.ship.GetWeapons().SelectedWeapon != null)
                         {
                             // The starting bar is the current weapon's b() if g() exceeds it, else
                             // 0. The loop switches to the first usable weapon that g() can afford
                             // and whose b() beats the bar, then stops. This is a first fit, not
                             // the maximum.
-                            float bestCost = (this.ship.g() > this.ship.sf().lo.PrimaryWeapon.b()) ? this.ship.sf().lo.PrimaryWeapon.b() : 0f;
-                            foreach (ConnectedWeapons weapon in this.ship.sf())
+                            float bestCost = (this.ship.IsSelected() > this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable()) ? this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() : 0f;
+                            foreach (ConnectedWeapons weapon in this.ship.GetWeapons())
                             {
-                                if (weapon.PrimaryWeapon.ql())
+                                if (weapon.PrimaryWeapon.IsArmed())
                                 {
-                                    if ((float)weapon.PrimaryWeapon.b() < this.ship.g())
+                                    if ((float)weapon.PrimaryWeapon.IsMovable() < this.ship.IsSelected())
                                     {
-                                        if ((float)weapon.PrimaryWeapon.b() > bestCost)
+                                        if ((float)weapon.PrimaryWeapon.IsMovable() > bestCost)
                                         {
-                                            this.ship.sf().b(weapon);
-                                            bestCost = (float)weapon.PrimaryWeapon.b();
+                                            this.ship.GetWeapons().Select(weapon);
+                                            bestCost = (float)weapon.PrimaryWeapon.IsMovable();
                                             break;
                                         }
                                     }
@@ -479,7 +479,7 @@ public sealed partial class AiController
                             }
                         }
                     }
-                    if (this.ship.sf() != null && this.ship.sf().lo != null && this.ship.sf().lo.PrimaryWeapon != null && this.ship.sf().lo.PrimaryWeapon.ql())
+                    if (this.ship.GetWeapons() != null && this.ship.GetWeapons().SelectedWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsArmed())
                     {
                         if (this.opponent != null && Vector2.Distance(this.ship.Position, this.opponent.Character().Position) < 500f && !this.opponent.Character().IsDying && this.opponent.Character().tractorTimer <= 0f)
                         {
@@ -495,13 +495,13 @@ public sealed partial class AiController
                             // It chases only when hy() is above 50. ChaseEnemy drops out when hy()
                             // falls below 40 and the opponent's is higher, so the two thresholds
                             // leave a 10-point band.
-                            if (this.ship.hy() > 50f && this.opponent != null)
+                            if (this.ship.GetShield() > 50f && this.opponent != null)
                             {
                                 this.state = AiState.ChaseEnemy;
                             }
                             else
                             {
-                                this.goalPoint = session.GetMatch().c.AIPointsHolder.getRandomAIPoint();
+                                this.goalPoint = session.GetMatch().map.AIPointsHolder.getRandomAIPoint();
                                 this.state = AiState.Wander;
                                 this.pathfinder.SetGoal(new Point(Convert.ToInt32((this.goalPoint.MapPosition.X - 32f) / 64f), Convert.ToInt32((this.goalPoint.MapPosition.Y - 32f) / 64f)));
                             }
@@ -509,20 +509,20 @@ public sealed partial class AiController
                     }
                     else
                     {
-                        if (this.ship.sf() != null)
+                        if (this.ship.GetWeapons() != null)
                         {
                             // Cycles at most Count times until the selected weapon is usable and
                             // affordable, or is weapon 19.
-                            for (int weaponIndex = 0; weaponIndex < this.ship.sf().Count; weaponIndex++)
+                            for (int weaponIndex = 0; weaponIndex < this.ship.GetWeapons().Count; weaponIndex++)
                             {
-                                if (this.ship.sf() != null && this.ship.sf().lo != null && (this.ship.sf().lo.PrimaryWeapon.b() < this.ship.g() || this.ship.sf().lo.GetWeaponId() == 19) && this.ship.sf().lo.PrimaryWeapon != null && this.ship.sf().lo.PrimaryWeapon.ql())
+                                if (this.ship.GetWeapons() != null && this.ship.GetWeapons().SelectedWeapon != null && (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() < this.ship.IsSelected() || this.ship.GetWeapons().SelectedWeapon.GetWeaponId() == 19) && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsArmed())
                                 {
                                     break;
                                 }
-                                this.ship.sf().a();
+                                this.ship.GetWeapons().SelectNext();
                             }
                         }
-                        if (this.ship.sf() != null && this.ship.sf().lo != null && this.ship.sf().lo.PrimaryWeapon != null && this.ship.sf().lo.PrimaryWeapon.ql())
+                        if (this.ship.GetWeapons() != null && this.ship.GetWeapons().SelectedWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsArmed())
                         {
                             if (this.opponent != null && Vector2.Distance(this.ship.Position, this.opponent.Character().Position) < 500f && !this.opponent.Character().IsDying && this.opponent.Character().tractorTimer <= 0f)
                             {
@@ -535,7 +535,7 @@ public sealed partial class AiController
                             if (this.state == AiState.NotRecalculating || this.state == AiState.ControlTournament)
                             {
                                 this.stateTimer = 0f;
-                                this.goalPoint = session.GetMatch().c.AIPointsHolder.getRandomAIPoint();
+                                this.goalPoint = session.GetMatch().map.AIPointsHolder.getRandomAIPoint();
                                 this.state = AiState.Wander;
                                 this.pathfinder.SetGoal(new Point(Convert.ToInt32((this.goalPoint.MapPosition.X - 32f) / 64f), Convert.ToInt32((this.goalPoint.MapPosition.Y - 32f) / 64f)));
                             }
@@ -545,14 +545,14 @@ public sealed partial class AiController
                             // With no usable weapon the bot heads for objective 8 instead of
                             // wandering.
                             this.stateTimer = 0f;
-                            this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(8);
+                            this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(8);
                             this.state = AiState.PickupWaffe;
                             this.pathfinder.SetGoal(new Point(Convert.ToInt32((this.goalPoint.MapPosition.X - 32f) / 64f), Convert.ToInt32((this.goalPoint.MapPosition.Y - 32f) / 64f)));
                         }
                     }
                     break;
                 }
-            case MapTypes.DetonationKart:
+            case MapTypes.FB:
                 if (this.state == AiState.NotRecalculating || this.state == AiState.ControlTournament)
                 {
                     this.stateTimer = 0f;
@@ -569,7 +569,7 @@ public sealed partial class AiController
                     this.combatState = AiState.NotRecalculating;
                 }
                 break;
-            case MapTypes.Chase:
+            case MapTypes.CHASE:
                 if (this.state == AiState.NotRecalculating || this.state == AiState.ControlTournament)
                 {
                     this.stateTimer = 0f;
@@ -590,7 +590,7 @@ public sealed partial class AiController
             case AiState.FollowAIPoints:
                 if (reachedGoal)
                 {
-                    if (session.GetMatch().c.MapType == MapTypes.Aerie)
+                    if (session.GetMatch().map.MapType == MapTypes.LAPRACE)
                     {
                         // Aerie: on reaching objective 2, boost and head straight for objective
                         // 10. Reaching 10 resets the state so the loop starts again from objective
@@ -599,7 +599,7 @@ public sealed partial class AiController
                         {
                             this.boostTime = 1f;
                             this.stateTimer = 0f;
-                            this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(10);
+                            this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(10);
                             this.nextPoint = this.goalPoint;
                             this.routePoint = this.goalPoint;
                         }
@@ -670,7 +670,7 @@ public sealed partial class AiController
                     // Randomizer while dying: follow the waypoint route to objective 9 and drive
                     // at the energy base once within 350. A stuck timer swaps current and next to
                     // unstick.
-                    if (session.GetMatch().c.MapType == MapTypes.Randomizer)
+                    if (session.GetMatch().map.MapType == MapTypes.FETCH)
                     {
                         if (this.stateTimer > AiController.stuckTimeout)
                         {
@@ -693,8 +693,8 @@ public sealed partial class AiController
                                 else
                                 {
                                     this.stateTimer = 0f;
-                                    this.currentPoint = session.GetMatch().c.AIPointsHolder.getClosestAIPoint(this.ship.Position);
-                                    this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(9);
+                                    this.currentPoint = session.GetMatch().map.AIPointsHolder.getClosestAIPoint(this.ship.Position);
+                                    this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(9);
                                     this.PlanRoute(session);
                                 }
                             }
@@ -707,7 +707,7 @@ public sealed partial class AiController
                             else
                             {
                                 this.stateTimer = 0f;
-                                this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(9);
+                                this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(9);
                                 this.PlanRoute(session);
                             }
                         }
@@ -746,7 +746,7 @@ public sealed partial class AiController
                 }
                 if (this.state == AiState.CheckObjectives)
                 {
-                    if (this.ship.sg().qf() != null && this.ship.sg().qf().qj() != null && this.ship.sg().qf().qj() is CTFFlag)
+                    if (this.ship.GetRopeGun().GetMagnet() != null && this.ship.GetRopeGun().GetMagnet().GetAttached() != null && this.ship.GetRopeGun().GetMagnet().GetAttached() is CTFFlag)
                     {
                         // Flag carrier: the goal must be its own base, objective 4 for team 1 and
                         // 5 for team 2. Otherwise it is re-targeted.
@@ -758,11 +758,11 @@ public sealed partial class AiController
                             {
                                 if (this.ship.GameContext.TeamIndex == 1)
                                 {
-                                    this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(4);
+                                    this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(4);
                                 }
                                 else
                                 {
-                                    this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(5);
+                                    this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(5);
                                 }
                                 this.pathfinder.SetGoal(new Point(Convert.ToInt32((this.goalPoint.MapPosition.X - 32f) / 64f), Convert.ToInt32((this.goalPoint.MapPosition.Y - 32f) / 64f)));
                             }
@@ -775,9 +775,9 @@ public sealed partial class AiController
                     else
                     {
                         PlayerProfile teammate = null;
-                        for (int playerIndex = 0; playerIndex < session.GetMatch().e.Length; playerIndex++)
+                        for (int playerIndex = 0; playerIndex < session.GetMatch().players.Length; playerIndex++)
                         {
-                            PlayerProfile candidate = session.GetMatch().e[playerIndex];
+                            PlayerProfile candidate = session.GetMatch().players[playerIndex];
                             if (candidate != null && candidate.Character() != this.ship && session.IsTeamMatch() && candidate.Character().GameContext.TeamNr == this.ship.GameContext.TeamNr)
                             {
                                 teammate = candidate;
@@ -787,7 +787,7 @@ public sealed partial class AiController
                         // Only one bot per team escorts toward the enemy flag, marked by a route
                         // point with Objective 100. If the first teammate found already does that,
                         // or carries a flag, this bot defends instead.
-                        if (teammate != null && teammate.IsActive() && (teammate.Character().sg().qf() == null || teammate.Character().sg().qf().qj() == null || !(teammate.Character().sg().qf().qj() is CTFFlag)) && (teammate.Controller().routePoint == null || teammate.Controller().routePoint.Objective != 100))
+                        if (teammate != null && teammate.IsActive && (teammate.Character().GetRopeGun().GetMagnet() == null || teammate.Character().GetRopeGun().GetMagnet().GetAttached() == null || !(teammate.Character().GetRopeGun().GetMagnet().GetAttached() is CTFFlag)) && (teammate.Controller.routePoint == null || teammate.Controller.routePoint.Objective != 100))
                         {
                             this.stateTimer = 0f;
                             if (this.pathfinder.planState != Pathfinder.PathStatus.Searching)
@@ -800,7 +800,7 @@ public sealed partial class AiController
                                 }
                                 // The enemy flag object lives in ObjectiveObjects at the enemy
                                 // team index minus 1, slot 0.
-                                CTFFlag opposingFlag = (CTFFlag)session.ObjectiveObjects[session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1][0].Powerup;
+                                CTFFlag opposingFlag = (CTFFlag)session.ObjectiveObjects[session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1][0].Powerup;
                                 this.pathfinder.SetGoal(new Point(Convert.ToInt32((opposingFlag.Position.X - 32f) / 64f), Convert.ToInt32((opposingFlag.Position.Y - 32f) / 64f)));
                             }
                         }
@@ -815,11 +815,11 @@ public sealed partial class AiController
                                 {
                                     if (this.ship.GameContext.TeamIndex == 2)
                                     {
-                                        this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(4);
+                                        this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(4);
                                     }
                                     else
                                     {
-                                        this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(5);
+                                        this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(5);
                                     }
                                     this.pathfinder.SetGoal(new Point(Convert.ToInt32((this.goalPoint.MapPosition.X - 32f) / 64f), Convert.ToInt32((this.goalPoint.MapPosition.Y - 32f) / 64f)));
                                 }
@@ -864,7 +864,7 @@ public sealed partial class AiController
                     // Drop the tower goal once it is no longer worth attacking. In PurifyOne that
                     // is once anyone holds it; in PurifyTwo, once this ship's team or squad holds
                     // it.
-                    if (this.goalPoint == null || this.goalPoint.Objective < 100 || (this.goalPoint.Objective >= 100 && ((session.GetMatch().c.MapType == MapTypes.PurifyOne && ((PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid() != null) || (session.GetMatch().c.MapType == MapTypes.PurifyTwo && ((PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid() != null && ((session.IsTeamMatch() && ((PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid().GameContext.TeamNr == this.ship.GameContext.TeamNr) || (!session.IsTeamMatch() && ((PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid().SquadId == this.ship.SquadId))))))
+                    if (this.goalPoint == null || this.goalPoint.Objective < 100 || (this.goalPoint.Objective >= 100 && ((session.GetMatch().map.MapType == MapTypes.CLAIM && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid() != null) || (session.GetMatch().map.MapType == MapTypes.RECLAIM && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid() != null && ((session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid().GameContext.TeamNr == this.ship.GameContext.TeamNr) || (!session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid().SquadId == this.ship.SquadId))))))
                     {
                         this.state = AiState.NotRecalculating;
                     }
@@ -873,7 +873,7 @@ public sealed partial class AiController
                 {
                     // Give up the chase when the opponent is dying, or when hy() is below 40 and
                     // the opponent's hy() is higher.
-                    if (this.opponent.Character().IsDying || (this.ship.hy() < 40f && this.opponent.Character().hy() > this.ship.hy()))
+                    if (this.opponent.Character().IsDying || (this.ship.GetShield() < 40f && this.opponent.Character().GetShield() > this.ship.GetShield()))
                     {
                         this.state = AiState.NotRecalculating;
                         break;
@@ -889,7 +889,7 @@ public sealed partial class AiController
                 int tickCount = 1;
                 if (this.pathfinder.planState != Pathfinder.PathStatus.Found)
                 {
-                    if (this.state == AiState.ReadyToFire && AbroniumData.Map.currentGameMode == MapTypes.BattleOrder)
+                    if (this.state == AiState.ReadyToFire && AbroniumData.Map.currentGameMode == MapTypes.DM)
                     {
                         tickCount = 2;
                     }
@@ -971,12 +971,12 @@ public sealed partial class AiController
                     // True when the ball and the enemy goal lie on opposite sides of the ship on
                     // either axis. The ship is then ahead of the ball and must get around it
                     // instead of pushing it toward its own side.
-                    if ((((PowerUp)session.ObjectiveObjects[1][0].Powerup).Position.X > this.ship.Position.X && ((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X < this.ship.Position.X) || (((PowerUp)session.ObjectiveObjects[1][0].Powerup).Position.Y > this.ship.Position.Y && ((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y < this.ship.Position.Y) || (((PowerUp)session.ObjectiveObjects[1][0].Powerup).Position.X < this.ship.Position.X && ((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X > this.ship.Position.X) || (((PowerUp)session.ObjectiveObjects[1][0].Powerup).Position.Y < this.ship.Position.Y && ((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y > this.ship.Position.Y))
+                    if ((((PowerUp)session.ObjectiveObjects[1][0].Powerup).Position.X > this.ship.Position.X && ((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X < this.ship.Position.X) || (((PowerUp)session.ObjectiveObjects[1][0].Powerup).Position.Y > this.ship.Position.Y && ((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y < this.ship.Position.Y) || (((PowerUp)session.ObjectiveObjects[1][0].Powerup).Position.X < this.ship.Position.X && ((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X > this.ship.Position.X) || (((PowerUp)session.ObjectiveObjects[1][0].Powerup).Position.Y < this.ship.Position.Y && ((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y > this.ship.Position.Y))
                     {
                         // Field orientation comes from the two goals: enemy goal more than 100
                         // right of ours, left of ours, below, or above. Each branch approaches the
                         // ball from the side facing away from the enemy goal.
-                        if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X - 100f > ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.X)
+                        if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X - 100f > ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.X)
                         {
                             Vector2 approachLeft = new Vector2(0f, 0f);
                             // Stay 50 units behind the ball on the long axis. When roughly level
@@ -1017,7 +1017,7 @@ public sealed partial class AiController
                         }
                         else
                         {
-                            if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X + 100f < ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.X)
+                            if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X + 100f < ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.X)
                             {
                                 Vector2 approachRight = new Vector2(0f, 0f);
                                 if (((PowerUp)session.ObjectiveObjects[1][0].Powerup).Position.X - 50f > this.ship.Position.X)
@@ -1054,7 +1054,7 @@ public sealed partial class AiController
                             }
                             else
                             {
-                                if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y - 100f > ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.Y)
+                                if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y - 100f > ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.Y)
                                 {
                                     Vector2 approachUp = new Vector2(0f, 0f);
                                     if (((PowerUp)session.ObjectiveObjects[1][0].Powerup).Position.Y + 50f < this.ship.Position.Y)
@@ -1091,7 +1091,7 @@ public sealed partial class AiController
                                 }
                                 else
                                 {
-                                    if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y + 100f < ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.Y)
+                                    if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y + 100f < ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.Y)
                                     {
                                         Vector2 approachDown = new Vector2(0f, 0f);
                                         if (((PowerUp)session.ObjectiveObjects[1][0].Powerup).Position.Y - 50f > this.ship.Position.Y)
@@ -1143,25 +1143,25 @@ public sealed partial class AiController
                     // With no live ball, wait 100 units behind its spawn point on the own-goal
                     // side. If no orientation branch matches, waitDirection stays zero.
                     Vector2 waitDirection = Vector2.Zero;
-                    if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X - 100f > ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.X)
+                    if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X - 100f > ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.X)
                     {
                         waitDirection = new Vector2(session.ObjectiveObjects[1][0].MapPosition.X - 100f - this.ship.Position.X, this.ship.Position.Y - session.ObjectiveObjects[1][0].MapPosition.Y);
                     }
                     else
                     {
-                        if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X + 100f < ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.X)
+                        if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.X + 100f < ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.X)
                         {
                             waitDirection = new Vector2(session.ObjectiveObjects[1][0].MapPosition.X + 100f - this.ship.Position.X, this.ship.Position.Y - session.ObjectiveObjects[1][0].MapPosition.Y);
                         }
                         else
                         {
-                            if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y - 100f > ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.Y)
+                            if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y - 100f > ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.Y)
                             {
                                 waitDirection = new Vector2(session.ObjectiveObjects[1][0].MapPosition.X - this.ship.Position.X, this.ship.Position.Y - (session.ObjectiveObjects[1][0].MapPosition.Y - 100f));
                             }
                             else
                             {
-                                if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().f.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y + 100f < ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.Y)
+                                if (((PowerUp)session.ObjectiveObjects[0][session.GetMatch().teams.GetNextTeamA(this.ship.GameContext).TeamIndex - 1].Powerup).Position.Y + 100f < ((PowerUp)session.ObjectiveObjects[0][this.ship.GameContext.TeamIndex - 1].Powerup).Position.Y)
                                 {
                                     waitDirection = new Vector2(session.ObjectiveObjects[1][0].MapPosition.X - this.ship.Position.X, this.ship.Position.Y - (session.ObjectiveObjects[1][0].MapPosition.Y + 100f));
                                 }
@@ -1229,9 +1229,9 @@ public sealed partial class AiController
                         this.boostTime -= elapsed;
                     }
                     PlayerProfile teammate = null;
-                    for (int playerIndex = 0; playerIndex < session.GetMatch().e.Length; playerIndex++)
+                    for (int playerIndex = 0; playerIndex < session.GetMatch().players.Length; playerIndex++)
                     {
-                        PlayerProfile candidate = session.GetMatch().e[playerIndex];
+                        PlayerProfile candidate = session.GetMatch().players[playerIndex];
                         if (candidate != null && candidate.Character() != this.ship && session.IsTeamMatch() && candidate.Character().GameContext.TeamNr == this.ship.GameContext.TeamNr)
                         {
                             teammate = candidate;
@@ -1287,7 +1287,7 @@ public sealed partial class AiController
                 }
                 // Carrying a fetch object: aim down and route to the own drop-off, objective 11
                 // for team 1 and 12 for team 2. Otherwise route to the pickup, 6 or 7.
-                if (this.ship.sg().qf() != null && this.ship.sg().qf().qj() is FetchObj)
+                if (this.ship.GetRopeGun().GetMagnet() != null && this.ship.GetRopeGun().GetMagnet().GetAttached() is FetchObj)
                 {
                     result.Aim.Y = -1f;
                     if (this.goalPoint == null || (this.goalPoint != null && ((this.goalPoint.Objective != 11 && this.ship.GameContext.TeamIndex == 1) || (this.goalPoint.Objective != 12 && this.ship.GameContext.TeamIndex == 2))))
@@ -1298,11 +1298,11 @@ public sealed partial class AiController
                         result.Aim = Vector2.Zero;
                         if (this.ship.GameContext.TeamIndex == 1)
                         {
-                            this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(11);
+                            this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(11);
                         }
                         else
                         {
-                            this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(12);
+                            this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(12);
                         }
                         this.PlanRoute(session);
                     }
@@ -1324,11 +1324,11 @@ public sealed partial class AiController
                         this.stateTimer = 0f;
                         if (this.ship.GameContext.TeamIndex == 1)
                         {
-                            this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(6);
+                            this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(6);
                         }
                         else
                         {
-                            this.goalPoint = session.GetMatch().c.AIPointsHolder.getAIPointbyObjective(7);
+                            this.goalPoint = session.GetMatch().map.AIPointsHolder.getAIPointbyObjective(7);
                         }
                         this.PlanRoute(session);
                     }
@@ -1349,7 +1349,7 @@ public sealed partial class AiController
                 // Lost the route without reaching the goal, so re-snap to the nearest waypoint.
                 if (!reachedGoal && this.nextPoint == null)
                 {
-                    this.currentPoint = session.GetMatch().c.AIPointsHolder.getClosestAIPoint(this.ship.Position);
+                    this.currentPoint = session.GetMatch().map.AIPointsHolder.getClosestAIPoint(this.ship.Position);
                 }
                 break;
         }
@@ -1358,21 +1358,21 @@ public sealed partial class AiController
             // If the selected weapon costs more than g() allows, cycle through at most Count
             // weapons looking for one that can be afforded. If none fits, give up fighting this
             // frame and circle the nearest highlighted power-up.
-            if (this.ship.sf().lo != null && this.ship.sf().lo.PrimaryWeapon != null && this.ship.sf().lo.PrimaryWeapon.b() > this.ship.g() && this.ship.sf().lo.GetWeaponId() != 19)
+            if (this.ship.GetWeapons().SelectedWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() > this.ship.IsSelected() && this.ship.GetWeapons().SelectedWeapon.GetWeaponId() != 19)
             {
                 // The bound of Count stops the cycle from spinning forever when no weapon is
                 // affordable.
-                for (int weaponIndex = 0; weaponIndex < this.ship.sf().Count; weaponIndex++)
+                for (int weaponIndex = 0; weaponIndex < this.ship.GetWeapons().Count; weaponIndex++)
                 {
-                    if (this.ship.sf().lo.PrimaryWeapon.b() <= this.ship.g())
+                    if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() <= this.ship.IsSelected())
                     {
                         break;
                     }
-                    this.ship.sf().a();
+                    this.ship.GetWeapons().SelectNext();
                 }
                 // Still unaffordable after a full cycle. Combat is dropped, and an idle bot is
                 // sent to circle a power-up.
-                if (this.ship.sf().lo.PrimaryWeapon != null && this.ship.sf().lo.PrimaryWeapon.b() > this.ship.g())
+                if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() > this.ship.IsSelected())
                 {
                     if (this.state == AiState.NotRecalculating)
                     {
@@ -1394,14 +1394,14 @@ public sealed partial class AiController
                 result.Fire = true;
                 // Weapon 19 is exempt from the cost checks in the weapon loops. It also sets
                 // Action alongside Fire.
-                if (this.ship.sf().lo != null && this.ship.sf().lo.GetWeaponId() == 19)
+                if (this.ship.GetWeapons().SelectedWeapon != null && this.ship.GetWeapons().SelectedWeapon.GetWeaponId() == 19)
                 {
                     result.Action = true;
                 }
             }
         }
         // While sy() is true, movement is zeroed but aim, fire and use still apply.
-        if (this.ship.sy())
+        if (this.ship.IsLinking())
         {
             result.Move = Vector2.Zero;
         }
@@ -1425,11 +1425,11 @@ public sealed partial class AiController
             }
             else
             {
-                this.routePoint = session.GetMatch().c.AIPointsHolder.getNavigatorDirection(this.currentPoint, this.goalPoint);
+                this.routePoint = session.GetMatch().map.AIPointsHolder.getNavigatorDirection(this.currentPoint, this.goalPoint);
             }
             // The last argument says whether StringLookup is positive, and it is passed the same
             // way wherever the next point is computed.
-            this.nextPoint = session.GetMatch().c.AIPointsHolder.getNextAIPoint(this.currentPoint, this.routePoint, this.ship.StringLookup > 0f);
+            this.nextPoint = session.GetMatch().map.AIPointsHolder.getNextAIPoint(this.currentPoint, this.routePoint, this.ship.StringLookup > 0f);
         }
     }
 
@@ -1444,9 +1444,9 @@ public sealed partial class AiController
         PlayerProfile result = null;
         // Cleared first so a stale runner-up from an earlier search is never used by Overtake.
         this.previousOpponentPosition = Vector2.Zero;
-        for (int playerIndex = 0; playerIndex < session.GetMatch().e.Length; playerIndex++)
+        for (int playerIndex = 0; playerIndex < session.GetMatch().players.Length; playerIndex++)
         {
-            PlayerProfile candidate = session.GetMatch().e[playerIndex];
+            PlayerProfile candidate = session.GetMatch().players[playerIndex];
             if (candidate != null)
             {
                 if (candidate.Character() != this.ship)
@@ -1487,9 +1487,9 @@ public sealed partial class AiController
     {
         float nearestDistance = 0f;
         PowerUp result = null;
-        for (int objectIndex = 0; objectIndex < session.GetMatch().c.MapObjects.Count; objectIndex++)
+        for (int objectIndex = 0; objectIndex < session.GetMatch().map.MapObjects.Count; objectIndex++)
         {
-            MapObject mapObject = session.GetMatch().c.MapObjects[objectIndex];
+            MapObject mapObject = session.GetMatch().map.MapObjects[objectIndex];
             if (mapObject.Powerup != null && ((PhysicsItem)mapObject.Powerup).IsHighlighted())
             {
                 float distance = Vector2.Distance(this.ship.Position, ((PhysicsItem)mapObject.Powerup).Position);
@@ -1511,15 +1511,15 @@ public sealed partial class AiController
     private List<Vector2> SortEnergyBasesByDistance(GameSession session)
     {
         List<Vector2> list = new List<Vector2>();
-        for (int slot = 0; slot < session.GetMatch().c.EnergyBaseObjects.Count; slot++)
+        for (int slot = 0; slot < session.GetMatch().map.EnergyBaseObjects.Count; slot++)
         {
             // Zero works as a "none found yet" marker. A base at exactly the ship's position can
             // therefore be displaced by a farther one.
             float nearestDistance = 0f;
             Vector2 item = Vector2.Zero;
-            for (int baseIndex = 0; baseIndex < session.GetMatch().c.EnergyBaseObjects.Count; baseIndex++)
+            for (int baseIndex = 0; baseIndex < session.GetMatch().map.EnergyBaseObjects.Count; baseIndex++)
             {
-                Vector2 mapPosition = session.GetMatch().c.EnergyBaseObjects[baseIndex].MapPosition;
+                Vector2 mapPosition = session.GetMatch().map.EnergyBaseObjects[baseIndex].MapPosition;
                 if (!list.Contains(mapPosition))
                 {
                     float distance = Vector2.Distance(this.ship.Position, mapPosition);
@@ -1543,13 +1543,13 @@ public sealed partial class AiController
     {
         float nearestDistance = 0f;
         EnergyBaseObject result = null;
-        for (int baseIndex = 0; baseIndex < session.GetMatch().c.EnergyBaseObjects.Count; baseIndex++)
+        for (int baseIndex = 0; baseIndex < session.GetMatch().map.EnergyBaseObjects.Count; baseIndex++)
         {
-            float distance = Vector2.Distance(this.ship.Position, session.GetMatch().c.EnergyBaseObjects[baseIndex].MapPosition);
+            float distance = Vector2.Distance(this.ship.Position, session.GetMatch().map.EnergyBaseObjects[baseIndex].MapPosition);
             if (distance < nearestDistance || nearestDistance == 0f)
             {
                 nearestDistance = distance;
-                result = session.GetMatch().c.EnergyBaseObjects[baseIndex];
+                result = session.GetMatch().map.EnergyBaseObjects[baseIndex];
             }
         }
         return result;
@@ -1562,9 +1562,9 @@ public sealed partial class AiController
     {
         float nearestDistance = 0f;
         PowerUp result = null;
-        for (int objectIndex = 0; objectIndex < session.GetMatch().c.MapObjects.Count; objectIndex++)
+        for (int objectIndex = 0; objectIndex < session.GetMatch().map.MapObjects.Count; objectIndex++)
         {
-            MapObject mapObject = session.GetMatch().c.MapObjects[objectIndex];
+            MapObject mapObject = session.GetMatch().map.MapObjects[objectIndex];
             if (mapObject.Powerup != null && mapObject.Name == name && mapObject.Team == team)
             {
                 float distance = Vector2.Distance(this.ship.Position, ((PowerUp)mapObject.Powerup).Position);

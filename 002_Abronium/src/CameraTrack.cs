@@ -5,6 +5,7 @@ using FloodedRenderEngine.SceneItems;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
+using Abronium;
 
 
 /// <summary>

@@ -63,7 +63,7 @@ public sealed class CarouselMenu : List<MenuItem>
         // entry.
         if (slideOffset == 0f)
         {
-            if (anyPlayer && input.IsMenuRight() || !anyPlayer && input.IsMenuRight(playerIndex))
+            if (anyPlayer && input.IsRight() || !anyPlayer && input.IsRight(playerIndex))
             {
                 selection[0]++;
                 slideOffset = 1f;
@@ -84,7 +84,7 @@ public sealed class CarouselMenu : List<MenuItem>
                     }
                 }
             }
-            else if (anyPlayer && input.IsMenuLeft() || !anyPlayer && input.IsMenuLeft(playerIndex))
+            else if (anyPlayer && input.IsLeft() || !anyPlayer && input.IsLeft(playerIndex))
             {
                 selection[0]--;
                 slideOffset = 1f;
@@ -103,11 +103,11 @@ public sealed class CarouselMenu : List<MenuItem>
                     }
                 }
             }
-            else if (anyPlayer && input.IsMenuUp() || !anyPlayer && input.IsMenuUp(playerIndex))
+            else if (anyPlayer && input.IsUp() || !anyPlayer && input.IsUp(playerIndex))
             {
                 selection[1] = 0;
             }
-            else if (anyPlayer && input.IsMenuDown() || !anyPlayer && input.IsMenuDown(playerIndex))
+            else if (anyPlayer && input.IsDown() || !anyPlayer && input.IsDown(playerIndex))
             {
                 selection[1] = 1;
             }

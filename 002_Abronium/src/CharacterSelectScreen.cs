@@ -126,9 +126,9 @@ public sealed class CharacterSelectScreen : GameScreen
 
     public override void Draw(float elapsed)
     {
-        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+        Viewport viewport = GetScreenManager().ux().Viewport;
         Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
-        Vector2 textSize = GetScreenManager().GetFont().MeasureString(LocalizedStrings.LocalizedText034());
+        Vector2 textSize = GetScreenManager().GetFont().MeasureString(LocalizedStrings.LocalizedText034);
         // Horizontal offset is 17 % of the free space; the row sits at 75 % of the height plus 1.1
         // line spacings.
         Vector2 textPosition = (viewportSize - textSize) * 0.17f;
@@ -150,7 +150,7 @@ public sealed class CharacterSelectScreen : GameScreen
 
         if (entryName.Length == 0)
         {
-            DrawingManager.DrawOnHudLayer(GetScreenManager().ButtonBIcon, position, null, color, 0f, Vector2.Zero, 0.45f, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(GetScreenManager().iconTexture, position, null, color, 0f, Vector2.Zero, 0.45f, SpriteEffects.None, 0f, 1);
             position.X += 41f;
             position.Y -= 3f;
             DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText014(), position, color, 0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, 1);
@@ -158,14 +158,14 @@ public sealed class CharacterSelectScreen : GameScreen
             // The second icon starts after the scaled first label plus a 20 px gap.
             position.X += GetScreenManager().GetFont().MeasureString(LocalizedStrings.LocalizedText014()).X * 0.6f + 20f;
             position.Y += 3f;
-            DrawingManager.DrawOnHudLayer(GetScreenManager().ButtonAIcon, position, null, color, 0f, Vector2.Zero, 0.45f, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(GetScreenManager().overlayTexture, position, null, color, 0f, Vector2.Zero, 0.45f, SpriteEffects.None, 0f, 1);
             position.X += 41f;
             position.Y -= 3f;
-            DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText019(), position, color, 0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText019, position, color, 0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, 1);
             return;
         }
 
-        DrawingManager.DrawOnHudLayer(GetScreenManager().ButtonBIcon, position, null, color, 0f, Vector2.Zero, 0.45f, SpriteEffects.None, 0f, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().iconTexture, position, null, color, 0f, Vector2.Zero, 0.45f, SpriteEffects.None, 0f, 1);
         position.X += 48f;
         position.Y -= 3f;
         DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText014(), position, color, 0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, 1);
@@ -184,9 +184,9 @@ public sealed class CharacterSelectScreen : GameScreen
         titleTexture = GetScreenManager().GetContent().Load<Texture2D>(titlePath);
 
         // The menu scene is pushed to Background behind this screen unless it is inactive.
-        if (GetScreenManager().GetMainMenuScene() != null && GetScreenManager().GetMainMenuScene().GetState() != MainMenuScene.SceneState.Inactive)
+        if (GetScreenManager().GetActiveScreen() != null && GetScreenManager().GetActiveScreen().GetState() != MainMenuScene.SceneState.Inactive)
         {
-            GetScreenManager().GetMainMenuScene().SetState(MainMenuScene.SceneState.Background);
+            GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.Dimmed);
         }
 
         // Help mode loads six pages; otherwise a single page named after the entry, skipped when

@@ -87,7 +87,7 @@ public sealed class CollisionHandler : BatchRemovalCollection<PhysicsItem>
 						Vector2 zero = Vector2.Zero;
 						zero = ((!(num < 0f)) ? new Vector2((float)(System.Math.Cos(num) * fixtureA.Body.LinearVelocity.X), (float)System.Math.Sin(6.2831855f - num) * fixtureA.Body.LinearVelocity.Y) : new Vector2((float)(System.Math.Cos(num) * fixtureA.Body.LinearVelocity.X), (float)System.Math.Sin(6.2831855f + num) * fixtureA.Body.LinearVelocity.Y));
 						float num2 = System.Math.Abs(zero.Length());
-						((PlayerShip)first).a(num2 * 0.5f, System.Math.Min(25f, num2 * 1.2f));
+						((PlayerShip)first).SetRumble(num2 * 0.5f, System.Math.Min(25f, num2 * 1.2f));
 					}
 				}
 				else if (first is Projectile)
@@ -111,7 +111,7 @@ public sealed class CollisionHandler : BatchRemovalCollection<PhysicsItem>
 						Vector2 zero2 = Vector2.Zero;
 						zero2 = ((!(num3 < 0f)) ? new Vector2((float)(System.Math.Cos(num3) * fixtureB.Body.LinearVelocity.X), (float)System.Math.Sin(6.2831855f - num3) * fixtureB.Body.LinearVelocity.Y) : new Vector2((float)(System.Math.Cos(num3) * fixtureB.Body.LinearVelocity.X), (float)System.Math.Sin(6.2831855f + num3) * fixtureB.Body.LinearVelocity.Y));
 						float num4 = System.Math.Abs(zero2.Length());
-						((PlayerShip)second).a(num4 * 0.5f, System.Math.Min(25f, num4 * 1.2f));
+						((PlayerShip)second).SetRumble(num4 * 0.5f, System.Math.Min(25f, num4 * 1.2f));
 					}
 				}
 				else if (second is Projectile)
@@ -213,7 +213,7 @@ public sealed class CollisionHandler : BatchRemovalCollection<PhysicsItem>
 				PlayerProfile[] array = profiles;
 				foreach (PlayerProfile profile in array)
 				{
-					if (profile != null && profile.Character != ship && Vector2.Distance(profile.Character.Position, result) < 30f)
+					if (profile != null && profile.Character() != ship && Vector2.Distance(profile.Character().Position, result) < 30f)
 					{
 						flag = false;
 						break;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using AbroniumData;
+using Abronium;
 
 #region Opening
 /// <summary>
@@ -15,19 +16,19 @@ internal sealed class OpeningScreen : CameraTrack
         Texture2D picture = content.Load<Texture2D>(StringDecoder.GetString(279171677));
 
         CameraSteps = new List<CameraMover>();
-        CameraSteps.Add(new CameraMover(SpawnKind.Hold, SettingPair.Empty(), 0.6f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Hold, SettingPair.Empty(), 1.3f, 2f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 0.6f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.3f, 2f));
         // Both this pan and the following zoom aim at the position of h[h.oh] as it is when the
         // track is built.
-        CameraSteps.Add(new CameraMover(GameSession.Match.h[GameSession.Match.h.oh].Position, SpawnKind.PanToPoint, SettingPair.Empty(), 1.3f, 0f, 2.5f));
-        CameraSteps.Add(new CameraMover(GameSession.Match.h[GameSession.Match.h.oh].Position, SpawnKind.ZoomOnPoint, SettingPair.Empty(), 1.3f, 0f, 5.875f));
-        CameraSteps.Add(new CameraMover(SpawnKind.ShowAll, SettingPair.Empty(), 1.3f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Hold, SettingPair.Empty(), 1.3f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Hold, SettingPair.Empty(), 1.6f, 4f));
+        CameraSteps.Add(new CameraMover(GameSession.Match.effectPool[GameSession.Match.effectPool.selectedIndex].Position, SpawnKind.PositionToFixed, SettingPair.Empty(), 1.3f, 0f, 2.5f));
+        CameraSteps.Add(new CameraMover(GameSession.Match.effectPool[GameSession.Match.effectPool.selectedIndex].Position, SpawnKind.PositionFixed, SettingPair.Empty(), 1.3f, 0f, 5.875f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.3f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.3f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.6f, 4f));
 
         DrawSteps = new List<Banner>();
         // The first caption step is a picture rather than text.
-        DrawSteps.Add(new Banner(Banner.BannerStyle.Picture, string.Empty, picture, 2.5f));
+        DrawSteps.Add(new Banner(Banner.BannerStyle.Race, string.Empty, picture, 2.5f));
         DrawSteps.Add(new Banner(new List<int>(), string.Empty, 1.375f));
         DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText070, 5.125f));
         DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText071, 3.75f));
@@ -61,15 +62,15 @@ internal sealed class LoadingScreen : CameraTrack
         Texture2D picture = content.Load<Texture2D>(StringDecoder.GetString(279168457));
 
         CameraSteps = new List<CameraMover>();
-        CameraSteps.Add(new CameraMover(SpawnKind.Pan, new SettingPair(1, 0, 1, 0), 0.6f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Pan, new SettingPair(1, 0, 1, 0), 1.6f, 4f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Sweep, new SettingPair(0, 1, 0, 0), 1.6f, 3.125f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Pan, new SettingPair(0, 1, 0, 0), 1.6f, 1f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Pan, new SettingPair(0, 1, 0, 0), 1.2f, 4.375f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Hold, SettingPair.Empty(), 1.6f, 5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionDynamicChaser, new SettingPair(1, 0, 1, 0), 0.6f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionDynamicChaser, new SettingPair(1, 0, 1, 0), 1.6f, 4f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamicChaser, new SettingPair(0, 1, 0, 0), 1.6f, 3.125f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionDynamicChaser, new SettingPair(0, 1, 0, 0), 1.6f, 1f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionDynamicChaser, new SettingPair(0, 1, 0, 0), 1.2f, 4.375f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.6f, 5f));
 
         DrawSteps = new List<Banner>();
-        DrawSteps.Add(new Banner(Banner.BannerStyle.Picture, string.Empty, picture, 2.5f));
+        DrawSteps.Add(new Banner(Banner.BannerStyle.Race, string.Empty, picture, 2.5f));
         DrawSteps.Add(new Banner(new List<int>(), string.Empty, 1.5f));
         DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText087, 6.25f));
         DrawSteps.Add(new Banner(new List<int>(), string.Empty, 1f));

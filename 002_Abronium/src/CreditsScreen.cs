@@ -190,7 +190,7 @@ public sealed class CreditsScreen : GameScreen
     /// <param name="input">Управление.</param>
     public override void HandleInput(InputState input)
     {
-        if (input.IsButtonPressed(Buttons.B) || input.IsButtonPressed(Buttons.Back) || input.IsKeyPressed(Keys.Escape))
+        if (input.IsNewButtonPress(Buttons.B) || input.IsNewButtonPress(Buttons.Back) || input.IsNewKeyPress(Keys.Escape))
         {
             // The IsExiting check makes the handler fire only on the first press; ExitScreen is
             // still called on every press.
@@ -210,15 +210,15 @@ public sealed class CreditsScreen : GameScreen
     public override void Draw(float deltaTime)
     {
         // The backbuffer darkens up to 90% as the transition completes.
-        GetScreenManager().FadeBackBufferToBlack(GetTransitionAlpha() * 0.9f, 1);
+        GetScreenManager().FadeScreen(GetTransitionAlpha() * 0.9f, 1);
 
-        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+        Viewport viewport = GetScreenManager().ux().Viewport;
         Vector2 temp = new Vector2(viewport.Width, viewport.Height);
 
-        Vector2 titleSize = GetScreenManager().GetSpriteFont().MeasureString(LocalizedStrings.LocalizedText034);
+        Vector2 titleSize = GetScreenManager().GetFont().MeasureString(LocalizedStrings.LocalizedText034);
         // Only X survives from this calculation; Y is replaced on the next line.
         Vector2 titlePos = (temp - titleSize) * 0.17f;
-        titlePos.Y = temp.Y * 0.75f + GetScreenManager().GetSpriteFont().LineSpacing * 1.1f;
+        titlePos.Y = temp.Y * 0.75f + GetScreenManager().GetFont().LineSpacing * 1.1f;
         Color color = new Color(255, 255, 255) * GetTransitionAlpha();
 
         DrawingManager.DrawOnHudLayer(background, Vector2.Zero, color, 1);
@@ -228,7 +228,7 @@ public sealed class CreditsScreen : GameScreen
 
         foreach (string line in lines)
         {
-            DrawingManager.DrawOnHudLayer(GetScreenManager().GetSpriteFont(), line, pos, color, 0.0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0.0f, 1);
+            DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), line, pos, color, 0.0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0.0f, 1);
 
             pos.Y += 30;
         }
@@ -250,11 +250,11 @@ public sealed class CreditsScreen : GameScreen
         pos.X += 845;
         pos.Y += 10;
 
-        DrawingManager.DrawOnHudLayer(GetScreenManager().MelrirexLogo, pos, null, color, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().iconTexture, pos, null, color, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0.0f, 1);
 
         pos.X += 43;
         pos.Y -= 3;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().GetSpriteFont(), LocalizedStrings.LocalizedText014, pos, color, 0.0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText014(), pos, color, 0.0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0.0f, 1);
     }
 
     /// <summary>
@@ -270,7 +270,7 @@ public sealed class CreditsScreen : GameScreen
     /// </summary>
     private void LoadBackground()
     {
-        background = GetScreenManager().GetContentManager().Load<Texture2D>(StringDecoder.GetString(279171289));
+        background = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279171289));
         FinishLoadContent();
     }
 }

@@ -94,10 +94,10 @@ public sealed class FadeTransition : GameScreen
         
         if (isVisual_)
         {
-            Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+            Viewport viewport = GetScreenManager().ux().Viewport;
             float scale = 0.6f;
             Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
-            Vector2 textSize = GetScreenManager().GetFont().MeasureString(LocalizedStrings.LocalizedText034()) * scale;
+            Vector2 textSize = GetScreenManager().GetFont().MeasureString(LocalizedStrings.LocalizedText034) * scale;
 
             Vector2 textPosition = (viewportSize - textSize) * 0.17f;
             textPosition.Y = viewportSize.Y * 0.75f + GetScreenManager().GetFont().LineSpacing * 1.1f;
@@ -121,7 +121,7 @@ public sealed class FadeTransition : GameScreen
                 textAlphaScale = GetTransitionAlpha();
 
             DrawingManager.DrawOnHudLayer(blackWithportUIEntities_, offset, color * textAlphaScale, 1);
-            DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText114(), textPosition + speedRectMultiplier, color, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText114, textPosition + speedRectMultiplier, color, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f, 1);
             calls_++;
         }
     }

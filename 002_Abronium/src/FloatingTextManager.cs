@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MelrirexData;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -37,13 +37,14 @@ public sealed partial class GameProgress : SerializableDictionary<int, GameSetti
 
 	public static string saveFileName = StringDecoder.GetString(279179547);
 	public static bool useVsync = true;
+	public static bool isRunningSlowly;
 	public static long frameLimit = 60L;
 	public static long timeLimit = 40L;
 	public static float volumeScale = 1f;
 	public static bool isTrialMode = false;
 	public static int maxPlayers = 2;
 	public static bool fullScreen = false;
-	public static Point screenSize = new Point(1280, 720);
+	public static Point viewportSize = new Point(1280, 720);
 	public static float[] cameraZoomLevels = new float[] { 2f, 1f };
 	public static float[] cameraZoomOffsets = new float[] { 1.9f, 0.1f };
 	public static Category playerCategory = Category.Cat1;
@@ -79,7 +80,7 @@ public sealed partial class GameProgress : SerializableDictionary<int, GameSetti
 		// Height is width * 0.5625, a 16:9 ratio, so 1280 gives 720. The width is forced to 1280
 		// first, so the width, height and full-screen arguments have no effect on the result.
 		Point size = new Point(width, (int)(width * 0.5625));
-		screenSize = new Point(width, (int)(width * 0.5625));
+		viewportSize = new Point(width, (int)(width * 0.5625));
 		return size;
 	}
 	
@@ -411,5 +412,15 @@ public sealed partial class GameProgress : SerializableDictionary<int, GameSetti
 		}
 		GameSetting value = base[(int)settingType];
 		value.SettingValue = p;
+	}
+
+	public GameSetting this[GameSettingType settingType]
+	{
+		get { return base[(int)settingType]; }
+	}
+
+	public bool ContainsKey(GameSettingType settingType)
+	{
+		return base.ContainsKey((int)settingType);
 	}
 }

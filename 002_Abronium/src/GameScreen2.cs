@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FloodedRenderEngine.Drawing;
+using Abronium;
 
 public struct ButtonSlot
 {
@@ -64,7 +65,7 @@ public abstract class GameScreen2 : GameScreen
         new Vector2(638, 336)
     };
     
-    protected IList<TextureSet> GetItems() { return entries; }
+    protected IList<TextureSet> GetMenuEntries() { return entries; }
     protected void SetSelectedIndex(int index) { selectedIndex = index; }
     protected int GetSelectedIndex() { return selectedIndex; }
 
@@ -116,14 +117,14 @@ public abstract class GameScreen2 : GameScreen
                 selectedIndex--;
                 if (selectedIndex < 0)
                     selectedIndex++;
-                SoundManager.PlayCue2(EventCategory.UI_menu, AssetStringStorage.MENU_SELECT_CUE);
+                SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173526));
             }
             if (input.CheckDownRepeat((PlayerIndex)playerIndex, currentInputStatistics))
             {
                 selectedIndex++;
                 if (selectedIndex >= entries.Count)
                     selectedIndex--;
-                SoundManager.PlayCue2(EventCategory.UI_menu, AssetStringStorage.MENU_SELECT_CUE);
+                SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173526));
             }
 
             if (input.CheckRightRepeat((PlayerIndex)playerIndex, currentInputStatistics))
@@ -131,14 +132,14 @@ public abstract class GameScreen2 : GameScreen
                 selectedIndex += 2;
                 if (selectedIndex >= entries.Count)
                     selectedIndex -= 2;
-                SoundManager.PlayCue2(EventCategory.UI_menu, AssetStringStorage.MENU_SELECT_CUE);
+                SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173526));
             }
             if (input.CheckLeftRepeat((PlayerIndex)playerIndex, currentInputStatistics))
             {
                 selectedIndex -= 2;
                 if (selectedIndex < 0)
                     selectedIndex += 2;
-                SoundManager.PlayCue2(EventCategory.UI_menu, AssetStringStorage.MENU_SELECT_CUE);
+                SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173526));
             }
 
             // Confirm and cancel work only when the transition position is below 0.1 or above 0.9.
@@ -147,12 +148,12 @@ public abstract class GameScreen2 : GameScreen
             {
                 if (input.IsConfirm((PlayerIndex)playerIndex))
                 {
-                    SoundManager.PlayCue2(EventCategory.UI_menu, AssetStringStorage.MENU_SELECTED_CUE);
+                    SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173562));
                     ActivateItem(selectedIndex);
                 }
                 else if (input.IsCancel((PlayerIndex)playerIndex))
                 {
-                    SoundManager.PlayCue2(EventCategory.UI_menu, AssetStringStorage.MENU_DISABLE_CUE);
+                    SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279174254));
                     CancelItem();
                 }
             }
@@ -161,12 +162,12 @@ public abstract class GameScreen2 : GameScreen
         {
             if (input.IsConfirm())
             {
-                SoundManager.PlayCue2(EventCategory.UI_menu, AssetStringStorage.MENU_SELECTED_CUE);
+                SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173562));
                 ActivateItem(selectedIndex);
             }
             else if (input.IsCancel())
             {
-                SoundManager.PlayCue2(EventCategory.UI_menu, AssetStringStorage.MENU_DISABLE_CUE);
+                SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279174254));
                 CancelItem();
             }
         }

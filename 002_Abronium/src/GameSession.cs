@@ -257,7 +257,7 @@ public sealed class GameSession : IDisposable
         m_ResultFont = contentManager.Load<SpriteFont>(StringDecoder.GetString(279169844));
         this.MessageRenderer = new BitmapFont(contentManager, StringDecoder.GetString(279181200), 63, 72);
         this.m_StartTexture = contentManager.Load<Texture2D>(StringDecoder.GetString(279181238));
-        PlayerShip.LoadContent(contentManager);
+        PlayerShip.Load(contentManager);
         Spark2.Register(m_ParticleManager);
 
         m_SlotFrameTexture = contentManager.Load<Texture2D>(StringDecoder.GetString(279181151));
@@ -374,14 +374,14 @@ public sealed class GameSession : IDisposable
         {
             if (p != null && p.Character() != null)
             {
-                p.Character().ResetState();
+                p.Character().ResetForMatch();
             }
         }
 
         for (int i = 0; i < Match.players.Length; i++)
         {
             if (Match.players[i] != null)
-                Match.players[i].Offset(i);
+                Match.players[i].Offset = i;
         }
 
         if (GameHost.Config[2].SettingValue > 0 || Match.map.TeamMatch)
@@ -422,7 +422,7 @@ public sealed class GameSession : IDisposable
         Match.map.MapObjects.Sort(CompareMapObjects);
         Match.map.InitMapObjects(graphicsDevice);
 
-        if (Match.map.MapType == MapTypes.CaptureTheFlag)
+        if (Match.map.MapType == MapTypes.CTF)
         {
             ObjectiveObjects = new MapObject[2][];
             ObjectiveObjects[0] = new MapObject[2];
@@ -439,7 +439,7 @@ public sealed class GameSession : IDisposable
                 }
             }
         }
-        else if (Match.map.MapType == MapTypes.RACE || Match.map.MapType == MapTypes.LapRACE)
+        else if (Match.map.MapType == MapTypes.RACE || Match.map.MapType == MapTypes.LAPRACE)
         {
             ObjectiveObjects = new MapObject[1][];
             ObjectiveObjects[0] = new MapObject[1];
@@ -451,7 +451,7 @@ public sealed class GameSession : IDisposable
                 }
             }
         }
-        else if (Match.map.MapType == MapTypes.Fetch || Match.map.MapType == MapTypes.Fetch2)
+        else if (Match.map.MapType == MapTypes.FETCH || Match.map.MapType == MapTypes.COLLECT)
         {
             ObjectiveObjects = new MapObject[2][];
             ObjectiveObjects[0] = new MapObject[15];
@@ -470,7 +470,7 @@ public sealed class GameSession : IDisposable
                 }
             }
         }
-        else if (Match.map.MapType == MapTypes.SoccerMatch)
+        else if (Match.map.MapType == MapTypes.FB)
         {
             ObjectiveObjects = new MapObject[2][];
             ObjectiveObjects[0] = new MapObject[2];
@@ -487,7 +487,7 @@ public sealed class GameSession : IDisposable
                 }
             }
         }
-        else if (Match.map.MapType == MapTypes.Survival || Match.map.MapType == MapTypes.SurvivalContrl)
+        else if (Match.map.MapType == MapTypes.CHASE || Match.map.MapType == MapTypes.FLEE)
         {
             ObjectiveObjects = new MapObject[1][];
             ObjectiveObjects[0] = new MapObject[1];
@@ -501,10 +501,10 @@ public sealed class GameSession : IDisposable
             for (int i = 0; i < Match.players.Length; i++)
             {
                 if (Match.players[i] != null)
-                    Match.players[i].Character().SetChaseTarget(ObjectiveObjects[0][0]);
+                    Match.players[i].Character().SetCarriedObject(ObjectiveObjects[0][0]);
             }
         }
-        else if (Match.map.MapType == MapTypes.PurifyHold || Match.map.MapType == MapTypes.PurifyEmpty)
+        else if (Match.map.MapType == MapTypes.CLAIM || Match.map.MapType == MapTypes.RECLAIM)
         {
             ObjectiveObjects = new MapObject[1][];
             int count = 0;
@@ -526,7 +526,7 @@ public sealed class GameSession : IDisposable
                 }
             }
         }
-        else if (Match.map.MapType == MapTypes.KingOfTheHill)
+        else if (Match.map.MapType == MapTypes.DEFENSE)
         {
             ObjectiveObjects = new MapObject[1][];
             ObjectiveObjects[0] = new MapObject[1];
@@ -539,7 +539,7 @@ public sealed class GameSession : IDisposable
                 }
             }
         }
-        else if (Match.map.MapType == MapTypes.RandomPick)
+        else if (Match.map.MapType == MapTypes.CHECKPOINTFREE)
         {
             Match.effectPool.selectedIndex = Match.effectPool.GetRandomIndex();
         }
@@ -780,7 +780,7 @@ public sealed class GameSession : IDisposable
             {
                 p.Character().Position = mapPos;
                 p.Character().TargetScore = 0;
-                p.IsMarked(false);
+                p.IsMarked = false;
                 p.Character().Initialize();
             }
         }
@@ -818,7 +818,7 @@ public sealed class GameSession : IDisposable
                 {
                     if (p.Character().IsInitialized)
                     {
-                        p.Character().UpdateRoundEnd(dt);
+                        p.Character().UpdateScore(dt);
                     }
                     if (p.Character().ReturnProgress < 1.0f)
                     {
@@ -836,7 +836,7 @@ public sealed class GameSession : IDisposable
             {
                 #region Map Running Get TimeStamp
                 m_MapObjTicks.Clear();
-                if (Match.map.MapType == MapTypes.RACE || Match.map.MapType == MapTypes.LapRACE || Match.map.MapType == MapTypes.Survival)
+                if (Match.map.MapType == MapTypes.RACE || Match.map.MapType == MapTypes.LAPRACE || Match.map.MapType == MapTypes.CHASE)
                 {
                     for (int i = 0; i < Match.players.Length; i++)
                     {
@@ -844,7 +844,7 @@ public sealed class GameSession : IDisposable
                             m_MapObjTicks.Add(new long[] { Match.players[i].Character().FinishTime.Ticks, i });
                     }
                 }
-                else if (Match.map.MapType == MapTypes.Check)
+                else if (Match.map.MapType == MapTypes.DM)
                 {
                     for (int i = 0; i < Match.players.Length; i++)
                     {
@@ -971,7 +971,7 @@ public sealed class GameSession : IDisposable
                     a.Update(dt);
                 }
 
-                Match.projectileStore.Update(dt);
+                Match.projectileStore.UpdateAll(dt);
                 #endregion
 
                 #region Manage Players
@@ -990,7 +990,7 @@ public sealed class GameSession : IDisposable
 
                             p.Character().Update(dt);
 
-                            if (p.Character().GetHealth() < 0 && !p.Character().IsDying)
+                            if (p.Character().GetShield() < 0 && !p.Character().IsDying)
                             {
                                 this.SendPlayerDied(i);
                             }
@@ -1094,24 +1094,24 @@ public sealed class GameSession : IDisposable
                 for (int i = 0; i < Match.players.Length; i++)
                 {
                     PlayerProfile p = Match.players[i];
-                    if (p != null && !p.Character().IsDead())
+                    if (p != null && !p.Character().GetIsRespawning())
                     {
-                        if (!p.IsActive() && !p.IsMarked() || m_NetworkSession.IsHost)
+                        if (!p.IsActive && !p.IsMarked || m_NetworkSession.IsHost)
                         {
-                            if (!p.IsActive() && !p.IsMarked() && p.IsLeader())
+                            if (!p.IsActive && !p.IsMarked && p.IsLeader)
                             {
                                 InputState2 input = new InputState2(
                                     new MouseState?(Mouse.GetState()),
-                                    GamePad.GetState(p.Player()),
-                                    Keyboard.GetState(p.Player()));
+                                    GamePad.GetState(p.Player),
+                                    Keyboard.GetState(p.Player));
 
-                                p.Character().ApplyInput(input);
+                                p.Character().SetInput(input);
                             }
-                            else if (p.IsActive() && !SkipLocalInput || p.IsMarked())
+                            else if (p.IsActive && !SkipLocalInput || p.IsMarked)
                             {
-                                InputState2 bot_input = p.Controller().Steer(this, dt);
+                                InputState2 bot_input = p.Controller.Steer(this, dt);
 
-                                p.Character().ApplyInput(bot_input);
+                                p.Character().SetInput(bot_input);
                             }
                         }
                     }
@@ -1131,7 +1131,7 @@ public sealed class GameSession : IDisposable
                     PlayerProfile p = Match.players[i];
                     if (p != null)
                     {
-                        if (force || (p.IsActive() && m_NetworkSession.IsHost || (!p.IsActive() && !p.IsMarked() && p.IsLeader() || p.IsMarked() && m_NetworkSession.IsHost)))
+                        if (force || (p.IsActive && m_NetworkSession.IsHost || (!p.IsActive && !p.IsMarked && p.IsLeader || p.IsMarked && m_NetworkSession.IsHost)))
                         {
                             PlayerShip ship = p.Character();
                             m_WriteSessionState.Write((int)PacketType.PlayerState);
@@ -1143,7 +1143,7 @@ public sealed class GameSession : IDisposable
                             {
                                 m_WriteSessionState.Write(ship.GetRotation());
                                 m_WriteSessionState.Write(ship.IsSelected());
-                                m_WriteSessionState.Write(ship.GetHealth());
+                                m_WriteSessionState.Write(ship.GetShield());
                                 m_WriteSessionState.Write(ship.TargetScore);
                                 m_WriteSessionState.Write(ship.PendingPoints);
                                 m_WriteSessionState.Write(ship.RoundKills);
@@ -1235,7 +1235,7 @@ public sealed class GameSession : IDisposable
             if (Match.players[i] != null)
             {
                 PlayerShip ship = Match.players[i].Character();
-                ship.GetComboCounter().CollectScore(ship);
+                ship.GetCombo().CollectScore(ship);
                 m_WriteSessionState.Write((int)PacketType.PlayerState);
                 m_WriteSessionState.Write(i);
                 m_WriteSessionState.Write(false);
@@ -1243,7 +1243,7 @@ public sealed class GameSession : IDisposable
                 m_WriteSessionState.Write(ship.Velocity);
                 m_WriteSessionState.Write(ship.GetRotation());
                 m_WriteSessionState.Write(ship.IsSelected());
-                m_WriteSessionState.Write(ship.GetHealth());
+                m_WriteSessionState.Write(ship.GetShield());
                 m_WriteSessionState.Write(ship.TargetScore);
                 m_WriteSessionState.Write(ship.PendingPoints);
                 m_WriteSessionState.Write(ship.RoundKills);
@@ -1278,13 +1278,13 @@ public sealed class GameSession : IDisposable
         m_WriteSessionState.Write((int)PacketType.WeaponSelected);
         m_WriteSessionState.Write(player);
         int weaponId = -1;
-        if (p.Character().GetWeaponSelection().SelectedWeapon != null)
+        if (p.Character().GetWeapons().SelectedWeapon != null)
         {
-            weaponId = p.Character().GetWeaponSelection().SelectedWeapon.GetId();
+            weaponId = p.Character().GetWeapons().SelectedWeapon.GetWeaponId();
         }
         m_WriteSessionState.Write(weaponId);
         m_NetworkSession.LocalGamers[0].SendData(m_WriteSessionState, SendDataOptions.InOrder);
-        p.Character().GetWeaponSelection().SelectionChanged = false;
+        p.Character().GetWeapons().SelectionChanged = false;
     }
 
     private void ProcessPackets()
@@ -1365,7 +1365,7 @@ public sealed class GameSession : IDisposable
                                 byte id = m_ReadSessionState.ReadByte();
                                 if (m_NetworkSession.IsHost)
                                 {
-                                    ((PlayerProfile)m_NetworkSession.FindGamerById(id).Tag).IsAway(true);
+                                    ((PlayerProfile)m_NetworkSession.FindGamerById(id).Tag).IsAway = true;
                                 }
                             }
                         }
@@ -1406,11 +1406,11 @@ public sealed class GameSession : IDisposable
                     case PacketType.ClaimSlot:
                         {
                             int slot = m_ReadSessionState.ReadInt32();
-                            if (sender.Tag == null && slot >= 0 && slot < GamerSlots.Count && GamerSlots[slot] != null && GamerSlots[slot].IsActive())
+                            if (sender.Tag == null && slot >= 0 && slot < GamerSlots.Count && GamerSlots[slot] != null && GamerSlots[slot].IsActive)
                             {
-                                GamerSlots[slot].IsActive(false);
-                                GamerSlots[slot].IsMarked(true);
-                                GamerSlots[slot].Shade(sender.Id);
+                                GamerSlots[slot].IsActive = false;
+                                GamerSlots[slot].IsMarked = true;
+                                GamerSlots[slot].Shade = sender.Id;
                                 if (GamerSlots[slot].Label() != sender.Gamertag && GameHost.Config[1].SettingValue != 4)
                                 {
                                     GamerSlots[slot].Label(sender.Gamertag);
@@ -1418,8 +1418,8 @@ public sealed class GameSession : IDisposable
                                 }
                                 if (sender.IsLocal)
                                 {
-                                    GamerSlots[slot].Player(((LocalNetworkGamer)sender).SignedInGamer.PlayerIndex);
-                                    GamerSlots[slot].IsLeader(true);
+                                    GamerSlots[slot].Player = ((LocalNetworkGamer)sender).SignedInGamer.PlayerIndex;
+                                    GamerSlots[slot].IsLeader = true;
                                 }
                                 sender.Tag = GamerSlots[slot];
 
@@ -1430,18 +1430,18 @@ public sealed class GameSession : IDisposable
                                         GamerProfile profile = sender.GetProfile();
                                         using (Stream picture = profile.GetGamerPicture())
                                         {
-                                            ((PlayerProfile)sender.Tag).Texture(Texture2D.FromStream(m_Screenmanager.GetGraphicsDevice(), picture));
+                                            ((PlayerProfile)sender.Tag).Texture = Texture2D.FromStream(m_Screenmanager.ux(), picture);
                                             picture.Close();
                                         }
                                     }
                                     catch
                                     {
-                                        ((PlayerProfile)sender.Tag).Texture(m_NoAvatarTexture);
+                                        ((PlayerProfile)sender.Tag).Texture = m_NoAvatarTexture;
                                     }
                                 }
                                 else
                                 {
-                                    ((PlayerProfile)sender.Tag).Texture(m_NoAvatarTexture);
+                                    ((PlayerProfile)sender.Tag).Texture = m_NoAvatarTexture;
                                 }
 
                                 m_WriteSessionState.Write((int)PacketType.FullState);
@@ -1456,7 +1456,7 @@ public sealed class GameSession : IDisposable
                                     for (int i = 0; i < Match.players.Length; i++)
                                     {
                                         PlayerProfile p = Match.players[i];
-                                        if (p != null && p.Character() != null && p.Character().GetWeaponSelection() != null && p.Character().GetWeaponSelection().SelectedWeapon != null)
+                                        if (p != null && p.Character() != null && p.Character().GetWeapons() != null && p.Character().GetWeapons().SelectedWeapon != null)
                                         {
                                             SendWeaponSelection(i);
                                         }
@@ -1497,10 +1497,10 @@ public sealed class GameSession : IDisposable
                                 {
                                     RefreshSlots();
                                 }
-                                if (GameHost.Config[1].SettingValue != 4 && GamerSlots[slot].Avatar() != null)
+                                if (GameHost.Config[1].SettingValue != 4 && GamerSlots[slot].Avatar != null)
                                 {
-                                    GamerSlots[slot].Avatar().PlayerIndex = GamerSlots[slot].Player();
-                                    GamerSlots[slot].Avatar().NeedsNewAvatar = true;
+                                    GamerSlots[slot].Avatar.PlayerIndex = GamerSlots[slot].Player;
+                                    GamerSlots[slot].Avatar.NeedsNewAvatar = true;
                                 }
                                 if (sender.IsLocal)
                                 {
@@ -1561,9 +1561,9 @@ public sealed class GameSession : IDisposable
                             if (Match.players[i] != null)
                             {
                                 Match.players[i].Character().IsDirty = true;
-                                if (Match.players[i].IsLeader())
+                                if (Match.players[i].IsLeader)
                                 {
-                                    Match.players[i].Character().ShowResults();
+                                    Match.players[i].Character().CommitScores();
                                 }
                             }
                         }
@@ -1577,34 +1577,34 @@ public sealed class GameSession : IDisposable
                         break;
 
                     case PacketType.CountdownFinished:
-                        ((PlayerProfile)sender.Tag).IsMarked(false);
+                        ((PlayerProfile)sender.Tag).IsMarked = false;
                         break;
 
                     case PacketType.LeaveSlot:
                         if (sender.Tag != null)
                         {
                             PlayerProfile profile = (PlayerProfile)sender.Tag;
-                            profile.IsActive(true);
-                            profile.Shade((byte)0);
-                            profile.Rank(0);
-                            profile.IsLeader(false);
-                            profile.IsConnected(false);
-                            if (GameHost.Config[1].SettingValue != 4 && profile.Avatar() != null)
+                            profile.IsActive = true;
+                            profile.Shade = (byte)0;
+                            profile.Rank = 0;
+                            profile.IsLeader = false;
+                            profile.IsConnected = false;
+                            if (GameHost.Config[1].SettingValue != 4 && profile.Avatar != null)
                             {
-                                profile.Avatar().NeedsNewAvatar = true;
+                                profile.Avatar.NeedsNewAvatar = true;
                             }
-                            if (GameHost.Config[1].SettingValue != 4 || profile.Index() == 0 && profile.Label().Contains(StringDecoder.GetString(279167792)) && (profile.Label().Length == 8 || profile.Label().Length == 9))
+                            if (GameHost.Config[1].SettingValue != 4 || profile.Index == 0 && profile.Label().Contains(StringDecoder.GetString(279167792)) && (profile.Label().Length == 8 || profile.Label().Length == 9))
                             {
                                 profile.Label(AiController.GenerateRandomName());
                                 profile.RenderLabel(m_SpriteBatch, m_ResultFont);
                             }
-                            profile.Texture(m_EmptySlotTexture);
+                            profile.Texture = m_EmptySlotTexture;
                             sender.Tag = null;
 
                             AllPlayersReady = true;
                             for (int i = 0; i < Match.players.Length; i++)
                             {
-                                if (Match.players[i] != null && !Match.players[i].Character().IsDead() && !Match.players[i].IsActive())
+                                if (Match.players[i] != null && !Match.players[i].Character().GetIsRespawning() && !Match.players[i].IsActive)
                                 {
                                     AllPlayersReady = false;
                                 }
@@ -1627,9 +1627,9 @@ public sealed class GameSession : IDisposable
                         {
                             int playerIndex = m_ReadSessionState.ReadInt32();
                             PlayerProfile p = (playerIndex >= 0 && playerIndex < Match.players.Length) ? Match.players[playerIndex] : null;
-                            if (p != null && p.Character() != null && p.Character().GetWeaponSelection() != null)
+                            if (p != null && p.Character() != null && p.Character().GetWeapons() != null)
                             {
-                                p.Character().GetWeaponSelection().SetSelectedById(m_ReadSessionState.ReadInt32(), p.Character());
+                                p.Character().GetWeapons().SetSelectedById(m_ReadSessionState.ReadInt32(), p.Character());
                             }
                         }
                         break;
@@ -1667,7 +1667,7 @@ public sealed class GameSession : IDisposable
             if (Match.players[i] != null)
             {
                 teams.Write(this.GamerSlots.IndexOf(Match.players[i]));
-                Match.players[i].Offset(i);
+                Match.players[i].Offset = i;
             }
             else
             {
@@ -1703,7 +1703,7 @@ public sealed class GameSession : IDisposable
                 else
                 {
                     Match.players[i] = this.GamerSlots[pIndex];
-                    Match.players[i].Offset(i);
+                    Match.players[i].Offset = i;
                 }
             }
             if (!this.m_RoundReady && !this.IsMapLoaded && !this.IsRemoteStartPending && this.m_NetworkSession.SessionState == NetworkSessionState.Lobby)
@@ -1711,7 +1711,7 @@ public sealed class GameSession : IDisposable
                 for (int i = 0; i < this.m_NetworkSession.LocalGamers.Count; i++)
                 {
                     LocalNetworkGamer localGamer = this.m_NetworkSession.LocalGamers[i];
-                    if (localGamer.Tag == null || (localGamer.Tag != null && ((PlayerProfile)localGamer.Tag).IsActive()))
+                    if (localGamer.Tag == null || (localGamer.Tag != null && ((PlayerProfile)localGamer.Tag).IsActive))
                     {
                         localGamer.IsReady = true;
                     }
@@ -1774,16 +1774,16 @@ public sealed class GameSession : IDisposable
             {
                 PlayerProfile p = this.GamerSlots[i];
                 writer.Write(true);
-                writer.Write(p.IsVisible());
+                writer.Write(p.IsVisible);
                 writer.Write(p.Label());
-                writer.Write(p.IsActive());
-                writer.Write(p.IsConnected());
-                writer.Write(p.Order());
-                writer.Write(p.Shade());
-                writer.Write(p.Rank());
-                writer.Write(p.Index());
-                writer.Write(p.Skin());
-                writer.Write(p.Level());
+                writer.Write(p.IsActive);
+                writer.Write(p.IsConnected);
+                writer.Write(p.Order);
+                writer.Write(p.Shade);
+                writer.Write(p.Rank);
+                writer.Write(p.Index);
+                writer.Write(p.Skin);
+                writer.Write(p.Level);
 
                 writer.Write(p.Character().GameContext.TeamNr);
                 writer.Write(p.Character().GetFixedRotation());
@@ -1793,15 +1793,15 @@ public sealed class GameSession : IDisposable
                 writer.Write(p.Character().IsDying);
                 writer.Write(p.Character().IsSelected());
                 writer.Write(p.Character().RoundDeaths);
-                writer.Write(p.Character().IsDead());
+                writer.Write(p.Character().GetIsRespawning());
                 writer.Write(p.Character().PendingScore);
                 writer.Write(p.Character().NextRacePoint);
                 writer.Write(p.Character().Position);
                 writer.Write(p.Character().GetRotation());
-                writer.Write(p.Character().GetSensorFlag());
+                writer.Write(p.Character().IsSpawnProtected());
                 writer.Write(p.Character().TargetScore);
                 writer.Write(p.Character().RoundAssists);
-                writer.Write(p.Character().GetHealth());
+                writer.Write(p.Character().GetShield());
                 writer.Write(p.Character().RoundKills);
                 writer.Write(p.Character().FinishTime.Ticks);
                 writer.Write(p.Character().RoundPoints);
@@ -1863,29 +1863,29 @@ public sealed class GameSession : IDisposable
                 byte level = reader.ReadByte();
                 int teamNr = reader.ReadInt32();
 
-                if (GamerSlots.Count > playerIndex && this.GamerSlots[playerIndex] != null && !this.GamerSlots[playerIndex].IsActive()
-                    && GamerSlots[playerIndex].Shade() == uid)
+                if (GamerSlots.Count > playerIndex && this.GamerSlots[playerIndex] != null && !this.GamerSlots[playerIndex].IsActive
+                    && GamerSlots[playerIndex].Shade == uid)
                 {
-                    this.GamerSlots[playerIndex].IsVisible(visible);
+                    this.GamerSlots[playerIndex].IsVisible = visible;
                     if (this.GamerSlots[playerIndex].Label() != gamer)
                     {
                         this.GamerSlots[playerIndex].Label(gamer);
                         this.GamerSlots[playerIndex].RenderLabel(m_SpriteBatch, m_ResultFont);
                     }
-                    this.GamerSlots[playerIndex].IsActive(active);
-                    this.GamerSlots[playerIndex].IsConnected(connected);
+                    this.GamerSlots[playerIndex].IsActive = active;
+                    this.GamerSlots[playerIndex].IsConnected = connected;
                     if (this.m_NetworkSession.FindGamerById(uid).IsLocal)
                     {
-                        this.GamerSlots[playerIndex].IsConnected(this.m_NetworkSession.FindGamerById(uid).IsHost);
-                        this.GamerSlots[playerIndex].IsLeader(true);
-                        this.GamerSlots[playerIndex].Player(((LocalNetworkGamer)this.m_NetworkSession.FindGamerById(uid)).SignedInGamer.PlayerIndex);
+                        this.GamerSlots[playerIndex].IsConnected = this.m_NetworkSession.FindGamerById(uid).IsHost;
+                        this.GamerSlots[playerIndex].IsLeader = true;
+                        this.GamerSlots[playerIndex].Player = ((LocalNetworkGamer)this.m_NetworkSession.FindGamerById(uid)).SignedInGamer.PlayerIndex;
                     }
-                    this.GamerSlots[playerIndex].Order(order);
-                    this.GamerSlots[playerIndex].Shade(uid);
-                    this.GamerSlots[playerIndex].Rank(rank);
-                    this.GamerSlots[playerIndex].Index(index);
-                    this.GamerSlots[playerIndex].Skin(skin);
-                    this.GamerSlots[playerIndex].Level(level);
+                    this.GamerSlots[playerIndex].Order = order;
+                    this.GamerSlots[playerIndex].Shade = uid;
+                    this.GamerSlots[playerIndex].Rank = rank;
+                    this.GamerSlots[playerIndex].Index = index;
+                    this.GamerSlots[playerIndex].Skin = skin;
+                    this.GamerSlots[playerIndex].Level = level;
                 }
                 else if (active)
                 {
@@ -1894,20 +1894,20 @@ public sealed class GameSession : IDisposable
                         this.GamerSlots.Add(new PlayerProfile());
                         this.GamerSlots[playerIndex].Character().GameContext = this.TeamList.GetTeam(teamNr);
                     }
-                    this.GamerSlots[playerIndex].IsVisible(visible);
+                    this.GamerSlots[playerIndex].IsVisible = visible;
                     if (this.GamerSlots[playerIndex].Label() != gamer)
                     {
                         this.GamerSlots[playerIndex].Label(gamer);
                         this.GamerSlots[playerIndex].RenderLabel(m_SpriteBatch, m_ResultFont);
                     }
-                    this.GamerSlots[playerIndex].IsActive(active);
-                    this.GamerSlots[playerIndex].IsConnected(connected);
-                    this.GamerSlots[playerIndex].Order(order);
-                    this.GamerSlots[playerIndex].Shade(uid);
-                    this.GamerSlots[playerIndex].Rank(rank);
-                    this.GamerSlots[playerIndex].Index(index);
-                    this.GamerSlots[playerIndex].Skin(skin);
-                    this.GamerSlots[playerIndex].Level(level);
+                    this.GamerSlots[playerIndex].IsActive = active;
+                    this.GamerSlots[playerIndex].IsConnected = connected;
+                    this.GamerSlots[playerIndex].Order = order;
+                    this.GamerSlots[playerIndex].Shade = uid;
+                    this.GamerSlots[playerIndex].Rank = rank;
+                    this.GamerSlots[playerIndex].Index = index;
+                    this.GamerSlots[playerIndex].Skin = skin;
+                    this.GamerSlots[playerIndex].Level = level;
                 }
                 else
                 {
@@ -1916,25 +1916,25 @@ public sealed class GameSession : IDisposable
                         this.GamerSlots.Add(new PlayerProfile());
                         this.GamerSlots[playerIndex].Character().GameContext = this.TeamList.GetTeam(teamNr);
                     }
-                    this.GamerSlots[playerIndex].IsVisible(visible);
+                    this.GamerSlots[playerIndex].IsVisible = visible;
                     if (this.GamerSlots[playerIndex].Label() != gamer)
                     {
                         this.GamerSlots[playerIndex].Label(gamer);
                         this.GamerSlots[playerIndex].RenderLabel(m_SpriteBatch, m_ResultFont);
                     }
-                    this.GamerSlots[playerIndex].IsActive(active);
-                    this.GamerSlots[playerIndex].IsConnected(connected);
-                    this.GamerSlots[playerIndex].Order(order);
-                    this.GamerSlots[playerIndex].Shade(uid);
-                    this.GamerSlots[playerIndex].Rank(rank);
-                    this.GamerSlots[playerIndex].Index(index);
-                    this.GamerSlots[playerIndex].Skin(skin);
-                    this.GamerSlots[playerIndex].Level(level);
+                    this.GamerSlots[playerIndex].IsActive = active;
+                    this.GamerSlots[playerIndex].IsConnected = connected;
+                    this.GamerSlots[playerIndex].Order = order;
+                    this.GamerSlots[playerIndex].Shade = uid;
+                    this.GamerSlots[playerIndex].Rank = rank;
+                    this.GamerSlots[playerIndex].Index = index;
+                    this.GamerSlots[playerIndex].Skin = skin;
+                    this.GamerSlots[playerIndex].Level = level;
                     if (this.m_NetworkSession.FindGamerById(uid).IsLocal)
                     {
-                        this.GamerSlots[playerIndex].IsConnected(this.m_NetworkSession.FindGamerById(uid).IsHost);
-                        this.GamerSlots[playerIndex].IsLeader(true);
-                        this.GamerSlots[playerIndex].Player(((LocalNetworkGamer)this.m_NetworkSession.FindGamerById(uid)).SignedInGamer.PlayerIndex);
+                        this.GamerSlots[playerIndex].IsConnected = this.m_NetworkSession.FindGamerById(uid).IsHost;
+                        this.GamerSlots[playerIndex].IsLeader = true;
+                        this.GamerSlots[playerIndex].Player = ((LocalNetworkGamer)this.m_NetworkSession.FindGamerById(uid)).SignedInGamer.PlayerIndex;
                     }
                     this.m_NetworkSession.FindGamerById(uid).Tag = this.GamerSlots[playerIndex];
                 }
@@ -1962,14 +1962,14 @@ public sealed class GameSession : IDisposable
                 int totalScore = reader.ReadInt32();
 
                 PlayerShip ship = this.GamerSlots[playerIndex].Character();
-                ship.SetFixedRotation(fixedRotation);
+                ship.SetAlpha(fixedRotation);
                 ship.BoostTarget = boostTarget;
                 ship.Kills = kills;
                 ship.PendingPoints = pendingPoints;
                 ship.IsDying = dying;
                 ship.SetLargestDimension(largestDimension);
                 ship.RoundDeaths = roundDeaths;
-                ship.SetDead(dead);
+                ship.SetIsRespawning(dead);
                 ship.PendingScore = pendingScore;
                 ship.NextRacePoint = nextRacePoint;
                 ship.Position = position;
@@ -1977,7 +1977,7 @@ public sealed class GameSession : IDisposable
                 ship.SetIsSensor(sensor);
                 ship.TargetScore = targetScore;
                 ship.RoundAssists = roundAssists;
-                ship.SetHealth(hitPoints);
+                ship.SetShield(hitPoints);
                 ship.RoundKills = roundKills;
                 ship.FinishTime = finishTime;
                 ship.RoundPoints = roundPoints;
@@ -1997,24 +1997,24 @@ public sealed class GameSession : IDisposable
         PlayerProfile victim = Match.players[player];
         if (victim != null && victim.Character() != null && !victim.Character().IsDying && victim.Character().IsInitialized)
         {
-            victim.Character().OnKilled();
+            victim.Character().Explode();
 
-            if (!Match.players[player].Character().IsDead() && player != killed_p && killed_p != -1)
+            if (!Match.players[player].Character().GetIsRespawning() && player != killed_p && killed_p != -1)
             {
                 if (!this.m_TeamMatch || Match.players[player].Character().GameContext != Match.players[killed_p].Character().GameContext)
                 {
-                    Match.players[killed_p].Character().GetComboCounter().RegisterHit(500, 1.0f, string.Empty);
+                    Match.players[killed_p].Character().GetCombo().RegisterHit(500, 1.0f, string.Empty);
                 }
             }
 
             if (player == killed_p || killed_p == -1)
             {
-                Match.players[player].Character().GetComboCounter().RegisterHit(-400, 0.0f, StringDecoder.GetString(279180682));
+                Match.players[player].Character().GetCombo().RegisterHit(-400, 0.0f, StringDecoder.GetString(279180682));
                 Match.players[player].Character().RoundKills++;
             }
-            else if (!Match.players[player].Character().IsDead())
+            else if (!Match.players[player].Character().GetIsRespawning())
             {
-                Match.players[player].Character().GetComboCounter().RegisterHit(-100, 0.0f, string.Empty);
+                Match.players[player].Character().GetCombo().RegisterHit(-100, 0.0f, string.Empty);
                 if (killed_p != -1)
                 {
                     Match.players[killed_p].Character().PendingScore++;
@@ -2042,7 +2042,7 @@ public sealed class GameSession : IDisposable
                         p2 = lng.Tag as PlayerProfile;
                         if (p2 != null && !PlayerShip.IsSkinUnique(lng, m_NetworkSession))
                         {
-                            p2.Skin(PlayerShip.GetFreeSkin(p2.Skin(), GamerSlots));
+                            p2.Skin = PlayerShip.GetNextSkinIndex(p2.Skin, GamerSlots);
 
                             this.m_WriteSessionState.Write((int)PacketType.ProfileUpdate);
                             p2.Serialize(this.m_WriteSessionState);
@@ -2055,7 +2055,7 @@ public sealed class GameSession : IDisposable
                 {
                     if (SlotGamers[i] != null && this.PlayerEffects[i] != null)
                     {
-                        this.PlayerEffects[i].Color = SlotGamers[i].Character().GetColor().ToVector4();
+                        this.PlayerEffects[i].Color = SlotGamers[i].Character().GetTeamColor().ToVector4();
                     }
                 }
             }
@@ -2079,7 +2079,7 @@ public sealed class GameSession : IDisposable
                 {
                     ship.SetRotation(this.m_ReadSessionState.ReadSingle());
                     ship.SetLargestDimension(this.m_ReadSessionState.ReadSingle());
-                    ship.SetHealth(this.m_ReadSessionState.ReadSingle());
+                    ship.SetShield(this.m_ReadSessionState.ReadSingle());
                     ship.TargetScore = this.m_ReadSessionState.ReadInt32();
                     ship.PendingPoints = this.m_ReadSessionState.ReadInt32();
                     ship.RoundKills = this.m_ReadSessionState.ReadInt32();
@@ -2102,7 +2102,7 @@ public sealed class GameSession : IDisposable
                     if (finalUpdate)
                     {
                         this.m_PlayerUpdates[remoteIndex] = true;
-                        ship.GetComboCounter().ResetCombo();
+                        ship.GetCombo().ResetCombo();
                     }
                 }
             }
@@ -2213,9 +2213,9 @@ public sealed class GameSession : IDisposable
         }
 
         PlayerProfile localPlayer = Match.players[index];
-        if (localPlayer != null && localPlayer.Character() != null && localPlayer.Character().IsInitialized && !localPlayer.Character().IsDead())
+        if (localPlayer != null && localPlayer.Character() != null && localPlayer.Character().IsInitialized && !localPlayer.Character().GetIsRespawning())
         {
-            localPlayer.Character().DrawObjectives(
+            localPlayer.Character().DrawIndicators(
                 this.m_SpriteBatch, dt, mapCamera, ObjectiveObjects,
                     index, m_ResultFont, MessageRenderer, m_TeamMatch, m_GameEnded);
         }
@@ -2254,11 +2254,11 @@ public sealed class GameSession : IDisposable
         {
             if (Match.players[i] != null && i != index && index < 100 && Vector2.Distance(Match.players[i].Character().Position, Match.players[index].Character().Position) < 400 && Match.players[i].Character().GetFixedRotation() > 0)
             {
-                DrawingManager.DrawOnLayer(new DrawRequest(Match.players[i].LabelTexture(),
+                DrawingManager.DrawOnLayer(new DrawRequest(Match.players[i].LabelTexture,
                     Match.players[i].Character().Position + new Vector2(Match.players[i].Character().GetSize().X * 0.2f, Match.players[i].Character().GetSize().Y * 0.2f),
                         false, null, 0, new Vector2(1 / mapCamera.Zoom.X), new Vector2(0, 0),
                             false, (new Color(255, 255, 255)) * Match.players[i].Character().GetFixedRotation(), false, false, null), 1, DrawingBlendingType.AlphaBlend);
-                if (!Match.players[i].Character().IsDead() && Match.players[i].Character().GetHealth() < 100.0f)
+                if (!Match.players[i].Character().GetIsRespawning() && Match.players[i].Character().GetShield() < 100.0f)
                 {   // black background
                     DrawingManager.DrawFilledRectangle(1,
                        Match.players[i].Character().Position + new Vector2(19, -6),
@@ -2268,7 +2268,7 @@ public sealed class GameSession : IDisposable
                     // actual lifebar
                     DrawingManager.DrawFilledRectangle(1,
                       Match.players[i].Character().Position + new Vector2(20, -5),
-                         new Vector2(Match.players[i].Character().GetHealth() * 0.25f, 3),
+                         new Vector2(Match.players[i].Character().GetShield() * 0.25f, 3),
                             Color.Red, false, DrawingBlendingType.AlphaBlend);
                 }
             }
@@ -2289,11 +2289,11 @@ public sealed class GameSession : IDisposable
             m_CameraDirector.Draw(m_SpriteBatch, mapCamera, m_ResultFont);
         }
 
-        Match.players[index].Character().GetComboCounter().DrawCombo(m_ResultFont, m_SpriteBatch, dt, mapCamera);
+        Match.players[index].Character().GetCombo().DrawCombo(m_ResultFont, m_SpriteBatch, dt, mapCamera);
 
         if (CountdownTimer > 0 && !MapController.isEnabled)
         {
-            if (starterGamerId <= 0 || index >= 100 || Match.players[index] == null || Match.players[index].IsMarked())
+            if (starterGamerId <= 0 || index >= 100 || Match.players[index] == null || Match.players[index].IsMarked)
             {
                 float sca = 0.8f;
                 Vector2 ss = m_ResultFont.MeasureString(Match.players[index].Label()) * sca;
@@ -2323,7 +2323,7 @@ public sealed class GameSession : IDisposable
                     TimeA = StringDecoder.GetString(279183137);
                 }
 
-                Match.players[index].Character().GetMarker().Position = Match.players[index].Character().Position;
+                Match.players[index].Character().GetCamera().Position = Match.players[index].Character().Position;
                 if (TimeA.Length == 0)
                 {
                     DrawingManager.DrawOnLayer(new DrawRequest(m_StartTexture, new Vector2(vp.Width * 0.5f, vp.Height * 0.5f), new Vector2(0.5f), true, true, 0.0f, new Vector2(m_Scale), Color.White * m_Alpha), 1, DrawingBlendingType.AlphaBlend);
@@ -2367,13 +2367,13 @@ public sealed class GameSession : IDisposable
 
             if (playerInfo != null)
             {
-                NetworkGamer netGamer = this.m_NetworkSession.FindGamerById(playerInfo.Shade());
+                NetworkGamer netGamer = this.m_NetworkSession.FindGamerById(playerInfo.Shade);
 
                 float scaleFac = 0.5f;
                 float textScale = scaleFac;   //base ratio
 
                 string name = playerInfo.Label();
-                Color nameColor = (playerInfo.Character() == null) ? PlayerShip.TeamColors[(int)playerInfo.Skin()] : playerInfo.Character().GetColor();
+                Color nameColor = (playerInfo.Character() == null) ? PlayerShip.TeamColors[(int)playerInfo.Skin] : playerInfo.Character().GetTeamColor();
                 nameColor = nameColor * (1 - p_amount);
 
                 Vector2 stringSize = m_ResultFont.MeasureString(name);
@@ -2408,7 +2408,7 @@ public sealed class GameSession : IDisposable
                             break;
                     }
 
-                    Color inRectColor = playerInfo.IsActive() ? Color.Gray * negamount : Color.GreenYellow * negamount;
+                    Color inRectColor = playerInfo.IsActive ? Color.Gray * negamount : Color.GreenYellow * negamount;
 
                     DrawingManager.DrawOnHudLayer(new DrawRequest(m_SlotFrameTexture, drawPosition, true, null, langle, Vector2.One, new Vector2(m_SlotFrameTexture.Width * 0.5f, m_SlotFrameTexture.Height * 0.5f), false, inRectColor, flip, false, null), level, DrawingBlendingType.AlphaBlend);
 
@@ -2425,7 +2425,7 @@ public sealed class GameSession : IDisposable
 
                     if (m_EmptySlotTexture != null && m_NoAvatarTexture != null)
                     {
-                        Texture2D Texture = playerInfo.IsActive() ? m_EmptySlotTexture : m_NoAvatarTexture;
+                        Texture2D Texture = playerInfo.IsActive ? m_EmptySlotTexture : m_NoAvatarTexture;
                         Vector2 ww = new Vector2
                             (
                                 drawPosition.X - m_AvatarOverlay.Width * 0.5f + 9.0f + 4.0f * xDir, drawPosition.Y + fff
@@ -2465,10 +2465,10 @@ public sealed class GameSession : IDisposable
                     }
 
                     #region Avatar
-                    if (playerInfo.Avatar() != null)
+                    if (playerInfo.Avatar != null)
                     {
                         Vector2 playerPosition = new Vector2(drawPosition.X + 20.0f * xDir, drawPosition.Y + avatarYoffset);
-                        playerInfo.Avatar().DrawOnHud(playerPosition, drawColor, level);
+                        playerInfo.Avatar.DrawOnHud(playerPosition, drawColor, level);
                     }
                     #endregion
 
@@ -2477,11 +2477,11 @@ public sealed class GameSession : IDisposable
                     {
                         Vector2 playerPosition = new Vector2(drawPosition.X - 105.0f * xDir, drawPosition.Y);
 
-                        float storehealth = playerInfo.Character().GetHealth();
+                        float storehealth = playerInfo.Character().GetShield();
                         float storesize = playerInfo.Character().GetHalfExtent();
                         Vector2 storepos = playerInfo.Character().Position;
                         float storeangle = playerInfo.Character().GetRotation();
-                        playerInfo.Character().SetHealth(0);
+                        playerInfo.Character().SetShield(0);
                         playerInfo.Character().SetLargestDimension(50.0f);
                         if (PlayerEffects != null && PlayerEffects.Length > i && PlayerEffects[i] != null)
                         {
@@ -2495,17 +2495,17 @@ public sealed class GameSession : IDisposable
                         playerInfo.Character().Layer = res;
                         playerInfo.Character().SetRotation(storeangle);
                         playerInfo.Character().Position = storepos;
-                        playerInfo.Character().SetHealth(storehealth);
+                        playerInfo.Character().SetShield(storehealth);
                         playerInfo.Character().SetLargestDimension(storesize);
 
                         #region Sparkle
                         Vector2 spos = new Vector2(drawPosition.X, drawPosition.Y + avatarYoffset);
-                        Vector4 sspc = playerInfo.Character().GetColor().ToVector4();
+                        Vector4 sspc = playerInfo.Character().GetTeamColor().ToVector4();
                         sspc.W = negamount;
 
                         if (m_CheckReadyTexture != null)
                         {
-                            if (netGamer != null && netGamer.IsReady || playerInfo.IsActive())
+                            if (netGamer != null && netGamer.IsReady || playerInfo.IsActive)
                             {
                                 DrawingManager.DrawOnHudLayer(new DrawRequest(m_CheckReadyTexture, spos, new Vector2(m_CheckReadyTexture.Width * 0.5f, m_CheckReadyTexture.Height * 0.5f), false, true, 0.0f, Vector2.One, drawColor), level, DrawingBlendingType.AlphaBlend);
                                 sspc.W = sspc.W * 0.1f;
@@ -2561,7 +2561,7 @@ public sealed class GameSession : IDisposable
                 drawpos, true, 0.0f, new Vector2(0.4f), drawColor), level, DrawingBlendingType.AlphaBlend);
             drawpos.X += 46.0f;
             drawpos.Y -= 3.0f;
-            DrawingManager.DrawOnHudLayer(new DrawRequest(m_Screenmanager.GetFont(), LocalizedStrings.LocalizedText029(), drawpos, true, 0.0f, new Vector2(0.5f), new Color(0, 0, 0) * negamount), level, DrawingBlendingType.AlphaBlend);
+            DrawingManager.DrawOnHudLayer(new DrawRequest(m_Screenmanager.GetFont(), LocalizedStrings.LocalizedText029, drawpos, true, 0.0f, new Vector2(0.5f), new Color(0, 0, 0) * negamount), level, DrawingBlendingType.AlphaBlend);
         }
         #endregion
     }
@@ -2575,7 +2575,7 @@ public sealed class GameSession : IDisposable
         {
             if (Match.players[i] != null)
             {
-                if (Match.players[i].IsActive() || !m_NetworkSession.FindGamerById(Match.players[i].Shade()).IsLocal)
+                if (Match.players[i].IsActive || !m_NetworkSession.FindGamerById(Match.players[i].Shade).IsLocal)
                     r.Add(Match.players[i]);
             }
         }
@@ -2584,7 +2584,7 @@ public sealed class GameSession : IDisposable
             bool k = false;
             for (int c = 0; c < Match.players.Length; c++)
             {
-                if (Match.players[c] != null && (int)(Match.players[c].Player()) == i && !Match.players[c].IsActive() && this.m_NetworkSession.FindGamerById(Match.players[c].Shade()).IsLocal)
+                if (Match.players[c] != null && (int)(Match.players[c].Player) == i && !Match.players[c].IsActive && this.m_NetworkSession.FindGamerById(Match.players[c].Shade).IsLocal)
                 {
                     this.SlotGamers.Add(Match.players[c]);
                     k = true;
@@ -2607,13 +2607,13 @@ public sealed class GameSession : IDisposable
         for (int i = 0; i < this.SlotGamers.Count; i++)
         {
             if (this.SlotGamers[i] != null && this.PlayerEffects[i] == null && !m_RoundReady)
-                this.PlayerEffects[i] = m_ParticleManager.SpawnEffect((int)ParticleEffectType.Sparks10x40, m_Positions[i], Vector2.Zero, null, this.SlotGamers[i].Character().GetColor().ToVector4(), 0.0f);
+                this.PlayerEffects[i] = m_ParticleManager.SpawnEffect((int)ParticleEffectType.Sparks10x40, m_Positions[i], Vector2.Zero, null, this.SlotGamers[i].Character().GetTeamColor().ToVector4(), 0.0f);
         }
         for (int i = 0; i < this.SlotGamers.Count; i++)
         {
             if (this.SlotGamers[i] != null && this.PlayerEffects[i] != null)
             {
-                this.PlayerEffects[i].Color = this.SlotGamers[i].Character().GetColor().ToVector4();
+                this.PlayerEffects[i].Color = this.SlotGamers[i].Character().GetTeamColor().ToVector4();
             }
         }
     }
@@ -2679,7 +2679,7 @@ public sealed class GameSession : IDisposable
                 }
                 Match.map = null;
 
-                PlayerShip.UnloadContent();
+                PlayerShip.Unload();
 
                 ClusterBombProjectile.UnloadContent();
                 ClusterParticleProjectile.UnloadContent();
@@ -2789,11 +2789,11 @@ public sealed class GameSession : IDisposable
             }
         }
 
-        this.m_ParticleManager.UnregisterParticleSystem((int)ParticleSystemType.ForceField);
+        this.m_ParticleManager.UnregisterParticleSystem((int)ParticleSystemType.EnergyBase);
         this.m_ParticleManager.UnregisterParticleSystem((int)ParticleSystemType.HookImpact);
-        this.m_ParticleManager.UnregisterParticleSystem((int)ParticleSystemType.Rope);
+        this.m_ParticleManager.UnregisterParticleSystem((int)ParticleSystemType.RopeMagnet);
         this.m_ParticleManager.UnregisterParticleSystem((int)ParticleSystemType.Spark);
-        this.m_ParticleManager.UnregisterParticleSystem((int)ParticleSystemType.Thruster);
+        this.m_ParticleManager.UnregisterParticleSystem((int)ParticleSystemType.BoostTrail);
         this.m_ParticleManager.UnregisterParticleSystem((int)ParticleSystemType.Explosion);
         this.m_ParticleManager.UnregisterParticleSystem((int)ParticleSystemType.TorpedoExplosion);
         this.m_ParticleManager.UnregisterParticleSystem((int)ParticleSystemType.FlameImpact);
@@ -2846,7 +2846,7 @@ public sealed class GameSession : IDisposable
     {
         this.IsMapLoaded = false;
         this.IsRemoteStartPending = false;
-        this.PendingMapType = MapTypes.FFA;
+        this.PendingMapType = MapTypes.All;
         this.PendingMapName = string.Empty;
 
         for (int c = 0; c < Match.players.Length; c++)
@@ -2854,9 +2854,9 @@ public sealed class GameSession : IDisposable
             if (Match.players[c] != null)
             {
                 Match.players[c].Character().Die(null, true);
-                Match.players[c].IsAway(false);
-                if (Match.players[c].Controller() != null)
-                    Match.players[c].Controller().Reset();
+                Match.players[c].IsAway = false;
+                if (Match.players[c].Controller != null)
+                    Match.players[c].Controller.Reset();
             }
         }
 
@@ -2887,7 +2887,7 @@ public sealed class GameSession : IDisposable
         PendingMapName = prevmap;
         PendingMapType = prevType;
 
-        LoadMap(prevmap, this.m_Screenmanager.GetContent(), this.m_Screenmanager.GetGraphicsDevice());
+        LoadMap(prevmap, this.m_Screenmanager.GetContent(), this.m_Screenmanager.ux());
         SendPositionSnapshot();
     }
 

@@ -206,47 +206,47 @@ public sealed class GameplayScreen : GameScreen, IDisposable
     /// </summary>
     public override void LoadContent()
     {
-        this.hudPanelTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279175146));
-        this.energyOverlayTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279175053));
-        this.energyBarTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279175085));
-        this.maskTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174987));
-        this.boostBarTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279175013));
-        this.healthBarTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174919));
-        this.barEffect = GetScreenManager().uz().Load<Effect>(StringDecoder.GetString(279174952));
-        this.emptyWeaponTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174862));
-        this.damageOverlayTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174895));
-        this.shieldOverlayTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174897));
-        this.shieldOverlaySplitTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174802));
-        this.racerMarkerTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174734));
-        this.cardFrameTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174767));
-        this.cardBackgroundTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174772));
-        this.raceProgressTexture = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174676));
-        this.statusTexture1 = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174711));
-        this.statusTexture2 = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174622));
-        this.statusTexture3 = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174627));
-        this.statusTexture4 = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174537));
-        this.roundOverRingInner = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174546));
-        this.roundOverRingOuter = GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174479));
+        this.hudPanelTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279175146));
+        this.energyOverlayTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279175053));
+        this.energyBarTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279175085));
+        this.maskTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174987));
+        this.boostBarTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279175013));
+        this.healthBarTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174919));
+        this.barEffect = GetScreenManager().GetContent().Load<Effect>(StringDecoder.GetString(279174952));
+        this.emptyWeaponTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174862));
+        this.damageOverlayTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174895));
+        this.shieldOverlayTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174897));
+        this.shieldOverlaySplitTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174802));
+        this.racerMarkerTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174734));
+        this.cardFrameTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174767));
+        this.cardBackgroundTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174772));
+        this.raceProgressTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174676));
+        this.statusTexture1 = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174711));
+        this.statusTexture2 = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174622));
+        this.statusTexture3 = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174627));
+        this.statusTexture4 = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174537));
+        this.roundOverRingInner = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174546));
+        this.roundOverRingOuter = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174479));
 
-        MusicPlayer.LoadContent(GetScreenManager().uz());
+        MusicPlayer.LoadContent(GetScreenManager().GetContent());
         this.fullViewport = GetScreenManager().ux().Viewport;
 
         // The labels are static and built once, then shared by every instance. PreRender renders
         // them each frame.
         if (statusLabel1 == null)
         {
-            statusLabel1 = new IconText(string.Format(LocalizedStrings.LocalizedText121(), StringDecoder.GetString(279174507)), 0.5f, GetScreenManager().ve());
-            statusLabel2 = new IconText(string.Format(LocalizedStrings.LocalizedText118(), StringDecoder.GetString(279174507)), 0.5f, GetScreenManager().ve());
-            statusLabel3 = new IconText(string.Format(LocalizedStrings.LocalizedText122(), StringDecoder.GetString(279174507)), 0.5f, GetScreenManager().ve());
-            statusLabel4 = new IconText(LocalizedStrings.LocalizedText117(), 0.5f, GetScreenManager().ve());
-            hostHintLabel = new IconText(string.Format(LocalizedStrings.LocalizedText123(), StringDecoder.GetString(279174499)), 0.6f, GetScreenManager().ve());
-            joinHintLabel = new IconText(string.Format(LocalizedStrings.LocalizedText120(), StringDecoder.GetString(279174523)), 0.5f, GetScreenManager().ve());
+            statusLabel1 = new IconText(string.Format(LocalizedStrings.LocalizedText121, StringDecoder.GetString(279174507)), 0.5f, GetScreenManager().GetSpriteBatch());
+            statusLabel2 = new IconText(string.Format(LocalizedStrings.LocalizedText118, StringDecoder.GetString(279174507)), 0.5f, GetScreenManager().GetSpriteBatch());
+            statusLabel3 = new IconText(string.Format(LocalizedStrings.LocalizedText122, StringDecoder.GetString(279174507)), 0.5f, GetScreenManager().GetSpriteBatch());
+            statusLabel4 = new IconText(LocalizedStrings.LocalizedText117, 0.5f, GetScreenManager().GetSpriteBatch());
+            hostHintLabel = new IconText(string.Format(LocalizedStrings.LocalizedText123, StringDecoder.GetString(279174499)), 0.6f, GetScreenManager().GetSpriteBatch());
+            joinHintLabel = new IconText(string.Format(LocalizedStrings.LocalizedText120, StringDecoder.GetString(279174523)), 0.5f, GetScreenManager().GetSpriteBatch());
         }
 
         // The start prompt exists only when Config[0] is not 4. Its users check it for null.
         if (GameHost.Config[0].SettingValue != 4)
         {
-            startPrompt = new IconText(string.Format(LocalizedStrings.LocalizedText119(), StringDecoder.GetString(279174523)), 0.8f, GetScreenManager().ve());
+            startPrompt = new IconText(string.Format(LocalizedStrings.LocalizedText119, StringDecoder.GetString(279174523)), 0.8f, GetScreenManager().GetSpriteBatch());
             // Centred horizontally at 1/1.2 of the screen height. Example: on 1280x720 a 300x40
             // prompt sits at (490, 580).
             this.startPromptPosition = new Vector2(
@@ -254,14 +254,14 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 this.fullViewport.Height / 1.2f - (float)Math.Floor(startPrompt.GetSize().Y / 2f));
         }
 
-        if (GameSession.MatchState.map.TeamMatch)
+        if (GameSession.Match.map.TeamMatch)
         {
             // The team score HUD is only made for team matches with MapType 5 or 1. Elsewhere it
             // stays null and is skipped.
-            if (GameSession.MatchState.map.MapType == (AbroniumData.MapTypes)5 || GameSession.MatchState.map.MapType == (AbroniumData.MapTypes)1)
+            if (GameSession.Match.map.MapType == (AbroniumData.MapTypes)5 || GameSession.Match.map.MapType == (AbroniumData.MapTypes)1)
             {
                 teamScoreHud = new TeamScoreHud();
-                teamScoreHud.LoadContent(GetScreenManager().uz(), GetScreenManager());
+                teamScoreHud.LoadContent(GetScreenManager().GetContent(), GetScreenManager());
             }
         }
 
@@ -324,9 +324,9 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         {
             // Views belong to leader players that are not IsActive(). The key is their controller
             // index and the second value is their slot.
-            if (players[i] != null && !players[i].IsActive() && players[i].IsLeader())
+            if (players[i] != null && !players[i].IsActive && players[i].IsLeader)
             {
-                order.Add(new int[] { (int)players[i].Player(), i });
+                order.Add(new int[] { (int)players[i].Player, i });
             }
         }
         // With no such players, every non-null player gets a view keyed by its slot.
@@ -387,11 +387,11 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         // 166,666 ticks, about 16.7 ms. ExitScreen puts back the frameLimit step.
         if (usedCam > 2)
         {
-            GetScreenManager().uw().TargetElapsedTime = new TimeSpan(10000000L / GameProgress.timeLimit);
+            GetScreenManager().GetGame().TargetElapsedTime = new TimeSpan(10000000L / GameProgress.timeLimit);
         }
         else
         {
-            GetScreenManager().uw().TargetElapsedTime = new TimeSpan(10000000L / GameProgress.frameLimit);
+            GetScreenManager().GetGame().TargetElapsedTime = new TimeSpan(10000000L / GameProgress.frameLimit);
         }
 
         if (this.starfields != null && gameSession.GetMatch().map.StarsBackground)
@@ -405,10 +405,10 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             }
             for (int i = 0; i < this.starfields.Length; i++)
             {
-                this.starfields[i].CloudEffect = GetScreenManager().uz().Load<Effect>(StringDecoder.GetString(279174515));
-                this.starfields[i].CloudMaterial = new FloodedRenderEngine.Material(StringDecoder.GetString(279174420), GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174435)), (FloodedRenderEngine.AssetScope)2);
-                this.starfields[i].StarMaterial = new FloodedRenderEngine.Material(StringDecoder.GetString(279174339), GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174356)), (FloodedRenderEngine.AssetScope)2);
-                this.starfields[i].NebulaMaterial = new FloodedRenderEngine.Material(StringDecoder.GetString(279174386), GetScreenManager().uz().Load<Texture2D>(StringDecoder.GetString(279174272)), (FloodedRenderEngine.AssetScope)2);
+                this.starfields[i].CloudEffect = GetScreenManager().GetContent().Load<Effect>(StringDecoder.GetString(279174515));
+                this.starfields[i].CloudMaterial = new FloodedRenderEngine.Material(StringDecoder.GetString(279174420), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174435)), (FloodedRenderEngine.AssetScope)2);
+                this.starfields[i].StarMaterial = new FloodedRenderEngine.Material(StringDecoder.GetString(279174339), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174356)), (FloodedRenderEngine.AssetScope)2);
+                this.starfields[i].NebulaMaterial = new FloodedRenderEngine.Material(StringDecoder.GetString(279174386), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174272)), (FloodedRenderEngine.AssetScope)2);
             }
         }
 
@@ -417,9 +417,9 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         List<int> order2 = new List<int>();
         for (int i = 0; i < players.Length; i++)
         {
-            if (players[i] != null && !players[i].IsActive() && players[i].IsLeader())
+            if (players[i] != null && !players[i].IsActive && players[i].IsLeader)
             {
-                order2.Add((int)players[i].Player());
+                order2.Add((int)players[i].Player);
             }
         }
         if (order2.Count == 0)
@@ -565,7 +565,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             {
                 // All views in a split layout are the same size, so view 0's size serves every
                 // ship's floating text and particles.
-                this.ships[i].D = new FloatingTextManager(gameSession.GetHudFont(), new Vector2(this.viewports[0].Width, this.viewports[0].Height));
+                this.ships[i].FloatingTexts = new FloatingTextManager(gameSession.GetHudFont(), new Vector2(this.viewports[0].Width, this.viewports[0].Height));
                 this.ships[i].Behavior = new ParticleEmitter(new Vector2(this.viewports[0].Width, this.viewports[0].Height));
             }
         }
@@ -652,30 +652,30 @@ public sealed class GameplayScreen : GameScreen, IDisposable
 
             for (int l = 0; l < this.ships.Length; l++)
             {
-                this.ships[l].sh().ViewPortPosition = new Point(this.viewports[l].X, this.viewports[l].Y);
-                this.ships[l].sh().ViewPortSize = new Point(this.viewports[l].Width, this.viewports[l].Height);
+                this.ships[l].GetCamera().ViewPortPosition = new Point(this.viewports[l].X, this.viewports[l].Y);
+                this.ships[l].GetCamera().ViewPortSize = new Point(this.viewports[l].Width, this.viewports[l].Height);
                 // Zoom scales with the view's share of the screen width, times the map's zoom
                 // level. Example at ZoomLevel 1: two side-by-side views give 0.5 * 1.7 = 0.85,
                 // four quadrants give 0.5 * 1.5 = 0.75 and one view gives 1.0.
-                this.ships[l].sh().ZoomTarget = new Vector2((float)this.viewports[l].Width / (float)this.fullViewport.Width * gameSession.GetMatch().map.ZoomLevel);
-                this.ships[l].sh().ViewPortIndex = l;
+                this.ships[l].GetCamera().ZoomTarget = new Vector2((float)this.viewports[l].Width / (float)this.fullViewport.Width * gameSession.GetMatch().map.ZoomLevel);
+                this.ships[l].GetCamera().ViewPortIndex = l;
                 this.ships[l].ObjectViewPortIndex = l;
                 if (this.viewports.Length > 2)
                 {
-                    this.ships[l].sh().ZoomTarget *= 1.5f;
+                    this.ships[l].GetCamera().ZoomTarget *= 1.5f;
                 }
                 else if (this.viewports.Length > 1)
                 {
-                    this.ships[l].sh().ZoomTarget *= 1.7f;
+                    this.ships[l].GetCamera().ZoomTarget *= 1.7f;
                 }
                 // BaseZoom records the final zoom so it matches ZoomTarget after the split-screen
                 // factor.
-                this.ships[l].sh().BaseZoom = this.ships[l].sh().ZoomTarget;
-                this.ships[l].sh().Enabled = true;
+                this.ships[l].GetCamera().BaseZoom = this.ships[l].GetCamera().ZoomTarget;
+                this.ships[l].GetCamera().Enabled = true;
                 // Cameras are stored by player slot (cameraIndices), not by view index. Draw
                 // selects them through ActiveDrawingCamera. Slot 4 is the full-screen camera used
                 // for the HUD.
-                FloodedRenderEngine.Drawing.DrawingManager.Cameras[this.cameraIndices[l]] = this.ships[l].sh();
+                FloodedRenderEngine.Drawing.DrawingManager.Cameras[this.cameraIndices[l]] = this.ships[l].GetCamera();
             }
         }
 
@@ -684,7 +684,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         this.gameSession.AllPlayersReady = true;
         for (int i = 0; i < players.Length; i++)
         {
-            if (players[i] != null && !players[i].Character().sq() && !players[i].IsActive())
+            if (players[i] != null && !players[i].Character().sq() && !players[i].IsActive)
             {
                 this.gameSession.AllPlayersReady = false;
             }
@@ -794,23 +794,23 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                         {
                             if (flag.IsInitialized)
                             {
-                                if (this.ships[i].sg().qf() == null || this.ships[i].sg().qf().qj() == null || !flag.IsInitialized || flag != this.ships[i].sg().qf().qj())
+                                if (this.ships[i].GetRopeGun().GetMagnet() == null || this.ships[i].GetRopeGun().GetMagnet().GetAttached() == null || !flag.IsInitialized || flag != this.ships[i].GetRopeGun().GetMagnet().GetAttached())
                                 {
                                     WorldMapObject flagObject = flag;
-                                    if (flagObject.IsSolid() == null || flagObject.IsSolid().sg().qf() == null || flagObject.IsSolid().sg().qf().qj() != flag)
+                                    if (flagObject.IsSolid() == null || flagObject.IsSolid().GetRopeGun().GetMagnet() == null || flagObject.IsSolid().GetRopeGun().GetMagnet().GetAttached() != flag)
                                     {
                                         if (Vector2.Distance(this.ships[i].Position, flag.Position) < 200f)
                                         {
                                             this.ships[i].Behavior.Emit((OuterBody)0);
-                                            this.ships[i].D.AddDefault((OuterFixture)1);
+                                            this.ships[i].FloatingTexts.AddDefault((OuterFixture)1);
                                             continue;
                                         }
                                     }
                                 }
                             }
-                            if (this.ships[i].sg().qf() != null && this.ships[i].sg().qf().qj() != null && flag == this.ships[i].sg().qf().qj())
+                            if (this.ships[i].GetRopeGun().GetMagnet() != null && this.ships[i].GetRopeGun().GetMagnet().GetAttached() != null && flag == this.ships[i].GetRopeGun().GetMagnet().GetAttached())
                             {
-                                this.ships[i].D.AddDefault((OuterFixture)2);
+                                this.ships[i].FloatingTexts.AddDefault((OuterFixture)2);
                             }
                         }
                     }
@@ -838,7 +838,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                 ship.IsHidden = true;
                             }
                         }
-                        if (!ship.sq() && !match.players[i].IsActive())
+                        if (!ship.sq() && !match.players[i].IsActive)
                         {
                             this.gameSession.AllPlayersReady = false;
                         }
@@ -889,7 +889,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 this.gameSession.AllPlayersReady = true;
                 for (int i = 0; i < match.players.Length; i++)
                 {
-                    if (match.players[i] != null && !match.players[i].Character().sq() && !match.players[i].IsActive())
+                    if (match.players[i] != null && !match.players[i].Character().sq() && !match.players[i].IsActive)
                     {
                         this.gameSession.AllPlayersReady = false;
                     }
@@ -913,7 +913,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         {
             if (match.players[i] != null && match.players[i].Character() != null)
             {
-                match.players[i].Character().st();
+                match.players[i].Character().ClearInput();
             }
         }
     }
@@ -938,10 +938,10 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 PlayerProfile player = this.gameSession.GetMatch().players[i];
                 // A local player matching GetPlayerIndex() who presses Start or Escape opens the
                 // menu. If several do, the last slot wins.
-                if (player != null && !player.IsActive() && player.Order() == GameHost.Config.GetPlayerIndex())
+                if (player != null && !player.IsActive && player.Order == GameHost.Config.GetPlayerIndex())
                 {
-                    if (input.IsButtonPressed(Buttons.Start, player.Player()) ||
-                        input.IsKeyPressed(Keys.Escape, player.Player()))
+                    if (input.IsNewButtonPress(Buttons.Start, player.Player) ||
+                        input.IsNewKeyPress(Keys.Escape, player.Player))
                     {
                         this.pausingPlayerIndex = i;
                     }
@@ -950,9 +950,9 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             if (this.pausingPlayerIndex > -1)
             {
                 PlayerProfile pausingPlayer = this.gameSession.GetMatch().players[this.pausingPlayerIndex];
-                MainMenuScreen pauseMenu = new MainMenuScreen(string.Format(LocalizedStrings.LocalizedText181(), pausingPlayer.Label()), false);
+                MainMenuScreen pauseMenu = new MainMenuScreen(string.Format(LocalizedStrings.LocalizedText181, pausingPlayer.Label()), false);
                 // Only the player whose controller matches Config[4] gets the quit option.
-                if ((int)pausingPlayer.Player() == GameHost.Config[4].SettingValue)
+                if ((int)pausingPlayer.Player == GameHost.Config[4].SettingValue)
                 {
                     pauseMenu.AddPlayHandler(new EventHandler<EventArgs>(this.OnQuitConfirmed));
                 }
@@ -962,23 +962,23 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 pauseMenu.AddJoinHandler(new EventHandler<EventArgs>(this.OnSwapPlayerRequested));
                 pauseMenu.AddCreditsHandler(new EventHandler<EventArgs>(this.OnCharacterSelectRequested));
                 pauseMenu.SetPlayer(pausingPlayer);
-                GetScreenManager().a(pauseMenu);
+                GetScreenManager().AddScreen(pauseMenu);
             }
-            else if (input.IsButtonPressed(Buttons.Start, (PlayerIndex)GameHost.Config[4].SettingValue))
+            else if (input.IsNewButtonPress(Buttons.Start, (PlayerIndex)GameHost.Config[4].SettingValue))
             {
-                MainMenuScreen pauseMenu = new MainMenuScreen(string.Format(LocalizedStrings.LocalizedText181(),
+                MainMenuScreen pauseMenu = new MainMenuScreen(string.Format(LocalizedStrings.LocalizedText181,
                     Gamer.SignedInGamers[(PlayerIndex)GameHost.Config[4].SettingValue].Gamertag), false);
                 pauseMenu.AddPlayHandler(new EventHandler<EventArgs>(this.OnQuitConfirmed));
                 pauseMenu.AddContinueHandler(new EventHandler<EventArgs>(this.OnPauseClosed));
                 pauseMenu.AddOptionsHandler(new EventHandler<EventArgs>(this.OnOptionsRequested));
                 pauseMenu.AddCreditsHandler(new EventHandler<EventArgs>(this.OnCharacterSelectRequested));
                 pauseMenu.SetPlayer((PlayerProfile)null);
-                GetScreenManager().a(pauseMenu);
+                GetScreenManager().AddScreen(pauseMenu);
             }
         }
         else
         {
-            if (!this.gameSession.IsRoundOver() && input.IsButtonPressed(Buttons.Back, (PlayerIndex)GameHost.Config[4].SettingValue))
+            if (!this.gameSession.IsRoundOver() && input.IsNewButtonPress(Buttons.Back, (PlayerIndex)GameHost.Config[4].SettingValue))
             {
                 //Pause music
                 this.musicPlayer.StopMusic();
@@ -1005,7 +1005,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             for (int i = 0; i < this.gameSession.GetMatch().players.Length; i++)
             {
                 PlayerProfile[] players = this.gameSession.GetMatch().players;
-                if (!this.gameSession.IsRoundOver() && players[i] != null && players[i].Character().IsInitialized && !players[i].Character().IsRespawning && !players[i].IsActive())
+                if (!this.gameSession.IsRoundOver() && players[i] != null && players[i].Character().IsInitialized && !players[i].Character().IsRespawning && !players[i].IsActive)
                 {
                     // Linking needs a team match, a non-empty energies list, hasPowerUp and a zero
                     // link cooldown. It only pairs teammates within 150 units.
@@ -1017,7 +1017,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                             {
                                 PlayerShip ship = players[i].Character();
                                 PlayerShip other = players[j].Character();
-                                if (Vector2.Distance(ship.Position, other.Position) < 150f && !ship.IsDying && !other.IsDying && !ship.rz() && !ship.sy())
+                                if (Vector2.Distance(ship.Position, other.Position) < 150f && !ship.IsDying && !other.IsDying && !ship.IsLinked() && !ship.IsLinking())
                                 {
                                     // If both hit flashes are running, or the teammate IsActive(),
                                     // the ship with the larger timer gets false and the other gets
@@ -1025,44 +1025,44 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                     // once.
                                     if (ship.hitFlashTimer > 0f)
                                     {
-                                        if (other.hitFlashTimer > 0f || players[j].IsActive())
+                                        if (other.hitFlashTimer > 0f || players[j].IsActive)
                                         {
                                             if (ship.hitFlashTimer > other.hitFlashTimer)
                                             {
-                                                ship.a(other, false);
-                                                other.a(ship, true);
+                                                ship.StartLink(other, false);
+                                                other.StartLink(ship, true);
                                             }
                                             else
                                             {
-                                                ship.a(other, true);
-                                                other.a(ship, false);
+                                                ship.StartLink(other, true);
+                                                other.StartLink(ship, false);
                                             }
                                             ship.hitFlashTimer = 0f;
                                             other.hitFlashTimer = 0f;
                                         }
                                         else
                                         {
-                                            ship.a(3);
+                                            ship.SetChargeDirection(3);
                                         }
                                     }
                                     else if (other.hitFlashTimer > 0f)
                                     {
-                                        ship.a(2);
+                                        ship.SetChargeDirection(2);
                                     }
                                     else
                                     {
-                                        ship.a(1);
+                                        ship.SetChargeDirection(1);
                                     }
                                 }
                                 else
                                 {
-                                    if (ship.sy())
+                                    if (ship.IsLinking())
                                     {
-                                        ship.a(4);
+                                        ship.SetChargeDirection(4);
                                     }
                                     else
                                     {
-                                        ship.a(0);
+                                        ship.SetChargeDirection(0);
                                     }
                                     // When apart, the flash timer is cleared so a later meeting
                                     // starts fresh.
@@ -1074,16 +1074,16 @@ public sealed class GameplayScreen : GameScreen, IDisposable
 
                     // A local leader whose controller is no longer connected gets a menu naming
                     // them. pausingPlayerIndex points the swap option at that player.
-                    if (players[i] != null && !players[i].IsActive() && !players[i].IsReady() && players[i].IsLeader() && !input.CurrentGamePad[(int)players[i].Player()].IsConnected)
+                    if (players[i] != null && !players[i].IsActive && !players[i].IsReady && players[i].IsLeader && !input.CurrentGamePad[(int)players[i].Player].IsConnected)
                     {
                         this.pausingPlayerIndex = i;
-                        MainMenuScreen disconnectMenu = new MainMenuScreen(string.Format(LocalizedStrings.LocalizedText178(), players[i].Label()), false);
+                        MainMenuScreen disconnectMenu = new MainMenuScreen(string.Format(LocalizedStrings.LocalizedText178, players[i].Label()), false);
                         disconnectMenu.AddPlayHandler(new EventHandler<EventArgs>(this.OnQuitConfirmed));
                         disconnectMenu.AddContinueHandler(new EventHandler<EventArgs>(this.OnPauseClosed));
                         disconnectMenu.AddJoinHandler(new EventHandler<EventArgs>(this.OnSwapPlayerRequested));
                         disconnectMenu.AddOptionsHandler(new EventHandler<EventArgs>(this.OnOptionsRequested));
                         disconnectMenu.SetPlayer(players[i]);
-                        GetScreenManager().a(disconnectMenu);
+                        GetScreenManager().AddScreen(disconnectMenu);
                     }
                 }
             }
@@ -1109,7 +1109,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 this.networkSession = null;
             }
         }
-        else if (input.IsButtonPressed(Buttons.A)
+        else if (input.IsNewButtonPress(Buttons.A)
             && this.gameSession.CountdownTimer <= 0f
             && this.gameSession.PlayerLimit == 0
             && !this.gameSession.IsRoundOver()
@@ -1123,7 +1123,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             #region join mid game
             for (int i = 0; i < Gamer.SignedInGamers.Count; i++)
             {
-                if (input.IsButtonPressed(Buttons.A, Gamer.SignedInGamers[i].PlayerIndex))
+                if (input.IsNewButtonPress(Buttons.A, Gamer.SignedInGamers[i].PlayerIndex))
                 {
                     bool alreadyJoined = false;
                     for (int j = 0; j < this.networkSession.LocalGamers.Count; j++)
@@ -1172,7 +1172,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                     {
                                         for (int j = 0; j < this.gameSession.GamerSlots.Count; j++)
                                         {
-                                            if (this.gameSession.GamerSlots[j].IsActive() && this.gameSession.GamerSlots[j].Character().GameContext == this.gameSession.TeamList[tg])
+                                            if (this.gameSession.GamerSlots[j].IsActive && this.gameSession.GamerSlots[j].Character().GameContext == this.gameSession.TeamList[tg])
                                             {
                                                 this.selectedTeamIndex = tg;
                                                 break;
@@ -1188,7 +1188,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             }
             #endregion
         }
-        else if (input.IsButtonPressed(Buttons.A)
+        else if (input.IsNewButtonPress(Buttons.A)
             && !this.gameSession.IsRoundOver()
             && this.gameSession.CountdownTimer <= 0f
             && !this.autoFinish
@@ -1201,7 +1201,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             {
                 // A local gamer whose Tag is null starts choosing by pressing A. Their Id goes
                 // into PlayerLimit, and 0 means nobody is choosing.
-                if (input.IsButtonPressed(Buttons.A, this.networkSession.LocalGamers[j].SignedInGamer.PlayerIndex) && this.networkSession.LocalGamers[j].Tag == null)
+                if (input.IsNewButtonPress(Buttons.A, this.networkSession.LocalGamers[j].SignedInGamer.PlayerIndex) && this.networkSession.LocalGamers[j].Tag == null)
                 {
                     this.gameSession.PlayerLimit = this.networkSession.LocalGamers[j].Id;
                     if (GameHost.Config[2].SettingValue == 0)
@@ -1222,7 +1222,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                         {
                             for (int i = 0; i < this.gameSession.GamerSlots.Count; i++)
                             {
-                                if (this.gameSession.GamerSlots[i].IsActive() && this.gameSession.GamerSlots[i].Character().GameContext == this.gameSession.TeamList[tg])
+                                if (this.gameSession.GamerSlots[i].IsActive && this.gameSession.GamerSlots[i].Character().GameContext == this.gameSession.TeamList[tg])
                                 {
                                     this.selectedTeamIndex = tg;
                                     break;
@@ -1235,7 +1235,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             }
             #endregion
         }
-        else if (input.IsButtonPressed(Buttons.A) &&
+        else if (input.IsNewButtonPress(Buttons.A) &&
             this.gameSession.CountdownTimer <= 0f &&
             !this.gameSession.IsRoundOver() &&
             !this.autoFinish &&
@@ -1249,7 +1249,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             // slot, and then nothing is sent, but the choice still ends.
             if (this.selectedTeamIndex < this.gameSession.TeamList.Count
                 && this.gameSession.TeamList[this.selectedTeamIndex].Active
-                && input.IsButtonPressed(Buttons.A, ((LocalNetworkGamer)this.networkSession.FindGamerById((byte)this.gameSession.PlayerLimit)).SignedInGamer.PlayerIndex))
+                && input.IsNewButtonPress(Buttons.A, ((LocalNetworkGamer)this.networkSession.FindGamerById((byte)this.gameSession.PlayerLimit)).SignedInGamer.PlayerIndex))
             {
                 int slot = FindSlot(this.selectedTeamIndex);
                 if (slot >= 0)
@@ -1261,7 +1261,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 this.gameSession.PlayerLimit = 0;
             }
         }
-        else if (input.IsButtonPressed(Buttons.B) &&
+        else if (input.IsNewButtonPress(Buttons.B) &&
             !this.gameSession.IsRoundOver() &&
             !this.autoFinish &&
             this.gameSession.PlayerLimit > 0 &&
@@ -1272,7 +1272,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         {
             this.gameSession.PlayerLimit = 0;
         }
-        else if ((input.IsButtonPressed(Buttons.LeftThumbstickDown) || input.IsButtonPressed(Buttons.DPadDown)) &&
+        else if ((input.IsNewButtonPress(Buttons.LeftThumbstickDown) || input.IsNewButtonPress(Buttons.DPadDown)) &&
             this.gameSession.PlayerLimit > 0 &&
             !this.gameSession.IsRoundOver() &&
             !this.autoFinish &&
@@ -1291,7 +1291,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 {
                     for (int j = 0; j < this.gameSession.GamerSlots.Count; j++)
                     {
-                        if (this.gameSession.GamerSlots[j].IsActive() && this.gameSession.GamerSlots[j].Character().GameContext == this.gameSession.TeamList[i])
+                        if (this.gameSession.GamerSlots[j].IsActive && this.gameSession.GamerSlots[j].Character().GameContext == this.gameSession.TeamList[i])
                         {
                             this.selectedTeamIndex = i;
                             found = true;
@@ -1305,7 +1305,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 }
             }
         }
-        else if ((input.IsButtonPressed(Buttons.LeftThumbstickUp) || input.IsButtonPressed(Buttons.DPadUp)) &&
+        else if ((input.IsNewButtonPress(Buttons.LeftThumbstickUp) || input.IsNewButtonPress(Buttons.DPadUp)) &&
             this.gameSession.PlayerLimit > 0 &&
             !this.gameSession.IsRoundOver() &&
             !this.autoFinish &&
@@ -1324,7 +1324,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 {
                     for (int j = 0; j < this.gameSession.GamerSlots.Count; j++)
                     {
-                        if (this.gameSession.GamerSlots[j].IsActive() && this.gameSession.GamerSlots[j].Character().GameContext == this.gameSession.TeamList[i])
+                        if (this.gameSession.GamerSlots[j].IsActive && this.gameSession.GamerSlots[j].Character().GameContext == this.gameSession.TeamList[i])
                         {
                             this.selectedTeamIndex = i;
                             found = true;
@@ -1351,7 +1351,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         // repeats the simulated progress below until MatchRules.IsRoundOver accepts the snapshot.
         if (this.gameSession.AllPlayersReady && this.gameSession != null && !this.gameSession.IsRoundOver() && this.gameSession.CountdownTimer == 0f && this.networkSession.IsHost)
         {
-            if (input.IsButtonPressed(Buttons.X) || input.IsKeyPressed(Keys.X) || this.autoFinish)
+            if (input.IsNewButtonPress(Buttons.X) || input.IsNewKeyPress(Keys.X) || this.autoFinish)
             {
                 this.autoFinish = true;
                 // The snapshot is rebuilt on every call, so the round-over test sees current
@@ -1551,7 +1551,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
     private void OnQuitConfirmed(object sender, EventArgs e)
     {
         this.gameSession.SetLobbyReturn(true);
-        if (GameHost.Config[1].SettingValue != 1 && !GetScreenManager().a(typeof(QuickplayMenuScreen)))
+        if (GameHost.Config[1].SettingValue != 1 && !GetScreenManager().HasScreenOfType(typeof(QuickplayMenuScreen)))
         {
             this.gameSession.Dispose();
             this.gameSession = null;
@@ -1580,7 +1580,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         // to the Config[4] controller.
         for (int i = 0; i < 4; i++)
         {
-            if (GetScreenManager().a().IsConfirm((PlayerIndex)i))
+            if (GetScreenManager().GetInputState().IsConfirm((PlayerIndex)i))
             {
                 playerIndex = (PlayerIndex)i;
                 break;
@@ -1588,14 +1588,14 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         }
         VolumeMenuScreen volumeMenu = new VolumeMenuScreen(playerIndex);
         volumeMenu.SetScreenManager(GetScreenManager());
-        GetScreenManager().a(volumeMenu);
+        GetScreenManager().AddScreen(volumeMenu);
     }
 
     private void OnCharacterSelectRequested(object sender, EventArgs e)
     {
         CharacterSelectScreen characterSelect = new CharacterSelectScreen(this.gameSession.GetMatch().map.GameMode);
         characterSelect.SetScreenManager(GetScreenManager());
-        GetScreenManager().a(characterSelect);
+        GetScreenManager().AddScreen(characterSelect);
     }
 
     private void OnSwapPlayerRequested(object sender, EventArgs e)
@@ -1603,12 +1603,12 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         PlayerProfile player = this.gameSession.GetMatch().players[this.pausingPlayerIndex];
         // Players that are IsActive() are not swapped. Otherwise code 19 goes to everyone, sent by
         // the gamer whose Id is player.Shade().
-        if (player.IsActive())
+        if (player.IsActive)
         {
             return;
         }
         this.packetWriter.Write(19);
-        ((LocalNetworkGamer)this.networkSession.FindGamerById(player.Shade())).SendData(this.packetWriter, SendDataOptions.ReliableInOrder);
+        ((LocalNetworkGamer)this.networkSession.FindGamerById(player.Shade)).SendData(this.packetWriter, SendDataOptions.ReliableInOrder);
     }
 
     public override void ExitScreen()
@@ -1619,8 +1619,8 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         {
             this.networkSession.SessionEnded -= this.sessionEndedHandler;
             this.networkSession.GameEnded -= this.gameEndedHandler;
-            GetScreenManager().uw().TargetElapsedTime = new TimeSpan(10000000L / GameProgress.frameLimit);
-            if (GetScreenManager().vh() && this.gameSession != null)
+            GetScreenManager().GetGame().TargetElapsedTime = new TimeSpan(10000000L / GameProgress.frameLimit);
+            if (GetScreenManager().IsSigningOut() && this.gameSession != null)
             {
                 this.gameSession.Dispose();
                 this.gameSession = null;
@@ -1650,16 +1650,16 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                         this.starfields[viewIndex].Update(deltaTime);
                         this.starfields[viewIndex].Draw(deltaTime);
                     }
-                    this.gameSession.DrawWorld(deltaTime, offset, this.viewports[viewIndex], this.ships[viewIndex].sh(), this.cameraIndices[i]);
+                    this.gameSession.DrawWorld(deltaTime, offset, this.viewports[viewIndex], this.ships[viewIndex].GetCamera(), this.cameraIndices[i]);
                     if (this.shockWaveEffect.ShockWaves.Count > 0)
                     {
                         FloodedRenderEngine.Drawing.DrawingManager.ApplyPostProcess(new FloodedRenderEngine.Drawing.PostProcessRequest(this.shockWaveEffect), 3);
                     }
                     // The damage tint grows as hy() falls below 80: alpha = 1 - hy() * 0.0125, so
                     // 40 gives 0.5 and 0 gives 1. A running FlashAlpha replaces it with black.
-                    if (this.ships[viewIndex].hy() < 80f || this.ships[viewIndex].FlashAlpha > 0f)
+                    if (this.ships[viewIndex].GetShield() < 80f || this.ships[viewIndex].FlashAlpha > 0f)
                     {
-                        Color color = new Color(1f, 1f, 1f) * (1f - Math.Max(0f, this.ships[viewIndex].hy() * 0.0125f));
+                        Color color = new Color(1f, 1f, 1f) * (1f - Math.Max(0f, this.ships[viewIndex].GetShield() * 0.0125f));
                         if (this.ships[viewIndex].FlashAlpha > 0f)
                         {
                             color = new Color(0, 0, 0) * this.ships[viewIndex].FlashAlpha;
@@ -1688,13 +1688,13 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 this.weaponBars[i].DrawWeaponSlots(2);
                 if (!this.gameSession.IsRoundOver())
                 {
-                    if (this.ships[i].D != null)
+                    if (this.ships[i].FloatingTexts != null)
                     {
-                        this.ships[i].D.DrawEntries(deltaTime, GetScreenManager().ve());
+                        this.ships[i].FloatingTexts.DrawEntries(deltaTime, GetScreenManager().GetSpriteBatch());
                     }
                     if (this.ships[i].Behavior != null)
                     {
-                        this.ships[i].Behavior.Draw(deltaTime, GetScreenManager().ve());
+                        this.ships[i].Behavior.Draw(deltaTime, GetScreenManager().GetSpriteBatch());
                     }
                 }
                 viewIndex++;
@@ -1708,7 +1708,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             {
                 this.DrawMapHud(deltaTime, this.minimapRect);
             }
-            this.musicPlayer.Draw(GetScreenManager().ve(), deltaTime);
+            this.musicPlayer.Draw(GetScreenManager().GetSpriteBatch(), deltaTime);
             // Cleared each frame and set again if a join hint is drawn below.
             this.joinHintShown = false;
             if (this.gameSession.AllPlayersReady && !this.autoFinish && !this.gameSession.IsRoundOver() && this.gameSession.CountdownTimer == 0f && this.networkSession.IsHost)
@@ -1755,7 +1755,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         }
         if ((int)GetScreenState() == 0 && GetTransitionPosition() > 0f)
         {
-            GetScreenManager().a(1f - GetTransitionAlpha(), 1);
+            GetScreenManager().FadeScreen(1f - GetTransitionAlpha(), 1);
         }
     }
 
@@ -1766,7 +1766,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
     private void DrawPair(SpriteBatch spriteBatch, Vector2 position, Color color, string first, string second)
     {
         float scale = 0.4f;
-        SpriteFont font = GetScreenManager().vf();
+        SpriteFont font = GetScreenManager().GetFont();
         float firstWidth = font.MeasureString(first).X * scale;
         float spaceWidth = font.MeasureString(StringDecoder.GetString(279174238)).X * scale;
         float secondWidth = font.MeasureString(second).X * scale;
@@ -1782,7 +1782,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
     private void DrawPairWithTime(TimeSpan time, int slot, SpriteBatch spriteBatch, Vector2 position, Color color, string first, string second)
     {
         float scale = 0.4f;
-        SpriteFont font = GetScreenManager().vf();
+        SpriteFont font = GetScreenManager().GetFont();
         float firstWidth = font.MeasureString(first).X * scale;
         float spaceWidth = font.MeasureString(StringDecoder.GetString(279174238)).X * scale;
         // The time field takes a fixed 52 pixels: 14 + 5 + 14 + 5 + 14.
@@ -1808,7 +1808,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         float spaceWidth = 0f;
         float timeWidth = 52f;
         float totalWidth = 0f;
-        SpriteFont font = GetScreenManager().vf();
+        SpriteFont font = GetScreenManager().GetFont();
 
         if (label.Length > 0)
         {
@@ -1867,7 +1867,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
     /// </summary>
     public override void PreRender(float deltaTime)
     {
-        SpriteBatch spriteBatch = GetScreenManager().ve();
+        SpriteBatch spriteBatch = GetScreenManager().GetSpriteBatch();
         statusLabel1.Render(spriteBatch);
         statusLabel2.Render(spriteBatch);
         statusLabel3.Render(spriteBatch);
@@ -1888,7 +1888,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             {
                 if (this.gameSession != null && this.ships[i] != null && !this.IsExiting())
                 {
-                    FloodedRenderEngine.SceneItems.Camera camera = this.ships[i].sh();
+                    FloodedRenderEngine.SceneItems.Camera camera = this.ships[i].GetCamera();
                     FloodedRenderEngine.Drawing.DrawingManager.ActiveRenderCamera = camera;
                     // The device viewport is set to the ship's view before its HUD and lightmap
                     // are rendered, so both use the view's size.
@@ -1901,7 +1901,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     this.UpdateViewportHud(deltaTime, viewport, i);
                     if (this.gameSession.GetMatch().map.LightAmbience < 1f)
                     {
-                        this.gameSession.GetMatch().map.LightSources.RenderLightmap(this.gameSession.GetMatch().map.ConvexHulls, GetScreenManager().ve(), this.ships[i].sh(), this.cameraIndices[i]);
+                        this.gameSession.GetMatch().map.LightSources.RenderLightmap(this.gameSession.GetMatch().map.ConvexHulls, GetScreenManager().GetSpriteBatch(), this.ships[i].GetCamera(), this.cameraIndices[i]);
                     }
                 }
             }
@@ -1948,7 +1948,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
     private void DrawMinimapContent(Vector2 offset)
     {
         var match = this.gameSession.GetMatch();
-        SpriteBatch spriteBatch = GetScreenManager().ve();
+        SpriteBatch spriteBatch = GetScreenManager().GetSpriteBatch();
         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 
         spriteBatch.Draw(match.map.IngameMap, offset, Color.White);
@@ -1967,7 +1967,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     match.players[i].Character().Position.Y / (lengthMax * match.map.TileSize.Y) * match.map.IngameMap.Height);
                 Rectangle destinationRectangle = new Rectangle((int)(mapPosition.X - markerSize * 0.5f), (int)(mapPosition.Y - markerSize * 0.5f), markerSize, markerSize);
                 destinationRectangle.Offset((int)offset.X, (int)offset.Y);
-                spriteBatch.Draw(GetScreenManager().j, destinationRectangle, match.players[i].Character().sj());
+                spriteBatch.Draw(GetScreenManager().backdropTexture, destinationRectangle, match.players[i].Character().GetTeamColor());
             }
         }
 
@@ -1990,7 +1990,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                             WorldMapObject purifyObject = (PurifyObject)this.gameSession.ObjectiveObjects[i][j].Powerup;
                             if (purifyObject.IsSolid() != null)
                             {
-                                teamColor = purifyObject.IsSolid().sj();
+                                teamColor = purifyObject.IsSolid().GetTeamColor();
                             }
                         }
                         else if (this.gameSession.ObjectiveObjects[i][j].Team > 0)
@@ -2008,7 +2008,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                         Rectangle destinationRectangle = new Rectangle((int)(mapPosition.X - markerSize * 0.5f), (int)(mapPosition.Y - markerSize * 0.5f), markerSize, markerSize);
                         destinationRectangle.Offset((int)offset.X, (int)offset.Y);
 
-                        spriteBatch.Draw(GetScreenManager().j, destinationRectangle, teamColor);
+                        spriteBatch.Draw(GetScreenManager().backdropTexture, destinationRectangle, teamColor);
                     }
                 }
             }
@@ -2023,7 +2023,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 targetPosition.Y / (lengthMax * match.map.TileSize.Y) * match.map.IngameMap.Width);
             Rectangle destinationRectangle = new Rectangle((int)(mapPosition.X - markerSize * 0.5f), (int)(mapPosition.Y - markerSize * 0.5f), markerSize, markerSize);
             destinationRectangle.Offset((int)offset.X, (int)offset.Y);
-            spriteBatch.Draw(GetScreenManager().j, destinationRectangle, Color.Red);
+            spriteBatch.Draw(GetScreenManager().backdropTexture, destinationRectangle, Color.Red);
         }
 
         spriteBatch.End();
@@ -2087,7 +2087,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         if (this.networkSession != null && !this.networkSession.IsDisposed && this.gameSession != null)
         {
             var match = this.gameSession.GetMatch();
-            SpriteBatch spriteBatch = GetScreenManager().ve();
+            SpriteBatch spriteBatch = GetScreenManager().GetSpriteBatch();
             // Cards sit at 69 with one view and 35 when split.
             float cardTop = 69f;
             if (this.ships.Length > 1)
@@ -2099,7 +2099,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             {
                 for (int i = 0; i < this.splitLines.Length; i++)
                 {
-                    spriteBatch.Draw(GetScreenManager().j, this.splitLines[i], Color.Black);
+                    spriteBatch.Draw(GetScreenManager().backdropTexture, this.splitLines[i], Color.Black);
                 }
             }
             // With the map controller on, only the split lines are drawn.
@@ -2125,11 +2125,11 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     }
                     else
                     {
-                        playerTexture = match.players[this.racePositions[i][3]].Texture();
-                        mainColor = match.players[this.racePositions[i][3]].Character().sj();
+                        playerTexture = match.players[this.racePositions[i][3]].Texture;
+                        mainColor = match.players[this.racePositions[i][3]].Character().GetTeamColor();
                         // Icons keep the player's colour only for IsActive() players or under
                         // Config[1] of 4. All others are drawn white.
-                        if (match.players[this.racePositions[i][3]].IsActive() || GameHost.Config[1].SettingValue == 4)
+                        if (match.players[this.racePositions[i][3]].IsActive || GameHost.Config[1].SettingValue == 4)
                         {
                             color = mainColor;
                         }
@@ -2198,16 +2198,16 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         {
             PlayerShip ship = player.Character();
             var match = this.gameSession.GetMatch();
-            Color color = ship.sj();
+            Color color = ship.GetTeamColor();
             Vector2 textPosition = Vector2.Add(position, new Vector2(this.cardFrameTexture.Width * 0.5f, 7f));
             string text = string.Empty;
             spriteBatch.Draw(this.cardBackgroundTexture, position, color);
             spriteBatch.Draw(this.cardFrameTexture, position, Color.White);
             position.X -= this.racerMarkerTexture.Width;
             spriteBatch.Draw(this.racerMarkerTexture, position, Color.White);
-            if (player.Texture() != null)
+            if (player.Texture != null)
             {
-                spriteBatch.Draw(player.Texture(), new Rectangle((int)position.X + 7, (int)position.Y + 10, 22, 22), null, Color.White);
+                spriteBatch.Draw(player.Texture, new Rectangle((int)position.X + 7, (int)position.Y + 10, 22, 22), null, Color.White);
             }
             if (ship.IsInitialized)
             {
@@ -2269,19 +2269,19 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                             {
                                 timerPosition = new Vector2((float)(this.minimapRect.X + (int)(this.minimapRect.Width * 0.5f)), (float)(this.minimapRect.Y - 30));
                             }
-                            this.gameSession.MessageRenderer.DrawCenteredWithBatch(GetScreenManager().ve(), NumberText.ToCachedText((int)remaining.TotalSeconds), timerPosition, Color.White, 0.7f * this.hudScale);
+                            this.gameSession.MessageRenderer.DrawCenteredWithBatch(GetScreenManager().GetSpriteBatch(), NumberText.ToCachedText((int)remaining.TotalSeconds), timerPosition, Color.White, 0.7f * this.hudScale);
                         }
                     }
                     text = NumberText.ToCachedText(ship.RoundDeaths);
                     Vector2 origin = Vector2.Zero;
-                    origin.X = GetScreenManager().vf().MeasureString(text).X * 0.5f;
-                    spriteBatch.DrawString(GetScreenManager().vf(), text, textPosition, Color.White, 0f, origin, 0.4f, SpriteEffects.None, 0f);
+                    origin.X = GetScreenManager().GetFont().MeasureString(text).X * 0.5f;
+                    spriteBatch.DrawString(GetScreenManager().GetFont(), text, textPosition, Color.White, 0f, origin, 0.4f, SpriteEffects.None, 0f);
                     return;
                 }
-                text = NumberText.ToCachedText(ship.sr());
+                text = NumberText.ToCachedText(ship.GetDisplayedScore());
                 Vector2 textOrigin = Vector2.Zero;
-                textOrigin.X = GetScreenManager().vf().MeasureString(text).X * 0.5f;
-                spriteBatch.DrawString(GetScreenManager().vf(), text, textPosition, Color.White, 0f, textOrigin, 0.4f, SpriteEffects.None, 0f);
+                textOrigin.X = GetScreenManager().GetFont().MeasureString(text).X * 0.5f;
+                spriteBatch.DrawString(GetScreenManager().GetFont(), text, textPosition, Color.White, 0f, textOrigin, 0.4f, SpriteEffects.None, 0f);
             }
         }
     }
@@ -2318,17 +2318,17 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         }
         position.X -= this.racerMarkerTexture.Width;
         spriteBatch.Draw(this.racerMarkerTexture, position, Color.White);
-        if (members[0].Texture() != null)
+        if (members[0].Texture != null)
         {
-            spriteBatch.Draw(members[0].Texture(), new Rectangle((int)position.X + 7, (int)position.Y + 10, 22, 22), null, Color.White);
+            spriteBatch.Draw(members[0].Texture, new Rectangle((int)position.X + 7, (int)position.Y + 10, 22, 22), null, Color.White);
         }
         if (members[1] != null)
         {
             position.X += this.cardFrameTexture.Width + this.racerMarkerTexture.Width;
             spriteBatch.Draw(this.racerMarkerTexture, position, Color.White);
-            if (members[1].Texture() != null)
+            if (members[1].Texture != null)
             {
-                spriteBatch.Draw(members[1].Texture(), new Rectangle((int)position.X + 7, (int)position.Y + 10, 22, 22), null, Color.White);
+                spriteBatch.Draw(members[1].Texture, new Rectangle((int)position.X + 7, (int)position.Y + 10, 22, 22), null, Color.White);
             }
         }
         if (match.map.MapType == (AbroniumData.MapTypes)2 || match.map.MapType == (AbroniumData.MapTypes)3)
@@ -2355,13 +2355,13 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     {
                         timerPosition = new Vector2((float)(this.minimapRect.X + (int)(this.minimapRect.Width * 0.5f)), (float)(this.minimapRect.Y - 30));
                     }
-                    this.gameSession.MessageRenderer.DrawCenteredWithBatch(GetScreenManager().ve(), NumberText.ToCachedText((int)remaining.TotalSeconds), timerPosition, Color.White, 0.7f * this.hudScale);
+                    this.gameSession.MessageRenderer.DrawCenteredWithBatch(GetScreenManager().GetSpriteBatch(), NumberText.ToCachedText((int)remaining.TotalSeconds), timerPosition, Color.White, 0.7f * this.hudScale);
                 }
             }
             text = NumberText.ToCachedText(team.Score);
             Vector2 origin = Vector2.Zero;
-            origin.X = GetScreenManager().vf().MeasureString(text).X * 0.5f;
-            spriteBatch.DrawString(GetScreenManager().vf(), text, textPosition, Color.White, 0f, origin, 0.4f, SpriteEffects.None, 0f);
+            origin.X = GetScreenManager().GetFont().MeasureString(text).X * 0.5f;
+            spriteBatch.DrawString(GetScreenManager().GetFont(), text, textPosition, Color.White, 0f, origin, 0.4f, SpriteEffects.None, 0f);
             return;
         }
         if (match.map.MapType == (AbroniumData.MapTypes)8 || match.map.MapType == (AbroniumData.MapTypes)9 || match.map.MapType == (AbroniumData.MapTypes)11 || match.map.MapType == (AbroniumData.MapTypes)15 || match.map.MapType == (AbroniumData.MapTypes)14)
@@ -2377,8 +2377,8 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         }
         text = NumberText.ToCachedText(team.Score);
         Vector2 textOrigin = Vector2.Zero;
-        textOrigin.X = GetScreenManager().vf().MeasureString(text).X * 0.5f;
-        spriteBatch.DrawString(GetScreenManager().vf(), text, textPosition, Color.White, 0f, textOrigin, 0.4f, SpriteEffects.None, 0f);
+        textOrigin.X = GetScreenManager().GetFont().MeasureString(text).X * 0.5f;
+        spriteBatch.DrawString(GetScreenManager().GetFont(), text, textPosition, Color.White, 0f, textOrigin, 0.4f, SpriteEffects.None, 0f);
     }
 
     private void UpdateViewportHud(float deltaTime, Viewport viewport, int index)
@@ -2452,7 +2452,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         this.elapsedTime = GetScreenManager().uy();
         if (this.networkSession != null && !this.networkSession.IsDisposed && this.gameSession != null)
         {
-            SpriteBatch spriteBatch = GetScreenManager().ve();
+            SpriteBatch spriteBatch = GetScreenManager().GetSpriteBatch();
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             SpriteEffects effects = SpriteEffects.None;
             // Panels moved to the right edge are flipped.
@@ -2460,12 +2460,12 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             {
                 effects = SpriteEffects.FlipHorizontally;
             }
-            if (this.ships[index].sf() != null)
+            if (this.ships[index].GetWeapons() != null)
             {
-                ConnectedWeapons weapons = this.ships[index].sf().SelectedWeapon;
+                ConnectedWeapons weapons = this.ships[index].GetWeapons().SelectedWeapon;
                 if (weapons != null && weapons.PrimaryWeapon != null)
                 {
-                    spriteBatch.Draw(weapons.PrimaryWeapon.__n3a7534fa1bfa590e085874b9().Texture, this.primaryWeaponRects[index], new Rectangle?(weapons.PrimaryWeapon.__n3a7534fa1bfa590e085874b9().Tiles[weapons.PrimaryWeapon.__nba0062e12d4c11bbccf87da3()].SourceRectangle), Color.White);
+                    spriteBatch.Draw(weapons.PrimaryWeapon.GetMaterial().Texture, this.primaryWeaponRects[index], new Rectangle?(weapons.PrimaryWeapon.GetMaterial().Tiles[weapons.PrimaryWeapon.GetAmmoCost()].SourceRectangle), Color.White);
                 }
                 else
                 {
@@ -2473,7 +2473,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 }
                 if (weapons != null && weapons.SecondaryWeapon != null)
                 {
-                    spriteBatch.Draw(weapons.SecondaryWeapon.__n3a7534fa1bfa590e085874b9().Texture, this.secondaryWeaponRects[index], new Rectangle?(weapons.SecondaryWeapon.__n3a7534fa1bfa590e085874b9().Tiles[weapons.SecondaryWeapon.__nba0062e12d4c11bbccf87da3()].SourceRectangle), Color.White);
+                    spriteBatch.Draw(weapons.SecondaryWeapon.GetMaterial().Texture, this.secondaryWeaponRects[index], new Rectangle?(weapons.SecondaryWeapon.GetMaterial().Tiles[weapons.SecondaryWeapon.GetAmmoCost()].SourceRectangle), Color.White);
                 }
                 else
                 {
@@ -2490,7 +2490,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             // The effect value is the empty part of the bar. Example: hy() 75 gives 1 - 0.75 =
             // 0.25.
-            this.barEffect.Parameters[StringDecoder.GetString(279174206)].SetValue(1f - this.ships[index].hy() / 100f);
+            this.barEffect.Parameters[StringDecoder.GetString(279174206)].SetValue(1f - this.ships[index].GetShield() / 100f);
             // In Immediate mode the pass applied after Begin stays set for the next Draw. Each bar
             // therefore gets its own Begin/End, so the effect parameter covers exactly that one
             // bar.
@@ -2500,7 +2500,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             if (this.ships[index].invulnerableFrames > 0)
             {
                 spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive);
-                this.barEffect.Parameters[StringDecoder.GetString(279174206)].SetValue(1f - this.ships[index].hy() / 100f);
+                this.barEffect.Parameters[StringDecoder.GetString(279174206)].SetValue(1f - this.ships[index].GetShield() / 100f);
                 this.barEffect.CurrentTechnique.Passes[0].Apply();
                 spriteBatch.Draw(this.healthBarTexture, this.healthBarRects[index], new Rectangle?(new Rectangle(0, 0, this.healthBarTexture.Width, this.healthBarTexture.Height)), Color.White, 0f, Vector2.Zero, effects, 0f);
                 spriteBatch.End();
@@ -2542,19 +2542,19 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 namePosition.X -= this.gameSession.GetHudFont().MeasureString(this.ships[index].Label).X * nameScale;
             }
             spriteBatch.DrawString(this.gameSession.GetHudFont(), this.ships[index].Label, namePosition, Color.White, 0f, Vector2.Zero, nameScale, SpriteEffects.None, 0f);
-            if (this.ships[index].ry() > 0 && !this.autoFinish && !this.gameSession.IsRoundOver() && !this.ships[index].IsRespawning)
+            if (this.ships[index].GetChargeDirection() > 0 && !this.autoFinish && !this.gameSession.IsRoundOver() && !this.ships[index].IsRespawning)
             {
                 // Values of ry() other than 2, 3 and 4 use statusLabel1.
                 IconText statusLabel = statusLabel1;
-                if (this.ships[index].ry() == 2)
+                if (this.ships[index].GetChargeDirection() == 2)
                 {
                     statusLabel = statusLabel2;
                 }
-                else if (this.ships[index].ry() == 3)
+                else if (this.ships[index].GetChargeDirection() == 3)
                 {
                     statusLabel = statusLabel3;
                 }
-                else if (this.ships[index].ry() == 4)
+                else if (this.ships[index].GetChargeDirection() == 4)
                 {
                     statusLabel = statusLabel4;
                 }
@@ -2595,7 +2595,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
 
     private void DrawStatusOverlay(int index)
     {
-        SpriteBatch spriteBatch = GetScreenManager().ve();
+        SpriteBatch spriteBatch = GetScreenManager().GetSpriteBatch();
         Vector2 center = new Vector2(this.viewports[index].Width * 0.5f, this.viewports[index].Height * 0.5f);
         // Scaled by the view's share of the height: 0.5 in quadrants, 1 for single or side-by-side
         // views.
@@ -2635,7 +2635,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         PlayerProfile[] players = this.gameSession.GetMatch().players;
         for (int i = 0; i < players.Length; i++)
         {
-            if (players[i] != null && players[i].IsActive() && players[i].Character() != null && !players[i].Character().sq())
+            if (players[i] != null && players[i].IsActive && players[i].Character() != null && !players[i].Character().sq())
             {
                 // teamIndex -1 accepts any team. The last matching slot wins, not the first.
                 if (teamIndex == -1 || players[i].Character().GameContext == this.gameSession.TeamList[teamIndex])
@@ -2653,7 +2653,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         {
             for (int j = 0; j < this.gameSession.GamerSlots.Count; j++)
             {
-                if (this.gameSession.GamerSlots[j].IsActive())
+                if (this.gameSession.GamerSlots[j].IsActive)
                 {
                     if (teamIndex == -1 || this.gameSession.GamerSlots[j].Character().GameContext == this.gameSession.TeamList[teamIndex])
                     {

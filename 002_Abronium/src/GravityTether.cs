@@ -69,9 +69,9 @@ sealed internal class GravityTether : PhysicsItem
         SetBodyType(BodyType.Kinematic);
 
         if (Repell)
-            (Gun.GetHud().MyInventory.RepelleerGravity as GravityGun_Repelle).LinkCount++;
+            (Gun.GetWeapons().SelectedWeapon.PrimaryWeapon as GravityGun_Repelle).LinkCount++;
         else
-            (Gun.GetHud().MyInventory.AttractorGravity as GravityGun_Attract).shotCount--;
+            (Gun.GetWeapons().SelectedWeapon.SecondaryWeapon as GravityGun_Attract).shotCount--;
 
         IsInitialized = true;
     }
@@ -80,9 +80,9 @@ sealed internal class GravityTether : PhysicsItem
         Emitter.Stop();
 
         if (Repell)
-            (Gun.GetHud().MyInventory.RepelleerGravity as GravityGun_Repelle).LinkCount--;
+            (Gun.GetWeapons().SelectedWeapon.PrimaryWeapon as GravityGun_Repelle).LinkCount--;
         else
-            (Gun.GetHud().MyInventory.AttractorGravity as GravityGun_Attract).shotCount--;
+            (Gun.GetWeapons().SelectedWeapon.SecondaryWeapon as GravityGun_Attract).shotCount--;
 
         base.Die(Killer, InstantKill);
     }

@@ -1,33 +1,16 @@
 using System.Collections.Generic;
 using Abronium;
-using Abronium.Types;
-using Abronium.Support.Measurement;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using Abronium.UserInterface;
-using Abronium.Rendering;
-using Abronium.Rendering.SceneItems;
 using FloodedRenderEngine;
 using FloodedRenderEngine.SceneItems;
-using Abronium.RenderEffects;
 using FloodedRenderEngine.ScreenItems;
-using DGame.UI;
-using DGame.Gameplay.Items;
-using DGame.Rendering;
-using DGame.Gameplay.Effects;
-using DGame.Support.Control;
-using DGame.Networking;
 using Microsoft.Xna.Framework.Media;
 using AbroniumData;
 using Microsoft.Xna.Framework.Audio;
-using DGame.Gameplay;
-using DGame.Screens;
 using Microsoft.Xna.Framework.Graphics;
-using AbroniumTypes;
-using AbroniumTypes.Ranking;
-using DGame.Support;
 
 /// <summary>
 /// Keeps messages in a pool per type; a message whose IsInitialized is false is free to reuse.
@@ -78,8 +61,8 @@ public sealed class IngameMessageManager
 
 	public void ShowMessage(GameTypes.IngameMessageType type, Vector2 position)
 	{
-		// Hidden messages are never pooled or shown.
-		if (type == GameTypes.IngameMessageType.Hidden)
+		// Text messages are never pooled or shown here.
+		if (type == GameTypes.IngameMessageType.Text)
 		{
 			return;
 		}

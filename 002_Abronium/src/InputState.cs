@@ -52,35 +52,35 @@ public sealed class InputState
     public void ResetPointer() { }
 
     public bool IsUp() {
-        return this.IsKeyPressed(Keys.Up) || this.IsButtonPressed(Buttons.DPadUp) || this.IsButtonPressed(Buttons.LeftThumbstickUp);
+        return this.IsNewKeyPress(Keys.Up) || this.IsNewButtonPress(Buttons.DPadUp) || this.IsNewButtonPress(Buttons.LeftThumbstickUp);
     }
 
     public bool IsUp(PlayerIndex playerIndex) {
-        return this.IsKeyPressed(Keys.Up, playerIndex) || this.IsButtonPressed(Buttons.DPadUp, playerIndex) || this.IsButtonPressed(Buttons.LeftThumbstickUp, playerIndex);
+        return this.IsNewKeyPress(Keys.Up, playerIndex) || this.IsNewButtonPress(Buttons.DPadUp, playerIndex) || this.IsNewButtonPress(Buttons.LeftThumbstickUp, playerIndex);
     }
 
     public bool IsDown() {
-        return this.IsKeyPressed(Keys.Down) || this.IsButtonPressed(Buttons.DPadDown) || this.IsButtonPressed(Buttons.LeftThumbstickDown);
+        return this.IsNewKeyPress(Keys.Down) || this.IsNewButtonPress(Buttons.DPadDown) || this.IsNewButtonPress(Buttons.LeftThumbstickDown);
     }
 
     public bool IsDown(PlayerIndex playerIndex) {
-        return this.IsKeyPressed(Keys.Down, playerIndex) || this.IsButtonPressed(Buttons.DPadDown, playerIndex) || this.IsButtonPressed(Buttons.LeftThumbstickDown, playerIndex);
+        return this.IsNewKeyPress(Keys.Down, playerIndex) || this.IsNewButtonPress(Buttons.DPadDown, playerIndex) || this.IsNewButtonPress(Buttons.LeftThumbstickDown, playerIndex);
     }
 
     public bool IsRight() {
-        return this.IsKeyPressed(Keys.Right) || this.IsButtonPressed(Buttons.DPadRight) || this.IsButtonPressed(Buttons.LeftThumbstickRight);
+        return this.IsNewKeyPress(Keys.Right) || this.IsNewButtonPress(Buttons.DPadRight) || this.IsNewButtonPress(Buttons.LeftThumbstickRight);
     }
 
     public bool IsRight(PlayerIndex playerIndex) {
-        return this.IsKeyPressed(Keys.Right, playerIndex) || this.IsButtonPressed(Buttons.DPadRight, playerIndex) || this.IsButtonPressed(Buttons.LeftThumbstickRight, playerIndex);
+        return this.IsNewKeyPress(Keys.Right, playerIndex) || this.IsNewButtonPress(Buttons.DPadRight, playerIndex) || this.IsNewButtonPress(Buttons.LeftThumbstickRight, playerIndex);
     }
 
     public bool IsLeft() {
-        return this.IsKeyPressed(Keys.Left) || this.IsButtonPressed(Buttons.DPadLeft) || this.IsButtonPressed(Buttons.LeftThumbstickLeft);
+        return this.IsNewKeyPress(Keys.Left) || this.IsNewButtonPress(Buttons.DPadLeft) || this.IsNewButtonPress(Buttons.LeftThumbstickLeft);
     }
 
     public bool IsLeft(PlayerIndex playerIndex) {
-        return this.IsKeyPressed(Keys.Left, playerIndex) || this.IsButtonPressed(Buttons.DPadLeft, playerIndex) || this.IsButtonPressed(Buttons.LeftThumbstickLeft, playerIndex);
+        return this.IsNewKeyPress(Keys.Left, playerIndex) || this.IsNewButtonPress(Buttons.DPadLeft, playerIndex) || this.IsNewButtonPress(Buttons.LeftThumbstickLeft, playerIndex);
     }
 
     /// <summary>
@@ -88,23 +88,23 @@ public sealed class InputState
     /// listen to one player only.
     /// </summary>
     public bool IsConfirm() {
-        return this.IsKeyPressed(Keys.Space) || this.IsKeyPressed(Keys.Enter) || this.IsKeyPressed(Keys.A) || this.IsButtonPressed(Buttons.A) || this.IsButtonPressed(Buttons.Start);
+        return this.IsNewKeyPress(Keys.Space) || this.IsNewKeyPress(Keys.Enter) || this.IsNewKeyPress(Keys.A) || this.IsNewButtonPress(Buttons.A) || this.IsNewButtonPress(Buttons.Start);
     }
 
     public bool IsConfirm(PlayerIndex playerIndex) {
-        return this.IsKeyPressed(Keys.Space, playerIndex) || this.IsKeyPressed(Keys.Enter, playerIndex) || this.IsKeyPressed(Keys.A, playerIndex) || this.IsButtonPressed(Buttons.A, playerIndex) || this.IsButtonPressed(Buttons.Start, playerIndex);
+        return this.IsNewKeyPress(Keys.Space, playerIndex) || this.IsNewKeyPress(Keys.Enter, playerIndex) || this.IsNewKeyPress(Keys.A, playerIndex) || this.IsNewButtonPress(Buttons.A, playerIndex) || this.IsNewButtonPress(Buttons.Start, playerIndex);
     }
 
     public bool IsCancel() {
-        return this.IsKeyPressed(Keys.Escape) || this.IsKeyPressed(Keys.B) || this.IsButtonPressed(Buttons.B) || this.IsButtonPressed(Buttons.Back);
+        return this.IsNewKeyPress(Keys.Escape) || this.IsNewKeyPress(Keys.B) || this.IsNewButtonPress(Buttons.B) || this.IsNewButtonPress(Buttons.Back);
     }
 
     public bool IsCancel(PlayerIndex playerIndex) {
-        return this.IsKeyPressed(Keys.Escape, playerIndex) || this.IsKeyPressed(Keys.B, playerIndex) || this.IsButtonPressed(Buttons.B, playerIndex) || this.IsButtonPressed(Buttons.Back, playerIndex);
+        return this.IsNewKeyPress(Keys.Escape, playerIndex) || this.IsNewKeyPress(Keys.B, playerIndex) || this.IsNewButtonPress(Buttons.B, playerIndex) || this.IsNewButtonPress(Buttons.Back, playerIndex);
     }
 
     public bool IsPause() {
-        return this.IsKeyPressed(Keys.Escape) || this.IsButtonPressed(Buttons.Start);
+        return this.IsNewKeyPress(Keys.Escape) || this.IsNewButtonPress(Buttons.Start);
     }
 
     /// <summary>
@@ -120,7 +120,7 @@ public sealed class InputState
     public bool CheckUpRepeat(PlayerIndex playerIndex, InputState2 stick) {
         // D-pad and arrow keys fire on each fresh press. The thumbstick must pass 0.4 and is then
         // locked until ResetRepeat sees it centred. The tilt is read from CurrentGamePad.
-        if (this.IsButtonPressed(Buttons.DPadUp, playerIndex) || this.IsKeyPressed(Keys.Up, playerIndex) || (this.stickReleased[(int)playerIndex] && this.CurrentGamePad[(int)playerIndex].ThumbSticks.Left.Y > 0.4f)) {
+        if (this.IsNewButtonPress(Buttons.DPadUp, playerIndex) || this.IsNewKeyPress(Keys.Up, playerIndex) || (this.stickReleased[(int)playerIndex] && this.CurrentGamePad[(int)playerIndex].ThumbSticks.Left.Y > 0.4f)) {
             this.stickReleased[(int)playerIndex] = false;
             return true;
         }
@@ -129,7 +129,7 @@ public sealed class InputState
     }
 
     public bool CheckDownRepeat(PlayerIndex playerIndex, InputState2 stick) {
-        if (this.IsButtonPressed(Buttons.DPadDown, playerIndex) || this.IsKeyPressed(Keys.Down, playerIndex) || (this.stickReleased[(int)playerIndex] && this.CurrentGamePad[(int)playerIndex].ThumbSticks.Left.Y < -0.4f)) {
+        if (this.IsNewButtonPress(Buttons.DPadDown, playerIndex) || this.IsNewKeyPress(Keys.Down, playerIndex) || (this.stickReleased[(int)playerIndex] && this.CurrentGamePad[(int)playerIndex].ThumbSticks.Left.Y < -0.4f)) {
             this.stickReleased[(int)playerIndex] = false;
             return true;
         }
@@ -138,7 +138,7 @@ public sealed class InputState
     }
 
     public bool CheckRightRepeat(PlayerIndex playerIndex, InputState2 stick) {
-        if (this.IsButtonPressed(Buttons.DPadRight, playerIndex) || this.IsKeyPressed(Keys.Right, playerIndex) || (this.stickReleased[(int)playerIndex] && this.CurrentGamePad[(int)playerIndex].ThumbSticks.Left.X > 0.4f)) {
+        if (this.IsNewButtonPress(Buttons.DPadRight, playerIndex) || this.IsNewKeyPress(Keys.Right, playerIndex) || (this.stickReleased[(int)playerIndex] && this.CurrentGamePad[(int)playerIndex].ThumbSticks.Left.X > 0.4f)) {
             this.stickReleased[(int)playerIndex] = false;
             return true;
         }
@@ -147,7 +147,7 @@ public sealed class InputState
     }
 
     public bool CheckLeftRepeat(PlayerIndex playerIndex, InputState2 stick) {
-        if (this.IsButtonPressed(Buttons.DPadLeft, playerIndex) || this.IsKeyPressed(Keys.Left, playerIndex) || (this.stickReleased[(int)playerIndex] && this.CurrentGamePad[(int)playerIndex].ThumbSticks.Left.X < -0.4f)) {
+        if (this.IsNewButtonPress(Buttons.DPadLeft, playerIndex) || this.IsNewKeyPress(Keys.Left, playerIndex) || (this.stickReleased[(int)playerIndex] && this.CurrentGamePad[(int)playerIndex].ThumbSticks.Left.X < -0.4f)) {
             this.stickReleased[(int)playerIndex] = false;
             return true;
         }
@@ -156,7 +156,14 @@ public sealed class InputState
     }
 
     public bool IsConfirm2(PlayerIndex playerIndex) {
-        return this.IsKeyPressed(Keys.A, playerIndex) || this.IsButtonPressed(Buttons.A, playerIndex);
+        return this.IsNewKeyPress(Keys.A, playerIndex) || this.IsNewButtonPress(Buttons.A, playerIndex);
+    }
+
+    /// <summary>
+    /// A player whose pad is not connected is taken to play on the keyboard.
+    /// </summary>
+    public bool IsUsingKeyboard(PlayerIndex playerIndex) {
+        return !this.CurrentGamePad[(int)playerIndex].IsConnected;
     }
 
     /// <summary>
@@ -175,9 +182,9 @@ public sealed class InputState
     /// <summary>
     /// True when any of the four players pressed the key this update.
     /// </summary>
-    public bool IsKeyPressed(Keys key) {
+    public bool IsNewKeyPress(Keys key) {
         for (int i = 0; i < 4; i++) {
-            if (this.IsKeyPressed(key, (PlayerIndex)i)) {
+            if (this.IsNewKeyPress(key, (PlayerIndex)i)) {
                 return true;
             }
         }
@@ -185,20 +192,20 @@ public sealed class InputState
         return false;
     }
 
-    public bool IsKeyPressed(Keys key, PlayerIndex playerIndex) {
+    public bool IsNewKeyPress(Keys key, PlayerIndex playerIndex) {
         return this.CurrentKeyboard[(int)playerIndex].IsKeyDown(key) && this.PreviousKeyboard[(int)playerIndex].IsKeyUp(key);
     }
 
     /// <summary>
-    /// Unlike IsKeyPressed, this stays true for every update the key is down.
+    /// Unlike IsNewKeyPress, this stays true for every update the key is down.
     /// </summary>
     public bool IsKeyHeld(Keys key, PlayerIndex playerIndex) {
         return this.CurrentKeyboard[(int)playerIndex].IsKeyDown(key);
     }
 
-    public bool IsButtonPressed(Buttons button) {
+    public bool IsNewButtonPress(Buttons button) {
         for (int i = 0; i < 4; i++) {
-            if (this.IsButtonPressed(button, (PlayerIndex)i)) {
+            if (this.IsNewButtonPress(button, (PlayerIndex)i)) {
                 return true;
             }
         }
@@ -206,7 +213,7 @@ public sealed class InputState
         return false;
     }
 
-    public bool IsButtonPressed(Buttons button, PlayerIndex playerIndex) {
+    public bool IsNewButtonPress(Buttons button, PlayerIndex playerIndex) {
         return this.CurrentGamePad[(int)playerIndex].IsButtonDown(button) && this.PreviousGamePad[(int)playerIndex].IsButtonUp(button);
     }
 

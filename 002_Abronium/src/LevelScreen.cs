@@ -2,6 +2,7 @@ using AbroniumData;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using System.Collections.Generic;
+using Abronium;
 
 sealed class LevelScreen : CameraTrack
 {
@@ -9,14 +10,14 @@ sealed class LevelScreen : CameraTrack
     {
         CameraSteps = new List<CameraMover>();
         // Six camera steps are paired with six banners, each with a 3 second duration.
-        CameraSteps.Add(new CameraMover(new Vector2(1000f, 1000f), SpawnKind.Stone, SettingPair.Empty(), 0f, 0.5f, 5f));
-        CameraSteps.Add(new CameraMover(new Vector2(1f, 1f), SpawnKind.Stone, SettingPair.Empty(), 0f, 2f, 5f));
+        CameraSteps.Add(new CameraMover(new Vector2(1000f, 1000f), SpawnKind.PositionToFixed, SettingPair.Empty(), 0f, 0.5f, 5f));
+        CameraSteps.Add(new CameraMover(new Vector2(1f, 1f), SpawnKind.PositionToFixed, SettingPair.Empty(), 0f, 2f, 5f));
 
-        CameraSteps.Add(new CameraMover(Vector2.Zero, SpawnKind.WorshipStone, SettingPair.Empty(), 0f, 0.5f, 5f));
-        CameraSteps.Add(new CameraMover(new Vector2(1f, 1f), SpawnKind.Sand, SettingPair.Empty(), 0f, 2f, 5f));
+        CameraSteps.Add(new CameraMover(Vector2.Zero, SpawnKind.PositionToFixed, SettingPair.Empty(), 0f, 0.5f, 5f));
+        CameraSteps.Add(new CameraMover(new Vector2(1f, 1f), SpawnKind.PositionToFixed, SettingPair.Empty(), 0f, 2f, 5f));
 
-        CameraSteps.Add(new CameraMover(Vector2.Zero, SpawnKind.StoneWall, SettingPair.Empty(), 0f, 0.5f, 5f));
-        CameraSteps.Add(new CameraMover(new Vector2(1f, 1f), SpawnKind.Stone, SettingPair.Empty(), 0f, 2f, 5f));
+        CameraSteps.Add(new CameraMover(Vector2.Zero, SpawnKind.PositionToFixed, SettingPair.Empty(), 0f, 0.5f, 5f));
+        CameraSteps.Add(new CameraMover(new Vector2(1f, 1f), SpawnKind.PositionToFixed, SettingPair.Empty(), 0f, 2f, 5f));
 
         DrawSteps = new List<Banner>();
         DrawSteps.Add(new Banner(new List<int>(), StringDecoder.GetString(279168594), 3f));

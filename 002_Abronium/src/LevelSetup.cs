@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Content;
 using AbroniumData;
+using Abronium;
 
 /// <summary>
 /// Scripted intro: camera moves paired with banners.
@@ -12,15 +13,15 @@ internal sealed class LevelSetup : CameraTrack
     {
         // CameraSteps and DrawSteps are both lists of nine entries, built in matching order.
         CameraSteps = new List<CameraMover>();
-        CameraSteps.Add(new CameraMover(SpawnKind.Wait, SettingPair.Empty, 2f, 3f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Wait, SettingPair.Empty, 0.8f, 5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Focus, new SettingPair(0, 0, 0, 0), 0.8f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Sweep, SettingPair.Empty, 2.18f, 6f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Focus, new SettingPair(1, 0, 1, 1), 0.8f, 3f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Sweep, SettingPair.Empty, 1f, 5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.ZoomOut, SettingPair.Empty, 0.8f, 3f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Wait, SettingPair.Empty, 1f, 0.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Wait, SettingPair.Empty, 3f, 5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 2f, 3f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 0.8f, 5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamicChaser, new SettingPair(0, 0, 0, 0), 0.8f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionUnchanged, SettingPair.Empty(), 2.18f, 6f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamicChaser, new SettingPair(1, 0, 1, 1), 0.8f, 3f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionUnchanged, SettingPair.Empty(), 1f, 5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionUnchanged, SettingPair.Empty(), 0.8f, 3f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1f, 0.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 3f, 5f));
 
         DrawSteps = new List<Banner>();
         // Blank banners fill the gaps between text banners.

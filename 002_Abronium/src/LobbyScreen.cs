@@ -80,6 +80,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 	private int selectedTeam;
 	private int selectedSlot;
+	private int isLoadedPlayerIndex;
 
 	/// <summary>
 	/// In team mode this is 8 teams with 2 slots each. Otherwise it is one row of 16. Most loops
@@ -369,7 +370,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 			// own session from the shared properties in CreateLobby.
 			if (NetworkSession.SessionProperties[3] != 0)
 			{
-				G.RandomMap(GetScreenManager(), CreateLobby, true, true);
+				FadeTransition.Show(GetScreenManager(), CreateLobby, true, true);
 			}
 		}
 
@@ -448,18 +449,18 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 		// Any face button on a connected pad with no signed-in profile opens the sign-in guide for
 		// up to 4 panes.
-		for (int i = 0; i < controllerManager.controllerData.Length; i++)
+		for (int i = 0; i < controllerManager.CurrentGamePad.Length; i++)
 		{
-			if (controllerManager.controllerData[i].IsConnected)
+			if (controllerManager.CurrentGamePad[i].IsConnected)
 			{
 				PlayerIndex playerIndex = (PlayerIndex)i;
 
 				if (Gamer.SignedInGamers[playerIndex] == null)
 				{
-					if (controllerManager.controllerData[i].IsButtonDown(Buttons.A) ||
-						controllerManager.controllerData[i].IsButtonDown(Buttons.B) ||
-						controllerManager.controllerData[i].IsButtonDown(Buttons.X) ||
-						controllerManager.controllerData[i].IsButtonDown(Buttons.Y))
+					if (controllerManager.CurrentGamePad[i].IsButtonDown(Buttons.A) ||
+						controllerManager.CurrentGamePad[i].IsButtonDown(Buttons.B) ||
+						controllerManager.CurrentGamePad[i].IsButtonDown(Buttons.X) ||
+						controllerManager.CurrentGamePad[i].IsButtonDown(Buttons.Y))
 					{
 						Guide.ShowSignIn(4, false);
 					}
@@ -478,12 +479,12 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 			InputState2 input = new InputState2(null, GamePad.GetState(playerIndex), Keyboard.GetState());
 
-			controllerManager.UpdateInputPack(playerIndex, input);
+			controllerManager.ResetRepeat(playerIndex, input);
 
 			if (NetworkSession.IsHost)
 			{
 				//выбор группы для игрока
-				if (input.Move.Y > 0.4f && controllerManager.controllerData_Up(playerIndex, input))
+				if (input.Move.Y > 0.4f && controllerManager.CheckUpRepeat(playerIndex, input))
 				{
 					if (selectedSlot > 0)
 					{
@@ -495,7 +496,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 						selectedSlot = slots[selectedTeam].Length - 1;
 					}
 				}
-				else if (input.Move.Y < -0.4f && controllerManager.controllerData_Down(playerIndex, input))
+				else if (input.Move.Y < -0.4f && controllerManager.CheckDownRepeat(playerIndex, input))
 				{
 					if (slots[selectedTeam].Length > selectedSlot + 1)
 					{
@@ -508,7 +509,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 					}
 				}
 
-				if (controllerManager.controllerData_Select(playerIndex, input))
+				if (controllerManager.CheckRightRepeat(playerIndex, input))
 				{
 					// The palette index is the slot number in free mode and the team number in
 					// team mode.
@@ -571,7 +572,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 					UpdateBracket();
 				}
-				else if (controllerManager.controllerData_Back(playerIndex, input))
+				else if (controllerManager.CheckLeftRepeat(playerIndex, input))
 				{
 					int index = selectedSlot;
 
@@ -652,7 +653,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 				if (controllerManager.IsNewButtonPress(Buttons.A, playerIndex) || controllerManager.IsNewKeyPress(Keys.Enter, playerIndex))
 				{
 					SoundManager.PlayCue2(EventCategory.UI_menu, "menu_button_start");
-					OnConfirm(0);
+					ActivateItem(0);
 				}
 			}
 
@@ -688,7 +689,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 					MessageBoxScreen confirmExitMessageBox = new MessageBoxScreen(StringDecoder.GetString(279180537),
 																				  message);
 
-					confirmExitMessageBox.SetCancelListener(OnCancel);
+					confirmExitMessageBox.AddCancelled(OnCancel);
 
 					GetScreenManager().AddScreen(confirmExitMessageBox);
 				}
@@ -703,10 +704,10 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 	/// <param name="e">Данные для этого метода.</param>
 	void OnCancel(object sender, EventArgs e)
 	{
-		OnCancel();
+		CancelItem();
 	}
 
-	protected override void OnCancel()
+	protected override void CancelItem()
 	{
 		// Only starts the close animation. Update does the actual exit once lobbyAlpha reaches 1.
 		isOpen = false;
@@ -1038,8 +1039,8 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 			// or start.
 			if (NetworkSession.IsHost)
 			{
-				Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
-				Vector2 handPosition = new Vector2(viewport.Width - panel.Width - 67, GetScreenManager().GetGraphicsDevice().Viewport.Height - panel.Height - 60 + (1000 * transitionOffset));
+				Viewport viewport = GetScreenManager().ux().Viewport;
+				Vector2 handPosition = new Vector2(viewport.Width - panel.Width - 67, GetScreenManager().ux().Viewport.Height - panel.Height - 60 + (1000 * transitionOffset));
 
 				DrawingManager.DrawOnHudLayer(
 					new DrawRequest(
@@ -1057,7 +1058,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 				DrawingManager.DrawOnHudLayer(
 					new DrawRequest(
-						GetScreenManager().SelectButton,
+						GetScreenManager().iconTexture,
 						handPosition,
 						true,
 						0,
@@ -1071,8 +1072,8 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 				DrawingManager.DrawOnHudLayer(
 					new DrawRequest(
-						GetScreenManager().GetMenuFont(),
-						LocalizedStrings.LocalizedText014,
+						GetScreenManager().GetFont(),
+						LocalizedStrings.LocalizedText014(),
 						handPosition,
 						true,
 						0,
@@ -1086,7 +1087,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 				DrawingManager.DrawOnHudLayer(
 					new DrawRequest(
-						GetScreenManager().BackButton,
+						GetScreenManager().buttonTexture,
 						handPosition,
 						true,
 						0,
@@ -1100,7 +1101,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 				DrawingManager.DrawOnHudLayer(
 					new DrawRequest(
-						GetScreenManager().GetMenuFont(),
+						GetScreenManager().GetFont(),
 						LocalizedStrings.LocalizedText030,
 						handPosition,
 						true,
@@ -1117,7 +1118,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 				// a pulsing full-alpha copy is drawn on top of it.
 				DrawingManager.DrawOnHudLayer(
 					new DrawRequest(
-						GetScreenManager().StartButton,
+						GetScreenManager().overlayTexture,
 						handPosition,
 						true,
 						0,
@@ -1130,8 +1131,8 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 				{
 					DrawingManager.DrawOnHudLayer(
 						new DrawRequest(
-							GetScreenManager().StartButton,
-						handPosition - new Vector2(GetScreenManager().StartButton.Width * 0.05f * ready_hand_scale),
+							GetScreenManager().overlayTexture,
+						handPosition - new Vector2(GetScreenManager().overlayTexture.Width * 0.05f * ready_hand_scale),
 						true,
 						0,
 						new Vector2(0.4f + 0.1f * ready_hand_scale),
@@ -1145,7 +1146,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 				DrawingManager.DrawOnHudLayer(
 					new DrawRequest(
-						GetScreenManager().GetMenuFont(),
+						GetScreenManager().GetFont(),
 						LocalizedStrings.LocalizedText019,
 						handPosition,
 						true,
@@ -1159,7 +1160,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 				{
 					DrawingManager.DrawOnHudLayer(
 						new DrawRequest(
-							GetScreenManager().GetMenuFont(),
+							GetScreenManager().GetFont(),
 							LocalizedStrings.LocalizedText019,
 							handPosition,
 							true,
@@ -1181,16 +1182,16 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 				//сообщение о том, что нужно нажать для приглашения друзей
 				if (gameSettings[SessionModeKey].SettingValue == 2)
 				{
-					Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+					Viewport viewport = GetScreenManager().ux().Viewport;
 					Vector2 invitePosition_Xbox = new Vector2(viewport.Width - panel.Width - 67,
-						GetScreenManager().GetGraphicsDevice().Viewport.Height - panel.Height - 60 + (1000 * transitionOffset));
+						GetScreenManager().ux().Viewport.Height - panel.Height - 60 + (1000 * transitionOffset));
 
 					invitePosition_Xbox.X = invitePosition_Xbox.X + 220;
 					invitePosition_Xbox.Y = invitePosition_Xbox.Y - 95;
 
 					DrawingManager.DrawOnHudLayer(
 						new DrawRequest(
-							GetScreenManager().InviteButton,
+							GetScreenManager().panelTexture,
 							invitePosition_Xbox,
 							true,
 							0,
@@ -1204,7 +1205,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 					DrawingManager.DrawOnHudLayer(
 						new DrawRequest(
-							GetScreenManager().GetMenuFont(),
+							GetScreenManager().GetFont(),
 							LocalizedStrings.LocalizedText023,
 							invitePosition_Xbox,
 							true,
@@ -1216,7 +1217,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 				}
 
 				Vector2 position = new Vector2(
-					(GetScreenManager().GetGraphicsDevice().Viewport.Width - 250),
+					(GetScreenManager().ux().Viewport.Width - 250),
 					100 - (1000 * transitionOffset));
 
 				foreach (Player item in lobbyPlayers)
@@ -1234,7 +1235,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 					DrawingManager.DrawOnHudLayer(
 						new DrawRequest(
-							GetScreenManager().GetMenuFont(),
+							GetScreenManager().GetFont(),
 							item.name,
 							position,
 							true,
@@ -1285,7 +1286,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 		Vector2 gamerHead = new Vector2(gamerPosition.X + 18, gamerPosition.Y);
 
-		Vector2 size = GetScreenManager().GetMenuFont().MeasureString(gamerName) * lobbyFontScale;
+		Vector2 size = GetScreenManager().GetFont().MeasureString(gamerName) * lobbyFontScale;
 
 		Vector2 fontPosition = new Vector2(gamerPosition.X + 45, gamerPosition.Y - (int)(size.Y / 2));
 
@@ -1547,7 +1548,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 		DrawingManager.DrawOnHudLayer(
 			new DrawRequest(
-				GetScreenManager().GetMenuFont(),
+				GetScreenManager().GetFont(),
 				gamerName,
 				fontPosition,
 				true,
@@ -1559,7 +1560,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 	}
 
 
-	protected override void OnConfirm(int menuEntry)
+	protected override void ActivateItem(int menuEntry)
 	{
 		// The ApplyValues pass can fill half-filled teams with bots. Messages come from that pass,
 		// and the match only starts if it leaves notReady clear.
@@ -1613,7 +1614,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 		if (!notReady)
 		{
-			G.RandomMap(GetScreenManager(), CreateLobby, true, true);
+			FadeTransition.Show(GetScreenManager(), CreateLobby, true, true);
 		}
 		else
 		{
@@ -1691,7 +1692,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 				// Any failure loading the profile picture falls back to the None texture.
 				using (System.IO.Stream stream = e.Gamer.GetProfile().GetGamerPicture())
 				{
-					gamer.texture = Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream);
+					gamer.texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
 
 					stream.Close();
 				}
@@ -2265,24 +2266,24 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 
 						player.Order = gameSettings.GetPlayerIndex();
 						player.IsActive = this.slots[i][j].IsComputer();
-						player.Label = this.slots[i][j].name;
+						player.Label(this.slots[i][j].name);
 						player.Texture = this.slots[i][j].texture;
 
 						// Bots that still carry a numbered mode 4 label are given a random name
 						// before the match.
 						if (player.IsActive)
 						{
-							if (player.Label.ToLower().Contains(LocalizedStrings.LocalizedText040.ToLower()) ||
-								player.Label.ToLower().Contains(LocalizedStrings.LocalizedText038.ToLower()))
+							if (player.Label().ToLower().Contains(LocalizedStrings.LocalizedText040.ToLower()) ||
+								player.Label().ToLower().Contains(LocalizedStrings.LocalizedText038.ToLower()))
 							{
-								player.Label = AiController.GenerateRandomName();
+								player.Label(AiController.GenerateRandomName());
 							}
 						}
 
 						player.Player = this.slots[i][j].Controller;
 						player.Skin = (byte)this.slots[i][j].GetIndex();
-						player.Character.SetTint(this.slots[i][j].tint);
-						player.Character.GameContext = teams.GetTeam(this.teams[i].SortOrder);
+						player.Character().SetTeamColor(this.slots[i][j].tint);
+						player.Character().GameContext = teams.GetTeam(this.teams[i].SortOrder);
 						player.Shade = this.slots[i][j].Slot;
 
 						if (this.slots[i][j].IsComputer() == false)
@@ -2423,7 +2424,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 	/// </summary>
 	void load()
 	{
-		GetScreenManager().GetMainMenuScene().SetState(MainMenuScene.SceneState.Lobby);
+		GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.PanelsHidden);
 
 		panel = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279180444));
 		background = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279180471));

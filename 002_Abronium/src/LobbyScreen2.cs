@@ -91,14 +91,14 @@ public sealed class LobbyScreen2 : GameScreen
         base.Update(elapsed, otherScreenHasFocus, coveredByOtherScreen);
         // Once fully transitioned on, any previous scene still animating is told to close so it
         // stops behind the lobby.
-        if (this.GetTransitionPosition() == 0f && this.GetScreenManager().GetActiveScreen() != null && this.GetScreenManager().GetActiveScreen().GetState() != MainMenuScene.SceneState.None)
+        if (this.GetTransitionPosition() == 0f && this.GetScreenManager().GetActiveScreen() != null && this.GetScreenManager().GetActiveScreen().GetState() != MainMenuScene.SceneState.Inactive)
             this.GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.Closing);
         // Assume ready, then clear the flag if any present player is neither active, away nor
         // leader. An empty match therefore counts as ready.
         this.allPlayersReady = true;
-        for (int index = 0; index < this.session.GetMatch().e.Length; ++index)
+        for (int index = 0; index < this.session.GetMatch().players.Length; ++index)
         {
-            if (this.session.GetMatch().e[index] != null && !this.session.GetMatch().e[index].IsActive && (!this.session.GetMatch().e[index].IsAway && !this.session.GetMatch().e[index].IsLeader))
+            if (this.session.GetMatch().players[index] != null && !this.session.GetMatch().players[index].IsActive && (!this.session.GetMatch().players[index].IsAway && !this.session.GetMatch().players[index].IsLeader))
                 this.allPlayersReady = false;
         }
         // The match is updated every frame even before the map is loaded, so network state keeps
@@ -132,7 +132,7 @@ public sealed class LobbyScreen2 : GameScreen
     {
         // The confirm press counts only once input is enabled, the map is loaded and the round is
         // not yet ready.
-        if (this.readyForInput && this.session != null && (!this.session.IsRoundReady() && this.session.IsMapLoaded) && (input.g() && !this.inputLocked))
+        if (this.readyForInput && this.session != null && (!this.session.IsRoundReady() && this.session.IsMapLoaded) && (input.IsConfirm() && !this.inputLocked))
         {
             if (this.networkSession.IsHost)
             {
@@ -156,16 +156,16 @@ public sealed class LobbyScreen2 : GameScreen
                 // stopped and characters reinitialised before the round is marked ready.
                 if (this.networkSession.SessionState == NetworkSessionState.Playing)
                 {
-                    for (int index = 0; index < this.session.GetMatch().e.Length; ++index)
+                    for (int index = 0; index < this.session.GetMatch().players.Length; ++index)
                     {
-                        if (this.session.GetMatch().e[index] != null && this.session.PlayerEffects[index] != null)
+                        if (this.session.GetMatch().players[index] != null && this.session.PlayerEffects[index] != null)
                         {
                             this.session.PlayerEffects[index].Stop(false);
                             this.session.PlayerEffects[index] = null;
                         }
-                        PlayerProfile profile = this.session.GetMatch().e[index];
-                        if (profile != null && profile.Character != null)
-                            profile.Character.Initialize();
+                        PlayerProfile profile = this.session.GetMatch().players[index];
+                        if (profile != null && profile.Character() != null)
+                            profile.Character().Initialize();
                     }
                     this.session.SetRoundReady(true);
                     return;
@@ -189,12 +189,12 @@ public sealed class LobbyScreen2 : GameScreen
         {
             // Without a confirm press, the two inputs switch between the overview page (0) and the
             // controls page (1).
-            if (input.f())
+            if (input.IsLeft())
             {
                 this.pageIndex = 0;
                 return;
             }
-            if (input.e())
+            if (input.IsRight())
                 this.pageIndex = 1;
         }
     }
@@ -206,7 +206,7 @@ public sealed class LobbyScreen2 : GameScreen
         if (this.GetScreenManager().GetActiveScreen() != null && this.GetScreenState() == ScreenState.Active && (this.GetScreenManager().GetScreenCount() == 3 || this.GetScreenManager().GetScreenCount() == 2) || this.GetScreenState() == ScreenState.Active && this.GetScreenManager().GetScreenCount() == 2)
             this.readyForInput = true;
         float textScale = 0.6f;
-        Viewport viewport = this.GetScreenManager().GetGraphicsDevice().Viewport;
+        Viewport viewport = this.GetScreenManager().ux().Viewport;
         Vector2 screenSize = new Vector2((float)viewport.Width, (float)viewport.Height);
         Vector2 screenCenter = screenSize * 0.5f;
         Vector2 promptSize = this.GetScreenManager().GetFont().MeasureString(LocalizedStrings.LocalizedText034) * textScale;
@@ -272,7 +272,7 @@ public sealed class LobbyScreen2 : GameScreen
         // then waits a further 30 frames so the lobby art is visible before the blocking load.
         if (!loadStarted && this.GetTransitionPosition() == 0f)
         {
-            if (GetScreenManager().GetActiveScreen() == null || GetScreenManager().GetActiveScreen().GetState() == MainMenuScene.SceneState.None)
+            if (GetScreenManager().GetActiveScreen() == null || GetScreenManager().GetActiveScreen().GetState() == MainMenuScene.SceneState.Inactive)
             {
                 if (loadDelayFrames < 30)
                 {
@@ -297,7 +297,7 @@ public sealed class LobbyScreen2 : GameScreen
                 loadStarted = true;
                 // LoadMap, gameplay screen creation and its content load run synchronously on the
                 // draw thread, so this frame stalls until they finish.
-                session.LoadMap(mapName, GetScreenManager().GetContent(), GetScreenManager().GetGraphicsDevice());
+                session.LoadMap(mapName, GetScreenManager().GetContent(), GetScreenManager().ux());
                 gameplayScreen = new GameplayScreen(this.networkSession, this.session);
                 gameplayScreen.SetScreenManager(this.GetScreenManager());
                 this.gameplayScreen.LoadContent();
@@ -319,21 +319,21 @@ public sealed class LobbyScreen2 : GameScreen
     void LoadTextures()
     {
         this.backgroundTexture = this.GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279173269));
-        string assetName1 = this.GetScreenManager().ResolveLocalizedPath(StringDecoder.GetString(279168112));
+        string assetName1 = this.GetScreenManager().GetLocalizedAssetPath(StringDecoder.GetString(279168112));
         this.overviewTexture = this.GetScreenManager().GetContent().Load<Texture2D>(assetName1);
         if (GameHost.Config[0].SettingValue != 4)
         {
-            string assetName2 = this.GetScreenManager().ResolveLocalizedPath(StringDecoder.GetString(279168044));
+            string assetName2 = this.GetScreenManager().GetLocalizedAssetPath(StringDecoder.GetString(279168044));
             this.controlsTexture = this.GetScreenManager().GetContent().Load<Texture2D>(assetName2);
             // If no preview exists for this map type, a shared default preview is loaded.
             try
             {
-                string assetName3 = this.GetScreenManager().ResolveLocalizedPath(StringDecoder.GetString(279172992) + this.mapType);
+                string assetName3 = this.GetScreenManager().GetLocalizedAssetPath(StringDecoder.GetString(279172992) + this.mapType);
                 this.mapPreviewTexture = this.GetScreenManager().GetContent().Load<Texture2D>(assetName3);
             }
             catch
             {
-                string assetName3 = this.GetScreenManager().ResolveLocalizedPath(StringDecoder.GetString(279167944));
+                string assetName3 = this.GetScreenManager().GetLocalizedAssetPath(StringDecoder.GetString(279167944));
                 this.mapPreviewTexture = this.GetScreenManager().GetContent().Load<Texture2D>(assetName3);
             }
             this.spinnerFrameTexture = this.GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279167976));

@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Net;
+using Abronium;
 
 public sealed class LobbyScreen3 : GameScreen2, IDisposable {
     public sealed class GamerSlotEventArgs : EventArgs {
@@ -88,7 +89,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             networkSession.SessionProperties[3] = 1;
         }
         camera = DrawingManager.Cameras[4];
-        GetTextureSets().Add(new TextureSet(String.Empty));
+        GetMenuEntries().Add(new TextureSet(String.Empty));
 
         SetTransitionOffTime(TimeSpan.FromSeconds(1d));
         SetTransitionOnTime(TimeSpan.FromSeconds(1d));
@@ -108,7 +109,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
 
         SoundManager.LoadBanks(EventCategory.Music_MainMenu);
 
-        cup.LoadContent(GetScreenManager().GetGraphicsDevice(), GetScreenManager().GetContent(), GetScreenManager());
+        cup.LoadContent(GetScreenManager().ux(), GetScreenManager().GetContent(), GetScreenManager());
         AssignAvatars();
 
         foreach (PlayerProfile p in cup.GamerSlots) {
@@ -162,16 +163,16 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             PlayerProfile pawn = (PlayerProfile)networkSession.LocalGamers[e.GamerIndex].Tag;
             if (pawn != null) {
                 Boolean inMatch = false;
-                for (Int32 i = 0; i < cup.GetMatch().Players.Length; i++) {
-                    if (cup.GetMatch().Players[i] == pawn) {
+                for (Int32 i = 0; i < cup.GetMatch().players.Length; i++) {
+                    if (cup.GetMatch().players[i] == pawn) {
                         inMatch = true;
                         break;
                     }
                 }
                 if (inMatch) {
                     String text = String.Empty;
-                    if (!pawn.Label.Contains(StringDecoder.GetString(279167792)) || pawn.Label.Length != 8 && pawn.Label.Length != 9) {
-                        text = pawn.Label;
+                    if (!pawn.Label().Contains(StringDecoder.GetString(279167792)) || pawn.Label().Length != 8 && pawn.Label().Length != 9) {
+                        text = pawn.Label();
                     }
                     GetScreenManager().GetStickyView().Open(networkSession.LocalGamers[e.GamerIndex].SignedInGamer.PlayerIndex, text);
                 }
@@ -196,7 +197,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
         if ((pawn != null) && (networkSession.SessionState == NetworkSessionState.Lobby)) {
             if ((GetScreenManager().GetStickyView().Visible == false) || (GetScreenManager().GetStickyView().IsVisibleFor(networkSession.LocalGamers[e.GamerIndex].SignedInGamer.PlayerIndex) == false)) {
                 if (config[2].SettingValue == 0) {
-                    pawn.Skin = PlayerShip.GetFreeSkin(pawn.Skin, cup.GamerSlots);
+                    pawn.Skin = PlayerShip.GetNextSkinIndex(pawn.Skin, cup.GamerSlots);
                     packetWriter.Write(5);
                     pawn.Serialize(packetWriter);
                     networkSession.LocalGamers[e.GamerIndex].SendData(packetWriter, SendDataOptions.ReliableInOrder);
@@ -221,8 +222,8 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
     protected void OnKickRequested(Object sender, GamerSlotEventArgs e) {
         pendingGamerIndex = e.GamerIndex;
         PlayerProfile pawn = (PlayerProfile)networkSession.LocalGamers[pendingGamerIndex].Tag;
-        MessageBoxScreen box = new MessageBoxScreen(LocalizedStrings.LocalizedText182, String.Format(LocalizedStrings.LocalizedText183, pawn.Label), pendingGamerIndex);
-        box.Accepted += new EventHandler<EventArgs>(OnKickConfirmed);
+        MessageBoxScreen box = new MessageBoxScreen(LocalizedStrings.LocalizedText182, String.Format(LocalizedStrings.LocalizedText183, pawn.Label()), pendingGamerIndex);
+        box.AddAccepted(new EventHandler<EventArgs>(OnKickConfirmed));
         GetScreenManager().AddScreen(box);
     }
     /// <summary>
@@ -331,18 +332,18 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
     /// rounds. After that it binds local gamers to seats and sends the team setup to every peer.
     /// </summary>
     private void assignSlots() {
-        for (Int32 i = 0; i < cup.GetMatch().Players.Length; i++) {
-            cup.GetMatch().Players[i] = null;
+        for (Int32 i = 0; i < cup.GetMatch().players.Length; i++) {
+            cup.GetMatch().players[i] = null;
         }
         if (config[2].SettingValue > 0) {
-            cup.GetMatch().ActiveTeams = cup.TeamList.GetActiveTeams();
+            cup.GetMatch().teams = cup.TeamList.GetActiveTeams();
             // Seats are filled in GamerSlots order with every member of the first two active
             // teams. Each player's Offset records its seat.
             Int32 slot = 0;
             for (Int32 i = 0; i < cup.GamerSlots.Count; i++) {
-                if (cup.GamerSlots[i].Character.GameContext.TeamNr == cup.GetMatch().ActiveTeams[0].TeamNr || cup.GamerSlots[i].Character.GameContext.TeamNr == cup.GetMatch().ActiveTeams[1].TeamNr) {
-                    cup.GetMatch().Players[slot] = cup.GamerSlots[i];
-                    cup.GetMatch().Players[slot].Offset = slot;
+                if (cup.GamerSlots[i].Character().GameContext.TeamNr == cup.GetMatch().teams[0].TeamNr || cup.GamerSlots[i].Character().GameContext.TeamNr == cup.GetMatch().teams[1].TeamNr) {
+                    cup.GetMatch().players[slot] = cup.GamerSlots[i];
+                    cup.GetMatch().players[slot].Offset = slot;
                     slot++;
                 }
             }
@@ -430,7 +431,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             while (filled < slots) {
                 Int32 pick = RandomMath.Random.Next(candidates.Count);
                 if (activeToPick > 0 && candidates[pick] != null && candidates[pick].IsActive || othersToPick > 0 && !candidates[pick].IsActive) {
-                    cup.GetMatch().Players[filled] = candidates[pick];
+                    cup.GetMatch().players[filled] = candidates[pick];
                     if (candidates[pick].IsActive) {
                         activeToPick--;
                     }
@@ -455,7 +456,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 }
             }
             List<Int32> assigned = new List<Int32>();
-            PlayerProfile[] players = cup.GetMatch().Players;
+            PlayerProfile[] players = cup.GetMatch().players;
             for (Int32 i = 0; i < players.Length; i++) {
                 // A seat is bound only if it is not active, belongs to this console (Order equals
                 // the local player index) and its pad is still free. Removing the pad stops two
@@ -530,12 +531,12 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             // sends full state (2) followed by message 20. The map name and type are kept so the
             // next round can reuse them without the selection screen.
             if (cup.IsRoundOver()) {
-                m_messageMap = cup.GetMatch().CurrentMap.Name;
-                m_mapType = cup.GetMatch().CurrentMap.MapType;
+                m_messageMap = cup.GetMatch().map.Name;
+                m_mapType = cup.GetMatch().map.MapType;
                 if (networkSession.IsHost) {
-                    foreach (PlayerProfile pawn in cup.GetMatch().Players) {
+                    foreach (PlayerProfile pawn in cup.GetMatch().players) {
                         if (pawn != null) {
-                            pawn.Character.ForceGrave();
+                            pawn.Character().Explode();
                         }
                     }
                     updateTeams();
@@ -614,16 +615,16 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 // round board then goes on a new screen added after it.
                 if (haveAllPlayedEqually()) {
                     sortStandings();
-                    match.BuildScoreboard(cup.GetMatch().CurrentMap.MapType, cup.TeamList, ScoreboardScreen.ScoreboardMode.Standings, cup.GamerSlots.ToArray(), networkSession);
+                    match.BuildScoreboard(cup.GetMatch().map.MapType, cup.TeamList, ScoreboardScreen.ScoreboardMode.Standings, cup.GamerSlots.ToArray(), networkSession);
                     match = new ScoreboardScreen();
                     GetScreenManager().AddScreen(match);
                 }
 
                 List<PlayerProfile> listD = new List<PlayerProfile>();
 
-                for (Int32 i = 0; i < cup.GetMatch().Players.Length; i++) {
-                    if (cup.GetMatch().Players[i] != null) {
-                        listD.Add(cup.GetMatch().Players[i]);
+                for (Int32 i = 0; i < cup.GetMatch().players.Length; i++) {
+                    if (cup.GetMatch().players[i] != null) {
+                        listD.Add(cup.GetMatch().players[i]);
                     }
                 }
 
@@ -631,11 +632,11 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 // and Flood end up ascending by time, DeathMatch descending by time, Shooter
                 // ascending by kills, and the rest descending by score.
                 if (cup.TeamList.Count > 1) {
-                    if (cup.GetMatch().CurrentMap.MapType == MapTypes.War || cup.GetMatch().CurrentMap.MapType == MapTypes.Flood) {
+                    if (cup.GetMatch().map.MapType == MapTypes.RACE || cup.GetMatch().map.MapType == MapTypes.LAPRACE) {
                         listD.Sort(LobbyScreen3.CompareByRoundTime);
                         listD.Reverse();
                     }
-                    else if (cup.GetMatch().CurrentMap.MapType == MapTypes.DeathMatch) {
+                    else if (cup.GetMatch().map.MapType == MapTypes.CHASE) {
                         listD.Sort(LobbyScreen3.CompareByRoundTime);
                     }
                     else {
@@ -643,14 +644,14 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                     }
                 }
                 else {
-                    if (cup.GetMatch().CurrentMap.MapType == MapTypes.War || cup.GetMatch().CurrentMap.MapType == MapTypes.Flood) {
+                    if (cup.GetMatch().map.MapType == MapTypes.RACE || cup.GetMatch().map.MapType == MapTypes.LAPRACE) {
                         listD.Sort(LobbyScreen3.CompareByTime);
                         listD.Reverse();
                     }
-                    else if (cup.GetMatch().CurrentMap.MapType == MapTypes.DeathMatch) {
+                    else if (cup.GetMatch().map.MapType == MapTypes.CHASE) {
                         listD.Sort(LobbyScreen3.CompareByTime);
                     }
-                    else if (cup.GetMatch().CurrentMap.MapType == MapTypes.Shooter) {
+                    else if (cup.GetMatch().map.MapType == MapTypes.DM) {
                         listD.Sort(LobbyScreen3.CompareByPoints);
                         listD.Reverse();
                     }
@@ -661,7 +662,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
 
                 listD.Reverse();
 
-                match.BuildScoreboard(cup.GetMatch().CurrentMap.MapType, cup.TeamList, ScoreboardScreen.ScoreboardMode.Round, listD.ToArray(), networkSession);
+                match.BuildScoreboard(cup.GetMatch().map.MapType, cup.TeamList, ScoreboardScreen.ScoreboardMode.Round, listD.ToArray(), networkSession);
             }
             else {
                 // Leaving to the lobby tears down the match and session. base.Update is still
@@ -754,7 +755,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             text = gamertag + StringDecoder.GetString(279167713);
         }
         else {
-            text = StringDecoder.GetString(279167622) + cup.GamerSlots[slotIndex].Label;
+            text = StringDecoder.GetString(279167622) + cup.GamerSlots[slotIndex].Label();
         }
         if (cup.SlotGamers != null && !cup.SlotGamers.Contains(cup.GamerSlots[slotIndex])) {
             text += StringDecoder.GetString(279167658);
@@ -793,14 +794,14 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
         }
 
         if (networkSession != null && networkSession.IsDisposed == false && networkSession.LocalGamers.Count > 0) {
-            for (Int32 j = 0; j < input.GamePadStates.Length; j++) {
-                if (input.GamePadStates[j].IsConnected) {
+            for (Int32 j = 0; j < input.CurrentGamePad.Length; j++) {
+                if (input.CurrentGamePad[j].IsConnected) {
                     PlayerIndex playerIndex = (PlayerIndex)(j);
                     if (Gamer.SignedInGamers[playerIndex] == null) {
-                        if (input.GamePadStates[j].IsButtonDown(Buttons.A) == true
-                            || input.GamePadStates[j].IsButtonDown(Buttons.B) == true
-                            || input.GamePadStates[j].IsButtonDown(Buttons.X) == true
-                            || input.GamePadStates[j].IsButtonDown(Buttons.Y) == true) {
+                        if (input.CurrentGamePad[j].IsButtonDown(Buttons.A) == true
+                            || input.CurrentGamePad[j].IsButtonDown(Buttons.B) == true
+                            || input.CurrentGamePad[j].IsButtonDown(Buttons.X) == true
+                            || input.CurrentGamePad[j].IsButtonDown(Buttons.Y) == true) {
                             Guide.ShowSignIn(1, false);
                         }
                     }
@@ -815,7 +816,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 PlayerProfile pawn = gamer.Tag as PlayerProfile;
 
                 InputState2 input2 = new InputState2(null, GamePad.GetState(playerIndex), Keyboard.GetState());
-                input.SetPlayerInput(playerIndex, input2);
+                input.ResetRepeat(playerIndex, input2);
 
                 if (pawn != null) {
                     if (networkSession.SessionState == NetworkSessionState.Lobby
@@ -849,7 +850,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                 }
                             }
                         }
-                        else if (input.IsMenuDown(playerIndex, input2)) {
+                        else if (input.CheckDownRepeat(playerIndex, input2)) {
                             if (gamer.IsReady == false) {
                                 if (++controllerMapTable[slot] >= stickyMethodMap.Count) {
                                     controllerMapTable[slot] = 0;
@@ -861,7 +862,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                 }
                             }
                         }
-                        else if (input.IsMenuUp(playerIndex, input2) && gamer.IsReady == false) {
+                        else if (input.CheckUpRepeat(playerIndex, input2) && gamer.IsReady == false) {
                             // Moving up wraps from entry 0 to the last entry. The same capped
                             // search then skips entries this slot cannot use.
                             if (--controllerMapTable[slot] < 0) {
@@ -887,7 +888,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                     // Decides whether an unbound local gamer may take a seat. The same conditions
                     // are repeated in Draw to show the join prompt, so a change here should also
                     // be made there.
-                    PlayerProfile[] players = cup.GetMatch().Players;
+                    PlayerProfile[] players = cup.GetMatch().players;
                     Boolean selectable = false;
                     Int32 autoTeam = -1;
                     for (Int32 j = 0; j < players.Length; j++) {
@@ -927,7 +928,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                 for (Int32 t = 0; t < cup.TeamList.Count; t++) {
                                     Int32 members = 0;
                                     for (Int32 j = 0; j < cup.GamerSlots.Count; j++) {
-                                        if (cup.GamerSlots[j] != null && cup.GamerSlots[j].IsLeader && cup.GamerSlots[j].Character.GameContext == cup.TeamList[t]) {
+                                        if (cup.GamerSlots[j] != null && cup.GamerSlots[j].IsLeader && cup.GamerSlots[j].Character().GameContext == cup.TeamList[t]) {
                                             members++;
                                         }
                                     }
@@ -946,7 +947,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                     selectable = true;
                                     if (fullTeams > 0 && leadersInMatch > 0) {
                                         Int32 completeTeams = 0;
-                                        foreach (Team team in cup.GetMatch().ActiveTeams) {
+                                        foreach (Team team in cup.GetMatch().teams) {
                                             Boolean complete = true;
                                             foreach (PlayerProfile player in players) {
                                                 if (!player.IsActive) {
@@ -969,7 +970,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                     selectable = true;
                                     if (halfTeams > 0) {
                                         Int32 completeTeams = 0;
-                                        foreach (Team team in cup.GetMatch().ActiveTeams) {
+                                        foreach (Team team in cup.GetMatch().teams) {
                                             Boolean complete = true;
                                             foreach (PlayerProfile player in players) {
                                                 if (!player.IsActive) {
@@ -1008,7 +1009,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                         // 0 means nobody is choosing, and X claims the turn. Resetting it to 0
                         // after a pick ends the turn.
                         if (gamer.Tag == null && cup.GamerSlots.Count > 0 && cup.PlayerLimit == gamer.Id && config[2].SettingValue > 0) {
-                            Teams teams = cup.GetMatch().ActiveTeams;
+                            Teams teams = cup.GetMatch().teams;
                             if (autoTeam > -1) {
                                 teamChosen = true;
                                 Int32 selectedPawn = -1;
@@ -1016,7 +1017,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                 // already in SlotGamers, it takes the first such slot instead.
                                 // Message 4 with that slot index asks the host to assign it.
                                 for (Int32 j = 0; j < cup.GamerSlots.Count; j++) {
-                                    if (cup.GamerSlots[j].IsActive && cup.GamerSlots[j].Character.GameContext.TeamNr == autoTeam) {
+                                    if (cup.GamerSlots[j].IsActive && cup.GamerSlots[j].Character().GameContext.TeamNr == autoTeam) {
                                         selectedPawn = j;
                                         if (cup.SlotGamers != null && cup.SlotGamers.Contains(cup.GamerSlots[j])) {
                                             break;
@@ -1035,7 +1036,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                             else if (input.IsNewButtonPress(Buttons.A, playerIndex) || input.IsNewKeyPress(Keys.A, playerIndex)) {
                                 if (currentIndex < teams.Count && teams[currentIndex].Active) {
                                     for (Int32 j = 0; j < cup.GamerSlots.Count; j++) {
-                                        if (cup.GamerSlots[j].IsActive && cup.GamerSlots[j].Character.GameContext == teams[currentIndex]) {
+                                        if (cup.GamerSlots[j].IsActive && cup.GamerSlots[j].Character().GameContext == teams[currentIndex]) {
                                             teamChosen = true;
                                             cup.PlayerLimit = 0;
                                             packetWriter.Write(4);
@@ -1047,7 +1048,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                     }
                                 }
                             }
-                            else if (input.IsMenuDown(playerIndex, input2) && currentIndex < teams.Count - 1) {
+                            else if (input.CheckDownRepeat(playerIndex, input2) && currentIndex < teams.Count - 1) {
                                 // Moves the highlight to the next active team that has an active
                                 // member. If none exists further on, currentIndex is left
                                 // unchanged.
@@ -1055,7 +1056,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                     Boolean indexValueChanged = false;
                                     if (teams[t].Active) {
                                         for (Int32 j = 0; j < players.Length; j++) {
-                                            if (players[j].IsActive && players[j].Character.GameContext == teams[t]) {
+                                            if (players[j].IsActive && players[j].Character().GameContext == teams[t]) {
                                                 currentIndex = t;
                                                 indexValueChanged = true;
                                                 break;
@@ -1067,12 +1068,12 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                     }
                                 }
                             }
-                            else if (input.IsMenuUp(playerIndex, input2) && currentIndex > 0) {
+                            else if (input.CheckUpRepeat(playerIndex, input2) && currentIndex > 0) {
                                 for (Int32 t = currentIndex - 1; t >= 0; t--) {
                                     Boolean indexValueChanged = false;
                                     if (teams[t].Active) {
                                         for (Int32 j = 0; j < players.Length; j++) {
-                                            if (players[j].IsActive && players[j].Character.GameContext == teams[t]) {
+                                            if (players[j].IsActive && players[j].Character().GameContext == teams[t]) {
                                                 currentIndex = t;
                                                 indexValueChanged = true;
                                                 break;
@@ -1115,7 +1116,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                     if (input.IsNewButtonPress(Buttons.A, playerIndex) || input.IsNewKeyPress(Keys.A, playerIndex)) {
                         if (currentIndex < cup.TeamList.Count && cup.TeamList[currentIndex].Active) {
                             for (Int32 j = 0; j < cup.GamerSlots.Count; j++) {
-                                if (cup.GamerSlots[j].IsActive && cup.GamerSlots[j].Character.GameContext == cup.TeamList[currentIndex]) {
+                                if (cup.GamerSlots[j].IsActive && cup.GamerSlots[j].Character().GameContext == cup.TeamList[currentIndex]) {
                                     cup.PlayerLimit = 0;
                                     packetWriter.Write(4);
                                     packetWriter.Write(j);
@@ -1127,12 +1128,12 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                             }
                         }
                     }
-                    else if (input.IsMenuDown(playerIndex, input2) && currentIndex < cup.TeamList.Count - 1) {
+                    else if (input.CheckDownRepeat(playerIndex, input2) && currentIndex < cup.TeamList.Count - 1) {
                         for (Int32 t = currentIndex + 1; t < cup.TeamList.Count; t++) {
                             Boolean indexValueChanged = false;
                             if (cup.TeamList[t].Active) {
                                 for (Int32 j = 0; j < cup.GamerSlots.Count; j++) {
-                                    if (cup.GamerSlots[j].IsActive && cup.GamerSlots[j].Character.GameContext == cup.TeamList[t]) {
+                                    if (cup.GamerSlots[j].IsActive && cup.GamerSlots[j].Character().GameContext == cup.TeamList[t]) {
                                         currentIndex = t;
                                         indexValueChanged = true;
                                         break;
@@ -1144,12 +1145,12 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                             }
                         }
                     }
-                    else if (input.IsMenuUp(playerIndex, input2) && currentIndex > 0) {
+                    else if (input.CheckUpRepeat(playerIndex, input2) && currentIndex > 0) {
                         for (Int32 t = currentIndex - 1; t >= 0; t--) {
                             Boolean indexValueChanged = false;
                             if (cup.TeamList[t].Active) {
                                 for (Int32 j = 0; j < cup.GamerSlots.Count; j++) {
-                                    if (cup.GamerSlots[j].IsActive && cup.GamerSlots[j].Character.GameContext == cup.TeamList[t]) {
+                                    if (cup.GamerSlots[j].IsActive && cup.GamerSlots[j].Character().GameContext == cup.TeamList[t]) {
                                         currentIndex = t;
                                         indexValueChanged = true;
                                         break;
@@ -1254,8 +1255,8 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 }
                 else {
                     Boolean found = false;
-                    for (Int32 j = 0; j < cup.GetMatch().Players.Length; j++) {
-                        if (cup.GetMatch().Players[j] == (PlayerProfile)gamer.Tag) {
+                    for (Int32 j = 0; j < cup.GetMatch().players.Length; j++) {
+                        if (cup.GetMatch().players[j] == (PlayerProfile)gamer.Tag) {
                             found = true;
                             break;
                         }
@@ -1274,7 +1275,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             if (GetScreenManager().GetStickyView().GetStates()[slot] == 1) {
                 PlayerProfile pawn = (PlayerProfile)networkSession.LocalGamers[i].Tag;
                 if (pawn.IsActive == false) {
-                    pawn.Label = GetScreenManager().GetStickyView().GetTexts()[(Int32)pawn.Player];
+                    pawn.Label(GetScreenManager().GetStickyView().GetTexts()[(Int32)pawn.Player]);
                     GetScreenManager().GetStickyView().Reset((Int32)pawn.Player);
                 }
             }
@@ -1288,7 +1289,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             base.HandleInput(input);
         }
     }
-    protected override void OnIndexChanged(Int32 index) {
+    protected override void ActivateItem(Int32 index) {
     }
     private void OnLeaveConfirmed(Object sender, EventArgs e) {
         if (IsExiting() == false) {
@@ -1317,7 +1318,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             cup = null;
         }
         // Rebuilds the menu stack behind this screen unless the whole game is shutting down.
-        if (GetScreenManager().IsShuttingDown() == false) {
+        if (GetScreenManager().IsSigningOut() == false) {
             GetScreenManager().AddScreen(new MainMenuScene());
             MainMenuScreen2 menu = new MainMenuScreen2();
             GetScreenManager().AddScreen(menu);
@@ -1344,7 +1345,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
         Single transition = (Single)Math.Pow(GetTransitionPosition(), 2d);
         DrawingManager.DrawOnHudLayer(new DrawRequest(scan, Vector2.Zero, true, 0f, Vector2.One, new Color(255, 255, 255) * GetTransitionAlpha()), layer, DrawingBlendingType.AlphaBlend);
         if (networkSession != null && networkSession.IsDisposed == false) {
-            cup.DrawHud(GetScreenManager().GetTotalTime(), transition, stickyMethodMap, controllerMapTable, GetScreenManager().GetSpriteBatch(), camera, layer);
+            cup.DrawHud(GetScreenManager().uy(), transition, stickyMethodMap, controllerMapTable, GetScreenManager().GetSpriteBatch(), camera, layer);
         }
 
         // Shows the join prompt only while nobody is choosing a seat. The conditions mirror the
@@ -1365,7 +1366,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 }
             }
             else {
-                PlayerProfile[] players = cup.GetMatch().Players;
+                PlayerProfile[] players = cup.GetMatch().players;
                 for (Int32 i = 0; i < players.Length; i++) {
                     if (players[i] != null && players[i].IsActive) {
                         placesAvaliable = true;
@@ -1397,7 +1398,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                             for (Int32 t = 0; t < cup.TeamList.Count; t++) {
                                 Int32 members = 0;
                                 for (Int32 i = 0; i < cup.GamerSlots.Count; i++) {
-                                    if (cup.GamerSlots[i] != null && cup.GamerSlots[i].IsLeader && cup.GamerSlots[i].Character.GameContext == cup.TeamList[t]) {
+                                    if (cup.GamerSlots[i] != null && cup.GamerSlots[i].IsLeader && cup.GamerSlots[i].Character().GameContext == cup.TeamList[t]) {
                                         members++;
                                     }
                                 }
@@ -1433,7 +1434,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 }
             }
             if (placesAvaliable) {
-                controlsText.DrawOnHud(new Vector2(400f, (Single)(GetScreenManager().GetGraphicsDevice().Viewport.Height - 105)), 1f, layer);
+                controlsText.DrawOnHud(new Vector2(400f, (Single)(GetScreenManager().ux().Viewport.Height - 105)), 1f, layer);
             }
         }
 
@@ -1453,23 +1454,23 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 availablePawns = cup.GamerSlots.ToArray();
             }
             else {
-                selectedTeam = cup.GetMatch().ActiveTeams;
-                availablePawns = cup.GetMatch().Players;
+                selectedTeam = cup.GetMatch().teams;
+                availablePawns = cup.GetMatch().players;
             }
 
             ScoreboardDrawer.DrawScoreboard(GetScreenManager(), layer, new Vector2(GameProgress.viewportSize.X * 0.5f, GameProgress.viewportSize.Y * 0.435f), selectedTeam, availablePawns, currentIndex, chooser.Gamertag);
         }
 
-        Viewport viewPort = GetScreenManager().GetGraphicsDevice().Viewport;
+        Viewport viewPort = GetScreenManager().ux().Viewport;
         if (m_status.Length > 0) {
             Vector2 vector = GetScreenManager().GetFont().MeasureString(m_status) * 0.6f;
             DrawingManager.DrawOnHudLayer(new DrawRequest(GetScreenManager().GetFont(), m_status, new Vector2((viewPort.Width - vector.X) / 2f, viewPort.Height - (vector.Y + 120f)), true, 0f, new Vector2(0.6f), new Color(255, 255, 255) * GetTransitionAlpha()), layer, DrawingBlendingType.AlphaBlend);
         }
         base.Draw(time);
     }
-    protected override void ShowLeaveConfirmation() {
+    protected override void CancelItem() {
         MessageBoxScreen box = new MessageBoxScreen(LocalizedStrings.LocalizedText179, String.Empty);
-        box.Accepted += new EventHandler<EventArgs>(OnLeaveConfirmed);
+        box.AddAccepted(new EventHandler<EventArgs>(OnLeaveConfirmed));
         GetScreenManager().AddScreen(box);
     }
     private void NetworkSession_SessionEnded(Object sender, NetworkSessionEndedEventArgs e) {
@@ -1506,119 +1507,119 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
         ScoreboardScreen scoreboard = new ScoreboardScreen();
         scoreboard.AddClosedHandler(new EventHandler<EventArgs>(OnFinalScoreboardClosed));
         GetScreenManager().AddScreen(scoreboard);
-        scoreboard.BuildScoreboard(cup.GetMatch().CurrentMap.MapType, cup.TeamList, ScoreboardScreen.ScoreboardMode.Final, cup.GamerSlots.ToArray(), networkSession);
+        scoreboard.BuildScoreboard(cup.GetMatch().map.MapType, cup.TeamList, ScoreboardScreen.ScoreboardMode.Final, cup.GamerSlots.ToArray(), networkSession);
         scoreboard = new ScoreboardScreen();
         GetScreenManager().AddScreen(scoreboard);
-        scoreboard.BuildScoreboard(cup.GetMatch().CurrentMap.MapType, cup.TeamList, ScoreboardScreen.ScoreboardMode.Awards, cup.GamerSlots.ToArray(), networkSession);
+        scoreboard.BuildScoreboard(cup.GetMatch().map.MapType, cup.TeamList, ScoreboardScreen.ScoreboardMode.Awards, cup.GamerSlots.ToArray(), networkSession);
     }
     public static Int32 CompareByRank(PlayerProfile pawn1, PlayerProfile pawn2) {
         if (pawn1.Index > pawn2.Index)
             return +1;
         if (pawn1.Index < pawn2.Index)
             return -1;
-        if (pawn1.Character.TotalScore > pawn2.Character.TotalScore)
+        if (pawn1.Character().TotalScore > pawn2.Character().TotalScore)
             return +1;
-        if (pawn1.Character.TotalScore < pawn2.Character.TotalScore)
+        if (pawn1.Character().TotalScore < pawn2.Character().TotalScore)
             return -1;
         return 0;
     }
     public static Int32 CompareByNumber(PlayerProfile pawn1, PlayerProfile pawn2) {
-        if (pawn1.Character.TotalScore > pawn2.Character.TotalScore)
+        if (pawn1.Character().TotalScore > pawn2.Character().TotalScore)
             return +1;
-        if (pawn1.Character.TotalScore < pawn2.Character.TotalScore)
+        if (pawn1.Character().TotalScore < pawn2.Character().TotalScore)
             return -1;
         return 0;
     }
     public static Int32 CompareByTotalScore(PlayerProfile pawn1, PlayerProfile pawn2) {
-        if (pawn1.Character.GameContext.TotalScore > pawn2.Character.GameContext.TotalScore)
+        if (pawn1.Character().GameContext.TotalScore > pawn2.Character().GameContext.TotalScore)
             return +1;
-        if (pawn1.Character.GameContext.TotalScore < pawn2.Character.GameContext.TotalScore)
+        if (pawn1.Character().GameContext.TotalScore < pawn2.Character().GameContext.TotalScore)
             return -1;
-        if (pawn1.Character.GameContext.TeamNr > pawn2.Character.GameContext.TeamNr)
+        if (pawn1.Character().GameContext.TeamNr > pawn2.Character().GameContext.TeamNr)
             return +1;
-        if (pawn1.Character.GameContext.TeamNr < pawn2.Character.GameContext.TeamNr)
+        if (pawn1.Character().GameContext.TeamNr < pawn2.Character().GameContext.TeamNr)
             return -1;
-        if (pawn1.Character.TotalScore > pawn2.Character.TotalScore)
+        if (pawn1.Character().TotalScore > pawn2.Character().TotalScore)
             return +1;
-        if (pawn1.Character.TotalScore < pawn2.Character.TotalScore)
+        if (pawn1.Character().TotalScore < pawn2.Character().TotalScore)
             return -1;
         return 0;
     }
     public static Int32 CompareByMatchesPlayed(PlayerProfile pawn1, PlayerProfile pawn2) {
-        if (pawn1.Character.GameContext.PlayedMatches > pawn2.Character.GameContext.PlayedMatches)
+        if (pawn1.Character().GameContext.PlayedMatches > pawn2.Character().GameContext.PlayedMatches)
             return +1;
-        if (pawn1.Character.GameContext.PlayedMatches < pawn2.Character.GameContext.PlayedMatches)
+        if (pawn1.Character().GameContext.PlayedMatches < pawn2.Character().GameContext.PlayedMatches)
             return -1;
-        if (pawn1.Character.GameContext.TotalScore > pawn2.Character.GameContext.TotalScore)
+        if (pawn1.Character().GameContext.TotalScore > pawn2.Character().GameContext.TotalScore)
             return +1;
-        if (pawn1.Character.GameContext.TotalScore < pawn2.Character.GameContext.TotalScore)
+        if (pawn1.Character().GameContext.TotalScore < pawn2.Character().GameContext.TotalScore)
             return -1;
-        if (pawn1.Character.GameContext.TeamNr > pawn2.Character.GameContext.TeamNr)
+        if (pawn1.Character().GameContext.TeamNr > pawn2.Character().GameContext.TeamNr)
             return +1;
-        if (pawn1.Character.GameContext.TeamNr < pawn2.Character.GameContext.TeamNr)
+        if (pawn1.Character().GameContext.TeamNr < pawn2.Character().GameContext.TeamNr)
             return -1;
-        if (pawn1.Character.TotalScore > pawn2.Character.TotalScore)
+        if (pawn1.Character().TotalScore > pawn2.Character().TotalScore)
             return +1;
-        if (pawn1.Character.TotalScore < pawn2.Character.TotalScore)
+        if (pawn1.Character().TotalScore < pawn2.Character().TotalScore)
             return -1;
         return 0;
     }
     public static Int32 CompareByTime(PlayerProfile pawn1, PlayerProfile pawn2) {
-        if (pawn1.Character.FinishTime > pawn2.Character.FinishTime)
+        if (pawn1.Character().FinishTime > pawn2.Character().FinishTime)
             return +1;
-        if (pawn1.Character.FinishTime < pawn2.Character.FinishTime)
+        if (pawn1.Character().FinishTime < pawn2.Character().FinishTime)
             return -1;
-        if (pawn1.Character.TargetScore > pawn2.Character.TargetScore)
+        if (pawn1.Character().TargetScore > pawn2.Character().TargetScore)
             return +1;
-        if (pawn1.Character.TargetScore < pawn2.Character.TargetScore)
+        if (pawn1.Character().TargetScore < pawn2.Character().TargetScore)
             return -1;
         return 0;
     }
     public static Int32 CompareByScore(PlayerProfile pawn1, PlayerProfile pawn2) {
-        if (pawn1.Character.TargetScore > pawn2.Character.TargetScore)
+        if (pawn1.Character().TargetScore > pawn2.Character().TargetScore)
             return +1;
-        if (pawn1.Character.TargetScore < pawn2.Character.TargetScore)
+        if (pawn1.Character().TargetScore < pawn2.Character().TargetScore)
             return -1;
         return 0;
     }
     public static Int32 CompareByPoints(PlayerProfile pawn1, PlayerProfile pawn2) {
-        if (pawn1.Character.Kills > pawn2.Character.Kills)
+        if (pawn1.Character().Kills > pawn2.Character().Kills)
             return +1;
-        if (pawn1.Character.Kills < pawn2.Character.Kills)
+        if (pawn1.Character().Kills < pawn2.Character().Kills)
             return -1;
         return 0;
     }
     public static Int32 CompareByRoundTime(PlayerProfile pawn1, PlayerProfile pawn2) {
-        if (pawn1.Character.GameContext.Time > pawn2.Character.GameContext.Time)
+        if (pawn1.Character().GameContext.Time > pawn2.Character().GameContext.Time)
             return +1;
-        if (pawn1.Character.GameContext.Time < pawn2.Character.GameContext.Time)
+        if (pawn1.Character().GameContext.Time < pawn2.Character().GameContext.Time)
             return -1;
-        if (pawn1.Character.GameContext.TeamNr > pawn2.Character.GameContext.TeamNr)
+        if (pawn1.Character().GameContext.TeamNr > pawn2.Character().GameContext.TeamNr)
             return +1;
-        if (pawn1.Character.GameContext.TeamNr < pawn2.Character.GameContext.TeamNr)
+        if (pawn1.Character().GameContext.TeamNr < pawn2.Character().GameContext.TeamNr)
             return -1;
-        if (pawn1.Character.FinishTime > pawn2.Character.FinishTime)
+        if (pawn1.Character().FinishTime > pawn2.Character().FinishTime)
             return +1;
-        if (pawn1.Character.FinishTime < pawn2.Character.FinishTime)
+        if (pawn1.Character().FinishTime < pawn2.Character().FinishTime)
             return -1;
-        if (pawn1.Character.TargetScore > pawn2.Character.TargetScore)
+        if (pawn1.Character().TargetScore > pawn2.Character().TargetScore)
             return +1;
-        if (pawn1.Character.TargetScore < pawn2.Character.TargetScore)
+        if (pawn1.Character().TargetScore < pawn2.Character().TargetScore)
             return -1;
         return 0;
     }
     public static Int32 CompareByRoundScore(PlayerProfile pawn1, PlayerProfile pawn2) {
-        if (pawn1.Character.GameContext.Score > pawn2.Character.GameContext.Score)
+        if (pawn1.Character().GameContext.Score > pawn2.Character().GameContext.Score)
             return +1;
-        if (pawn1.Character.GameContext.Score < pawn2.Character.GameContext.Score)
+        if (pawn1.Character().GameContext.Score < pawn2.Character().GameContext.Score)
             return -1;
-        if (pawn1.Character.GameContext.TeamNr > pawn2.Character.GameContext.TeamNr)
+        if (pawn1.Character().GameContext.TeamNr > pawn2.Character().GameContext.TeamNr)
             return +1;
-        if (pawn1.Character.GameContext.TeamNr < pawn2.Character.GameContext.TeamNr)
+        if (pawn1.Character().GameContext.TeamNr < pawn2.Character().GameContext.TeamNr)
             return -1;
-        if (pawn1.Character.TargetScore > pawn2.Character.TargetScore)
+        if (pawn1.Character().TargetScore > pawn2.Character().TargetScore)
             return +1;
-        if (pawn1.Character.TargetScore < pawn2.Character.TargetScore)
+        if (pawn1.Character().TargetScore < pawn2.Character().TargetScore)
             return -1;
         return 0;
     }
@@ -1661,9 +1662,9 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
         }
 
         foreach (PlayerProfile pawn in cup.GamerSlots) {
-            if (pawn != null && pawn.Character != null) {
-                pawn.Character.Die(null, true);
-                pawn.Character.Clear();
+            if (pawn != null && pawn.Character() != null) {
+                pawn.Character().Die(null, true);
+                pawn.Character().ResetForMatch();
             }
         }
 
@@ -1690,11 +1691,11 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             teamGame = true;
         }
 
-        MapTypes mapType = cup.GetMatch().CurrentMap.MapType;
-        List<Int32[]> scores = cup.GetScoreSnapshot();
+        MapTypes mapType = cup.GetMatch().map.MapType;
+        List<long[]> scores = cup.GetScoreSnapshot();
 
         if (config[2].SettingValue > 0) {
-            Teams teams = cup.GetMatch().ActiveTeams;
+            Teams teams = cup.GetMatch().teams;
             Boolean clearTeams = true;
 
             for (Int32 i = 0; i < teams.Count; i++) {
@@ -1707,11 +1708,11 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                     // Heaven, Shooter, War and Flood maps this happens only when the top two
                     // scores differ, so a tie keeps everyone in.
                     if (teamGame && i != scores[0][1]) {
-                        if (mapType != MapTypes.Propel
-                            && mapType != MapTypes.Heaven
-                            && mapType != MapTypes.Shooter
-                            && mapType != MapTypes.War
-                            && mapType != MapTypes.Flood
+                        if (mapType != MapTypes.FB
+                            && mapType != MapTypes.FLEE
+                            && mapType != MapTypes.DM
+                            && mapType != MapTypes.RACE
+                            && mapType != MapTypes.LAPRACE
                             || (scores[0][0] != scores[1][0])) {
                             teams[i].Active = false;
                             clearTeams = false;
@@ -1729,22 +1730,22 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 }
             }
 
-            for (Int32 i = 0; i < cup.GetMatch().Players.Length; i++) {
-                if (cup.GetMatch().Players[i] != null) {
+            for (Int32 i = 0; i < cup.GetMatch().players.Length; i++) {
+                if (cup.GetMatch().players[i] != null) {
                     if (teamGame == false || clearTeams == false) {
-                        cup.GetMatch().Players[i].Index++;
+                        cup.GetMatch().players[i].Index++;
                     }
 
-                    if (teamGame && cup.GetMatch().Players[i].Character.GameContext.Active == false) {
-                        cup.GetMatch().Players[i].IsVisible = false;
+                    if (teamGame && cup.GetMatch().players[i].Character().GameContext.Active == false) {
+                        cup.GetMatch().players[i].IsVisible = false;
                     }
                 }
             }
             return;
         }
-        for (Int32 i = 0; i < cup.GetMatch().Players.Length; i++) {
-            if (cup.GetMatch().Players[i] != null) {
-                PlayerProfile pawn = cup.GetMatch().Players[i];
+        for (Int32 i = 0; i < cup.GetMatch().players.Length; i++) {
+            if (cup.GetMatch().players[i] != null) {
+                PlayerProfile pawn = cup.GetMatch().players[i];
                 pawn.Index++;
 
                 if (teamGame && i != scores[0][1]) {
@@ -1760,11 +1761,11 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                 break;
                             }
                         }
-                        if (index > -1 && (mapType != MapTypes.Shooter
-                            && mapType != MapTypes.War
-                            && mapType != MapTypes.Flood
+                        if (index > -1 && (mapType != MapTypes.DM
+                            && mapType != MapTypes.RACE
+                            && mapType != MapTypes.LAPRACE
                             || scores[0][0] != scores[index][0])) {
-                            cup.GetMatch().Players[i].IsVisible = false;
+                            cup.GetMatch().players[i].IsVisible = false;
                         }
                     }
                     else {
@@ -1775,15 +1776,15 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                             }
                         }
                         if (index > -1) {
-                            if (mapType != MapTypes.Shooter
-                                && mapType != MapTypes.War
-                                && mapType != MapTypes.Flood
+                            if (mapType != MapTypes.DM
+                                && mapType != MapTypes.RACE
+                                && mapType != MapTypes.LAPRACE
                                 || scores[0][0] != scores[index][0]) {
                                 if (scores.Count - 1 == index
-                                    || (mapType == MapTypes.Shooter
-                                    || mapType == MapTypes.War
-                                    || mapType == MapTypes.Flood) && scores[scores.Count - 1][0] == scores[index][0]) {
-                                    cup.GetMatch().Players[i].IsVisible = false;
+                                    || (mapType == MapTypes.DM
+                                    || mapType == MapTypes.RACE
+                                    || mapType == MapTypes.LAPRACE) && scores[scores.Count - 1][0] == scores[index][0]) {
+                                    cup.GetMatch().players[i].IsVisible = false;
                                 }
                             }
                         }
@@ -1816,15 +1817,15 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 }
                 // The name is replaced whenever config[1] is not 4. Under 4 it is replaced only
                 // for an untouched default label, so names the players typed survive.
-                if (GameHost.Config[1].SettingValue != 4 || (cup.GamerSlots[i].Index == 0 && cup.GamerSlots[i].Label.Contains(StringDecoder.GetString(279167792)) && (cup.GamerSlots[i].Label.Length == 8 || cup.GamerSlots[i].Label.Length == 9))) {
-                    cup.GamerSlots[i].Label = AiController.GenerateRandomName();
+                if (GameHost.Config[1].SettingValue != 4 || (cup.GamerSlots[i].Index == 0 && cup.GamerSlots[i].Label().Contains(StringDecoder.GetString(279167792)) && (cup.GamerSlots[i].Label().Length == 8 || cup.GamerSlots[i].Label().Length == 9))) {
+                    cup.GamerSlots[i].Label(AiController.GenerateRandomName());
                     cup.GamerSlots[i].RenderLabel(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont());
                 }
                 cup.GamerSlots[i].Texture = white;
                 cup.AllPlayersReady = true;
 
-                for (Int32 k = 0; k < cup.GetMatch().Players.Length; k++) {
-                    if (cup.GetMatch().Players[k] != null && !cup.GetMatch().Players[k].Character.IsSpawned() && !cup.GetMatch().Players[k].IsActive) {
+                for (Int32 k = 0; k < cup.GetMatch().players.Length; k++) {
+                    if (cup.GetMatch().players[k] != null && !cup.GetMatch().players[k].Character().sq() && !cup.GetMatch().players[k].IsActive) {
                         cup.AllPlayersReady = false;
                     }
                 }
@@ -1880,7 +1881,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             if (pawn != null && pawn.Avatar != null) {
                 if (pawn.Avatar.IsLoadComplete == false || pawn.Avatar.NeedsNewAvatar) {
                     if (pawn.Avatar.IsLoadComplete == false) {
-                        pawn.Avatar.LoadContent(GetScreenManager().GetContent(), GetScreenManager().GetGraphicsDevice());
+                        pawn.Avatar.LoadContent(GetScreenManager().GetContent(), GetScreenManager().ux());
                     }
 
                     if (pawn.Avatar.NeedsNewAvatar) {

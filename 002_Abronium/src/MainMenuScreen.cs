@@ -1,5 +1,4 @@
 using System;
-using AbroniumTypes;
 using FloodedRenderEngine;
 using FloodedRenderEngine.Drawing;
 using FloodedRenderEngine.InputHandling;
@@ -318,7 +317,7 @@ public sealed class MainMenuScreen : GameScreen
 	/// </summary>
 	public override void HandleInput(InputState input)
 	{
-		if (input.g() && !confirmDisabled)
+		if (input.IsConfirm() && !confirmDisabled)
 		{
 			// Guards against an out-of-range selection and entries that are not fully enabled.
 			if (menu.selection[0] >= 0 && menu.selection[0] < menu.Count && menu[menu.selection[0]].allowFullAlpha)
@@ -334,7 +333,7 @@ public sealed class MainMenuScreen : GameScreen
 				}
 			}
 		}
-		else if (input.h())
+		else if (input.IsCancel())
 		{
 			// Back notifies listeners first, then closes the screen.
 			if (backHandler != null)
@@ -353,7 +352,7 @@ public sealed class MainMenuScreen : GameScreen
 	private void ConfirmTutorial(object sender, EventArgs e)
 	{
 		MessageBoxScreen screen = new MessageBoxScreen(LocalizedStrings.LocalizedText215, LocalizedStrings.LocalizedText216);
-		screen.a(tutorialHandler);
+		screen.AddAccepted(tutorialHandler);
 		GetScreenManager().AddScreen(screen);
 		ExitScreen();
 	}
@@ -364,7 +363,7 @@ public sealed class MainMenuScreen : GameScreen
 	private void ConfirmPlay(object sender, EventArgs e)
 	{
 		MessageBoxScreen screen = new MessageBoxScreen(LocalizedStrings.LocalizedText213, LocalizedStrings.LocalizedText214);
-		screen.a(playHandler);
+		screen.AddAccepted(playHandler);
 		GetScreenManager().AddScreen(screen);
 		ExitScreen();
 	}
@@ -380,7 +379,7 @@ public sealed class MainMenuScreen : GameScreen
 		// Darkens what lies behind the menu, up to 90% at full transition.
 		GetScreenManager().FadeScreen(GetTransitionAlpha() * 0.9f, 1);
 		float num = 0.7f;
-		Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+		Viewport viewport = GetScreenManager().ux().Viewport;
 		Vector2 vector = new Vector2(viewport.Width, viewport.Height);
 		// Title block sits 250 pixels above the screen centre.
 		Vector2 position = vector * 0.5f - new Vector2(0f, 250f);

@@ -6,6 +6,7 @@ using FloodedRenderEngine.SceneItems;
 using FloodedRenderEngine.Drawing;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
+using Abronium;
 
 /// <summary>
 /// The main menu screen is the first thing displayed when the game starts up.
@@ -41,11 +42,11 @@ public sealed class MainMenuScreen2 : GameScreen2
         // Setting slot 4 holds the controlling player index; HandleInput casts the same slot to a
         // PlayerIndex, so both must agree.
         settings = GameHost.Config;
-        ControllingPlayer = settings[4].SettingValue;
+        playerIndex = settings[4].SettingValue;
 
-        // Putting the scene in Menu state here and in Update keeps the background in sync after a
-        // child screen switches it to Background.
-        GetScreenManager().GetMainMenuScene().SetState(MainMenuScene.SceneState.Menu);
+        // Putting the scene in Active state here and in Update keeps the background in sync after a
+        // child screen switches it to Dimmed.
+        GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.Active);
     }
 
     /// <summary>
@@ -60,26 +61,26 @@ public sealed class MainMenuScreen2 : GameScreen2
 
         // Entries are added in carousel order; index 2 must stay the play entry to match the
         // starting selection passed above.
-        MenuItem optionsEntry = new MenuItem(LocalizedStrings.LocalizedText151().Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279173463)));
+        MenuItem optionsEntry = new MenuItem(LocalizedStrings.LocalizedText151.Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279173463)));
         optionsEntry.Activated += new EventHandler<EventArgs>(optionsEntry_Activated);
         menuEntries.Add(optionsEntry);
 
-        MenuItem helpEntry = new MenuItem(LocalizedStrings.LocalizedText139().Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279173390)));
+        MenuItem helpEntry = new MenuItem(LocalizedStrings.LocalizedText139.Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279173390)));
         helpEntry.Activated += new EventHandler<EventArgs>(helpEntry_Activated);
         menuEntries.Add(helpEntry);
 
         // The extra true marks this entry as having a detail slot, so pressing down selects the
         // quick match handler instead of the multiplayer menu.
-        MenuItem playEntry = new MenuItem(LocalizedStrings.LocalizedText144().Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279173416)), true);
+        MenuItem playEntry = new MenuItem(LocalizedStrings.LocalizedText144.Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279173416)), true);
         playEntry.Activated += new EventHandler<EventArgs>(multiplayerEntry_Activated);
         playEntry.Selected += new EventHandler<EventArgs>(quickMatchEntry_Selected);
         menuEntries.Add(playEntry);
 
-        MenuItem creditsEntry = new MenuItem(LocalizedStrings.LocalizedText134().Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279173314)));
+        MenuItem creditsEntry = new MenuItem(LocalizedStrings.LocalizedText134.Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279173314)));
         creditsEntry.Activated += new EventHandler<EventArgs>(creditsEntry_Activated);
         menuEntries.Add(creditsEntry);
 
-        MenuItem exitEntry = new MenuItem(LocalizedStrings.LocalizedText137().Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279173370)));
+        MenuItem exitEntry = new MenuItem(LocalizedStrings.LocalizedText137.Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)), GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279173370)));
         exitEntry.Activated += new EventHandler<EventArgs>(exitEntry_Activated);
         menuEntries.Add(exitEntry);
 
@@ -103,7 +104,7 @@ public sealed class MainMenuScreen2 : GameScreen2
         // can set their own state.
         if (!coveredByOtherScreen && !otherScreenHasFocus)
         {
-            GetScreenManager().GetMainMenuScene().SetState(MainMenuScene.SceneState.Menu);
+            GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.Active);
         }
 
         // Advances the slide animation every frame, even when covered, so a slide never freezes
@@ -124,7 +125,7 @@ public sealed class MainMenuScreen2 : GameScreen2
         {
             if (input.IsNewButtonPress(Buttons.X) || input.IsNewKeyPress(Keys.X))
             {
-                GetScreenManager().ShowMarketplace();
+                GetScreenManager().PushLoadingScreen();
             }
         }
 
@@ -135,7 +136,7 @@ public sealed class MainMenuScreen2 : GameScreen2
     /// Runs whichever handler the carousel reports for the current entry and row; ignored while
     /// exiting so a late press cannot open another screen.
     /// </summary>
-    protected override void OnSelected(int entryIndex)
+    protected override void ActivateItem(int entryIndex)
     {
         if (IsExiting())
         {
@@ -149,12 +150,12 @@ public sealed class MainMenuScreen2 : GameScreen2
     }
 
     /// <summary>
-    /// A negative ControllingPlayer means no player is signed to the menu, so every entry shows the
+    /// A negative playerIndex means no player is signed to the menu, so every entry shows the
     /// same message box instead of acting.
     /// </summary>
     private void quickMatchEntry_Selected(object sender, EventArgs e)
     {
-        if (ControllingPlayer >= 0)
+        if (playerIndex >= 0)
         {
             // Marks the session as a quick match so the completion callback goes on to the loading
             // screen.
@@ -163,25 +164,25 @@ public sealed class MainMenuScreen2 : GameScreen2
             return;
         }
 
-        MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062(), LocalizedStrings.LocalizedText177());
+        MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062, LocalizedStrings.LocalizedText177);
         GetScreenManager().AddScreen(messageBox);
     }
 
     private void multiplayerEntry_Activated(object sender, EventArgs e)
     {
-        if (ControllingPlayer >= 0)
+        if (playerIndex >= 0)
         {
             ShowMultiplayerMenu();
             return;
         }
 
-        MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062(), LocalizedStrings.LocalizedText177());
+        MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062, LocalizedStrings.LocalizedText177);
         GetScreenManager().AddScreen(messageBox);
     }
 
     private void optionsEntry_Activated(object sender, EventArgs e)
     {
-        if (ControllingPlayer >= 0)
+        if (playerIndex >= 0)
         {
             VolumeMenuScreen volumeScreen = new VolumeMenuScreen();
             volumeScreen.SetScreenManager(GetScreenManager());
@@ -189,13 +190,13 @@ public sealed class MainMenuScreen2 : GameScreen2
             return;
         }
 
-        MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062(), LocalizedStrings.LocalizedText177());
+        MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062, LocalizedStrings.LocalizedText177);
         GetScreenManager().AddScreen(messageBox);
     }
 
     private void helpEntry_Activated(object sender, EventArgs e)
     {
-        if (ControllingPlayer >= 0)
+        if (playerIndex >= 0)
         {
             // An empty entry name puts CharacterSelectScreen into its paged help mode.
             CharacterSelectScreen helpScreen = new CharacterSelectScreen(string.Empty);
@@ -204,13 +205,13 @@ public sealed class MainMenuScreen2 : GameScreen2
             return;
         }
 
-        MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062(), LocalizedStrings.LocalizedText177());
+        MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062, LocalizedStrings.LocalizedText177);
         GetScreenManager().AddScreen(messageBox);
     }
 
     private void creditsEntry_Activated(object sender, EventArgs e)
     {
-        if (ControllingPlayer >= 0)
+        if (playerIndex >= 0)
         {
             CreditsScreen creditsScreen = new CreditsScreen();
             creditsScreen.SetScreenManager(GetScreenManager());
@@ -218,19 +219,19 @@ public sealed class MainMenuScreen2 : GameScreen2
             return;
         }
 
-        MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062(), LocalizedStrings.LocalizedText177());
+        MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062, LocalizedStrings.LocalizedText177);
         GetScreenManager().AddScreen(messageBox);
     }
 
     private void exitEntry_Activated(object sender, EventArgs e)
     {
-        ConfirmExit();
+        CancelItem();
     }
 
-    protected override void ConfirmExit()
+    protected override void CancelItem()
     {
         // Exit only happens after the confirmation is accepted.
-        MessageBoxScreen confirmExitMessageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText180(), string.Empty, ControllingPlayer, true);
+        MessageBoxScreen confirmExitMessageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText180, string.Empty, playerIndex, true);
         confirmExitMessageBox.AddAccepted(new EventHandler<EventArgs>(confirmExit_Accepted));
         GetScreenManager().AddScreen(confirmExitMessageBox);
     }
@@ -247,19 +248,19 @@ public sealed class MainMenuScreen2 : GameScreen2
         if (GameProgress.isTrialMode)
         {
             Vector2 position;
-            Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+            Viewport viewport = GetScreenManager().ux().Viewport;
             // The prompt sits 400 px from the right and 110 px from the bottom; the transition
             // position pushes it down by up to 1000 px so it slides off screen.
-            position = new Vector2(viewport.Width - 400, GetScreenManager().GetGraphicsDevice().Viewport.Height - 110 + 1000f * GetTransitionPosition());
+            position = new Vector2(viewport.Width - 400, GetScreenManager().ux().Viewport.Height - 110 + 1000f * GetTransitionPosition());
 
-            DrawingManager.DrawOnHudLayer(new DrawRequest(GetScreenManager().ButtonXIcon, position, true, null, 0f, new Vector2(0.4f), Vector2.Zero, false, new Color(255, 255, 255) * GetTransitionAlpha(), false, false, null), 1, (DrawingBlendingType)2);
+            DrawingManager.DrawOnHudLayer(new DrawRequest(GetScreenManager().panelTexture, position, true, null, 0f, new Vector2(0.4f), Vector2.Zero, false, new Color(255, 255, 255) * GetTransitionAlpha(), false, false, null), 1, (DrawingBlendingType)2);
 
             // Moves the label right of the scaled icon and slightly up to line it up with the
             // icon.
             position.X += 43f;
             position.Y -= 3f;
 
-            DrawingManager.DrawOnHudLayer(new DrawRequest(null, position, true, null, 0f, new Vector2(0.5f), Vector2.Zero, false, new Color(255, 255, 255) * GetTransitionAlpha(), false, false, GetScreenManager().GetFont()) { text = LocalizedStrings.LocalizedText015() }, 1, (DrawingBlendingType)2);
+            DrawingManager.DrawOnHudLayer(new DrawRequest(null, position, true, null, 0f, new Vector2(0.5f), Vector2.Zero, false, new Color(255, 255, 255) * GetTransitionAlpha(), false, false, GetScreenManager().GetFont()) { text = LocalizedStrings.LocalizedText015 }, 1, (DrawingBlendingType)2);
         }
 
         base.Draw(elapsed);
@@ -276,13 +277,13 @@ public sealed class MainMenuScreen2 : GameScreen2
     {
         // The session is stored on the manager because the loaded callback reads it back from
         // there.
-        GetScreenManager().Session = session;
-        LoadingScreen.Load(GetScreenManager(), new EventHandler<EventArgs>(loadingScreen_Loaded), true, false);
+        GetScreenManager().networkSession = session;
+        FadeTransition.Show(GetScreenManager(), new EventHandler<EventArgs>(loadingScreen_Loaded), true, false);
     }
 
     private void loadingScreen_Loaded(object sender, EventArgs e)
     {
-        Abronium.QuickplayMenuScreen quickplayScreen = new Abronium.QuickplayMenuScreen(GetScreenManager().Session);
+        Abronium.QuickplayMenuScreen quickplayScreen = new Abronium.QuickplayMenuScreen(GetScreenManager().networkSession);
         quickplayScreen.SetScreenManager(GetScreenManager());
         GetScreenManager().AddScreen(quickplayScreen);
     }
@@ -297,20 +298,20 @@ public sealed class MainMenuScreen2 : GameScreen2
             // async result and reports back through OnCreateNetworkSessionComplete.
             IAsyncResult task = NetworkSession.BeginCreate(sessionType, 4, 16, null, null);
 
-            SessionCreateScreen createNetworkSessionBusyScreen = new SessionCreateScreen(LocalizedStrings.LocalizedText185(), task);
-            createNetworkSessionBusyScreen.AddOperationCompleted(new EventHandler<AsyncResultArgs>(OnCreateNetworkSessionComplete));
+            SessionCreateScreen createNetworkSessionBusyScreen = new SessionCreateScreen(LocalizedStrings.LocalizedText185, task);
+            createNetworkSessionBusyScreen.AddCompletedHandler(new EventHandler<AsyncResultArgs>(OnCreateNetworkSessionComplete));
             GetScreenManager().AddScreen(createNetworkSessionBusyScreen);
         }
         catch (NetworkException)
         {
-            MessageBoxScreen errorScreen = new MessageBoxScreen(LocalizedStrings.LocalizedText062(), LocalizedStrings.LocalizedText186());
+            MessageBoxScreen errorScreen = new MessageBoxScreen(LocalizedStrings.LocalizedText062, LocalizedStrings.LocalizedText186);
             errorScreen.AddAccepted(new EventHandler<EventArgs>(errorScreen_Cancelled));
             errorScreen.AddCancelled(new EventHandler<EventArgs>(errorScreen_Cancelled));
             GetScreenManager().AddScreen(errorScreen);
         }
         catch (GamerPrivilegeException)
         {
-            MessageBoxScreen errorScreen = new MessageBoxScreen(LocalizedStrings.LocalizedText062(), LocalizedStrings.LocalizedText184());
+            MessageBoxScreen errorScreen = new MessageBoxScreen(LocalizedStrings.LocalizedText062, LocalizedStrings.LocalizedText184);
             errorScreen.AddAccepted(new EventHandler<EventArgs>(errorScreen_Cancelled));
             errorScreen.AddCancelled(new EventHandler<EventArgs>(errorScreen_Cancelled));
             GetScreenManager().AddScreen(errorScreen);
@@ -329,14 +330,14 @@ public sealed class MainMenuScreen2 : GameScreen2
         }
         catch (NetworkException)
         {
-            MessageBoxScreen errorScreen = new MessageBoxScreen(LocalizedStrings.LocalizedText062(), LocalizedStrings.LocalizedText186());
+            MessageBoxScreen errorScreen = new MessageBoxScreen(LocalizedStrings.LocalizedText062, LocalizedStrings.LocalizedText186);
             errorScreen.AddAccepted(new EventHandler<EventArgs>(errorScreen_Cancelled));
             errorScreen.AddCancelled(new EventHandler<EventArgs>(errorScreen_Cancelled));
             GetScreenManager().AddScreen(errorScreen);
         }
         catch (GamerPrivilegeException)
         {
-            MessageBoxScreen errorScreen = new MessageBoxScreen(LocalizedStrings.LocalizedText062(), LocalizedStrings.LocalizedText184());
+            MessageBoxScreen errorScreen = new MessageBoxScreen(LocalizedStrings.LocalizedText062, LocalizedStrings.LocalizedText184);
             errorScreen.AddAccepted(new EventHandler<EventArgs>(errorScreen_Cancelled));
             errorScreen.AddCancelled(new EventHandler<EventArgs>(errorScreen_Cancelled));
             GetScreenManager().AddScreen(errorScreen);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Abronium;
 
 sealed class MainMenuScreen3 : CameraTrack
 {
@@ -15,9 +16,9 @@ sealed class MainMenuScreen3 : CameraTrack
         base.CameraSteps.Add(new CameraMover((SpawnKind)3, SettingPair.Empty(), 0.6f, 2.5f));
         base.CameraSteps.Add(new CameraMover(Vector2.Zero, (SpawnKind)3, SettingPair.Empty(), 0f, 1.6f, 5f));
         int playerCount = 0;
-        for (int i = 0; i < GameSession.Match.Players.Length; i++)
+        for (int i = 0; i < GameSession.Match.players.Length; i++)
         {
-            if (GameSession.Match.Players[i] != null && GameSession.Match.Players[i].Character() != null)
+            if (GameSession.Match.players[i] != null && GameSession.Match.players[i].Character() != null)
             {
                 playerCount++;
             }
@@ -38,8 +39,8 @@ sealed class MainMenuScreen3 : CameraTrack
         iconIds.Add(3);
         iconIds.Add(2);
         iconIds.Add(4);
-        DrawSteps.Add(new Banner(iconIds, LocalizedStrings.LocalizedText083(), 4f));
-        DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText109(), 4f));
+        DrawSteps.Add(new Banner(iconIds, LocalizedStrings.LocalizedText083, 4f));
+        DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText109, 4f));
 
         Reset();
     }

@@ -22,46 +22,46 @@ public sealed class MapController
             case (MapTypes)1:
                 this.cameraTrack = new StageTwoScreen(content);
                 break;
-            case MapTypes.TheRAPE:
+            case MapTypes.COLLECT:
                 this.cameraTrack = new ArenaMap(content);
                 break;
-            case MapTypes.DeathZone:
+            case MapTypes.RACE:
                 this.cameraTrack = new RaceLevel(content, map);
                 break;
-            case MapTypes.Trimaran:
+            case MapTypes.LAPRACE:
                 this.cameraTrack = new RaceMap2(content, map);
                 break;
-            case MapTypes.TwoTower:
+            case MapTypes.FB:
                 this.cameraTrack = new LoadingScreen(content);
                 break;
-            case MapTypes.MonoLith:
+            case MapTypes.CHASE:
                 this.cameraTrack = new SpawnSet(content);
                 break;
-            case MapTypes.InTheHive:
+            case MapTypes.CLEAN:
                 this.cameraTrack = new RaceHud(content, map);
                 break;
-            case MapTypes.Tetronimo:
+            case MapTypes.DM:
                 this.cameraTrack = new MainMenuScreen3(content);
                 break;
-            case MapTypes.CandyLand:
+            case MapTypes.CLAIM:
                 this.cameraTrack = new StandardHud(content, map);
                 break;
-            case MapTypes.LethalSpikes:
+            case MapTypes.RECLAIM:
                 this.cameraTrack = new StageOneScreen(content, map);
                 break;
-            case MapTypes.DivineRoad:
+            case MapTypes.CHECKPOINTFREE:
                 this.cameraTrack = new OpeningScreen(content, map);
                 break;
-            case MapTypes.Nebula9Evo2:
+            case MapTypes.FETCH:
                 this.cameraTrack = new LevelSetup(content, map);
                 break;
-            case MapTypes.LABattleZone:
+            case MapTypes.DEFENSE:
                 this.cameraTrack = new RaceLevel2(content, map);
                 break;
-            case MapTypes.Hedron:
+            case MapTypes.FLEE:
                 this.cameraTrack = new RaceMap(content, map);
                 break;
-            case MapTypes.HedronRace:
+            case MapTypes.BOSS:
                 this.cameraTrack = new PlatformMap(content, map);
                 break;
             // Map types without a case fall back to the generic level track.

@@ -140,14 +140,14 @@ public sealed class MapSelectScreen : GameScreen
     void LoadScreenContent()
     {
         // Base content loads last, after screen assets are assigned.
-        string backgroundName = GetScreenManager().Get(StringDecoder.GetString(279172107));
+        string backgroundName = GetScreenManager().GetLocalizedAssetPath(StringDecoder.GetString(279172107));
 
-        this._background = GetScreenManager().GetGlobalContent().Load<Texture2D>(backgroundName);
+        this._background = GetScreenManager().GetContent().Load<Texture2D>(backgroundName);
 
-        this._arrow = GetScreenManager().GetGlobalContent().Load<Texture2D>(StringDecoder.GetString(279172140));
+        this._arrow = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279172140));
 
         // Получаем список карт
-        this._maps = GetScreenManager().GetGlobalContent().Load<MapList>(StringDecoder.GetString(279172041)).Clone() as MapList;
+        this._maps = GetScreenManager().GetContent().Load<MapList>(StringDecoder.GetString(279172041)).Clone() as MapList;
 
         // Filter maps
         this._maps.Maps = this._maps.GetFilteredMapList(true, 0, 1000);
@@ -158,15 +158,15 @@ public sealed class MapSelectScreen : GameScreen
         {
             if (!this._modeIcons.ContainsKey((int)item.MapType))
             {
-                this._modeIcons.Add((int)item.MapType, GetScreenManager().GetGlobalContent().Load<Texture2D>(StringDecoder.GetString(279172054) + item.GameMode));
+                this._modeIcons.Add((int)item.MapType, GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279172054) + item.GameMode));
             }
         }
 
         // Moves the selector scene to the ready state unless a customisation change is in
         // progress.
-        if (GetScreenManager().GetSelectorSurface() != null && GetScreenManager().GetSelectorSurface().GetState() != MainMenuScene.SceneState.CustomisationChanging)
+        if (GetScreenManager().GetActiveScreen() != null && GetScreenManager().GetActiveScreen().GetState() != MainMenuScene.SceneState.Dimmed)
         {
-            GetScreenManager().GetSelectorSurface().SetState(MainMenuScene.SceneState.PlayerReady);
+            GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.Idle);
         }
 
         LoadBaseContent();
@@ -179,13 +179,13 @@ public sealed class MapSelectScreen : GameScreen
         // actually pressed A.
         PlayerIndex playerIndex = (PlayerIndex)(this.Contrl[4].SettingValue);
 
-        if (input.IsPressed(Buttons.A) || input.IsKeyPressed(Keys.A))
+        if (input.IsNewButtonPress(Buttons.A) || input.IsNewKeyPress(Keys.A))
         {
             // ищем игрока, нажавшего A
             for (int i = 0; i < Gamer.SignedInGamers.Count; i++)
             {
-                if (input.IsPressed(Buttons.A, Gamer.SignedInGamers[i].PlayerIndex)
-                    || input.IsKeyPressed(Keys.A, Gamer.SignedInGamers[i].PlayerIndex))
+                if (input.IsNewButtonPress(Buttons.A, Gamer.SignedInGamers[i].PlayerIndex)
+                    || input.IsNewKeyPress(Keys.A, Gamer.SignedInGamers[i].PlayerIndex))
                 {
                     playerIndex = Gamer.SignedInGamers[i].PlayerIndex;
                 }
@@ -206,16 +206,16 @@ public sealed class MapSelectScreen : GameScreen
             } // Если профиль не подключен к Live, выводим соответствующее сообщение
             else if (!Gamer.SignedInGamers[playerIndex].IsSignedInToLive)
             {
-                MessageBoxScreen notSignedInMessage = new MessageBoxScreen(LocalizedStrings.LocalizedText061(), LocalizedStrings.LocalizedText057());
+                MessageBoxScreen notSignedInMessage = new MessageBoxScreen(LocalizedStrings.LocalizedText061, LocalizedStrings.LocalizedText057);
                 GetScreenManager().AddScreen(notSignedInMessage);
             }
             else // иначе показываю сообщение об отсутствии права на покупку
             {
-                MessageBoxScreen noPrivilegeMessage = new MessageBoxScreen(LocalizedStrings.LocalizedText061(), LocalizedStrings.LocalizedText059());
+                MessageBoxScreen noPrivilegeMessage = new MessageBoxScreen(LocalizedStrings.LocalizedText061, LocalizedStrings.LocalizedText059);
                 GetScreenManager().AddScreen(noPrivilegeMessage);
             }
         }
-        else if (input.IsPressed(Buttons.B) || input.IsPressed(Buttons.Back))
+        else if (input.IsNewButtonPress(Buttons.B) || input.IsNewButtonPress(Buttons.Back))
         {
             if (this._cancelled != null && !this.IsExiting())
             {
@@ -287,10 +287,10 @@ public sealed class MapSelectScreen : GameScreen
     public override void Draw(float elapsedTime)
     {
         // Полупрозрачная вуаль
-        GetScreenManager().DrawBackgroundVail(GetTransitionAlpha() * 0.5f, 1);
+        GetScreenManager().FadeScreen(GetTransitionAlpha() * 0.5f, 1);
 
         // Получаем значение высоты и длины экрана
-        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+        Viewport viewport = GetScreenManager().ux().Viewport;
         Vector2 screenSize = new Vector2((float)viewport.Width, (float)viewport.Height);
 
         Color color = new Color(255, 255, 255) * GetTransitionAlpha();
@@ -333,7 +333,7 @@ public sealed class MapSelectScreen : GameScreen
 
         // Рисуем левый кружок вниз
         Vector2 hintPosition = new Vector2(100, screenSize.Y - 85);
-        DrawingManager.DrawOnHudLayer(GetScreenManager().LeftButtonTexture, hintPosition, null, color, 0.0f, Vector2.Zero, 0.4f, SpriteEffects.None, 0.0f,
+        DrawingManager.DrawOnHudLayer(GetScreenManager().iconTexture, hintPosition, null, color, 0.0f, Vector2.Zero, 0.4f, SpriteEffects.None, 0.0f,
             1);
         // Рисуем текст
         hintPosition.X += 43;
@@ -343,12 +343,12 @@ public sealed class MapSelectScreen : GameScreen
         // Рисуем правый кружок вниз
         hintPosition.X += 70;
         hintPosition.Y += 3;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().RightButtonTexture, hintPosition, null, color, 0.0f, Vector2.Zero, 0.4f, SpriteEffects.None, 0.0f,
+        DrawingManager.DrawOnHudLayer(GetScreenManager().overlayTexture, hintPosition, null, color, 0.0f, Vector2.Zero, 0.4f, SpriteEffects.None, 0.0f,
             1);
         // Рисуем текст
         hintPosition.X += 43;
         hintPosition.Y -= 3;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText015(), hintPosition, color, 0.0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText015, hintPosition, color, 0.0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0.0f, 1);
 
     }
 

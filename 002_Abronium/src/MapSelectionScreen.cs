@@ -53,7 +53,7 @@ public sealed class MapSelectionScreen : GameScreen
 	/// Lock-free subscribe on mapSelected. If another thread swaps the field between the read and
 	/// CompareExchange, the loop retries with the new value, so no handler is lost.
 	/// </summary>
-	public void add_Cancelled(System.EventHandler<MapEventArgs> handler)
+	public void AddMapSelected(System.EventHandler<MapEventArgs> handler)
 	{
 		System.EventHandler<MapEventArgs> eventHandler = this.mapSelected;
 		System.EventHandler<MapEventArgs> eventHandler2;
@@ -66,7 +66,7 @@ public sealed class MapSelectionScreen : GameScreen
 		while ((object)eventHandler != (object)eventHandler2);
 	}
 
-	public void remove_Cancelled(System.EventHandler<MapEventArgs> handler)
+	public void RemoveMapSelected(System.EventHandler<MapEventArgs> handler)
 	{
 		System.EventHandler<MapEventArgs> eventHandler = this.mapSelected;
 		System.EventHandler<MapEventArgs> eventHandler2;
@@ -79,7 +79,7 @@ public sealed class MapSelectionScreen : GameScreen
 		while ((object)eventHandler != (object)eventHandler2);
 	}
 
-	public void add_Cancelled(System.EventHandler<System.EventArgs> handler)
+	public void AddCancelled(System.EventHandler<System.EventArgs> handler)
 	{
 		System.EventHandler<System.EventArgs> eventHandler = this.cancelled;
 		System.EventHandler<System.EventArgs> eventHandler2;
@@ -92,7 +92,7 @@ public sealed class MapSelectionScreen : GameScreen
 		while ((object)eventHandler != (object)eventHandler2);
 	}
 
-	public void remove_Cancelled(System.EventHandler<System.EventArgs> handler)
+	public void RemoveCancelled(System.EventHandler<System.EventArgs> handler)
 	{
 		System.EventHandler<System.EventArgs> eventHandler = this.cancelled;
 		System.EventHandler<System.EventArgs> eventHandler2;
@@ -103,6 +103,18 @@ public sealed class MapSelectionScreen : GameScreen
 			eventHandler = System.Threading.Interlocked.CompareExchange<System.EventHandler<System.EventArgs>>(ref this.cancelled, value, eventHandler2);
 		}
 		while ((object)eventHandler != (object)eventHandler2);
+	}
+
+	public event System.EventHandler<MapEventArgs> MapSelected
+	{
+		add { this.AddMapSelected(value); }
+		remove { this.RemoveMapSelected(value); }
+	}
+
+	public event System.EventHandler<System.EventArgs> Cancelled
+	{
+		add { this.AddCancelled(value); }
+		remove { this.RemoveCancelled(value); }
 	}
 
 	/// <summary>
@@ -156,7 +168,7 @@ public sealed class MapSelectionScreen : GameScreen
 
 	public override void HandleInput(InputState input)
 	{
-		if (input.a(Microsoft.Xna.Framework.Input.Buttons.A) || input.a(Microsoft.Xna.Framework.Input.Buttons.Start) || input.a(Microsoft.Xna.Framework.Input.Keys.Enter))
+		if (input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.A) || input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.Start) || input.IsNewKeyPress(Microsoft.Xna.Framework.Input.Keys.Enter))
 		{
 			// In trial mode a map can be chosen only when its MedalsRequired is at most
 			// maxPlayers. Otherwise the screen stays open.
@@ -169,10 +181,10 @@ public sealed class MapSelectionScreen : GameScreen
 				base.ExitScreen();
 				return;
 			}
-			GetScreenManager().b();
+			GetScreenManager().PushLoadingScreen();
 			return;
 		}
-		else if (input.a(Microsoft.Xna.Framework.Input.Buttons.B) || input.a(Microsoft.Xna.Framework.Input.Buttons.Back) || input.a(Microsoft.Xna.Framework.Input.Keys.Escape))
+		else if (input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.B) || input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.Back) || input.IsNewKeyPress(Microsoft.Xna.Framework.Input.Keys.Escape))
 		{
 			if (this.cancelled != null)
 			{
@@ -181,7 +193,7 @@ public sealed class MapSelectionScreen : GameScreen
 			base.ExitScreen();
 			return;
 		}
-		else if (input.a(Microsoft.Xna.Framework.Input.Buttons.X))
+		else if (input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.X))
 		{
 			// Random.Next's upper bound is exclusive, so any index is valid. Maps must not be
 			// empty.
@@ -218,14 +230,14 @@ public sealed class MapSelectionScreen : GameScreen
 				base.ExitScreen();
 				return;
 			}
-			GetScreenManager().b();
+			GetScreenManager().PushLoadingScreen();
 			return;
 		}
 		else
 		{
 			// Holding a direction steps once after 1 s, then every 0.1 s while isRepeating. The
 			// alternative terms handle a direct step.
-			if ((((this.holdTime > 0.1f && this.isRepeating) || (!this.isRepeating && this.holdTime > 1f))) && (input.b(Microsoft.Xna.Framework.Input.Buttons.DPadLeft) || input.b(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickLeft)) || input.a(Microsoft.Xna.Framework.Input.Keys.Left) || input.a(Microsoft.Xna.Framework.Input.Buttons.DPadLeft) || input.a(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickLeft))
+			if ((((this.holdTime > 0.1f && this.isRepeating) || (!this.isRepeating && this.holdTime > 1f))) && (input.IsAnyButtonHeld(Microsoft.Xna.Framework.Input.Buttons.DPadLeft) || input.IsAnyButtonHeld(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickLeft)) || input.IsNewKeyPress(Microsoft.Xna.Framework.Input.Keys.Left) || input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.DPadLeft) || input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickLeft))
 			{
 				// A new step is ignored until the slide animation has settled at 0.
 				if (this.scrollOffset != 0f)
@@ -233,7 +245,7 @@ public sealed class MapSelectionScreen : GameScreen
 					return;
 				}
 				// Only a held-repeat step, not a fresh one, switches to the faster repeat rate.
-				if (!input.a(Microsoft.Xna.Framework.Input.Keys.Left) && !input.a(Microsoft.Xna.Framework.Input.Buttons.DPadLeft) && !input.a(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickLeft))
+				if (!input.IsNewKeyPress(Microsoft.Xna.Framework.Input.Keys.Left) && !input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.DPadLeft) && !input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickLeft))
 				{
 					this.isRepeating = true;
 				}
@@ -257,13 +269,13 @@ public sealed class MapSelectionScreen : GameScreen
 			}
 			else
 			{
-				if ((((this.holdTime > 0.1f && this.isRepeating) || (!this.isRepeating && this.holdTime > 1f))) && (input.b(Microsoft.Xna.Framework.Input.Buttons.DPadRight) || input.b(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickRight)) || input.a(Microsoft.Xna.Framework.Input.Keys.Right) || input.a(Microsoft.Xna.Framework.Input.Buttons.DPadRight) || input.a(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickRight))
+				if ((((this.holdTime > 0.1f && this.isRepeating) || (!this.isRepeating && this.holdTime > 1f))) && (input.IsAnyButtonHeld(Microsoft.Xna.Framework.Input.Buttons.DPadRight) || input.IsAnyButtonHeld(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickRight)) || input.IsNewKeyPress(Microsoft.Xna.Framework.Input.Keys.Right) || input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.DPadRight) || input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickRight))
 				{
 					if (this.scrollOffset != 0f)
 					{
 						return;
 					}
-					if (!input.a(Microsoft.Xna.Framework.Input.Keys.Right) && !input.a(Microsoft.Xna.Framework.Input.Buttons.DPadRight) && !input.a(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickRight))
+					if (!input.IsNewKeyPress(Microsoft.Xna.Framework.Input.Keys.Right) && !input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.DPadRight) && !input.IsNewButtonPress(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickRight))
 					{
 						this.isRepeating = true;
 					}
@@ -292,7 +304,7 @@ public sealed class MapSelectionScreen : GameScreen
 					}
 					// Once all directions are released, the repeat state resets so the next hold
 					// waits the full 1 s again.
-					if (!input.b(Microsoft.Xna.Framework.Input.Buttons.DPadLeft) && !input.b(Microsoft.Xna.Framework.Input.Buttons.DPadRight) && !input.b(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickLeft) && !input.b(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickRight))
+					if (!input.IsAnyButtonHeld(Microsoft.Xna.Framework.Input.Buttons.DPadLeft) && !input.IsAnyButtonHeld(Microsoft.Xna.Framework.Input.Buttons.DPadRight) && !input.IsAnyButtonHeld(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickLeft) && !input.IsAnyButtonHeld(Microsoft.Xna.Framework.Input.Buttons.LeftThumbstickRight))
 					{
 						this.isRepeating = false;
 						this.holdTime = 0f;
@@ -322,7 +334,7 @@ public sealed class MapSelectionScreen : GameScreen
 
 	public override void Draw(float elapsed)
 	{
-		GetScreenManager().a(GetTransitionAlpha() * 0.9f, 1);
+		GetScreenManager().FadeScreen(GetTransitionAlpha() * 0.9f, 1);
 		float titleScale = 0.7f;
 		float descriptionScale = 0.4f;
 		// Squared transition position eases the motion. The footer is pushed down by up to 1000 px
@@ -330,11 +342,11 @@ public sealed class MapSelectionScreen : GameScreen
 		float num = (float)System.Math.Pow((double)GetTransitionPosition(), 2.0);
 		Microsoft.Xna.Framework.Graphics.Viewport viewport = GetScreenManager().ux().Viewport;
 		Microsoft.Xna.Framework.Vector2 vector = new Microsoft.Xna.Framework.Vector2((float)viewport.Width, (float)viewport.Height);
-		Microsoft.Xna.Framework.Vector2 vector2 = GetScreenManager().vf().MeasureString(this.mapList.SelectedMap.PrintName) * titleScale;
+		Microsoft.Xna.Framework.Vector2 vector2 = GetScreenManager().GetFont().MeasureString(this.mapList.SelectedMap.PrintName) * titleScale;
 		// Title is centred in a 150 px column whose left edge is 253 px left of screen centre.
 		// Example: width 1280 and text width 100 gives 640 - 253 + 25 = 412.
 		Microsoft.Xna.Framework.Vector2 position = new Microsoft.Xna.Framework.Vector2((float)((int)(vector.X / 2f) - 253) + (150f - vector2.X) / 2f, (float)((int)(vector.Y / 2f) - 150));
-		Microsoft.Xna.Framework.Vector2 vector3 = GetScreenManager().vf().MeasureString(this.mapList.SelectedMap.Description) * descriptionScale;
+		Microsoft.Xna.Framework.Vector2 vector3 = GetScreenManager().GetFont().MeasureString(this.mapList.SelectedMap.Description) * descriptionScale;
 		// Description sits 4 px below the title's measured height.
 		Microsoft.Xna.Framework.Vector2 position2 = new Microsoft.Xna.Framework.Vector2((float)((int)(vector.X / 2f) - 253) + (150f - vector3.X) / 2f, (int)(vector.Y / 2f - 150f) + (vector2.Y + 4f));
 		Microsoft.Xna.Framework.Vector2 position3 = new Microsoft.Xna.Framework.Vector2((vector.X - (float)this.footerTexture.Width) / 2f, vector.Y - ((float)this.footerTexture.Height + 55f - 1000f * num));
@@ -346,33 +358,33 @@ public sealed class MapSelectionScreen : GameScreen
 		{
 			FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(this.mapList.SelectedMap.OverviewTexture, new Microsoft.Xna.Framework.Rectangle((int)(vector.X / 2f) - 70, (int)(vector.Y - (float)this.panelTexture.Height) / 2 + 40, 340, 305), color, 1);
 		}
-		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().vf(), this.mapList.SelectedMap.PrintName, position, color, 0f, Microsoft.Xna.Framework.Vector2.Zero, titleScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
-		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().vf(), this.mapList.SelectedMap.Description, position2, color, 0f, Microsoft.Xna.Framework.Vector2.Zero, descriptionScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
+		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), this.mapList.SelectedMap.PrintName, position, color, 0f, Microsoft.Xna.Framework.Vector2.Zero, titleScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
+		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), this.mapList.SelectedMap.Description, position2, color, 0f, Microsoft.Xna.Framework.Vector2.Zero, descriptionScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
 		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(this.footerTexture, position3, color, 1);
 		// Footer hints are laid out left to right by fixed offsets from the footer's corner. Each
 		// icon is followed by its text, raised 3 px.
 		Microsoft.Xna.Framework.Vector2 vector4 = position3;
 		vector4.X += 86f;
 		vector4.Y += 19f;
-		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().l, vector4, null, new Microsoft.Xna.Framework.Color(255, 255, 255) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.4f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
+		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().iconTexture, vector4, null, new Microsoft.Xna.Framework.Color(255, 255, 255) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.4f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
 		vector4.X += 46f;
 		vector4.Y -= 3f;
-		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().vf(), LocalizedStrings.LocalizedText014(), vector4, new Microsoft.Xna.Framework.Color(0, 0, 0) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.5f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
+		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText014(), vector4, new Microsoft.Xna.Framework.Color(0, 0, 0) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.5f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
 		// Only the X offsets after this point matter, because the Y changes cancel out.
 		vector4.X += 130f;
 		vector4.Y += 3f;
 		vector4.X += 46f;
 		vector4.X += 170f;
-		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().m, vector4, null, new Microsoft.Xna.Framework.Color(255, 255, 255) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.4f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
+		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().panelTexture, vector4, null, new Microsoft.Xna.Framework.Color(255, 255, 255) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.4f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
 		vector4.X += 46f;
 		vector4.Y -= 3f;
-		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().vf(), LocalizedStrings.LocalizedText027(), vector4, new Microsoft.Xna.Framework.Color(0, 0, 0) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.5f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
+		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText027, vector4, new Microsoft.Xna.Framework.Color(0, 0, 0) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.5f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
 		vector4.X += 228f;
 		vector4.Y += 3f;
-		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().k, vector4, null, new Microsoft.Xna.Framework.Color(255, 255, 255) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.4f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
+		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().overlayTexture, vector4, null, new Microsoft.Xna.Framework.Color(255, 255, 255) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.4f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
 		vector4.X += 46f;
 		vector4.Y -= 3f;
-		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().vf(), LocalizedStrings.LocalizedText034(), vector4, new Microsoft.Xna.Framework.Color(0, 0, 0) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.5f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
+		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText034, vector4, new Microsoft.Xna.Framework.Color(0, 0, 0) * GetTransitionAlpha(), 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.5f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
 		Microsoft.Xna.Framework.Vector2 position4 = new Microsoft.Xna.Framework.Vector2((float)((int)(vector.X / 2f) - 260), (float)((int)(vector.Y / 2f) - 30));
 		int num4 = 0;
 		string text = string.Empty;
@@ -385,7 +397,7 @@ public sealed class MapSelectionScreen : GameScreen
 		}
 		num4++;
 		Microsoft.Xna.Framework.Vector2 position5 = new Microsoft.Xna.Framework.Vector2((float)((int)position4.X + 87), (float)((int)position4.Y) + 175f);
-		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().vf(), text, position5, color, 0f, GetScreenManager().vf().MeasureString(text) * 0.5f, 0.4f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
+		FloodedRenderEngine.Drawing.DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), text, position5, color, 0f, GetScreenManager().GetFont().MeasureString(text) * 0.5f, 0.4f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f, 1);
 		if (GameProgress.isTrialMode && this.mapList.SelectedMap.MedalsRequired > GameProgress.maxPlayers)
 		{
 			// The large lock is drawn over the overview image, offset from the preview position.
@@ -521,10 +533,10 @@ public sealed class MapSelectionScreen : GameScreen
 	{
 		// Works on a clone, so replacing Maps below leaves the content manager's loaded asset
 		// unchanged.
-		this.mapList = GetScreenManager().uz().Load<AbroniumData.MapList>(StringDecoder.GetString(279172041)).Clone() as AbroniumData.MapList;
+		this.mapList = GetScreenManager().GetContent().Load<AbroniumData.MapList>(StringDecoder.GetString(279172041)).Clone() as AbroniumData.MapList;
 		// Keeps at most 100 maps of the configured type when filtering is on.
 		this.mapList.Maps = this.mapList.GetFilteredMapList(this.filterMaps, this.mapType, 100);
-		this.mapTextures = new MapTextureCache(GetScreenManager().uz(), this.mapList);
+		this.mapTextures = new MapTextureCache(GetScreenManager().GetContent(), this.mapList);
 		if (GameProgress.isTrialMode)
 		{
 			// allLocked is true only in trial mode when no map in the filtered list is unlocked.
@@ -569,13 +581,13 @@ public sealed class MapSelectionScreen : GameScreen
 				num++;
 			}
 		}
-		this.panelTexture = GetScreenManager().uz().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279172088));
-		this.footerTexture = GetScreenManager().uz().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279171993));
-		this.selectedTileTexture = GetScreenManager().uz().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279172021));
-		this.tileTexture = GetScreenManager().uz().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279171925));
-		this.rightArrowTexture = GetScreenManager().uz().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279171956));
-		this.leftArrowTexture = GetScreenManager().uz().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279171861));
-		this.lockTexture = GetScreenManager().uz().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279171895));
+		this.panelTexture = GetScreenManager().GetContent().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279172088));
+		this.footerTexture = GetScreenManager().GetContent().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279171993));
+		this.selectedTileTexture = GetScreenManager().GetContent().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279172021));
+		this.tileTexture = GetScreenManager().GetContent().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279171925));
+		this.rightArrowTexture = GetScreenManager().GetContent().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279171956));
+		this.leftArrowTexture = GetScreenManager().GetContent().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279171861));
+		this.lockTexture = GetScreenManager().GetContent().Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringDecoder.GetString(279171895));
 		// Runs last, so base loading starts only after every field above is set.
 		this.FinishLoading();
 	}

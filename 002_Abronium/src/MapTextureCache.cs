@@ -40,27 +40,27 @@ public sealed class MapTextureCache
     {
         switch (mapType)
         {
-            case MapTypes.Map00:
+            case MapTypes.All:
                 return LocalizedStrings.LocalizedText001;
-            case MapTypes.Map01:
+            case MapTypes.CTF:
                 return LocalizedStrings.LocalizedText005;
-            case MapTypes.Map02:
+            case MapTypes.RACE:
                 return LocalizedStrings.LocalizedText012;
-            case MapTypes.Map03:
+            case MapTypes.LAPRACE:
                 return LocalizedStrings.LocalizedText009;
-            case MapTypes.Map07:
+            case MapTypes.DM:
                 return LocalizedStrings.LocalizedText006;
-            case MapTypes.Map05:
+            case MapTypes.FB:
                 return LocalizedStrings.LocalizedText007;
-            case MapTypes.Map04:
+            case MapTypes.CHASE:
                 return LocalizedStrings.LocalizedText002;
-            case MapTypes.Map06:
+            case MapTypes.FETCH:
                 return LocalizedStrings.LocalizedText008;
-            case MapTypes.Map08:
+            case MapTypes.CLAIM:
                 return LocalizedStrings.LocalizedText004;
-            case MapTypes.Map09:
+            case MapTypes.RECLAIM:
                 return LocalizedStrings.LocalizedText013;
-            case MapTypes.Map10:
+            case MapTypes.CHECKPOINTFREE:
                 return LocalizedStrings.LocalizedText003;
             default:
                 // Unlisted map types get an empty name.

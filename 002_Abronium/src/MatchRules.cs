@@ -1,33 +1,17 @@
 using System;
 using System.Collections.Generic;
 using Abronium;
-using Abronium.Types;
-using Abronium.Support.Measurement;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using Abronium.UserInterface;
-using Abronium.Rendering;
-using Abronium.Rendering.SceneItems;
 using FloodedRenderEngine;
 using FloodedRenderEngine.SceneItems;
-using Abronium.RenderEffects;
 using FloodedRenderEngine.ScreenItems;
-using DGame.UI;
-using DGame.Gameplay.Items;
-using DGame.Rendering;
-using DGame.Gameplay.Effects;
-using DGame.Support.Control;
-using DGame.Networking;
 using Microsoft.Xna.Framework.Media;
 using AbroniumData;
 using Microsoft.Xna.Framework.Audio;
-using DGame.Gameplay;
-using DGame.Screens;
 using Microsoft.Xna.Framework.Graphics;
-using AbroniumTypes;
-using AbroniumTypes.Ranking;
 
 /// <summary>
 /// Static match state for the current round; StartMap must run before IsRoundOver or BuildRanking,
@@ -135,11 +119,11 @@ internal sealed class MatchRules
 		if (value != phase)
 		{
 			phase = value;
-			for (int i = 0; i < GameSession.Match.e.Length; i++)
+			for (int i = 0; i < GameSession.Match.players.Length; i++)
 			{
-				if (GameSession.Match.e[i] != null && GameSession.Match.e[i].Character != null)
+				if (GameSession.Match.players[i] != null && GameSession.Match.players[i].Character() != null)
 				{
-					GameSession.Match.e[i].Character.IsDirty = true;
+					GameSession.Match.players[i].Character().IsDirty = true;
 				}
 			}
 		}
@@ -190,7 +174,7 @@ internal sealed class MatchRules
 			LastStanding = false;
 		}
 
-		var settings = GameSession.Match.d.g;
+		var settings = GameSession.Match.localFaction.settings;
 		if (settings.ContainsKey(70))
 		{
 			TimeLimit = TimeSpan.FromSeconds((int)settings[70]);
@@ -210,7 +194,7 @@ internal sealed class MatchRules
 
 		switch (mapType)
 		{
-			case MapTypes.Defense:
+			case MapTypes.DEFENSE:
 				if (cooldown == 0)
 				{
 					SetCooldown(20);
@@ -218,29 +202,29 @@ internal sealed class MatchRules
 				ScoreLimits = new int[2];
 				ScoreCaps = new int[1];
 				break;
-			case MapTypes.KingOfTheHill:
-			case MapTypes.Hold:
+			case MapTypes.FLEE:
+			case MapTypes.CHECKPOINTORDER:
 				if (TimeLimit == TimeSpan.Zero)
 				{
 					TimeLimit = TimeSpan.FromSeconds(120.0);
 				}
 				TimerActive = false;
 				break;
-			case MapTypes.Survival:
+			case MapTypes.DM:
 				if (Quota == 0)
 				{
 					SetQuota(3);
 				}
 				break;
-			case MapTypes.Deathmatch:
-			case MapTypes.LapRace:
-			case MapTypes.Skirmish:
+			case MapTypes.CTF:
+			case MapTypes.LAPRACE:
+			case MapTypes.FB:
 				if (GetScoreGoal() == 0)
 				{
 					SetScoreGoal(3);
 				}
 				break;
-			case MapTypes.Hunt:
+			case MapTypes.CHECKPOINTFREE:
 				if (GetScoreGoal() == 0)
 				{
 					if (Map.currentTeamMatch)
@@ -253,17 +237,17 @@ internal sealed class MatchRules
 					}
 				}
 				break;
-			case MapTypes.TimedBattle:
+			case MapTypes.FETCH:
 				TimeLimit = TimeSpan.FromSeconds(120.0);
 				break;
-			case MapTypes.Collect:
-			case MapTypes.TimedCollect:
-			case MapTypes.Escort:
-				if (mapType == MapTypes.TimedCollect && TimeLimit == TimeSpan.Zero)
+			case MapTypes.CLAIM:
+			case MapTypes.RECLAIM:
+			case MapTypes.COLLECT:
+				if (mapType == MapTypes.RECLAIM && TimeLimit == TimeSpan.Zero)
 				{
 					TimeLimit = TimeSpan.FromSeconds(180.0);
 				}
-				if (mapType == MapTypes.Escort && Map.currentTeamMatch)
+				if (mapType == MapTypes.COLLECT && Map.currentTeamMatch)
 				{
 					// Halving applies to whatever limit came from settings; with no setting the
 					// limit stays zero and the timer is turned off below.
@@ -272,8 +256,8 @@ internal sealed class MatchRules
 				ScoreLimits = new int[1];
 				ScoreCaps = new int[1];
 				break;
-			case MapTypes.Assault:
-			case MapTypes.Siege:
+			case MapTypes.CLEAN:
+			case MapTypes.BOSS:
 				if (Map.currentTeamMatch)
 				{
 					TimeLimit = TimeSpan.FromSeconds(TimeLimit.TotalSeconds * 0.5);
@@ -284,7 +268,7 @@ internal sealed class MatchRules
 				ScoreLimits = new int[1];
 				ScoreCaps = new int[1];
 				break;
-			case MapTypes.Race:
+			case MapTypes.RACE:
 				if (GetQuota() > 0 && Map.currentTeamMatch)
 				{
 					SetQuota(GetQuota() - 1);
@@ -318,9 +302,9 @@ internal sealed class MatchRules
 	{
 		switch (mapType)
 		{
-			case MapTypes.Race:
-			case MapTypes.LapRace:
-			case MapTypes.Relay:
+			case MapTypes.RACE:
+			case MapTypes.LAPRACE:
+			case MapTypes.CHASE:
 			{
 				if (GameHost.Config[0].SettingValue == 4)
 				{
@@ -331,14 +315,14 @@ internal sealed class MatchRules
 					}
 					for (int i = 0; i < players.Length; i++)
 					{
-						if (players[i] != null && players[i].Character.sq())
+						if (players[i] != null && players[i].Character().sq())
 						{
 							for (int j = 0; j < players.Length; j++)
 							{
 								if (players[j] != null)
 								{
 									// Everyone gets place 1 when any single ship reports finished.
-									players[j].Character.Kills = 1;
+									players[j].Character().Kills = 1;
 								}
 							}
 							return true;
@@ -360,7 +344,7 @@ internal sealed class MatchRules
 
 				for (int i = 0; i < results.Count; i++)
 				{
-					PlayerShip ship = players[results[i][1]].Character;
+					PlayerShip ship = players[results[i][1]].Character();
 					if (Map.startTicks.Ticks == 0L)
 					{
 						ship.GameContext.Score = 0;
@@ -394,9 +378,9 @@ internal sealed class MatchRules
 							// Ships with the same finish time as the previous entry share its
 							// place, and nextPlace does not advance. Example: times 10, 10, 12
 							// give places 1, 1, 2.
-							if (i > 0 && players[results[i - 1][1]] != null && players[results[i - 1][1]].Character.FinishTime == ship.FinishTime)
+							if (i > 0 && players[results[i - 1][1]] != null && players[results[i - 1][1]].Character().FinishTime == ship.FinishTime)
 							{
-								ship.Kills = players[results[i - 1][1]].Character.Kills;
+								ship.Kills = players[results[i - 1][1]].Character().Kills;
 							}
 							else
 							{
@@ -435,9 +419,9 @@ internal sealed class MatchRules
 				}
 				// When exactly one racer is still out, it gets a single spin, which is applied
 				// only while IsHighlighted reads zero.
-				if (unfinished == 1 && players[lastUnfinished].Character.IsHighlighted() == 0f)
+				if (unfinished == 1 && players[lastUnfinished].Character().IsHighlighted() == 0f)
 				{
-					players[lastUnfinished].Character.SetAngularVelocity(20f);
+					players[lastUnfinished].Character().SetAngularVelocity(20f);
 				}
 				if (allFinished)
 				{
@@ -445,9 +429,9 @@ internal sealed class MatchRules
 				}
 				break;
 			}
-			case MapTypes.Deathmatch:
-			case MapTypes.Skirmish:
-			case MapTypes.Hunt:
+			case MapTypes.CTF:
+			case MapTypes.FB:
+			case MapTypes.CHECKPOINTFREE:
 				if (teamMatch)
 				{
 					for (int i = 0; i < teams.Count; i++)
@@ -462,21 +446,21 @@ internal sealed class MatchRules
 				{
 					for (int i = 0; i < players.Length; i++)
 					{
-						if (players[i] != null && players[i].Character.RoundDeaths >= scoreGoal)
+						if (players[i] != null && players[i].Character().RoundDeaths >= scoreGoal)
 						{
 							return true;
 						}
 					}
 				}
 				break;
-			case MapTypes.Survival:
+			case MapTypes.DM:
 			{
 				int eliminated = 0;
 				int firstTeam = -1;
 				bool sameTeam = true;
 				for (int i = 0; i < results.Count; i++)
 				{
-					PlayerShip ship = players[results[i][1]].Character;
+					PlayerShip ship = players[results[i][1]].Character();
 					// A ship counts as out once it reports finished or its value reaches the
 					// quota; it is placed only once, while its Kills is still zero.
 					if (ship.sq() || results[i][0] >= Quota)
@@ -490,7 +474,7 @@ internal sealed class MatchRules
 								int place = 1;
 								for (int j = 0; j < results.Count; j++)
 								{
-									if (!players[results[j][1]].Character.sq() && j != i)
+									if (!players[results[j][1]].Character().sq() && j != i)
 									{
 										place++;
 									}
@@ -533,7 +517,7 @@ internal sealed class MatchRules
 				}
 				break;
 			}
-			case MapTypes.TimedBattle:
+			case MapTypes.FETCH:
 				if (TimerActive)
 				{
 					// The phase follows the whole seconds left once fewer than 10 remain, and goes
@@ -549,7 +533,7 @@ internal sealed class MatchRules
 					return true;
 				}
 				break;
-			case MapTypes.KingOfTheHill:
+			case MapTypes.FLEE:
 				if (teamMatch)
 				{
 					for (int i = 0; i < teams.Count; i++)
@@ -571,9 +555,9 @@ internal sealed class MatchRules
 					}
 				}
 				break;
-			case MapTypes.Assault:
-			case MapTypes.Siege:
-			case MapTypes.Escort:
+			case MapTypes.CLEAN:
+			case MapTypes.BOSS:
+			case MapTypes.COLLECT:
 				if (TimerActive)
 				{
 					int remaining = (int)(TimeLimit.TotalSeconds - Map.startTicks.TotalSeconds);
@@ -588,14 +572,14 @@ internal sealed class MatchRules
 					{
 						if (players[i] != null)
 						{
-							players[i].Character.Kills = 1;
+							players[i].Character().Kills = 1;
 						}
 					}
 					return true;
 				}
 				break;
-			case MapTypes.Collect:
-			case MapTypes.TimedCollect:
+			case MapTypes.CLAIM:
+			case MapTypes.RECLAIM:
 				if (TimerActive)
 				{
 					int remaining = (int)(TimeLimit.TotalSeconds - Map.startTicks.TotalSeconds);
@@ -604,26 +588,26 @@ internal sealed class MatchRules
 						SetPhase(remaining);
 					}
 				}
-				if (mapType == MapTypes.Collect && ScoreLimits[0] <= ScoreCaps[0])
+				if (mapType == MapTypes.CLAIM && ScoreLimits[0] <= ScoreCaps[0])
 				{
 					for (int i = 0; i < players.Length; i++)
 					{
 						if (players[i] != null)
 						{
-							players[i].Character.Kills = 1;
+							players[i].Character().Kills = 1;
 						}
 					}
 					return true;
 				}
 				break;
-			case MapTypes.Defense:
+			case MapTypes.DEFENSE:
 				if (ScoreLimits[0] == ScoreCaps[0])
 				{
 					for (int i = 0; i < players.Length; i++)
 					{
 						if (players[i] != null)
 						{
-							players[i].Character.Kills = 1;
+							players[i].Character().Kills = 1;
 						}
 					}
 					return true;
@@ -633,14 +617,14 @@ internal sealed class MatchRules
 					return true;
 				}
 				break;
-			case MapTypes.Hold:
+			case MapTypes.CHECKPOINTORDER:
 				if (TimeLimit < teams.GetTeambyTeamIndexA(1).Time)
 				{
 					for (int i = 0; i < players.Length; i++)
 					{
 						if (players[i] != null)
 						{
-							players[i].Character.Kills = 1;
+							players[i].Character().Kills = 1;
 						}
 					}
 					return true;
@@ -663,7 +647,7 @@ internal sealed class MatchRules
 			bool allDone = true;
 			for (int i = 0; i < players.Length; i++)
 			{
-				if (players[i] != null && !players[i].Character.sq())
+				if (players[i] != null && !players[i].Character().sq())
 				{
 					allDone = false;
 				}
@@ -685,9 +669,9 @@ internal sealed class MatchRules
 		List<long[]> ranking = new List<long[]>();
 		switch (mapType)
 		{
-			case MapTypes.Race:
-			case MapTypes.LapRace:
-			case MapTypes.Relay:
+			case MapTypes.RACE:
+			case MapTypes.LAPRACE:
+			case MapTypes.CHASE:
 				if (teamMatch)
 				{
 					for (int i = 0; i < teams.Count; i++)
@@ -706,9 +690,9 @@ internal sealed class MatchRules
 					ranking.Sort(new Comparison<long[]>(CompareByFirst));
 				}
 				break;
-			case MapTypes.Collect:
-			case MapTypes.TimedCollect:
-			case MapTypes.Hunt:
+			case MapTypes.CLAIM:
+			case MapTypes.RECLAIM:
+			case MapTypes.CHECKPOINTFREE:
 				if (teamMatch)
 				{
 					for (int i = 0; i < teams.Count; i++)
@@ -725,7 +709,7 @@ internal sealed class MatchRules
 					{
 						if (players[i] != null)
 						{
-							ranking.Add(new long[] { players[i].Character.RoundDeaths, i });
+							ranking.Add(new long[] { players[i].Character().RoundDeaths, i });
 						}
 					}
 					ranking.Sort(new Comparison<long[]>(CompareByFirst));
@@ -733,7 +717,7 @@ internal sealed class MatchRules
 					AwardPlacements(ranking, players);
 				}
 				break;
-			case MapTypes.Survival:
+			case MapTypes.DM:
 				if (teamMatch)
 				{
 					for (int i = 0; i < teams.Count; i++)
@@ -745,7 +729,7 @@ internal sealed class MatchRules
 				{
 					for (int i = 0; i < results.Count; i++)
 					{
-						ranking.Add(new long[] { players[results[i][1]].Character.Kills, i });
+						ranking.Add(new long[] { players[results[i][1]].Character().Kills, i });
 					}
 				}
 				ranking.Sort(new Comparison<long[]>(CompareByFirst));
@@ -757,12 +741,12 @@ internal sealed class MatchRules
 				else
 				{
 					// After the ascending sort by place, the first entry is forced to place 1.
-					players[ranking[0][1]].Character.Kills = 1;
+					players[ranking[0][1]].Character().Kills = 1;
 					ranking[0][0] = 1L;
 					AwardPlacements(ranking, players, PlacementMode.Elimination);
 				}
 				break;
-			case MapTypes.KingOfTheHill:
+			case MapTypes.FLEE:
 				if (teamMatch)
 				{
 					for (int i = 0; i < teams.Count; i++)
@@ -774,9 +758,9 @@ internal sealed class MatchRules
 					AwardTeamPlacements(ranking, players, teams);
 					for (int i = 0; i < results.Count; i++)
 					{
-						if (players[results[i][1]].Character.GameContext.TeamNr == teams[(int)ranking[0][1]].TeamNr)
+						if (players[results[i][1]].Character().GameContext.TeamNr == teams[(int)ranking[0][1]].TeamNr)
 						{
-							effects.SpawnEffect(13, players[results[i][1]].Character.Position, Color.Yellow);
+							effects.SpawnEffect(13, players[results[i][1]].Character().Position, Color.Yellow);
 						}
 					}
 				}
@@ -788,13 +772,13 @@ internal sealed class MatchRules
 					AwardPlacements(ranking, players);
 					// Index zero of results is the top entry here, because ranking refers to the
 					// same sorted list.
-					players[results[0][1]].Character.FinishTime = TimeSpan.FromMinutes(TimeLimit.TotalMinutes);
-					effects.SpawnEffect(13, players[ranking[0][1]].Character.Position, Color.Yellow);
+					players[results[0][1]].Character().FinishTime = TimeSpan.FromMinutes(TimeLimit.TotalMinutes);
+					effects.SpawnEffect(13, players[ranking[0][1]].Character().Position, Color.Yellow);
 				}
 				break;
-			case MapTypes.Deathmatch:
-			case MapTypes.Skirmish:
-			case MapTypes.TimedBattle:
+			case MapTypes.CTF:
+			case MapTypes.FB:
+			case MapTypes.FETCH:
 				if (teamMatch)
 				{
 					for (int i = 0; i < teams.Count; i++)
@@ -841,7 +825,7 @@ internal sealed class MatchRules
 				}
 				place = Math.Min(4, place + 1);
 			}
-			PlayerShip ship = players[ranking[i][1]].Character;
+			PlayerShip ship = players[ranking[i][1]].Character();
 			// Zero values, eliminated entries (4) and unfinished or last-place racers get 0 points
 			// and place 4; this also lowers the points and place for every entry after them.
 			if (ranking[i][0] == 0L
@@ -868,16 +852,16 @@ internal sealed class MatchRules
 			{
 				continue;
 			}
-			if (players[i].Character.GameContext.TeamNr == teams[(int)ranking[0][1]].TeamNr || ranking[0][0] == ranking[1][0])
+			if (players[i].Character().GameContext.TeamNr == teams[(int)ranking[0][1]].TeamNr || ranking[0][0] == ranking[1][0])
 			{
 				if (ranking[0][0] > 0L)
 				{
-					players[i].Character.Kills = 1;
-					players[i].Character.TargetScore += 10000;
+					players[i].Character().Kills = 1;
+					players[i].Character().TargetScore += 10000;
 					continue;
 				}
 			}
-			players[i].Character.Kills = 0;
+			players[i].Character().Kills = 0;
 		}
 	}
 
@@ -900,15 +884,15 @@ internal sealed class MatchRules
 
 	public static bool IsClearOfUnits(Vector2 position)
 	{
-		if (GameSession.Match.e == null)
+		if (GameSession.Match.players == null)
 		{
 			return true;
 		}
-		for (int i = 0; i < GameSession.Match.e.Length; i++)
+		for (int i = 0; i < GameSession.Match.players.Length; i++)
 		{
 			// 750 is the clearance radius in world units; the check reads Character on every
 			// present entry without checking it for null.
-			if (GameSession.Match.e[i] != null && Vector2.Distance(GameSession.Match.e[i].Character.Position, position) < 750f)
+			if (GameSession.Match.players[i] != null && Vector2.Distance(GameSession.Match.players[i].Character().Position, position) < 750f)
 			{
 				return false;
 			}

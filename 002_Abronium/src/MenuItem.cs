@@ -114,7 +114,7 @@ public sealed class MenuItem
 		this.text.IgnoreCamera = true;
 
 		this.captionRequest = default(DrawRequest);
-		this.captionRequest.text = LocalizedStrings.LocalizedText149();
+		this.captionRequest.text = LocalizedStrings.LocalizedText149;
 		this.captionRequest.IgnoreCamera = true;
 
 		// Ids count up from the last LoadContent reset. Items must therefore be created in display
@@ -261,7 +261,7 @@ public sealed class MenuItem
 				this.captionRequest.font = font;
 				this.captionRequest.position = this.buttonOffset;
 				this.captionRequest.tint = new Color(1f, 1f, 1f) * d;
-				this.captionRequest.pivot = new Vector2(font.MeasureString(LocalizedStrings.LocalizedText149()).X * 0.5f, font.MeasureString(LocalizedStrings.LocalizedText149()).Y * 0.5f);
+				this.captionRequest.pivot = new Vector2(font.MeasureString(LocalizedStrings.LocalizedText149).X * 0.5f, font.MeasureString(LocalizedStrings.LocalizedText149).Y * 0.5f);
 				this.captionRequest.scaleRatio = new Vector2(scale * 0.8f);
 				DrawingManager.DrawOnHudLayer(this.captionRequest, 1, DrawingBlendingType.NonPremultiplied);
 			}

@@ -143,7 +143,7 @@ public sealed class MessageBoxScreen : GameScreen {
         // The hit area is three scaled button widths wide, so it also covers the label drawn 43 px
         // to the right of the button. The last clause accepts a swipe: player 0 not alive, trigger
         // set, and X below -8.
-        if (flag || (input.IsPointerPressed() && HitTest.ContainsPoint(input.PointerPosition(), this.acceptPosition, (int)(GetScreenManager().AcceptButtonTexture.Width * this.buttonScale * 3f), (int)(GetScreenManager().AcceptButtonTexture.Height * this.buttonScale)) || (!InputState.PlayerStates[0].isAlive && InputState.PlayerStates[0].isTrigger && InputState.PlayerStates[0].position.X < -8f))) {
+        if (flag || (input.IsPointerPressed() && HitTest.ContainsPoint(input.PointerPosition(), this.acceptPosition, (int)(GetScreenManager().overlayTexture.Width * this.buttonScale * 3f), (int)(GetScreenManager().overlayTexture.Height * this.buttonScale)) || (!InputState.PlayerStates[0].isAlive && InputState.PlayerStates[0].isTrigger && InputState.PlayerStates[0].position.X < -8f))) {
             if (this.accepted != null) {
                 this.accepted(this, EventArgs.Empty);
             }
@@ -153,7 +153,7 @@ public sealed class MessageBoxScreen : GameScreen {
         }
 
         // This mirrors accept, with the swipe going the other way: X above 8.
-        if (flag2 || (input.IsPointerPressed() && HitTest.ContainsPoint(input.PointerPosition(), this.cancelPosition, (int)(GetScreenManager().CancelButtonTexture.Width * this.buttonScale * 3f), (int)(GetScreenManager().CancelButtonTexture.Height * this.buttonScale)) || (!InputState.PlayerStates[0].isAlive && InputState.PlayerStates[0].isTrigger && InputState.PlayerStates[0].position.X > 8f))) {
+        if (flag2 || (input.IsPointerPressed() && HitTest.ContainsPoint(input.PointerPosition(), this.cancelPosition, (int)(GetScreenManager().iconTexture.Width * this.buttonScale * 3f), (int)(GetScreenManager().iconTexture.Height * this.buttonScale)) || (!InputState.PlayerStates[0].isAlive && InputState.PlayerStates[0].isTrigger && InputState.PlayerStates[0].position.X > 8f))) {
             if (this.cancelled != null) {
                 this.cancelled(this, EventArgs.Empty);
             }
@@ -162,7 +162,7 @@ public sealed class MessageBoxScreen : GameScreen {
     }
 
     public override void Draw(float drawAmount) {
-        GetScreenManager().FadeBackBufferToBlack(GetTransitionAlpha() * 0.9f, 1);
+        GetScreenManager().FadeScreen(GetTransitionAlpha() * 0.9f, 1);
 
         Color color = new Color(255, 255, 255) * GetTransitionAlpha();
         
@@ -207,20 +207,20 @@ public sealed class MessageBoxScreen : GameScreen {
         // HandleInput hit-tests against these stored positions, so it uses the previous frame's
         // layout. Before the first Draw they are zero.
         this.cancelPosition = position;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().CancelButtonTexture, position, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0f, Vector2.Zero, this.buttonScale, SpriteEffects.None, 0f, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().iconTexture, position, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0f, Vector2.Zero, this.buttonScale, SpriteEffects.None, 0f, 1);
 
         position.X += 43f;
         position.Y -= 3f;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText016(), position, new Color(0, 0, 0) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText016, position, new Color(0, 0, 0) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
 
         position.X += 106f;
         position.Y += 3f;
         this.acceptPosition = position;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().AcceptButtonTexture, position, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0f, Vector2.Zero, this.buttonScale, SpriteEffects.None, 0f, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().overlayTexture, position, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0f, Vector2.Zero, this.buttonScale, SpriteEffects.None, 0f, 1);
 
         position.X += 43f;
         position.Y -= 3f;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText029(), position, new Color(0, 0, 0) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText029, position, new Color(0, 0, 0) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
     }
 
     /// <summary>

@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
+using Abronium;
 
 /// <summary>
 /// Plays a shuffled in-match track list for the current map and shows a now-playing panel for a few

@@ -208,13 +208,13 @@ public sealed partial class Pathfinder
 
 					// Tries the neighbours in the order below, above, right, left. If all four are
 					// blocked, escape stays Point.Zero.
-					if (GameSession.Match.CurrentMap.AIBlockTiles[current.X, current.Y + 1] != 1)
+					if (GameSession.Match.map.AIBlockTiles[current.X, current.Y + 1] != 1)
 						escape = new Point(current.X, current.Y + 1);
-					else if (GameSession.Match.CurrentMap.AIBlockTiles[current.X, current.Y - 1] != 1)
+					else if (GameSession.Match.map.AIBlockTiles[current.X, current.Y - 1] != 1)
 						escape = new Point(current.X, current.Y - 1);
-					else if (GameSession.Match.CurrentMap.AIBlockTiles[current.X + 1, current.Y] != 1)
+					else if (GameSession.Match.map.AIBlockTiles[current.X + 1, current.Y] != 1)
 						escape = new Point(current.X + 1, current.Y);
-					else if (GameSession.Match.CurrentMap.AIBlockTiles[current.X - 1, current.Y] != 1)
+					else if (GameSession.Match.map.AIBlockTiles[current.X - 1, current.Y] != 1)
 						escape = new Point(current.X - 1, current.Y);
 
 					waypointPositions.Clear();
@@ -230,7 +230,7 @@ public sealed partial class Pathfinder
 					else if (searchDepth > 2)
 						searchDepth = Math.Max(2, searchDepth - 1);
 					else
-						searchDepth = GameSession.Match.CurrentMap.AIBlockMaxOverrideIndex;
+						searchDepth = GameSession.Match.map.AIBlockMaxOverrideIndex;
 				}
 
 				usingOverride = false;
@@ -318,9 +318,9 @@ public sealed partial class Pathfinder
 		Point tile = current.Tile;
 
 		// The first parent recorded for a tile is kept; later, cheaper routes do not overwrite it.
-		foreach (Point neighbour in GameSession.Match.CurrentMap.OpenMapTiles(tile, depth, forceExpand))
+		foreach (Point neighbour in GameSession.Match.map.OpenMapTiles(tile, depth, forceExpand))
 		{
-			Actor next = new Actor(neighbour, GameSession.Match.CurrentMap.StepDistanceToEnd(neighbour, goal), current.Steps + 1);
+			Actor next = new Actor(neighbour, GameSession.Match.map.StepDistanceToEnd(neighbour, goal), current.Steps + 1);
 
 			if (!Contains(openList, neighbour) && !Contains(closedList, neighbour))
 			{

@@ -12,6 +12,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
+using Abronium;
 
 public sealed class PlayerShip : PhysicsItem
 {
@@ -85,6 +86,9 @@ public sealed class PlayerShip : PhysicsItem
 	public int Kills;
 	public float ReturnProgress;
 	public bool IsRespawning;
+	private bool isFinished;
+	public int FetchScore;
+	public int ObjectViewPortIndex;
 	public int TargetScore;
 	public bool IsHidden;
 	private float timeRemaining;
@@ -301,6 +305,20 @@ public sealed class PlayerShip : PhysicsItem
 		if (value != IsRespawning)
 		{
 			IsRespawning = value;
+			IsDirty = true;
+		}
+	}
+
+	public bool sq()
+	{
+		return isFinished;
+	}
+
+	public void sp(bool value)
+	{
+		if (value != isFinished)
+		{
+			isFinished = value;
 			IsDirty = true;
 		}
 	}
@@ -586,10 +604,10 @@ public sealed class PlayerShip : PhysicsItem
 			IsHidden = false;
 			spawnProtection = 4f;
 
-			if (GameSession.MatchState.d.g.ContainsKey(48))
+			if (GameSession.Match.localFaction.settings.ContainsKey(48))
 			{
-				int weaponId = (int)GameSession.MatchState.d.g[48];
-				ProjectileSpawner spawner = GameSession.MatchState.b[weaponId];
+				int weaponId = (int)GameSession.Match.localFaction.settings[48];
+				ProjectileSpawner spawner = GameSession.Match.factions[weaponId];
 				weapons = new WeaponSelection(spawner.CreateConnectedWeapons(this), this);
 			}
 			else
@@ -597,10 +615,10 @@ public sealed class PlayerShip : PhysicsItem
 				weapons = new WeaponSelection(new Abronium.ConnectedWeapons(null, null), this);
 			}
 
-			if (GameSession.MatchState.d.g.ContainsKey(49))
+			if (GameSession.Match.localFaction.settings.ContainsKey(49))
 			{
-				int ropeId = (int)GameSession.MatchState.d.g[49];
-				ProjectileSpawner ropeSpawner = GameSession.MatchState.b[ropeId];
+				int ropeId = (int)GameSession.Match.localFaction.settings[49];
+				ProjectileSpawner ropeSpawner = GameSession.Match.factions[ropeId];
 				ropeGun = (Abronium.RopeGun)ropeSpawner.CreateEntity(Position, this);
 			}
 
@@ -703,7 +721,7 @@ public sealed class PlayerShip : PhysicsItem
 		{
 			for (int i = 0; i < 10; i++)
 			{
-				GameSession.MatchState.i.Spawn(Position, Velocity * 0.1f, fixture);
+				GameSession.Match.projectileStore.Spawn(Position, Velocity * 0.1f, fixture);
 			}
 		}
 
@@ -729,7 +747,7 @@ public sealed class PlayerShip : PhysicsItem
 		// ships' claims on it are left alone.
 		if (carriedObject != null && ((Abronium.ChaseObj)carriedObject.Powerup).chaseTarget == this)
 		{
-			((Abronium.ChaseObj)carriedObject.Powerup).a((PlayerShip)null);
+			((Abronium.ChaseObj)carriedObject.Powerup).SetOwner((PlayerShip)null);
 			((Abronium.ChaseObj)carriedObject.Powerup).chaseTarget = null;
 		}
 
@@ -755,7 +773,7 @@ public sealed class PlayerShip : PhysicsItem
 		{
 			// In survival mode the death text is skipped once the pending points are within one of
 			// the quota.
-			if (GameSession.MatchState.c.MapType != SurvivalMode || MatchRules.GetQuota() > PendingPoints + 1)
+			if (GameSession.Match.map.MapType != SurvivalMode || MatchRules.GetQuota() > PendingPoints + 1)
 			{
 				FloatingTexts.AddDefault(DeathText);
 			}
@@ -810,10 +828,10 @@ public sealed class PlayerShip : PhysicsItem
 			SetShield(100f);
 			int weaponId;
 			ProjectileSpawner spawner;
-			if (GameSession.MatchState.d.g.ContainsKey(48))
+			if (GameSession.Match.localFaction.settings.ContainsKey(48))
 			{
-				weaponId = (int)GameSession.MatchState.d.g[48];
-				spawner = GameSession.MatchState.b[weaponId];
+				weaponId = (int)GameSession.Match.localFaction.settings[48];
+				spawner = GameSession.Match.factions[weaponId];
 				weapons = new WeaponSelection(spawner.CreateConnectedWeapons(this), this);
 			}
 			else
@@ -935,11 +953,11 @@ public sealed class PlayerShip : PhysicsItem
 			if (Velocity.Length() < 20f)
 			{
 				Vector2 basePosition = Vector2.Zero;
-				for (int i = 0; i < GameSession.MatchState.g.Count; i++)
+				for (int i = 0; i < GameSession.Match.energies.Count; i++)
 				{
-					if (Vector2.Distance(GameSession.MatchState.g[i].Position, Position) < GameSession.MatchState.g[i].GetHalfExtent())
+					if (Vector2.Distance(GameSession.Match.energies[i].Position, Position) < GameSession.Match.energies[i].GetHalfExtent())
 					{
-						basePosition = GameSession.MatchState.g[i].Position;
+						basePosition = GameSession.Match.energies[i].Position;
 						break;
 					}
 				}
@@ -1575,7 +1593,7 @@ public sealed class PlayerShip : PhysicsItem
 			if (!IsRespawning && !hideReturn)
 			{
 				Vector2 start = Position;
-				Vector2 end = GameSession.MatchState.c.GetClosestBase(Position);
+				Vector2 end = GameSession.Match.map.GetClosestBase(Position);
 
 				DrawPointer(elapsed, spriteBatch, camera, start, end, true, false, Color.White * FlashAlpha);
 
@@ -1585,7 +1603,7 @@ public sealed class PlayerShip : PhysicsItem
 
 				DrawingManager.DrawOnLayer(new DrawRequest(material.Texture, iconPosition, true, source, 0f, zoom, new Vector2(0.5f), true, Color.White * FlashAlpha, false, false, (SpriteFont)null), 1, LayerBlending);
 
-				if (GameSession.MatchState.c.MapType == SurvivalMode)
+				if (GameSession.Match.map.MapType == SurvivalMode)
 				{
 					iconPosition.X = iconPosition.X + 10f * zoom.X;
 					iconPosition.Y = iconPosition.Y - 15f * zoom.Y;
@@ -1600,17 +1618,17 @@ public sealed class PlayerShip : PhysicsItem
 		}
 		else
 		{
-			if (GameSession.MatchState.c.MapType == CaptureMode)
+			if (GameSession.Match.map.MapType == CaptureMode)
 			{
 				// The enemy flag's pointer is drawn unless this ship's magnet holds that flag.
 				// While it does, the pointer points home to the team's own base instead. Objective
 				// rows are indexed by team index minus 1.
-				if (GetRopeGun().GetMagnet() == null || GetRopeGun().GetMagnet().qj() == null || (object)(Abronium.CTFFlag)objectives[GameSession.MatchState.f.GetNextTeamA(GameContext).TeamIndex - 1][0].Powerup != GetRopeGun().GetMagnet().qj())
+				if (GetRopeGun().GetMagnet() == null || GetRopeGun().GetMagnet().GetAttached() == null || (object)(Abronium.CTFFlag)objectives[GameSession.Match.teams.GetNextTeamA(GameContext).TeamIndex - 1][0].Powerup != GetRopeGun().GetMagnet().GetAttached())
 				{
-					if (objectives[GameSession.MatchState.f.GetNextTeamA(GameContext).TeamIndex - 1][0].Powerup != null)
+					if (objectives[GameSession.Match.teams.GetNextTeamA(GameContext).TeamIndex - 1][0].Powerup != null)
 					{
 						Vector2 start = Position;
-						Vector2 end = ((Abronium.CTFFlag)objectives[GameSession.MatchState.f.GetNextTeamA(GameContext).TeamIndex - 1][0].Powerup).Position;
+						Vector2 end = ((Abronium.CTFFlag)objectives[GameSession.Match.teams.GetNextTeamA(GameContext).TeamIndex - 1][0].Powerup).Position;
 						DrawPointer(elapsed, spriteBatch, camera, start, end, true, true, Color.Red);
 						if (Vector2.Distance(start, end) < 300f)
 						{
@@ -1626,9 +1644,9 @@ public sealed class PlayerShip : PhysicsItem
 					DrawPointer(elapsed, spriteBatch, camera, start, end, true, true, Color.Blue);
 				}
 			}
-			else if (GameSession.MatchState.c.MapType == FetchMode || GameSession.MatchState.c.MapType == FetchVariantMode)
+			else if (GameSession.Match.map.MapType == FetchMode || GameSession.Match.map.MapType == FetchVariantMode)
 			{
-				if (GetRopeGun().GetMagnet() == null || GetRopeGun().GetMagnet().qj() == null || !((object)GetRopeGun().GetMagnet().qj() is Abronium.FetchObj))
+				if (GetRopeGun().GetMagnet() == null || GetRopeGun().GetMagnet().GetAttached() == null || !((object)GetRopeGun().GetMagnet().GetAttached() is Abronium.FetchObj))
 				{
 					Vector2 closestBallLocation = Vector2.Zero;
 					float distance = 0f;
@@ -1638,7 +1656,7 @@ public sealed class PlayerShip : PhysicsItem
 						if (objective != null && objective.Powerup != null && ((Abronium.FetchObj)objective.Powerup).IsInitialized)
 						{
 							Abronium.WorldMapObject ball = (Abronium.WorldMapObject)(Abronium.FetchObj)objective.Powerup;
-							if (ball.IsSolid() == null || ball.IsSolid().GetRopeGun().GetMagnet() == null || (object)ball.IsSolid().GetRopeGun().GetMagnet().qj() != objective.Powerup)
+							if (ball.IsSolid() == null || ball.IsSolid().GetRopeGun().GetMagnet() == null || (object)ball.IsSolid().GetRopeGun().GetMagnet().GetAttached() != objective.Powerup)
 							{
 								Vector2 start = Position;
 								Vector2 end = ((Abronium.FetchObj)objective.Powerup).Position;
@@ -1672,7 +1690,7 @@ public sealed class PlayerShip : PhysicsItem
 					DrawPointer(elapsed, spriteBatch, camera, start, end, true, true, Color.Blue);
 				}
 			}
-			else if (GameSession.MatchState.c.MapType == PurifyMode || GameSession.MatchState.c.MapType == PurifyTeamMode)
+			else if (GameSession.Match.map.MapType == PurifyMode || GameSession.Match.map.MapType == PurifyTeamMode)
 			{
 				Vector2 closestPurifyLocation = Vector2.Zero;
 				float distance = 0f;
@@ -1687,7 +1705,7 @@ public sealed class PlayerShip : PhysicsItem
 						// In the team variant, purifiers held by opponents also get a pointer.
 						// Opponents are judged by team number in team games and by squad
 						// elsewhere.
-						if (purifier.IsSolid() == null || GameSession.MatchState.c.MapType == PurifyTeamMode && purifier.IsSolid() != null && (teamGame && purifier.IsSolid().GameContext.TeamNr != GameContext.TeamNr || !teamGame && purifier.IsSolid().SquadId != SquadId))
+						if (purifier.IsSolid() == null || GameSession.Match.map.MapType == PurifyTeamMode && purifier.IsSolid() != null && (teamGame && purifier.IsSolid().GameContext.TeamNr != GameContext.TeamNr || !teamGame && purifier.IsSolid().SquadId != SquadId))
 						{
 							Vector2 end = ((Abronium.PurifyObject)objective.Powerup).Position;
 							DrawPointer(elapsed, spriteBatch, camera, start, end, false, true, new Color(70, 70, 70) * 0.78f);
@@ -1706,13 +1724,13 @@ public sealed class PlayerShip : PhysicsItem
 					DrawPointer(elapsed, spriteBatch, camera, start, closestPurifyLocation, true, true, Color.Red);
 				}
 			}
-			else if (GameSession.MatchState.c.MapType == RaceMode || GameSession.MatchState.c.MapType == RaceVariantMode)
+			else if (GameSession.Match.map.MapType == RaceMode || GameSession.Match.map.MapType == RaceVariantMode)
 			{
 				Vector2 start = Position;
-				Vector2 end = GameSession.MatchState.c.GetNextRacePoint(NextRacePoint).MapPosition;
+				Vector2 end = GameSession.Match.map.GetNextRacePoint(NextRacePoint).MapPosition;
 				DrawPointer(elapsed, spriteBatch, camera, start, end, true, true, Color.Blue);
 			}
-			else if (GameSession.MatchState.c.MapType == ChaseMode || GameSession.MatchState.c.MapType == ChaseVariantMode)
+			else if (GameSession.Match.map.MapType == ChaseMode || GameSession.Match.map.MapType == ChaseVariantMode)
 			{
 				if (((Abronium.ChaseObj)objectives[0][0].Powerup).chaseTarget != this)
 				{
@@ -1721,10 +1739,10 @@ public sealed class PlayerShip : PhysicsItem
 					DrawPointer(elapsed, spriteBatch, camera, start, end, true, true, Color.Blue);
 				}
 			}
-			else if (GameSession.MatchState.c.MapType == AssaultMode)
+			else if (GameSession.Match.map.MapType == AssaultMode)
 			{
 				Vector2 start = Position;
-				Vector2 end = objectives[0][GameSession.MatchState.f.GetNextTeamA(GameContext).TeamIndex - 1].MapPosition;
+				Vector2 end = objectives[0][GameSession.Match.teams.GetNextTeamA(GameContext).TeamIndex - 1].MapPosition;
 				DrawPointer(elapsed, spriteBatch, camera, start, end, true, true, Color.Red);
 				if (objectives[1][0] != null && objectives[1][0].Powerup != null && ((PhysicsItem)objectives[1][0].Powerup).IsInitialized)
 				{
@@ -1740,10 +1758,10 @@ public sealed class PlayerShip : PhysicsItem
 					hudFont.DrawCenteredOnLayer(text, objectives[1][0].MapPosition, Color.White, 0.5f, false);
 				}
 			}
-			else if (GameSession.MatchState.c.MapType == HuntMode && GameSession.MatchState.h.selectedIndex >= 0)
+			else if (GameSession.Match.map.MapType == HuntMode && GameSession.Match.effectPool.selectedIndex >= 0)
 			{
 				Vector2 start = Position;
-				Vector2 end = GameSession.MatchState.h[GameSession.MatchState.h.selectedIndex].Position;
+				Vector2 end = GameSession.Match.effectPool[GameSession.Match.effectPool.selectedIndex].Position;
 				DrawPointer(elapsed, spriteBatch, camera, start, end, true, true, Color.Red);
 			}
 
@@ -1753,13 +1771,13 @@ public sealed class PlayerShip : PhysicsItem
 				Vector2 closestPowerUpLocation = Vector2.Zero;
 				float distance = 0f;
 
-				foreach (AbroniumData.MapObject mapObject in GameSession.MatchState.c.MapObjects)
+				foreach (AbroniumData.MapObject mapObject in GameSession.Match.map.MapObjects)
 				{
 					// Only locked, initialized power ups count, not balls or flags, and only while
 					// the magnet is free.
 					if (mapObject.Powerup != null && ((PhysicsItem)mapObject.Powerup).IsInitialized && ((PhysicsItem)mapObject.Powerup).IsLocked() && !(mapObject.Powerup is Abronium.FetchObj) && !(mapObject.Powerup is Abronium.CTFFlag) && GetRopeGun() != null)
 					{
-						if (GetRopeGun().GetMagnet() == null || GetRopeGun().GetMagnet().qj() == null)
+						if (GetRopeGun().GetMagnet() == null || GetRopeGun().GetMagnet().GetAttached() == null)
 						{
 							Vector2 start = Position;
 							Vector2 end = ((PhysicsItem)mapObject.Powerup).Position;
@@ -1785,9 +1803,9 @@ public sealed class PlayerShip : PhysicsItem
 				Vector2 closestEnemyLocation = Vector2.Zero;
 				float distance = 0f;
 
-				for (int i = 0; i < GameSession.MatchState.e.Length; i++)
+				for (int i = 0; i < GameSession.Match.players.Length; i++)
 				{
-					PlayerProfile profile = GameSession.MatchState.e[i];
+					PlayerProfile profile = GameSession.Match.players[i];
 					if (i != playerSlot && profile != null && profile.Character() != null && profile.Character().IsInitialized)
 					{
 						if (!teamGame || profile.Character().GameContext.TeamNr != GameContext.TeamNr)
@@ -2112,7 +2130,7 @@ public sealed class PlayerShip : PhysicsItem
 
 			if (carriedObject != null)
 			{
-				((Abronium.ChaseObj)carriedObject.Powerup).a((PlayerShip)null);
+				((Abronium.ChaseObj)carriedObject.Powerup).SetOwner((PlayerShip)null);
 				((Abronium.ChaseObj)carriedObject.Powerup).chaseTarget = null;
 				carriedObject = null;
 			}
@@ -2153,6 +2171,7 @@ public sealed class PlayerShip : PhysicsItem
 		Kills = 0;
 		ReturnProgress = 0f;
 		SetIsRespawning(false);
+		sp(false);
 		weapons = null;
 
 		if (GameContext != null)
@@ -2230,7 +2249,7 @@ public sealed class PlayerShip : PhysicsItem
 			if (other != gamer)
 			{
 				PlayerProfile otherProfile = ((Gamer)other).Tag as PlayerProfile;
-				if (otherProfile != null && otherProfile.Skin() == profile.Skin())
+				if (otherProfile != null && otherProfile.Skin == profile.Skin)
 				{
 					return false;
 				}
@@ -2277,7 +2296,7 @@ public sealed class PlayerShip : PhysicsItem
 			taken = false;
 			foreach (PlayerProfile player in players)
 			{
-				if (player != null && player.Skin() == index)
+				if (player != null && player.Skin == index)
 				{
 					taken = true;
 					break;
@@ -2327,7 +2346,7 @@ public sealed class PlayerShip : PhysicsItem
 			taken = false;
 			foreach (PlayerProfile player in players)
 			{
-				if (player != null && player.Skin() == index)
+				if (player != null && player.Skin == index)
 				{
 					taken = true;
 					break;
@@ -2707,9 +2726,9 @@ public sealed class PlayerShip : PhysicsItem
 					Velocity = new Vector2(Velocity.X * 0.2f, Velocity.Y * 0.2f);
 				}
 				int weaponId = -1;
-				if (GameSession.MatchState.d.g.ContainsKey(51))
+				if (GameSession.Match.localFaction.settings.ContainsKey(51))
 				{
-					weaponId = (int)GameSession.MatchState.d.g[51];
+					weaponId = (int)GameSession.Match.localFaction.settings[51];
 				}
 				weapons.Select(weapons.FindById(weaponId));
 				return;
@@ -2753,8 +2772,8 @@ public sealed class PlayerShip : PhysicsItem
 			linkedShip.isLinking = false;
 			linkedShip.shieldTimer = health;
 			ShieldEffect = ParticleManager.SpawnEffect(2, this, Color.YellowGreen);
-			int linkWeaponId = (int)GameSession.MatchState.d.g[50];
-			weapons.Add(GameSession.MatchState.b[linkWeaponId].CreateConnectedWeapons(this));
+			int linkWeaponId = (int)GameSession.Match.localFaction.settings[50];
+			weapons.Add(GameSession.Match.factions[linkWeaponId].CreateConnectedWeapons(this));
 			weapons.Select(weapons.FindById(linkWeaponId));
 			Position = linkedShip.Position;
 		}
@@ -2780,7 +2799,7 @@ public sealed class PlayerShip : PhysicsItem
 			// changes.
 			foreach (Abronium.ConnectedWeapons weapon in linkedShip.weapons)
 			{
-				if (weapon.PrimaryWeapon != null && weapon.GetWeaponId() == (int)GameSession.MatchState.d.g[50])
+				if (weapon.PrimaryWeapon != null && weapon.GetWeaponId() == (int)GameSession.Match.localFaction.settings[50])
 				{
 					linkedShip.weapons.Remove(weapon);
 					linkedShip.weapons.Select(weapon);

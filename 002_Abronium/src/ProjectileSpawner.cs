@@ -43,39 +43,39 @@ public sealed class ProjectileSpawner
 
 			switch (SettingTypes.settingTypes[(int)name]) 
             {
-				case GameTypes.SettingType.String:
+				case GameTypes.SettingType.s:
 					value = valueName[1];
 					break;
-				case GameTypes.SettingType.Bool:
+				case GameTypes.SettingType.b:
 					value = bool.Parse(valueName[1]);
 					break;
-                case GameTypes.SettingType.Float://convert to float type
+                case GameTypes.SettingType.f://convert to float type
                     // Commas are swapped for the current culture's separator so that "0,5" parses
                     // under any console locale.
                     value = float.Parse(valueName[1].Replace(',', System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator.ToCharArray()[0]));
 					break;
-                case GameTypes.SettingType.Int://convert to int type
+                case GameTypes.SettingType.i://convert to int type
                     value = int.Parse(valueName[1]);
 
 					// Particle effects and systems named by these settings are registered with the
 					// manager while parsing, so they exist before any projectile uses them.
-					if (name == SettingName.General_ParticleEffectType) {
+					if (name == SettingName.ParticleEffect) {
 						int l = 1;
 						manager.RegisterParticleEffect ((int)value, ((GameTypes.ParticleEffectType)value).ToString(), l);
-					} else if (name == SettingName.General_ParticleSystemType || name == SettingName.Pickup_ParticleSystemType || name == SettingName.Actor_ParticleSystemType || name == SettingName.Weapon_ParticleSystemType) {
+					} else if (name == SettingName.ParticleSystem_main || name == SettingName.ParticleSystem_explosion || name == SettingName.ParticleSystem_explosionsmoke || name == SettingName.ParticleSystem_explosion2) {
 						manager.RegisterParticleSystem ((int)value, ((GameTypes.ParticleSystemType)value).ToString ());
 					}
 
 					break;
-				case SettingType.Color://convert to color type
+				case SettingType.c://convert to color type
                     string[] valueColorString = valueName[1].Split(',');
                     value = new Color(int.Parse(valueColorString[0]), int.Parse(valueColorString[1]), int.Parse(valueColorString[2]));
 					break;
-				case SettingType.Vector3:
+				case SettingType.v3:
                     string[] valuePositionString = valueName[1].Split(',');
                     value = new Vector3(float.Parse(valuePositionString[0].Replace('.', System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator.ToCharArray()[0])), float.Parse(valuePositionString[1].Replace('.', System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator.ToCharArray()[0])), float.Parse(valuePositionString[2].Replace('.', System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator.ToCharArray()[0])));
 					break;
-                case GameTypes.SettingType.ListInt://convert to a list of ints
+                case GameTypes.SettingType.iList://convert to a list of ints
 					string[] list = valueName [1].Split (',');
 					List<int> tiles = new List<int> ();
 
@@ -89,8 +89,8 @@ public sealed class ProjectileSpawner
                 // The default tint setting fills Material from the scene or, failing that, from
                 // "Textures/<name>". A failed load leaves a Material without a texture. Any other
                 // value of this type is kept as Label.
-                case GameTypes.SettingType.AbfFile://load the material, or keep the value as label
-					if (name == SettingName.General_Material_DefaultTint) {
+                case GameTypes.SettingType.t://load the material, or keep the value as label
+					if (name == SettingName.Texture) {
 						Material = ((SceneBase)SceneManager.ActiveScene).GetMaterial (valueName [1]);
 
                         if (Material == null)
@@ -110,7 +110,7 @@ public sealed class ProjectileSpawner
                     }
 
 					break;
-                case GameTypes.SettingType.AbfTarget://tile index from target string
+                case GameTypes.SettingType.a://tile index from target string
 					string[] mapColors = valueName[1].Split ('|');
 
 					if(mapColors.Length > 2)
@@ -227,12 +227,12 @@ public sealed class ProjectileSpawner
 	}
 
     /// <summary>
-    /// Calls the type's public static LoadStaticContent with these four arguments in this order.
+    /// Calls the type's public static LoadContent with these four arguments in this order.
     /// </summary>
     public void InvokeStaticHook(GameRoot _Root, IngameMessageManager _Messages, ParticleEffectManager _ParticleEffectManager, AbroniumData.Map _Map)
     {
 		Type type = Type.GetType (this.TypeName);
-		System.Reflection.MethodInfo mi = type.GetMethod ("LoadStaticContent");
+		System.Reflection.MethodInfo mi = type.GetMethod ("LoadContent", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, null, new Type[] { typeof(GameRoot), typeof(IngameMessageManager), typeof(ParticleEffectManager), typeof(AbroniumData.Map) }, null);
 		object[] voer = {_Root, _Messages, _ParticleEffectManager, _Map};
 		mi.Invoke (null, voer);
     }
@@ -240,7 +240,7 @@ public sealed class ProjectileSpawner
     public void InvokeStaticInitializer()
     {
 		Type type = Type.GetType (this.TypeName);
-		System.Reflection.MethodInfo mi = type.GetMethod ("UnloadStaticContent");
+		System.Reflection.MethodInfo mi = type.GetMethod ("UnloadContent", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, null, Type.EmptyTypes, null);
 		mi.Invoke (null, null);
 	}
 }

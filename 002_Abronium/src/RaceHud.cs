@@ -9,6 +9,7 @@ using FloodedRenderEngine;
 using FloodedRenderEngine.Drawing;
 using FloodedRenderEngine.SceneItems;
 using AbroniumData;
+using Abronium;
 
 /// <summary>
 /// Intro sequence for race maps. The camera starts at the first race point, so the map must have at
@@ -20,13 +21,13 @@ sealed internal class RaceHud : CameraTrack
     {
         CameraSteps = new List<CameraMover>();
 
-        CameraSteps.Add(new CameraMover(SpawnKind.Tutorial, SettingPair.Empty(), 2.0f, 3.0f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Tutorial, SettingPair.Empty(), 0.8f, 5.0f));
-        CameraSteps.Add(new CameraMover(Map.RACEPoints[0].MapPosition, SpawnKind.Race, SettingPair.Empty(), 2.0f, 0.0f, 1.5f));
-        CameraSteps.Add(new CameraMover(Map.RACEPoints[0].MapPosition, SpawnKind.Follow, SettingPair.Empty(), 2.0f, 0.0f, 4.0f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Fade, SettingPair.Empty(), 1.0f, 1.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Tutorial, SettingPair.Empty(), 1.0f, 1.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Tutorial, SettingPair.Empty(), 3.0f, 5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 2.0f, 3.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 0.8f, 5.0f));
+        CameraSteps.Add(new CameraMover(Map.RACEPoints[0].MapPosition, SpawnKind.PositionToFixed, SettingPair.Empty(), 2.0f, 0.0f, 1.5f));
+        CameraSteps.Add(new CameraMover(Map.RACEPoints[0].MapPosition, SpawnKind.PositionFixed, SettingPair.Empty(), 2.0f, 0.0f, 4.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.0f, 1.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.0f, 1.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 3.0f, 5f));
 
         DrawSteps = new List<Banner>();
         DrawSteps.Add(new Banner(new List<int>(), "", 3f));

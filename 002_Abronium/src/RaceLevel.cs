@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using AbroniumData;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
+using Abronium;
 
 internal sealed class RaceLevel : CameraTrack
 {

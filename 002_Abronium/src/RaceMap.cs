@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Content;
+using Abronium;
 
 /// <summary>
 /// The camera introduction that sweeps over the points of a race map.
@@ -9,8 +10,8 @@ internal sealed class RaceMap : CameraTrack
     public RaceMap(ContentManager content, AbroniumData.Map map)
     {
         CameraSteps = new List<CameraMover>();
-        CameraSteps.Add(new CameraMover(SpawnKind.Hold, SettingPair.Empty(), 2f, 3f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Hold, SettingPair.Empty(), 0.8f, 5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 2f, 3f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 0.8f, 5f));
 
         // The point moves share 6 seconds; with 4 points each takes 1.5 s. An empty point list
         // divides by zero and gives infinity.
@@ -18,18 +19,18 @@ internal sealed class RaceMap : CameraTrack
 
         foreach (AbroniumData.RACEPoint point in map.RACEPoints)
         {
-            CameraSteps.Add(new CameraMover(point.MapPosition, SpawnKind.MoveTo, SettingPair.Empty(), 1f, 0f, pointDuration));
+            CameraSteps.Add(new CameraMover(point.MapPosition, SpawnKind.PositionToFixed, SettingPair.Empty(), 1f, 0f, pointDuration));
         }
 
-        CameraSteps.Add(new CameraMover(SpawnKind.Overview, SettingPair.Empty(), 0.8f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Hold, SettingPair.Empty(), 1f, 3f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Hold, SettingPair.Empty(), 3f, 5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionUnchanged, SettingPair.Empty(), 0.8f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1f, 3f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 3f, 5f));
 
         DrawSteps = new List<Banner>();
         DrawSteps.Add(new Banner(new List<int>(), string.Empty, 3f));
 
         // A missing resource returns null, so the map falls back to an empty description.
-        string mapDescription = LocalizedStrings.ResourceManager().GetString(StringDecoder.GetString(279168577) + map.Name.ToLower());
+        string mapDescription = LocalizedStrings.ResourceManager.GetString(StringDecoder.GetString(279168577) + map.Name.ToLower());
 
         if (mapDescription == null)
         {
@@ -41,8 +42,8 @@ internal sealed class RaceMap : CameraTrack
         DrawSteps.Add(new Banner(new List<int>(), mapDescription, 5f));
         DrawSteps.Add(new Banner(new List<int>(), string.Empty, 6f));
         DrawSteps.Add(new Banner(new List<int>(), string.Empty, 1.5f));
-        DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText077(), 4f));
-        DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText084(), 5f));
+        DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText077, 4f));
+        DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText084, 5f));
 
         // Reset runs last so the track starts from the steps just built.
         Reset();

@@ -27,7 +27,7 @@ sealed class ScoreboardDrawer
         DrawingManager.DrawFilledRectangle(screen, rectangle, Color.White, true, DrawingBlendingType.AlphaBlend);
         // A black rectangle inset by 2 pixels over the white one leaves a 2 pixel white border.
         DrawingManager.DrawFilledRectangle(screen, new Rectangle(rectangle.X + 2, rectangle.Y + 2, rectangle.Width - 4, rectangle.Height - 4), Color.Black, true, DrawingBlendingType.AlphaBlend);
-        DrawingManager.DrawOnHudLayer(new DrawRequest(game.GetFont(),string.Format(LocalizedStrings.LocalizedText197(),title), new Vector2(rectangle.X + 12, rectangle.Y + 2), true, 0f, new Vector2(0.5f), Color.LightGray), screen, DrawingBlendingType.AlphaBlend);
+        DrawingManager.DrawOnHudLayer(new DrawRequest(game.GetFont(),string.Format(LocalizedStrings.LocalizedText197,title), new Vector2(rectangle.X + 12, rectangle.Y + 2), true, 0f, new Vector2(0.5f), Color.LightGray), screen, DrawingBlendingType.AlphaBlend);
 
         // The legend sits on the panel's bottom edge; each label is raised 3 pixels against its
         // icon and dropped back after.
@@ -38,7 +38,7 @@ sealed class ScoreboardDrawer
         position.X += 106; position.Y += 3;
         DrawingManager.DrawOnHudLayer(game.overlayTexture,position,null,Color.White,0,Vector2.Zero,0.4f,SpriteEffects.None,0f, 1);
         position.X += 43; position.Y -= 3;
-        DrawingManager.DrawOnHudLayer(game.GetFont(), LocalizedStrings.LocalizedText024(), position, Color.White, 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
+        DrawingManager.DrawOnHudLayer(game.GetFont(), LocalizedStrings.LocalizedText024, position, Color.White, 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
 
         for (int i = 0; i < count; i++)
         {
@@ -56,10 +56,10 @@ sealed class ScoreboardDrawer
                      if (players[h] != null && players[h].Character() != null && (players[h].Character().GameContext!=null) && (players[h].Character().GameContext == team)) 
                      {
                          string str;
-                         if(players[h].IsActive()) 
+                         if(players[h].IsActive) 
                          {
                             flag=true;
-                            str = LocalizedStrings.LocalizedText196();
+                            str = LocalizedStrings.LocalizedText196;
                             DrawingManager.DrawOnHudLayer(new DrawRequest(game.GetFont(), str, vector2, true, 0f, new Vector2(0.5f), Color.LightGray), screen, DrawingBlendingType.AlphaBlend);
                          }
                          else 
@@ -83,7 +83,7 @@ sealed class ScoreboardDrawer
                     DrawingManager.DrawFilledRectangle(screen,new Rectangle(rectangle.X+12,rectangle.Y+20*row+42,450,20),new Color(140,050,00)*0.4f,true,DrawingBlendingType.AlphaBlend);
                 }
                 DrawingManager.DrawOnHudLayer(new DrawRequest(game.GetFont(), text, new Vector2((float)(rectangle.X + 12), (float)(rectangle.Y + 20 * row + 32)), true, 0f, new Vector2(0.5f), color), screen, DrawingBlendingType.AlphaBlend);
-                text=LocalizedStrings.LocalizedText199()+team.PlayedMatches;
+                text=LocalizedStrings.LocalizedText199+team.PlayedMatches;
                 // Match count is right-aligned using its half-scale measured width.
                 DrawingManager.DrawOnHudLayer(new DrawRequest(game.GetFont(), text, new Vector2((float)(rectangle.Right - 12 - game.GetFont().MeasureString(text).X * 0.5f), (float)(rectangle.Y + 20 * row + 32)), true, 0f, new Vector2(0.5f), color), screen, DrawingBlendingType.AlphaBlend);
                 row++;

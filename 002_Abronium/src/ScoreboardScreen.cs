@@ -97,9 +97,9 @@ public sealed partial class ScoreboardScreen : GameScreen
         // from it.
         this.panelPosition = new Vector2((screenSize.X - panelTexture.Width) / 2, (screenSize.Y - panelTexture.Height) / 2);
 
-        GetScreenManager().vf().MeasureString(StringDecoder.GetString(279182450));
+        GetScreenManager().GetFont().MeasureString(StringDecoder.GetString(279182450));
 
-        headers.Add(LocalizedStrings.LocalizedText228); headerSizes.Add(GetScreenManager().vf().MeasureString(headers[0]));
+        headers.Add(LocalizedStrings.LocalizedText228); headerSizes.Add(GetScreenManager().GetFont().MeasureString(headers[0]));
 
         int cc = -1;
         bool dc = false;
@@ -161,13 +161,13 @@ public sealed partial class ScoreboardScreen : GameScreen
 
                 // rowColors, pictures and rows are parallel lists with one entry per profile. Draw
                 // only draws rows that have a rowColors entry.
-                rowColors.Add(ef.Character.sj());
+                rowColors.Add(ef.Character().GetTeamColor());
 
                 rows.Add(new List<string>());
-                rows[rows.Count - 1].Add(ef.Label);
-                rows[rows.Count - 1].Add(NumberText.ToCachedText(ef.Character.da));
-                rows[rows.Count - 1].Add(NumberText.ToCachedText(ef.Character.RoundPoints));
-                rows[rows.Count - 1].Add(ef.Character.TotalScore.ToString());
+                rows[rows.Count - 1].Add(ef.Label());
+                rows[rows.Count - 1].Add(NumberText.ToCachedText(ef.Character().AccumulatedScore));
+                rows[rows.Count - 1].Add(NumberText.ToCachedText(ef.Character().RoundPoints));
+                rows[rows.Count - 1].Add(ef.Character().TotalScore.ToString());
                 if (GameHost.Config[0].SettingValue == 1)
                 {
                     int kills = 0;
@@ -197,22 +197,22 @@ public sealed partial class ScoreboardScreen : GameScreen
                     {
                         cc = ef.Index;
                         dc = ef.IsVisible;
-                        forColor = ef.Character.TotalScore;
+                        forColor = ef.Character().TotalScore;
                     }
                     // Players tie and share a rank only when Index, IsVisible and TotalScore all
                     // match the previous row. Any difference raises the counter by one, so the
                     // ranks are dense: scores 10, 10, 7, 7, 3 give ranks 0, 0, 1, 1, 2. This only
                     // groups ties correctly if playerList arrives already sorted.
-                    if (cc != ef.Index || dc != ef.IsVisible || forColor != ef.Character.TotalScore)
+                    if (cc != ef.Index || dc != ef.IsVisible || forColor != ef.Character().TotalScore)
                     {
                         rankCounter++;
                         cc = ef.Index;
                         dc = ef.IsVisible;
-                        forColor = ef.Character.TotalScore;
+                        forColor = ef.Character().TotalScore;
                     }
 
                     if (mode != ScoreboardMode.Summary)
-                        ef.Character.Kills = Math.Min(rankCounter + 1, 4);
+                        ef.Character().Kills = Math.Min(rankCounter + 1, 4);
 
                     ranks.Add(rankCounter);
                 }
@@ -224,41 +224,41 @@ public sealed partial class ScoreboardScreen : GameScreen
                     // holds three.
                     if (by == -1)
                     {
-                        by = ef.Character.GameContext.TeamNr;
-                        cc = ef.Character.GameContext.PlayedMatches;
-                        dc = ef.Character.GameContext.Active;
-                        forColor = ef.Character.GameContext.TotalScore;
+                        by = ef.Character().GameContext.TeamNr;
+                        cc = ef.Character().GameContext.PlayedMatches;
+                        dc = ef.Character().GameContext.Active;
+                        forColor = ef.Character().GameContext.TotalScore;
 
                         ranks.Add(rankCounter);
                     }
 
-                    if (ef.Character.GameContext.TeamNr != by)
+                    if (ef.Character().GameContext.TeamNr != by)
                     {
                         // A new team only moves to the next rank when its matches played, active
                         // flag or total differ from the previous team's. Two teams with identical
                         // stats share a podium step.
-                        if (cc != ef.Character.GameContext.PlayedMatches || dc != ef.Character.GameContext.Active || forColor != ef.Character.GameContext.TotalScore)
+                        if (cc != ef.Character().GameContext.PlayedMatches || dc != ef.Character().GameContext.Active || forColor != ef.Character().GameContext.TotalScore)
                         {
                             rankCounter++;
-                            cc = ef.Character.GameContext.PlayedMatches;
-                            dc = ef.Character.GameContext.Active;
-                            forColor = ef.Character.GameContext.TotalScore;
+                            cc = ef.Character().GameContext.PlayedMatches;
+                            dc = ef.Character().GameContext.Active;
+                            forColor = ef.Character().GameContext.TotalScore;
                         }
                     }
 
                     // The check is repeated after the stats update above, so the entry for a new
                     // team is added with the counter already advanced.
-                    if (ef.Character.GameContext.TeamNr != by)
+                    if (ef.Character().GameContext.TeamNr != by)
                     {
                         ranks.Add(rankCounter);
-                        cc = ef.Character.GameContext.PlayedMatches;
-                        dc = ef.Character.GameContext.Active;
-                        forColor = ef.Character.GameContext.TotalScore;
-                        by = ef.Character.GameContext.TeamNr;
+                        cc = ef.Character().GameContext.PlayedMatches;
+                        dc = ef.Character().GameContext.Active;
+                        forColor = ef.Character().GameContext.TotalScore;
+                        by = ef.Character().GameContext.TeamNr;
                     }
 
                     if (mode != ScoreboardMode.Summary)
-                        ef.Character.Kills = Math.Min(rankCounter + 1, 4);
+                        ef.Character().Kills = Math.Min(rankCounter + 1, 4);
                 }
             }
 
@@ -299,7 +299,7 @@ public sealed partial class ScoreboardScreen : GameScreen
                             // loop.
                             start = delegate
                                                  {
-                                                     ef2.Avatar.LoadContent(GetScreenManager().uz(), GetScreenManager().ux());
+                                                     ef2.Avatar.LoadContent(GetScreenManager().GetContent(), GetScreenManager().ux());
                                                      ef2.Avatar.BeginGetAvatarDescription(ef2.IsLeader && !ef2.IsActive ? (Gamer)Gamer.SignedInGamers[ef2.Player] : (Gamer)null);
                                                  };
                         }
@@ -318,10 +318,10 @@ public sealed partial class ScoreboardScreen : GameScreen
             switch (mapType)
             {
 
-                case MapTypes.assault:
-                case MapTypes.domination:
-                case MapTypes.slayer:
-                case MapTypes.headhunter:
+                case MapTypes.RACE:
+                case MapTypes.LAPRACE:
+                case MapTypes.CHASE:
+                case MapTypes.FLEE:
                     {
                         headers.Add(LocalizedStrings.LocalizedText233);
                         if (teams.Count > 1)
@@ -378,12 +378,12 @@ public sealed partial class ScoreboardScreen : GameScreen
                             }
 
                             botFlags.Add(ef.IsActive);
-                            rowColors.Add(ef.Character.sj());
-                            rows[localsCounter][0] = ef.Label;
+                            rowColors.Add(ef.Character().GetTeamColor());
+                            rows[localsCounter][0] = ef.Label();
 
                             // A finish time above 90 hours is treated as having no result and is
                             // shown as fixed text instead of a time.
-                            if (ef.Character.FinishTime.Hours > 90)
+                            if (ef.Character().FinishTime.Hours > 90)
                                 rows[localsCounter][1] = StringDecoder.GetString(279182360);
                             else
                             {
@@ -392,48 +392,48 @@ public sealed partial class ScoreboardScreen : GameScreen
                                 // and Substring(3, 8) gives "01:23.45". "00:01:23" has length 8,
                                 // and Substring(3, 5) gives "01:23". Hours are dropped in both
                                 // cases.
-                                if (ef.Character.FinishTime.ToString().Length >= 11)
-                                    rows[localsCounter][1] = (ef.Character.FinishTime.ToString()).Substring(3, 8) + StringDecoder.GetString(279173471);
+                                if (ef.Character().FinishTime.ToString().Length >= 11)
+                                    rows[localsCounter][1] = (ef.Character().FinishTime.ToString()).Substring(3, 8) + StringDecoder.GetString(279173471);
                                 else
-                                    rows[localsCounter][1] = (ef.Character.FinishTime.ToString()).Substring(3, 5) + StringDecoder.GetString(279182382);
+                                    rows[localsCounter][1] = (ef.Character().FinishTime.ToString()).Substring(3, 5) + StringDecoder.GetString(279182382);
                             }
 
                             if (teams.Count > 1)
                             {
                                 // The same finish-time check on the player also decides whether
                                 // the team time column shows the fixed text.
-                                if (ef.Character.FinishTime.Hours > 90)
+                                if (ef.Character().FinishTime.Hours > 90)
                                     rows[localsCounter][2] = StringDecoder.GetString(279182360);
                                 else
                                 {
-                                    TimeSpan t = ef.Character.GameContext.Time;
+                                    TimeSpan t = ef.Character().GameContext.Time;
                                     if (t.ToString().Length >= 11)
-                                        rows[localsCounter][2] = (ef.Character.GameContext.Time.ToString()).Substring(3, 8) + StringDecoder.GetString(279173471);
+                                        rows[localsCounter][2] = (ef.Character().GameContext.Time.ToString()).Substring(3, 8) + StringDecoder.GetString(279173471);
                                     else
-                                        rows[localsCounter][2] = (ef.Character.GameContext.Time.ToString()).Substring(3, 5) + StringDecoder.GetString(279182382);
+                                        rows[localsCounter][2] = (ef.Character().GameContext.Time.ToString()).Substring(3, 5) + StringDecoder.GetString(279182382);
                                 }
 
-                                rows[localsCounter][3] = ef.Character.TargetScore.ToString();
+                                rows[localsCounter][3] = ef.Character().TargetScore.ToString();
                             }
                             else
-                                rows[localsCounter][2] = ef.Character.TargetScore.ToString();
+                                rows[localsCounter][2] = ef.Character().TargetScore.ToString();
 
                             localsCounter++;
                         }
                         break;
                     }
-                case MapTypes.duel:
-                case MapTypes.capturetheflag:
-                case MapTypes.neutralflag:
-                case MapTypes.oneflag:
-                case MapTypes.oneflagt:
-                case MapTypes.wanted:
+                case MapTypes.CLAIM:
+                case MapTypes.CTF:
+                case MapTypes.FETCH:
+                case MapTypes.FB:
+                case MapTypes.COLLECT:
+                case MapTypes.CHECKPOINTFREE:
                     {
-                        if (mapType == MapTypes.capturetheflag || mapType == MapTypes.neutralflag)
+                        if (mapType == MapTypes.CTF || mapType == MapTypes.FETCH)
                             headers.AddRange(new string[] { string.Empty, string.Empty, string.Empty, LocalizedStrings.LocalizedText225, LocalizedStrings.LocalizedText230, LocalizedStrings.LocalizedText229 });
-                        else if (mapType == MapTypes.wanted)
+                        else if (mapType == MapTypes.CHECKPOINTFREE)
                             headers.AddRange(new string[] { LocalizedStrings.LocalizedText226, LocalizedStrings.LocalizedText223, LocalizedStrings.LocalizedText231, LocalizedStrings.LocalizedText225, string.Empty, LocalizedStrings.LocalizedText229 });
-                        else if (mapType == MapTypes.oneflag || mapType == MapTypes.oneflagt)
+                        else if (mapType == MapTypes.FB || mapType == MapTypes.COLLECT)
                             headers.AddRange(new string[] { LocalizedStrings.LocalizedText226, LocalizedStrings.LocalizedText223, LocalizedStrings.LocalizedText231, LocalizedStrings.LocalizedText227, string.Empty, LocalizedStrings.LocalizedText229 });
                         else
                             headers.AddRange(new string[] { LocalizedStrings.LocalizedText226, LocalizedStrings.LocalizedText223, LocalizedStrings.LocalizedText231, LocalizedStrings.LocalizedText224, LocalizedStrings.LocalizedText230, LocalizedStrings.LocalizedText229 });
@@ -496,15 +496,15 @@ public sealed partial class ScoreboardScreen : GameScreen
                                     }
                                 }
 
-                                rowColors.Add(ef.Character.sj());
+                                rowColors.Add(ef.Character().GetTeamColor());
 
                                 botFlags.Add(ef.IsActive);
                                 // Concatenating with a null cell gives just the added text,
                                 // because string + null treats null as empty. The same applies to
                                 // the other + assignments in this loop.
-                                rows[localsCounter][0] = rows[localsCounter][0] + ef.Label;
+                                rows[localsCounter][0] = rows[localsCounter][0] + ef.Label();
 
-                                if (mapType == MapTypes.capturetheflag || mapType == MapTypes.neutralflag)
+                                if (mapType == MapTypes.CTF || mapType == MapTypes.FETCH)
                                 {
                                     // Flag modes keep these columns blank. Empty strings are still
                                     // measured and drawn, unlike cells left null.
@@ -514,25 +514,25 @@ public sealed partial class ScoreboardScreen : GameScreen
                                 }
                                 else
                                 {
-                                    rows[localsCounter][1] = rows[localsCounter][1] + ef.Character.PendingScore.ToString();
-                                    rows[localsCounter][2] = rows[localsCounter][2] + ef.Character.PendingPoints.ToString();
-                                    rows[localsCounter][3] = rows[localsCounter][3] + ef.Character.RoundKills.ToString();
+                                    rows[localsCounter][1] = rows[localsCounter][1] + ef.Character().PendingScore.ToString();
+                                    rows[localsCounter][2] = rows[localsCounter][2] + ef.Character().PendingPoints.ToString();
+                                    rows[localsCounter][3] = rows[localsCounter][3] + ef.Character().RoundKills.ToString();
                                 }
-                                rows[localsCounter][4] = rows[localsCounter][4] + ef.Character.RoundDeaths.ToString();
+                                rows[localsCounter][4] = rows[localsCounter][4] + ef.Character().RoundDeaths.ToString();
 
-                                if (mapType == MapTypes.wanted || mapType == MapTypes.oneflag || mapType == MapTypes.oneflagt)
+                                if (mapType == MapTypes.CHECKPOINTFREE || mapType == MapTypes.FB || mapType == MapTypes.COLLECT)
                                     rows[localsCounter][5] = rows[localsCounter][5] ?? string.Empty;
                                 else
-                                    rows[localsCounter][5] = rows[localsCounter][5] + ef.Character.RoundAssists.ToString();
+                                    rows[localsCounter][5] = rows[localsCounter][5] + ef.Character().RoundAssists.ToString();
 
-                                rows[localsCounter][6] = rows[localsCounter][6] + ef.Character.TargetScore.ToString();
+                                rows[localsCounter][6] = rows[localsCounter][6] + ef.Character().TargetScore.ToString();
 
                                 localsCounter++;
                             }
                         }
                         break;
                     }
-                case MapTypes.sprint:
+                case MapTypes.DM:
                     headers.Add(LocalizedStrings.LocalizedText226);
                     headers.Add(LocalizedStrings.LocalizedText223);
                     headers.Add(LocalizedStrings.LocalizedText231);
@@ -587,14 +587,14 @@ public sealed partial class ScoreboardScreen : GameScreen
                             }
                         }
 
-                        rowColors.Add(ef.Character.sj());
+                        rowColors.Add(ef.Character().GetTeamColor());
 
                         botFlags.Add(ef.IsActive);
-                        rows[localsCounter][0] = rows[localsCounter][0] + ef.Label;
-                        rows[localsCounter][1] = rows[localsCounter][1] + ef.Character.PendingScore.ToString();
-                        rows[localsCounter][2] = rows[localsCounter][2] + ef.Character.PendingPoints.ToString();
-                        rows[localsCounter][3] = rows[localsCounter][3] + ef.Character.RoundKills.ToString();
-                        rows[localsCounter][4] = rows[localsCounter][4] + ef.Character.TargetScore.ToString();
+                        rows[localsCounter][0] = rows[localsCounter][0] + ef.Label();
+                        rows[localsCounter][1] = rows[localsCounter][1] + ef.Character().PendingScore.ToString();
+                        rows[localsCounter][2] = rows[localsCounter][2] + ef.Character().PendingPoints.ToString();
+                        rows[localsCounter][3] = rows[localsCounter][3] + ef.Character().RoundKills.ToString();
+                        rows[localsCounter][4] = rows[localsCounter][4] + ef.Character().TargetScore.ToString();
                         localsCounter++;
                     }
                     break;
@@ -609,11 +609,11 @@ public sealed partial class ScoreboardScreen : GameScreen
         {
             // headerSizes already holds the first header's size from the start of this method.
             // After this loop, entry j + 1 belongs to headers[j].
-            headerSizes.Add(GetScreenManager().vf().MeasureString(headers[j]));
+            headerSizes.Add(GetScreenManager().GetFont().MeasureString(headers[j]));
             for (int g = 0; g < cellSizes.Count; g++)
                 if (rows[g][j] != null)
                 {
-                    cellSizes[g].Add(GetScreenManager().vf().MeasureString(rows[g][j]));
+                    cellSizes[g].Add(GetScreenManager().GetFont().MeasureString(rows[g][j]));
                 }
         }
 
@@ -625,7 +625,7 @@ public sealed partial class ScoreboardScreen : GameScreen
 
     public override void LoadContent()
     {
-        font = GetScreenManager().vf();
+        font = GetScreenManager().GetFont();
         font.Spacing = 1;
 
         base.LoadContent();
@@ -706,7 +706,7 @@ public sealed partial class ScoreboardScreen : GameScreen
         }
 
         GC.Collect();
-        GetScreenManager().uw().ResetElapsedTime();
+        GetScreenManager().GetGame().ResetElapsedTime();
 
         base.UnloadContent();
     }
@@ -783,7 +783,7 @@ public sealed partial class ScoreboardScreen : GameScreen
             // that index, can close the screen.
             PlayerIndex aa = (PlayerIndex)GameHost.Config[4].SettingValue;
 
-            if (input.a(Buttons.A, aa) || input.a(Buttons.Start, aa) || input.a(Keys.A, aa))
+            if (input.IsNewButtonPress(Buttons.A, aa) || input.IsNewButtonPress(Buttons.Start, aa) || input.IsNewKeyPress(Keys.A, aa))
                 if (!this.inputBlocked)
                 {
                     // The screen starts exiting before listeners are told it closed.
@@ -796,7 +796,7 @@ public sealed partial class ScoreboardScreen : GameScreen
 
             // A press from any other pad only raises the hint naming the controlling player. The
             // controlling pad has already returned above unless input is blocked.
-            if (input.a(Buttons.A) || input.a(Buttons.Start))
+            if (input.IsNewButtonPress(Buttons.A) || input.IsNewButtonPress(Buttons.Start))
             {
                 if (!this.inputBlocked)
                     this.hintRequested = true;
@@ -852,10 +852,10 @@ public sealed partial class ScoreboardScreen : GameScreen
 
         // The button icon and its prompt sit at a fixed offset from the panel's top-left corner,
         // with the text 43 pixels right of the icon.
-        DrawingManager.DrawOnHudLayer(GetScreenManager().k, vcc, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().overlayTexture, vcc, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
         vcc.X += 43;
         vcc.Y -= 3;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().vf(), LocalizedStrings.LocalizedText019, vcc, new Color(0, 0, 0) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText019, vcc, new Color(0, 0, 0) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
 
         if (this.mode == ScoreboardMode.Podium)
         {
@@ -880,14 +880,14 @@ public sealed partial class ScoreboardScreen : GameScreen
                     {
                         cc = ef.Index;
                         dc = ef.IsVisible;
-                        forColor = ef.Character.TotalScore;
+                        forColor = ef.Character().TotalScore;
                     }
-                    if (cc != ef.Index || dc != ef.IsVisible || forColor != ef.Character.TotalScore)
+                    if (cc != ef.Index || dc != ef.IsVisible || forColor != ef.Character().TotalScore)
                     {
                         localCounter++;
                         cc = ef.Index;
                         dc = ef.IsVisible;
-                        forColor = ef.Character.TotalScore;
+                        forColor = ef.Character().TotalScore;
                     }
 
                     ranks.Add(localCounter);
@@ -896,29 +896,29 @@ public sealed partial class ScoreboardScreen : GameScreen
                 {
                     if (by == -1)
                     {
-                        by = ef.Character.GameContext.TeamNr;
-                        cc = ef.Character.GameContext.PlayedMatches;
-                        dc = ef.Character.GameContext.Active;
-                        forColor = ef.Character.GameContext.TotalScore;
+                        by = ef.Character().GameContext.TeamNr;
+                        cc = ef.Character().GameContext.PlayedMatches;
+                        dc = ef.Character().GameContext.Active;
+                        forColor = ef.Character().GameContext.TotalScore;
 
                         ranks.Add(localCounter);
                     }
 
-                    if (ef.Character.GameContext.TeamNr != by)
+                    if (ef.Character().GameContext.TeamNr != by)
                     {
-                        if (cc != ef.Character.GameContext.PlayedMatches || dc != ef.Character.GameContext.Active || forColor != ef.Character.GameContext.TotalScore)
+                        if (cc != ef.Character().GameContext.PlayedMatches || dc != ef.Character().GameContext.Active || forColor != ef.Character().GameContext.TotalScore)
                         {
                             localCounter++;
-                            cc = ef.Character.GameContext.PlayedMatches;
-                            dc = ef.Character.GameContext.Active;
-                            forColor = ef.Character.GameContext.TotalScore;
+                            cc = ef.Character().GameContext.PlayedMatches;
+                            dc = ef.Character().GameContext.Active;
+                            forColor = ef.Character().GameContext.TotalScore;
                         }
                     }
 
-                    if (ef.Character.GameContext.TeamNr != by)
+                    if (ef.Character().GameContext.TeamNr != by)
                     {
                         ranks.Add(localCounter);
-                        by = ef.Character.GameContext.TeamNr;
+                        by = ef.Character().GameContext.TeamNr;
                     }
                 }
             }
@@ -982,24 +982,24 @@ public sealed partial class ScoreboardScreen : GameScreen
             if (GameHost.Config[2].SettingValue > 0)
             {
                 index = ranks[0];
-                NumberText.DrawShadowedText(GetScreenManager().ve(), GetScreenManager().vf(), rows[0][0], new Vector2(Vizard_standingPosition.X + (podiumTextures[index].Width - cellSizes[0][0].X * js) / 2, Vizard_standingPosition.Y + podiumTextures[index].Height), whiteColor, js);
+                NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), rows[0][0], new Vector2(Vizard_standingPosition.X + (podiumTextures[index].Width - cellSizes[0][0].X * js) / 2, Vizard_standingPosition.Y + podiumTextures[index].Height), whiteColor, js);
                 this.players[0].Avatar.DrawOnHud(new Vector2(Vizard_standingPosition.X + podiumTextures[0].Width * 0.25f + 8, Vizard_standingPosition.Y - 81), whiteColor, 1);
 
-                NumberText.DrawShadowedText(GetScreenManager().ve(), GetScreenManager().vf(), rows[1][0], new Vector2(Vizard_standingPosition.X + (podiumTextures[index].Width - cellSizes[1][0].X * js) / 2, 25 + Vizard_standingPosition.Y + podiumTextures[index].Height), whiteColor, js);
+                NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), rows[1][0], new Vector2(Vizard_standingPosition.X + (podiumTextures[index].Width - cellSizes[1][0].X * js) / 2, 25 + Vizard_standingPosition.Y + podiumTextures[index].Height), whiteColor, js);
                 this.players[1].Avatar.DrawOnHud(new Vector2(Vizard_standingPosition.X + podiumTextures[0].Width * 0.75f + 8, Vizard_standingPosition.Y - 81), whiteColor, 1);
 
-                NumberText.DrawShadowedText(GetScreenManager().ve(), GetScreenManager().vf(), rows[2][0], new Vector2(Kov_standingPosition.X + (podiumTextures[1].Width - cellSizes[2][0].X * jr) / 2, Kov_standingPosition.Y + podiumTextures[1].Height), whiteColor, jr);
+                NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), rows[2][0], new Vector2(Kov_standingPosition.X + (podiumTextures[1].Width - cellSizes[2][0].X * jr) / 2, Kov_standingPosition.Y + podiumTextures[1].Height), whiteColor, jr);
                 this.players[2].Avatar.DrawOnHud(new Vector2(Kov_standingPosition.X + podiumTextures[1].Width * 0.25f + 8, Kov_standingPosition.Y - 81), whiteColor, 1);
 
-                NumberText.DrawShadowedText(GetScreenManager().ve(), GetScreenManager().vf(), rows[3][0], new Vector2(Kov_standingPosition.X + (podiumTextures[1].Width - cellSizes[3][0].X * jr) / 2, 25 + Kov_standingPosition.Y + podiumTextures[1].Height), whiteColor, jr);
+                NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), rows[3][0], new Vector2(Kov_standingPosition.X + (podiumTextures[1].Width - cellSizes[3][0].X * jr) / 2, 25 + Kov_standingPosition.Y + podiumTextures[1].Height), whiteColor, jr);
                 this.players[3].Avatar.DrawOnHud(new Vector2(Kov_standingPosition.X + podiumTextures[1].Width * 0.75f + 8, Kov_standingPosition.Y - 81), whiteColor, 1);
 
                 if (this.rows.Count > 4)
                 {
-                    NumberText.DrawShadowedText(GetScreenManager().ve(), GetScreenManager().vf(), rows[4][0], new Vector2(Asarni_standingPosition.X + (podiumTextures[1].Width - cellSizes[4][0].X * jr) / 2, Asarni_standingPosition.Y + podiumTextures[1].Height), whiteColor, jr);
+                    NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), rows[4][0], new Vector2(Asarni_standingPosition.X + (podiumTextures[1].Width - cellSizes[4][0].X * jr) / 2, Asarni_standingPosition.Y + podiumTextures[1].Height), whiteColor, jr);
                     this.players[4].Avatar.DrawOnHud(new Vector2(Asarni_standingPosition.X + podiumTextures[2].Width * 0.25f + 8, Asarni_standingPosition.Y - 81), whiteColor, 1);
 
-                    NumberText.DrawShadowedText(GetScreenManager().ve(), GetScreenManager().vf(), rows[5][0], new Vector2(Asarni_standingPosition.X + (podiumTextures[1].Width - cellSizes[5][0].X * jr) / 2, 25 + Asarni_standingPosition.Y + podiumTextures[1].Height), whiteColor, jr);
+                    NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), rows[5][0], new Vector2(Asarni_standingPosition.X + (podiumTextures[1].Width - cellSizes[5][0].X * jr) / 2, 25 + Asarni_standingPosition.Y + podiumTextures[1].Height), whiteColor, jr);
                     this.players[5].Avatar.DrawOnHud(new Vector2(Asarni_standingPosition.X + podiumTextures[2].Width * 0.75f + 8, Asarni_standingPosition.Y - 81), whiteColor, 1);
                 }
             }
@@ -1007,19 +1007,19 @@ public sealed partial class ScoreboardScreen : GameScreen
             {
                 // The name is centred on the step: (step width - text width * scale) / 2
                 // horizontally, and likewise for the vertical middle.
-                NumberText.DrawShadowedText(GetScreenManager().ve(), GetScreenManager().vf(), rows[0][0], new Vector2(Vizard_standingPosition.X + (podiumTextures[0].Width - cellSizes[0][0].X * js) / 2, Vizard_standingPosition.Y + podiumTextures[0].Height / 2 - cellSizes[0][0].Y * js / 2), whiteColor, js);
+                NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), rows[0][0], new Vector2(Vizard_standingPosition.X + (podiumTextures[0].Width - cellSizes[0][0].X * js) / 2, Vizard_standingPosition.Y + podiumTextures[0].Height / 2 - cellSizes[0][0].Y * js / 2), whiteColor, js);
                 // Single podium avatars are drawn at full scale, overriding the 0.8 set when they
                 // were created.
                 this.players[0].Avatar.Scale = new Vector2(1, 1);
                 this.players[0].Avatar.DrawOnHud(new Vector2(Vizard_standingPosition.X + podiumTextures[0].Width * 0.5f, Vizard_standingPosition.Y - 102), whiteColor, 1);
 
-                NumberText.DrawShadowedText(GetScreenManager().ve(), GetScreenManager().vf(), rows[1][0], new Vector2(Kov_standingPosition.X + (podiumTextures[1].Width - cellSizes[1][0].X * jr) / 2, Kov_standingPosition.Y + podiumTextures[1].Height / 2 - cellSizes[1][0].Y * jr / 2), whiteColor, jr);
+                NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), rows[1][0], new Vector2(Kov_standingPosition.X + (podiumTextures[1].Width - cellSizes[1][0].X * jr) / 2, Kov_standingPosition.Y + podiumTextures[1].Height / 2 - cellSizes[1][0].Y * jr / 2), whiteColor, jr);
                 this.players[1].Avatar.Scale = new Vector2(1, 1);
                 this.players[1].Avatar.DrawOnHud(new Vector2(Kov_standingPosition.X + podiumTextures[1].Width * 0.5f, Kov_standingPosition.Y - 102), whiteColor, 1);
 
                 if (this.rows.Count > 2)
                 {
-                    NumberText.DrawShadowedText(GetScreenManager().ve(), GetScreenManager().vf(), rows[2][0], new Vector2(Asarni_standingPosition.X + (podiumTextures[1].Width - cellSizes[2][0].X * jr) / 2, Asarni_standingPosition.Y + podiumTextures[1].Height / 2 - cellSizes[2][0].Y * jr / 2), whiteColor, jr);
+                    NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), rows[2][0], new Vector2(Asarni_standingPosition.X + (podiumTextures[1].Width - cellSizes[2][0].X * jr) / 2, Asarni_standingPosition.Y + podiumTextures[1].Height / 2 - cellSizes[2][0].Y * jr / 2), whiteColor, jr);
                     this.players[2].Avatar.Scale = new Vector2(1, 1);
                     this.players[2].Avatar.DrawOnHud(new Vector2(Asarni_standingPosition.X + podiumTextures[2].Width * 0.5f, Asarni_standingPosition.Y - 102), whiteColor, 1);
                 }
@@ -1051,10 +1051,10 @@ public sealed partial class ScoreboardScreen : GameScreen
                         if (mode != ScoreboardMode.Podium && mode != ScoreboardMode.Summary)
                             if (i < players.Length)
                                 if (players[i] != null)
-                                    if (players[i].Character != null)
-                                        if (players[i].Character.Kills > 0)
-                                            if (players[i].Character.Kills - 1 < medalTextures.Length)
-                                                DrawingManager.DrawOnHudLayer(medalTextures[players[i].Character.Kills - 1], new Rectangle((int)columnPositions[0].X - 90, (int)vc.Y + 4, botPictureTexture.Width, botPictureTexture.Height), whiteColor, 1);
+                                    if (players[i].Character() != null)
+                                        if (players[i].Character().Kills > 0)
+                                            if (players[i].Character().Kills - 1 < medalTextures.Length)
+                                                DrawingManager.DrawOnHudLayer(medalTextures[players[i].Character().Kills - 1], new Rectangle((int)columnPositions[0].X - 90, (int)vc.Y + 4, botPictureTexture.Width, botPictureTexture.Height), whiteColor, 1);
 
 
                         Color rColor = rowColors[i];
@@ -1093,7 +1093,7 @@ public sealed partial class ScoreboardScreen : GameScreen
             // The hint is the fixed text followed by the enum name of the controlling player's
             // index.
             string total = StringDecoder.GetString(279182049) + fc2.ToString();
-            NumberText.DrawShadowedText(GetScreenManager().ve(), GetScreenManager().vf(), total, new Vector2((GetScreenManager().ve().GraphicsDevice.Viewport.Width - GetScreenManager().vf().MeasureString(total).X * re) / 2, (GetScreenManager().ve().GraphicsDevice.Viewport.Height - GetScreenManager().vf().MeasureString(total).Y * re) / 2), new Color(1f, 1f, 1f) * hintAlpha, re);
+            NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), total, new Vector2((GetScreenManager().GetSpriteBatch().GraphicsDevice.Viewport.Width - GetScreenManager().GetFont().MeasureString(total).X * re) / 2, (GetScreenManager().GetSpriteBatch().GraphicsDevice.Viewport.Height - GetScreenManager().GetFont().MeasureString(total).Y * re) / 2), new Color(1f, 1f, 1f) * hintAlpha, re);
         }
 
         for (int i = 0; i < rectanglesToDrawList.Count; i++)

@@ -64,7 +64,7 @@ sealed class SessionCreateScreen : GameScreen
     public override void LoadContent()
     {
         ContentManager content = GetScreenManager().GetGame().Content;
-        loadingIcon_ = content.Load<Texture2D>(AssetStringStorage.SPINNING_ICON_ASSET);
+        loadingIcon_ = content.Load<Texture2D>(StringDecoder.GetString(279167925));
 
         base.LoadContent();
     }
@@ -99,7 +99,7 @@ sealed class SessionCreateScreen : GameScreen
     {
         SpriteFont spriteFont = GetScreenManager().GetFont();
 
-        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+        Viewport viewport = GetScreenManager().ux().Viewport;
         Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
         Vector2 textSize = spriteFont.MeasureString(text_);
         Vector2 position = viewportSize * 0.5f;

@@ -70,7 +70,7 @@ public sealed class SettingsScreen : GameScreen
         //maximum rounds
         if (originalSettings[0].SettingValue == 2)
         {
-            items.Add(new string[2] { LocalizedStrings.LocalizedText202(), originalSettings[6].SettingValue.ToString() });
+            items.Add(new string[2] { LocalizedStrings.LocalizedText202, originalSettings[6].SettingValue.ToString() });
 
             // Each originalValues entry is { setting type, value at open }. This is the list the
             // cancel path replays.
@@ -80,11 +80,11 @@ public sealed class SettingsScreen : GameScreen
         {
             if (originalSettings[9].SettingValue == 1)
             {
-                items.Add(new string[2] { LocalizedStrings.LocalizedText206(), LocalizedStrings.LocalizedText209() });
+                items.Add(new string[2] { LocalizedStrings.LocalizedText206, LocalizedStrings.LocalizedText209 });
             }
             else
             {
-                items.Add(new string[2] { LocalizedStrings.LocalizedText206(), LocalizedStrings.LocalizedText208() });
+                items.Add(new string[2] { LocalizedStrings.LocalizedText206, LocalizedStrings.LocalizedText208 });
             }
 
             // The knockout row appears only when setting 0 is not 2 and setting 2 is 0. When
@@ -93,18 +93,18 @@ public sealed class SettingsScreen : GameScreen
         }
         //map selection mode
         mapName = MapTextureCache.MapName(((MapTypes)originalSettings[3].SettingValue));
-        items.Add(new string[2] { LocalizedStrings.LocalizedText211(), mapName });
+        items.Add(new string[2] { LocalizedStrings.LocalizedText211, mapName });
 
         originalValues.Add(new int[2] { (int)GameSettingType.MapSelectionMode, originalSettings[3].SettingValue });
 
         //match in progress
         if (originalSettings[8].SettingValue == 1)
         {
-            items.Add(new string[2] { LocalizedStrings.LocalizedText205(), LocalizedStrings.LocalizedText035() });
+            items.Add(new string[2] { LocalizedStrings.LocalizedText205, LocalizedStrings.LocalizedText035 });
         }
         else
         {
-            items.Add(new string[2] { LocalizedStrings.LocalizedText205(), LocalizedStrings.LocalizedText028() });
+            items.Add(new string[2] { LocalizedStrings.LocalizedText205, LocalizedStrings.LocalizedText028 });
         }
 
         originalValues.Add(new int[2] { (int)GameSettingType.JoinInProgress, originalSettings[8].SettingValue });
@@ -285,7 +285,7 @@ public sealed class SettingsScreen : GameScreen
                         originalSettings.SetGameSetting(GameSettingType.Matches, 10);
                     }
                 }
-                items.Add(new string[2] { LocalizedStrings.LocalizedText202(), originalSettings[6].SettingValue.ToString() });
+                items.Add(new string[2] { LocalizedStrings.LocalizedText202, originalSettings[6].SettingValue.ToString() });
                 item++;
             }
             else if (originalSettings[2].SettingValue == 0)
@@ -304,11 +304,11 @@ public sealed class SettingsScreen : GameScreen
                 }
                 if (originalSettings[9].SettingValue == 1)
                 {
-                    items.Add(new string[2] { LocalizedStrings.LocalizedText206(), LocalizedStrings.LocalizedText209() });
+                    items.Add(new string[2] { LocalizedStrings.LocalizedText206, LocalizedStrings.LocalizedText209 });
                 }
                 else
                 {
-                    items.Add(new string[2] { LocalizedStrings.LocalizedText206(), LocalizedStrings.LocalizedText208() });
+                    items.Add(new string[2] { LocalizedStrings.LocalizedText206, LocalizedStrings.LocalizedText208 });
                 }
                 item++;
             }
@@ -371,14 +371,14 @@ public sealed class SettingsScreen : GameScreen
             // The map row text is built after all the changes above, so it shows the value just
             // set.
             name = MapTextureCache.MapName(((MapTypes)originalSettings[3].SettingValue));
-            items.Add(new string[2] { LocalizedStrings.LocalizedText211(), name });
+            items.Add(new string[2] { LocalizedStrings.LocalizedText211, name });
             if (originalSettings[8].SettingValue == 1)
             {
-                items.Add(new string[2] { LocalizedStrings.LocalizedText205(), LocalizedStrings.LocalizedText035() });
+                items.Add(new string[2] { LocalizedStrings.LocalizedText205, LocalizedStrings.LocalizedText035 });
             }
             else
             {
-                items.Add(new string[2] { LocalizedStrings.LocalizedText205(), LocalizedStrings.LocalizedText028() });
+                items.Add(new string[2] { LocalizedStrings.LocalizedText205, LocalizedStrings.LocalizedText028 });
             }
             #endregion
             return;
@@ -445,18 +445,18 @@ public sealed class SettingsScreen : GameScreen
     public override void Draw(float gameTime)
     {
         // The back buffer is faded to at most 90% black, following the transition alpha.
-        GetScreenManager().FadeBackBufferToBlack(GetTransitionAlpha() * 0.9f, 1);
+        GetScreenManager().FadeScreen(GetTransitionAlpha() * 0.9f, 1);
 
         float selectionFade = 0.6f;
 
-        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+        Viewport viewport = GetScreenManager().ux().Viewport;
         Vector2 viewPortSize = new Vector2(viewport.Width, viewport.Height);
 
         // Half of the space left around the background is its top-left corner. This centres the
         // panel.
         Vector2 remainingSpace = viewPortSize - new Vector2(bgTexture.Width, bgTexture.Height);
 
-        Vector2 backSize = GetScreenManager().GetSpriteFont().MeasureString(this.text);
+        Vector2 backSize = GetScreenManager().GetFont().MeasureString(this.text);
         Vector2 cursorPosition = remainingSpace / 2.0f;
 
         Color color = new Color(255, 255, 255) * GetTransitionAlpha();
@@ -519,12 +519,12 @@ public sealed class SettingsScreen : GameScreen
                 );
             }
             DrawingManager.DrawOnHudLayer(
-                GetScreenManager().GetSpriteFont(),
+                GetScreenManager().GetFont(),
                 this.items[i][0],
                 cursorPosition,
                 color,
                 0f,
-                new Vector2(0f, GetScreenManager().GetSpriteFont().MeasureString(this.items[i][0]).Y * 0.5f),
+                new Vector2(0f, GetScreenManager().GetFont().MeasureString(this.items[i][0]).Y * 0.5f),
                 selectionFade,
                 SpriteEffects.None,
                 0.0f,
@@ -534,12 +534,12 @@ public sealed class SettingsScreen : GameScreen
             // The value text is centred both ways on the point 400 pixels right of the label,
             // between the two arrows.
             DrawingManager.DrawOnHudLayer(
-                GetScreenManager().GetSpriteFont(),
+                GetScreenManager().GetFont(),
                 this.items[i][1],
                 cursorPosition + new Vector2((float)(400), 0),
                 color,
                 0f,
-                GetScreenManager().GetSpriteFont().MeasureString(this.items[i][1]) * 0.5f,
+                GetScreenManager().GetFont().MeasureString(this.items[i][1]) * 0.5f,
                 selectionFade,
                 SpriteEffects.None,
                 0.0f,
@@ -619,19 +619,19 @@ public sealed class SettingsScreen : GameScreen
         Vector2 position2 = new Vector2((float)((viewport.Width - bgTexture.Width) / 2), (float)((viewport.Height - bgTexture.Height) / 2));
         position2.X += 264;
         position2.Y += 371;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().Button, position2, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.4f, SpriteEffects.None, 0, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().iconTexture, position2, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.4f, SpriteEffects.None, 0, 1);
 
         position2.X += 43;
         position2.Y -= 3;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().GetSpriteFont(), LocalizedStrings.LocalizedText014(), position2, new Color(0, 0, 0) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText014(), position2, new Color(0, 0, 0) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0, 1);
 
         position2.X += 106;
         position2.Y += 3;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().BButton, position2, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.4f, SpriteEffects.None, 0, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().overlayTexture, position2, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.4f, SpriteEffects.None, 0, 1);
 
         position2.X += 43;
         position2.Y -= 3;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().GetSpriteFont(), LocalizedStrings.LocalizedText029(), position2, new Color(0, 0, 0) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText029, position2, new Color(0, 0, 0) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0, 1);
     }
 
     /// <summary>

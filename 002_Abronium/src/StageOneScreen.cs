@@ -1,11 +1,11 @@
 #define TRACE
 using System.Collections.Generic;
-using MelrirexData;
+using Abronium;
 using FloodedRenderEngine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using MelrirexTypes;
+using AbroniumData;
 using FloodedRenderEngine.Drawing;
 
 /// <summary>
@@ -26,20 +26,20 @@ internal sealed class StageOneScreen : CameraTrack
         // The camera steps run in list order, so reordering or inserting entries changes the stage
         // script.
         CameraSteps = new List<CameraMover>();
-        CameraSteps.Add(new CameraMover(SpawnKind.SlugMutant, SettingPair.Empty(), 0.6f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SlugMutant, SettingPair.Empty(), 1.3f, 2.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 0.6f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.3f, 2.0f));
 
-        CameraSteps.Add(new CameraMover(SpawnKind.AlmostHarmlessMutant, new SettingPair(0, 0, 0, 0), 1.3f, 3.0f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SimpleMutant, new SettingPair(0, 0, 0, 0), 1.3f, 8.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamicChaser, new SettingPair(0, 0, 0, 0), 1.3f, 3.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionDynamicChaser, new SettingPair(0, 0, 0, 0), 1.3f, 8.0f));
 
-        CameraSteps.Add(new CameraMover(SpawnKind.Viper, SettingPair.Empty(), 1.3f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SlugMutant, SettingPair.Empty(), 1.3f, 2.0f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SlugMutant, SettingPair.Empty(), 1.6f, 4.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.3f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.3f, 2.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.6f, 4.0f));
 
         // The banners are kept in their own list, separate from the camera steps, and have their
         // own order.
         DrawSteps = new List<Banner>();
-        DrawSteps.Add(new Banner(Banner.BannerStyle.WaveInformation, string.Empty, spawnTexture, 2.5f));
+        DrawSteps.Add(new Banner(Banner.BannerStyle.Race, string.Empty, spawnTexture, 2.5f));
         // Banners with empty text and an empty list seem to act as timed pauses between messages.
         DrawSteps.Add(new Banner(new List<int>(), string.Empty, 1.5f));
 

@@ -1,12 +1,11 @@
 #define TRACE
 using System.Collections.Generic;
-using MelrirexData;
+using Abronium;
 using FloodedRenderEngine;
 using FloodedRenderEngine.Drawing;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using MelrirexTypes;
 
 /// <summary>
 /// Четвертая миссия первого мода.
@@ -25,27 +24,27 @@ internal sealed class StageTwoScreen : CameraTrack
         // The camera steps run in list order; the blank lines group the entries by the enemy type
         // they introduce.
         CameraSteps = new List<CameraMover>();
-        CameraSteps.Add(new CameraMover(SpawnKind.SlugMutant, SettingPair.Empty(), 0.6f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SlugMutant, SettingPair.Empty(), 1.0f, 1.0f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SlugMutant, SettingPair.Empty(), 1.0f, 1.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 0.6f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.0f, 1.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.0f, 1.0f));
 
-        CameraSteps.Add(new CameraMover(SpawnKind.AlmostHarmlessMutant, new SettingPair(1, 0, 0, 0), 1.0f, 3.0f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SimpleMutant, new SettingPair(1, 0, 0, 0), 1.0f, 1.0f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SimpleMutant, new SettingPair(1, 0, 0, 0), 1.7f, 1.0f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SimpleMutant, new SettingPair(1, 0, 0, 0), 1.7f, 3.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SimpleMutant, new SettingPair(1, 0, 0, 0), 1.0f, 1.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamicChaser, new SettingPair(1, 0, 0, 0), 1.0f, 3.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionDynamicChaser, new SettingPair(1, 0, 0, 0), 1.0f, 1.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionDynamicChaser, new SettingPair(1, 0, 0, 0), 1.7f, 1.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionDynamicChaser, new SettingPair(1, 0, 0, 0), 1.7f, 3.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionDynamicChaser, new SettingPair(1, 0, 0, 0), 1.0f, 1.0f));
 
-        CameraSteps.Add(new CameraMover(SpawnKind.Viper, SettingPair.Empty(), 1.0f, 3.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.0f, 3.0f));
         // This is the only step here with a non-zero third setting value; the others use Empty or
         // (1, 0, 0, 0).
-        CameraSteps.Add(new CameraMover(SpawnKind.SlugMutant, new SettingPair(0, 0, 1, 0), 1.0f, 1.0f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SlugMutant, SettingPair.Empty(), 1.7f, 1.0f));
-        CameraSteps.Add(new CameraMover(SpawnKind.SlugMutant, SettingPair.Empty(), 1.7f, 3.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, new SettingPair(0, 0, 1, 0), 1.0f, 1.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.7f, 1.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.7f, 3.0f));
 
         // The banners are kept in their own list, separate from the camera steps, and have their
         // own order.
         DrawSteps = new List<Banner>();
-        DrawSteps.Add(new Banner(Banner.BannerStyle.WaveInformation, string.Empty, spawnTexture, 2.5f));
+        DrawSteps.Add(new Banner(Banner.BannerStyle.Race, string.Empty, spawnTexture, 2.5f));
         DrawSteps.Add(new Banner(new List<int>(), string.Empty, 1.5f));
 
         DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText099, 4.0f));

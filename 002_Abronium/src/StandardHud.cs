@@ -8,6 +8,7 @@ using FloodedRenderEngine;
 using FloodedRenderEngine.Drawing;
 using FloodedRenderEngine.SceneItems;
 using AbroniumData;
+using Abronium;
 
 /// <summary>
 /// Intro sequence for standard maps: seven camera steps and seven banners.
@@ -21,14 +22,14 @@ sealed internal class StandardHud : CameraTrack
 
         CameraSteps = new List<CameraMover>();
 
-        CameraSteps.Add(new CameraMover(SpawnKind.Tutorial, SettingPair.Empty(), 0.6f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Tutorial, SettingPair.Empty(), 1.3f, 2.0f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Pan, new SettingPair(0, 0, 0, 0), 1.3f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 0.6f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.3f, 2.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamicChaser, new SettingPair(0, 0, 0, 0), 1.3f, 2.5f));
         // This hold of 5.875 s is the longest camera step.
-        CameraSteps.Add(new CameraMover(SpawnKind.Hold, new SettingPair(0, 0, 0, 0), 1.3f, 5.875f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Fade, SettingPair.Empty(), 1.3f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Tutorial, SettingPair.Empty(), 1.3f, 2.5f));
-        CameraSteps.Add(new CameraMover(SpawnKind.Tutorial, SettingPair.Empty(), 1.6f, 4.0f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionDynamicChaser, new SettingPair(0, 0, 0, 0), 1.3f, 5.875f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.3f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.3f, 2.5f));
+        CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.6f, 4.0f));
 
         DrawSteps = new List<Banner>();
         DrawSteps.Add(new Banner(Banner.BannerStyle.Race, "", tex, 2.5f));

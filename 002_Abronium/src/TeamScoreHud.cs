@@ -57,9 +57,9 @@ sealed internal class TeamScoreHud
     /// </summary>
     public void Update(float gameTime)
     {
-        for (int i = 0; i < GameSession.MatchState.Teams.Count; i++)
+        for (int i = 0; i < GameSession.Match.teams.Count; i++)
         { 
-            if(GameSession.MatchState.Teams[i].Score  != ValueHolder[i])
+            if(GameSession.Match.teams[i].Score  != ValueHolder[i])
             {
                 TimerDouble = 0.5f;
                 Active = true;
@@ -67,7 +67,7 @@ sealed internal class TeamScoreHud
                 OldValue[i] = ValueHolder[i];
                 old_Score[i] = OldValue[i].ToString();
 
-                ValueHolder[i] = GameSession.MatchState.Teams[i].Score;
+                ValueHolder[i] = GameSession.Match.teams[i].Score;
                 new_Score[i] = ValueHolder[i].ToString();
 
                 ScoreRatios[i] = 0;
@@ -130,9 +130,9 @@ sealed internal class TeamScoreHud
         // second at +52.
         gohere.X -= 52;
 
-        for (int i = 0; i < GameSession.MatchState.Teams.Count; i++)
+        for (int i = 0; i < GameSession.Match.teams.Count; i++)
         {
-            Team team = GameSession.MatchState.Teams[i];
+            Team team = GameSession.Match.teams[i];
             // Digits are clipped to the panel, so rolling numbers vanish at its edges.
             Rectangle clipping = new Rectangle((int)(gohere.X - image.Width * 0.5f), (int)(gohere.Y - image.Height * 0.5f), image.Width, image.Height);
             DrawingManager.DrawOnHudLayer(new DrawRequest(image, gohere, new Vector2(0.5f),

@@ -11,6 +11,7 @@ using FloodedRenderEngine;
 using FloodedRenderEngine.Drawing;
 using FloodedRenderEngine.SceneItems.TileGridClasses;
 using AbroniumData;
+using Abronium;
 
 /// <summary>
 /// Title screen: animated intro, "press start", sign-in and storage device choice, then it fades
@@ -59,6 +60,7 @@ public sealed class TitleScreen : GameScreen2
     private float titleAlpha = 1f;
     private float shakeTimer = 0.4f;
     private int selectorPlayer = -1;
+    private int ii = -1;
 
     /// <summary>
     /// The handler is kept in a field so the same delegate instance can be removed from
@@ -211,7 +213,7 @@ public sealed class TitleScreen : GameScreen2
             if (signInCompleted && !Guide.IsVisible)
             {
                 signInCompleted = false;
-                ShowStorageSelector(0);
+                ActivateItem(0);
             }
 
             if (phase == IntroPhase.Intro)
@@ -266,7 +268,7 @@ public sealed class TitleScreen : GameScreen2
                     // screen centre.
                     if (titleDrop > 0.98 && !particlesSpawned)
                     {
-                        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+                        Viewport viewport = GetScreenManager().ux().Viewport;
                         particles.SpawnEffect(11, new Vector2((viewport.Width - titleTexture.Width) * 0.5f, viewport.Height * 0.5f + 40f), Color.Gray);
                         particles.SpawnEffect(12, new Vector2((viewport.Width + titleTexture.Width) * 0.5f, viewport.Height * 0.5f + 40f), Color.Gray);
                         particlesSpawned = true;
@@ -298,7 +300,7 @@ public sealed class TitleScreen : GameScreen2
                 if (titleAlpha <= 0f)
                 {
                     titleAlpha = 0f;
-                    GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.Visible);
+                    GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.Active);
 
                     if (footerAlpha > 0f)
                         footerAlpha -= elapsedTime;
@@ -366,7 +368,7 @@ public sealed class TitleScreen : GameScreen2
                 PlayerIndex player = Gamer.SignedInGamers[i].PlayerIndex;
                 // A or Start on a pad, or A or Enter on a keyboard, from any signed-in gamer.
                 // During the intro the first press only requests a skip.
-                if (input.a(Buttons.A, player) || input.a(Buttons.Start, player) || input.a(Keys.A, player) || input.a(Keys.Enter, player))
+                if (input.IsNewButtonPress(Buttons.A, player) || input.IsNewButtonPress(Buttons.Start, player) || input.IsNewKeyPress(Keys.A, player) || input.IsNewKeyPress(Keys.Enter, player))
                 {
                     if (phase == IntroPhase.Intro)
                     {
@@ -397,7 +399,7 @@ public sealed class TitleScreen : GameScreen2
         }
     }
 
-    protected override void ShowStorageSelector(int index)
+    protected override void ActivateItem(int index)
     {
         if (!AssetsLoaded || storageSelected)
         {
@@ -454,9 +456,9 @@ public sealed class TitleScreen : GameScreen2
 
         if (AssetsLoaded)
         {
-            Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+            Viewport viewport = GetScreenManager().ux().Viewport;
             // The logo is centred and then shifted 160 px to the right.
-            logoPosition = new Vector2((viewport.Width - menuLogoTexture.Width) / 2 + 160, (float)((GetScreenManager().GetGraphicsDevice().Viewport.Height - menuLogoTexture.Height) / 2));
+            logoPosition = new Vector2((viewport.Width - menuLogoTexture.Width) / 2 + 160, (float)((GetScreenManager().ux().Viewport.Height - menuLogoTexture.Height) / 2));
 
             backgroundEffect.Parameters[StringDecoder.GetString(279171581)].SetValue(GetWaveOffset(elapsedTime, 0.8f) * 0.25f);
             transitionEffect.Parameters[StringDecoder.GetString(279174190)].SetValue(40f);
@@ -480,19 +482,19 @@ public sealed class TitleScreen : GameScreen2
         }
 
         // Subtitle rises from below
-        position = new Vector2((float)((GetScreenManager().GetGraphicsDevice().Viewport.Width - subtitleTexture.Width) / 2 - 4), (int)shake + 384f + (1f - titleEase) * 600f);
+        position = new Vector2((float)((GetScreenManager().ux().Viewport.Width - subtitleTexture.Width) / 2 - 4), (int)shake + 384f + (1f - titleEase) * 600f);
         DrawingManager.DrawOnHudLayer(new DrawRequest(subtitleTexture, position, true, null, 0f, Vector2.One, Vector2.Zero, false, new Color(255, 255, 255) * titleAlpha, false, false, null), 1, DrawingBlendingType.AlphaBlend);
 
-        DrawingManager.DrawOnHudLayer(new DrawRequest(footerTexture, new Vector2(0f, (float)((int)shake + GetScreenManager().GetGraphicsDevice().Viewport.Height - footerTexture.Height)), true, null, 0f, Vector2.One, Vector2.Zero, false, new Color(255, 255, 255) * footerAlpha, false, false, null), 1, DrawingBlendingType.AlphaBlend);
+        DrawingManager.DrawOnHudLayer(new DrawRequest(footerTexture, new Vector2(0f, (float)((int)shake + GetScreenManager().ux().Viewport.Height - footerTexture.Height)), true, null, 0f, Vector2.One, Vector2.Zero, false, new Color(255, 255, 255) * footerAlpha, false, false, null), 1, DrawingBlendingType.AlphaBlend);
 
         // Title drops from above
-        position = new Vector2((float)((GetScreenManager().GetGraphicsDevice().Viewport.Width - titleTexture.Width) / 2), (int)shake + 279f - (1f - titleEase) * 800f);
+        position = new Vector2((float)((GetScreenManager().ux().Viewport.Width - titleTexture.Width) / 2), (int)shake + 279f - (1f - titleEase) * 800f);
         DrawingManager.DrawOnHudLayer(new DrawRequest(titleTexture, position, true, null, 0f, Vector2.One, Vector2.Zero, false, new Color(255, 255, 255) * titleAlpha, false, false, null), 1, DrawingBlendingType.AlphaBlend);
 
         if (revealProgress >= 1f)
         {
             // Anchored to the bottom-right corner and faded by both promptAlpha and menuAlpha.
-            promptText.DrawOnHud(new Vector2(GetScreenManager().GetGraphicsDevice().Viewport.Width - promptText.GetSize().X - 165f, (float)(GetScreenManager().GetGraphicsDevice().Viewport.Height - 150)), promptAlpha * menuAlpha, 1);
+            promptText.DrawOnHud(new Vector2(GetScreenManager().ux().Viewport.Width - promptText.GetSize().X - 165f, (float)(GetScreenManager().ux().Viewport.Height - 150)), promptAlpha * menuAlpha, 1);
         }
 
         if (particles != null)
@@ -541,7 +543,7 @@ public sealed class TitleScreen : GameScreen2
         GetScreenManager().AddScreen(mainMenu);
     }
 
-    protected override void OnStorageCleared()
+    protected override void CancelItem()
     {
     }
 
@@ -560,11 +562,11 @@ public sealed class TitleScreen : GameScreen2
         footerTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279181284));
 
         if (SceneManager.ParticleEffectManager == null)
-            SceneManager.ParticleEffectManager = new ParticleEffectManager(GetScreenManager().GetContent(), GetScreenManager().GetGraphicsDevice());
+            SceneManager.ParticleEffectManager = new ParticleEffectManager(GetScreenManager().GetContent(), GetScreenManager().ux());
 
         particles = SceneManager.ParticleEffectManager;
-        particles.RegisterParticleEffect(11, GameTypes.ParticleEffectType.TitleSparksLeft.ToString(), 1);
-        particles.RegisterParticleEffect(12, GameTypes.ParticleEffectType.TitleSparksRight.ToString(), 1);
+        particles.RegisterParticleEffect(11, GameTypes.ParticleEffectType.IntroSmokeLeft.ToString(), 1);
+        particles.RegisterParticleEffect(12, GameTypes.ParticleEffectType.IntroSmokeRight.ToString(), 1);
 
         SignedInGamer.SignedIn += signedInHandler;
 

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FloodedRenderEngine.Drawing;
 using System.Threading;
+using Abronium;
 
 /// <summary>
 /// Options screen with two sliders, text scale and UI scale, stepped with left/right and shown as
@@ -79,14 +80,14 @@ public sealed class VolumeMenuScreen : GameScreen
 
         // selectedEntry stays in 0..1, where 0 is the first bar and 1 the second. Moving past
         // either end only replays the cue.
-        if (input.IsPressed(Keys.Down, index) || input.IsPressed(Buttons.DPadDown, index) || input.IsPressed(Buttons.LeftThumbstickDown, index))
+        if (input.IsNewKeyPress(Keys.Down, index) || input.IsNewButtonPress(Buttons.DPadDown, index) || input.IsNewButtonPress(Buttons.LeftThumbstickDown, index))
         {
             if (selectedEntry < 1)
                 selectedEntry++;
             SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173526));
             dragArrowField = false;
         }
-        else if (input.IsPressed(Keys.Up, index) || input.IsPressed(Buttons.DPadUp, index) || input.IsPressed(Buttons.LeftThumbstickUp, index))
+        else if (input.IsNewKeyPress(Keys.Up, index) || input.IsNewButtonPress(Buttons.DPadUp, index) || input.IsNewButtonPress(Buttons.LeftThumbstickUp, index))
         {
             if (selectedEntry > 0)
                 selectedEntry--;
@@ -94,8 +95,8 @@ public sealed class VolumeMenuScreen : GameScreen
             dragArrowField = false;
         }
         //RIGHT PRESSED
-        else if ((input.IsPressed(Keys.Right, index) || input.IsPressed(Buttons.DPadRight, index) || input.IsPressed(Buttons.LeftThumbstickRight, index))
-             || (input.IsDown(Keys.Right, index) || input.IsDown(Buttons.DPadRight, index) || input.IsDown(Buttons.LeftThumbstickRight, index))
+        else if ((input.IsNewKeyPress(Keys.Right, index) || input.IsNewButtonPress(Buttons.DPadRight, index) || input.IsNewButtonPress(Buttons.LeftThumbstickRight, index))
+             || (input.IsKeyHeld(Keys.Right, index) || input.IsButtonHeld(Buttons.DPadRight, index) || input.IsButtonHeld(Buttons.LeftThumbstickRight, index))
              && LRTimer == 0.0f)
         {
             // Each step is 0.05, so the full 0..1 range is 20 steps.
@@ -126,8 +127,8 @@ public sealed class VolumeMenuScreen : GameScreen
                 LRTimer = 0.5f;
         }
         //LEFT PRESSED
-        else if ((input.IsPressed(Keys.Left, index) || input.IsPressed(Buttons.DPadLeft, index) || input.IsPressed(Buttons.LeftThumbstickLeft, index))
-             || (input.IsDown(Keys.Left, index) || input.IsDown(Buttons.DPadLeft, index) || input.IsDown(Buttons.LeftThumbstickLeft, index))
+        else if ((input.IsNewKeyPress(Keys.Left, index) || input.IsNewButtonPress(Buttons.DPadLeft, index) || input.IsNewButtonPress(Buttons.LeftThumbstickLeft, index))
+             || (input.IsKeyHeld(Keys.Left, index) || input.IsButtonHeld(Buttons.DPadLeft, index) || input.IsButtonHeld(Buttons.LeftThumbstickLeft, index))
              && LRTimer == 0.0f)
         {
             if (selectedEntry == 0)
@@ -157,7 +158,7 @@ public sealed class VolumeMenuScreen : GameScreen
             else
                 LRTimer = 0.5f;
         }
-        else if (input.IsPressed(Buttons.B, index) || input.IsPressed(Keys.Escape, index) || input.IsPressed(Keys.B, index) || input.IsPressed(Buttons.Back, index))
+        else if (input.IsNewButtonPress(Buttons.B, index) || input.IsNewKeyPress(Keys.Escape, index) || input.IsNewKeyPress(Keys.B, index) || input.IsNewButtonPress(Buttons.Back, index))
         {
             SoundManager.ApplyGlobalVariables();
             // Checking IsExiting keeps a second back press during the fade-out from raising the
@@ -166,11 +167,11 @@ public sealed class VolumeMenuScreen : GameScreen
                 OnMenuClosed(this, System.EventArgs.Empty);
             ExitScreen();
         }
-        else if (input.IsDown(Keys.Right, index) || input.IsDown(Buttons.DPadRight, index) || input.IsDown(Buttons.LeftThumbstickRight, index))
+        else if (input.IsKeyHeld(Keys.Right, index) || input.IsButtonHeld(Buttons.DPadRight, index) || input.IsButtonHeld(Buttons.LeftThumbstickRight, index))
         {
             dragArrowField = true;
         }
-        else if (input.IsDown(Keys.Left, index) || input.IsDown(Buttons.DPadLeft, index) || input.IsDown(Buttons.LeftThumbstickLeft, index))
+        else if (input.IsKeyHeld(Keys.Left, index) || input.IsButtonHeld(Buttons.DPadLeft, index) || input.IsButtonHeld(Buttons.LeftThumbstickLeft, index))
         {
             dragArrowField = true;
         }
@@ -198,10 +199,10 @@ public sealed class VolumeMenuScreen : GameScreen
 
     public override void Draw(float delta)
     {
-        GetScreenManager().FadeBackBufferToBlack(GetTransitionAlpha() * 0.9f, 1);
+        GetScreenManager().FadeScreen(GetTransitionAlpha() * 0.9f, 1);
 
         float scale = 0.5f;
-        Viewport v = GetScreenManager().GetGraphicsDevice().Viewport;
+        Viewport v = GetScreenManager().ux().Viewport;
         Vector2 p = new Vector2(v.Width, v.Height);
         // Top-left of a window centred in the viewport, moved by (50, 85) to the first row's
         // label.
@@ -220,7 +221,7 @@ public sealed class VolumeMenuScreen : GameScreen
         if (selectedEntry == 0)
             DrawingManager.DrawOnHudLayer(part, center, null, tint, 0f, new Vector2(20, part.Height * 0.5f - 17f), 1f, SpriteEffects.None, 0f, 1);
 
-        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText064(),
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText064,
             center, tint, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f, 1);
         Rectangle bg = new Rectangle((int)center.X + 160, (int)(center.Y - 27) + 20, 334, 52);
         // The fill width is proportional to the value. For example, 0.5 gives (int)(277 * 0.5) =
@@ -238,7 +239,7 @@ public sealed class VolumeMenuScreen : GameScreen
         if (selectedEntry == 1)
             DrawingManager.DrawOnHudLayer(part, center, null, tint, 0f, new Vector2(20, part.Height * 0.5f - 17f), 1f, SpriteEffects.None, 0f, 1);
 
-        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText065(),
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText065,
             center, tint, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f, 1);
         Rectangle bg2 = new Rectangle((int)center.X + 160, (int)(center.Y - 27) + 20, 334, 52);
         Rectangle fill2 = new Rectangle((int)center.X + 188, (int)(center.Y - 27) + 20, (int)(277 * settings.uiScale), 52);
@@ -254,7 +255,7 @@ public sealed class VolumeMenuScreen : GameScreen
         flashPos.X += 234;
         flashPos.Y += 371;
 
-        DrawingManager.DrawOnHudLayer(GetScreenManager().ButtonIcon, flashPos, null,
+        DrawingManager.DrawOnHudLayer(GetScreenManager().iconTexture, flashPos, null,
             new Color(255, 255, 255) * GetTransitionAlpha(), 0f, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
         flashPos.X += 38;
         flashPos.Y -= 3;

@@ -24,21 +24,21 @@ internal sealed class WeaponHudBar
 
         // last_count starts at the current active slot, so building the bar does not trigger the
         // animation.
-        if (this.mParent.GetProjectileSet() != null)
+        if (this.mParent.GetWeapons() != null)
         {
-            this.last_count = this.mParent.GetProjectileSet().ActiveIndex;
+            this.last_count = this.mParent.GetWeapons().SelectedIndex;
         }
     }
 
     public void Animate(float elapsed)
     {
-        if (this.mParent != null && this.mParent.GetProjectileSet() != null)
+        if (this.mParent != null && this.mParent.GetWeapons() != null)
         {
-            if (this.last_count != this.mParent.GetProjectileSet().ActiveIndex)
+            if (this.last_count != this.mParent.GetWeapons().SelectedIndex)
             {
                 this.renderscale = 1;
                 this.flag = true;
-                this.last_count = this.mParent.GetProjectileSet().ActiveIndex;
+                this.last_count = this.mParent.GetWeapons().SelectedIndex;
             }
         }
 
@@ -88,20 +88,20 @@ internal sealed class WeaponHudBar
 
         for (int i = 0; i < this.last_count; i++)
         {
-            if (this.mParent.GetProjectileSet() == null) { continue; }
-            if (this.mParent.GetProjectileSet().Count == 0) { continue; }
+            if (this.mParent.GetWeapons() == null) { continue; }
+            if (this.mParent.GetWeapons().Count == 0) { continue; }
 
             if (this.last_count == i) { break; }
             scalebase += 0.1F;
             position.X -= Size * scalebase;
         }
 
-        for (int i = 0; i < this.mParent.GetProjectileSet().Count; i++)
+        for (int i = 0; i < this.mParent.GetWeapons().Count; i++)
         {
-            if (this.mParent.GetProjectileSet() == null) { continue; }
-            if (this.mParent.GetProjectileSet().Count == 0) { continue; }
+            if (this.mParent.GetWeapons() == null) { continue; }
+            if (this.mParent.GetWeapons().Count == 0) { continue; }
             
-            var connectedWeapon = this.mParent.GetProjectileSet()[i];
+            var connectedWeapon = this.mParent.GetWeapons()[i];
             if (connectedWeapon == null) { continue; }
             if (connectedWeapon.PrimaryWeapon == null) { continue; }
 			
@@ -113,7 +113,7 @@ internal sealed class WeaponHudBar
             // The active slot is drawn at full opacity and the others at 60%.
             if (this.last_count == i) { weaponColor = Color.White * this.scale; }
 
-            var weaponTile = weaponMaterial.Tiles[connectedWeapon.PrimaryWeapon.GetTileIndex()];
+            var weaponTile = weaponMaterial.Tiles[connectedWeapon.PrimaryWeapon.GetAmmoCost()];
             var rectangle = weaponTile.SourceRectangle;
 
 			FloodedRenderEngine.Drawing.DrawingManager.DrawOnLayer (new FloodedRenderEngine.Drawing.DrawRequest (weaponMaterial.Texture, position, true, rectangle, 0F, new Vector2 (scale), new Vector2 (0.5F), true, weaponColor, false, false, null), LayerDepth, FloodedRenderEngine.Drawing.DrawingBlendingType.AlphaBlend);

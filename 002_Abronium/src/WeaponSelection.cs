@@ -88,9 +88,9 @@ public sealed class WeaponSelection : List<ConnectedWeapons>
             // This reads SelectedWeapon without a null check, so SetSelectedById needs a current
             // selection for any id other than -1.
             if (this.SelectedWeapon.PrimaryWeapon != null)
-                found = this.FindById(this.SelectedWeapon.PrimaryWeapon.a());
+                found = this.FindById(this.SelectedWeapon.PrimaryWeapon.IsSolid());
             if (found == null)
-                found = GameSession.MatchState.b[weaponId].a(ship);
+                found = GameSession.Match.factions[weaponId].CreateConnectedWeapons(ship);
             this.SelectedWeapon = found;
         }
         this.owner.IsDirty = true;

@@ -18,6 +18,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
+using Abronium;
 
 /// <summary>
 /// Looks up strings by id from an embedded resource. Each result is interned and cached, so later
@@ -251,28 +252,28 @@ internal sealed class SpawnSet : CameraTrack
     {
         Texture2D texture2D = content.Load<Texture2D>(StringDecoder.GetString(279172344));
         this.CameraSteps = new List<CameraMover>();
-        this.CameraSteps.Add(new CameraMover(SpawnKind.Overview, SettingPair.Empty(), 0.6f, 2.5f));
-        this.CameraSteps.Add(new CameraMover(SpawnKind.FixedPoint, new SettingPair(0, 0, 0, 0), 1.7f, 2f));
-        this.CameraSteps.Add(new CameraMover(SpawnKind.Player, SettingPair.Empty(), 1.7f, 2f));
-        this.CameraSteps.Add(new CameraMover(SpawnKind.Player, SettingPair.Empty(), 1f, 4f));
-        this.CameraSteps.Add(new CameraMover(SpawnKind.Enemy, SettingPair.Empty(), 1f, 1.5f));
-        this.CameraSteps.Add(new CameraMover(SpawnKind.Goal, SettingPair.Empty(), 1f, 2.5f));
-        this.CameraSteps.Add(new CameraMover(SpawnKind.Goal, SettingPair.Empty(), 1.7f, 4f));
+        this.CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 0.6f, 2.5f));
+        this.CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamicChaser, new SettingPair(0, 0, 0, 0), 1.7f, 2f));
+        this.CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamicTarget, SettingPair.Empty(), 1.7f, 2f));
+        this.CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamicTarget, SettingPair.Empty(), 1f, 4f));
+        this.CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamicOpponentClosestToTarget, SettingPair.Empty(), 1f, 1.5f));
+        this.CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1f, 2.5f));
+        this.CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.7f, 4f));
         this.DrawSteps = new List<Banner>();
-        this.DrawSteps.Add(new Banner(Banner.BannerStyle.Picture, string.Empty, texture2D, 2.5f));
+        this.DrawSteps.Add(new Banner(Banner.BannerStyle.Race, string.Empty, texture2D, 2.5f));
         this.DrawSteps.Add(new Banner(new List<int>(), string.Empty, 1f));
-        this.DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText111(), 3f));
-        this.DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText098(), 4f));
+        this.DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText111, 3f));
+        this.DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText098, 4f));
         // The fourth config setting decides which of two localized banners is shown.
         if (GameHost.Config[2].SettingValue == 0)
         {
-            this.DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText095(), 4f));
+            this.DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText095, 4f));
         }
         else
         {
-            this.DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText096(), 4f));
+            this.DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText096, 4f));
         }
-        this.DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText084(), 4f));
+        this.DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText084, 4f));
         // Reset runs only after both lists are built.
         this.Reset();
     }
@@ -487,7 +488,7 @@ public sealed class SaveStorage
     public string rootPath = string.Empty;
     public SaveStorage(string path)
     {
-        IAsyncResult asyncResult = GameHost.Config.GetStorageDevice().BeginOpenContainer(GameProgress.saveContainerName, null, null);
+        IAsyncResult asyncResult = GameHost.Config.GetStorageDevice().BeginOpenContainer(GameProgress.saveFolder, null, null);
         // Blocks the calling thread until the container opens. If opening fails, the container
         // stays null and every later call falls into its catch.
         asyncResult.AsyncWaitHandle.WaitOne();
@@ -672,14 +673,14 @@ public sealed class GameRoot : DrawableGameComponent
     {
         return base.Game;
     }
-    public GraphicsDevice GetGraphicsDevice()
+    public GraphicsDevice ux()
     {
         return base.GraphicsDevice;
     }
     /// <summary>
     /// Returns the total seconds accumulated by Update, not the time of the last frame.
     /// </summary>
-    public float GetElapsedSeconds()
+    public float uy()
     {
         return this.totalTime;
     }
@@ -695,7 +696,7 @@ public sealed class GameRoot : DrawableGameComponent
     {
         return this.font;
     }
-    public OverlayComponent GetOverlayComponent()
+    public OverlayComponent GetStickyView()
     {
         return this.overlay;
     }
@@ -723,8 +724,8 @@ public sealed class GameRoot : DrawableGameComponent
     }
     protected override void LoadContent()
     {
-        this.spriteBatch = new SpriteBatch(this.GetGraphicsDevice());
-        DrawingManager.LoadContent(this.GetGraphicsDevice());
+        this.spriteBatch = new SpriteBatch(this.ux());
+        DrawingManager.LoadContent(this.ux());
         this.backdropTexture = this.content.Load<Texture2D>(StringDecoder.GetString(279182439));
         this.font = this.content.Load<SpriteFont>(StringDecoder.GetString(279169844));
         IconText.LoadIcons(this.content);
@@ -738,7 +739,7 @@ public sealed class GameRoot : DrawableGameComponent
         this.iconTexture = this.content.Load<Texture2D>(StringDecoder.GetString(279180991));
         this.panelTexture = this.content.Load<Texture2D>(StringDecoder.GetString(279180890));
         this.buttonTexture = this.content.Load<Texture2D>(StringDecoder.GetString(279180917));
-        GameScreen2.LoadSharedContent(this.content);
+        GameScreen2.LoadTextures(this.content);
         // The ready flag is set before screens already on the stack load, so their loaders can see
         // shared content as available.
         GameRoot.contentReady = true;
@@ -765,7 +766,7 @@ public sealed class GameRoot : DrawableGameComponent
         this.iconTexture = null;
         this.panelTexture = null;
         this.buttonTexture = null;
-        GameScreen2.UnloadSharedContent();
+        GameScreen2.UnloadTextures();
         ScoreboardScreen.UnloadTextures();
         foreach (GameScreen screen in this.screens)
         {
@@ -830,7 +831,7 @@ public sealed class GameRoot : DrawableGameComponent
     {
         DrawingManager.RenderTargetManager.SwitchTo(RenderTargetInstance.Main);
         float totalSeconds = (float)gameTime.ElapsedGameTime.TotalSeconds;
-        FloodedCore.DrawIceCreamScene(this.GetGraphicsDevice(), totalSeconds, SceneManager.ActiveScene);
+        FloodedCore.DrawIceCreamScene(this.ux(), totalSeconds, SceneManager.ActiveScene);
         if (this.hasActiveScreen && this.activeScreen.IsContentLoaded)
         {
             this.activeScreen.Draw(totalSeconds);
@@ -870,7 +871,7 @@ public sealed class GameRoot : DrawableGameComponent
         }
         // Everything renders into the main target, which is then copied to the back buffer
         // opaquely at the origin.
-        this.GetGraphicsDevice().Clear(Color.Black);
+        this.ux().Clear(Color.Black);
         DrawingManager.IgnoreClearBeforeRendering = true;
         FloodedCore.RenderIceCream();
         DrawingManager.RenderTargetManager.SwitchTo(RenderTargetInstance.BackBuffer);
@@ -997,14 +998,14 @@ public sealed class GameRoot : DrawableGameComponent
     }
     public void FadeScreen(float alpha, int layer)
     {
-        Viewport viewport = this.GetGraphicsDevice().Viewport;
+        Viewport viewport = this.ux().Viewport;
         DrawingManager.DrawFilledRectangle(layer, Vector2.Zero, new Vector2((float)viewport.Width, (float)viewport.Height), new Color(0, 0, 0) * alpha, true, DrawingBlendingType.NormalBlend);
     }
-    public string ResolveLocalizedPath(string assetName)
+    public string GetLocalizedAssetPath(string assetName)
     {
         // Tries the full culture name, then the two-letter language. For "Title" under en-US that
         // is "Title.en-US", then "Title.en", then plain "Title".
-        string[] cultureNames = new string[] { LocalizedStrings.Culture().Name, LocalizedStrings.Culture().TwoLetterISOLanguageName };
+        string[] cultureNames = new string[] { LocalizedStrings.Culture.Name, LocalizedStrings.Culture.TwoLetterISOLanguageName };
         for (int i = 0; i < cultureNames.Length; i++)
         {
             string cultureName = cultureNames[i];
@@ -1036,7 +1037,7 @@ public sealed class GameRoot : DrawableGameComponent
             // Tears down every screen, then returns to the title screen with a notice.
             this.ExitScreens(true);
             this.AddScreen(new TitleScreen());
-            MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062(), LocalizedStrings.LocalizedText176().Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)));
+            MessageBoxScreen messageBox = new MessageBoxScreen(LocalizedStrings.LocalizedText062, LocalizedStrings.LocalizedText176.Replace(StringDecoder.GetString(279173448), StringDecoder.GetString(279173471)));
             this.AddScreen(messageBox);
             this.overlay.Visible = false;
             this.signingOut = false;

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 
 namespace Microsoft.Xna.Framework.Net
@@ -35,6 +34,8 @@ namespace Microsoft.Xna.Framework.Net
     {
         private readonly List<LocalNetworkGamer> localGamers = new List<LocalNetworkGamer>();
         private readonly List<NetworkGamer> allGamers = new List<NetworkGamer>();
+        private readonly GamerCollection<LocalNetworkGamer> localGamerCollection;
+        private readonly GamerCollection<NetworkGamer> allGamerCollection;
         private EventHandler<GamerJoinedEventArgs> gamerJoined;
         private bool gameStartPending;
         private bool gameEndPending;
@@ -47,6 +48,8 @@ namespace Microsoft.Xna.Framework.Net
 
         private NetworkSession(NetworkSessionType sessionType, int maxLocalGamers, int maxGamers, int privateGamerSlots, NetworkSessionProperties sessionProperties)
         {
+            localGamerCollection = new GamerCollection<LocalNetworkGamer>(localGamers);
+            allGamerCollection = new GamerCollection<NetworkGamer>(allGamers);
             SessionType = sessionType;
             MaxGamers = maxGamers;
             PrivateGamerSlots = privateGamerSlots;
@@ -75,12 +78,12 @@ namespace Microsoft.Xna.Framework.Net
 
         public GamerCollection<LocalNetworkGamer> LocalGamers
         {
-            get { return new GamerCollection<LocalNetworkGamer>(localGamers); }
+            get { return localGamerCollection; }
         }
 
         public GamerCollection<NetworkGamer> AllGamers
         {
-            get { return new GamerCollection<NetworkGamer>(allGamers); }
+            get { return allGamerCollection; }
         }
 
         public NetworkGamer Host

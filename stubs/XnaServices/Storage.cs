@@ -2,7 +2,6 @@
 // this machine; a container is a folder named after the container, in the user's data folder.
 using System;
 using System.IO;
-using Microsoft.Xna.Framework;
 
 namespace Microsoft.Xna.Framework.Storage
 {

@@ -12,9 +12,7 @@ using System.Xml;
 using GameTypes;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using AbroniumTypes;
 using FarseerPhysics;
-using AbroniumData.Types;
 using System.Xml.Serialization;
 
 namespace Abronium
@@ -63,7 +61,7 @@ namespace Abronium
 
         /// <summary>
         /// Records a lap only for a ship that has no finish time yet, is not spectating, has
-        /// IsHidden set and is in a mode other than Racing. Every other contact passes straight to
+        /// IsHidden set and is in a mode other than LAPRACE. Every other contact passes straight to
         /// the base class.
         /// </summary>
         public override bool Touch(PhysicsItem mo)
@@ -72,7 +70,7 @@ namespace Abronium
             {
                 PlayerShip player = (PlayerShip)mo;
 
-                if (player.FinishTime.TotalSeconds <= 0 && !player.IsSpectator() && player.IsHidden && AbroniumData.Map.currentGameMode != AbroniumData.MapTypes.Racing)
+                if (player.FinishTime.TotalSeconds <= 0 && !player.IsSpawnProtected() && player.IsHidden && AbroniumData.Map.currentGameMode != AbroniumData.MapTypes.LAPRACE)
                 {
                     // When either config check holds, the lap time is also added to the context's
                     // running Time. Otherwise the finish time is only stored.
@@ -290,7 +288,7 @@ namespace Abronium
                 pullPhysics = false;
             }
 
-            if (Owner.GetControls().Use)
+            if (Owner.GetInput().Use)
             {
                 this.intentionToFire = true;
 
@@ -368,7 +366,7 @@ namespace Abronium
 
                     this.wait = false;
                 }
-                else if (!pullPhysics && this.wait && !Owner.GetControls().Use && this.firstTimeClickShoot)
+                else if (!pullPhysics && this.wait && !Owner.GetInput().Use && this.firstTimeClickShoot)
                 {
                     this.SetRotation(delta);
                 }
@@ -376,11 +374,11 @@ namespace Abronium
 
             // Aim up pays rope out and aim down reels it in, both at half speed. Reeling in by aim
             // needs an attached target and bRetracting cleared.
-            if (Owner.GetControls().Aim.Y < -0.1f)
+            if (Owner.GetInput().Aim.Y < -0.1f)
             {
                 this.SetRotationInternal(delta * 0.5f);
             }
-            else if (Owner.GetControls().Aim.Y > 0.1f && this.mag != null && this.mag.IsInitialized && this.mag.GetAttached() != null && this.bRetracting == false)
+            else if (Owner.GetInput().Aim.Y > 0.1f && this.mag != null && this.mag.IsInitialized && this.mag.GetAttached() != null && this.bRetracting == false)
             {
                 this.SetRotation(delta * 0.5f);
             }
@@ -613,7 +611,7 @@ namespace Abronium
 
             RopeMagnet.particles = particleManager;
 
-            particleManager.RegisterParticleSystem((int)GameTypes.ParticleSystemType.ROPE_ATTATCH, GameTypes.ParticleSystemType.ROPE_ATTATCH.ToString());
+            particleManager.RegisterParticleSystem((int)GameTypes.ParticleSystemType.RopeMagnet, GameTypes.ParticleSystemType.RopeMagnet.ToString());
 
             RopeLink.LoadContent(game.GetContent());
         }
@@ -713,7 +711,7 @@ namespace Abronium
                 // Other links sit at GetSize().X from the previous link, in the direction they
                 // already lie in. Their velocity is cleared when either neighbour drifts beyond
                 // two half extents. The last link's outer neighbour is the magnet.
-                BatchRemovalCollection<RopeLink> links = Owner.GetWeapon().GetLinks();
+                BatchRemovalCollection<RopeLink> links = Owner.GetRopeGun().GetLinks();
 
                 RopeLink previous = links[LinkIndex - 1];
 
@@ -724,7 +722,7 @@ namespace Abronium
                 }
                 else
                 {
-                    next = Owner.GetWeapon().GetMagnet();
+                    next = Owner.GetRopeGun().GetMagnet();
                 }
 
                 Vector2 zero = Vector2.Zero;
@@ -908,7 +906,7 @@ namespace Abronium
             if (!IsInitialized && RopeMagnet.particles != null)
             {
                 if (this.trail == null)
-                    this.trail = new PersonalParticleEmittor(60f, particles.GetParticleSystem((int)ParticleSystemType.ROPE_ATTATCH), Position, Velocity, false);
+                    this.trail = new PersonalParticleEmittor(60f, particles.GetParticleSystem((int)ParticleSystemType.RopeMagnet), Position, Velocity, false);
                 else this.trail.Resume();
             }
 
@@ -928,11 +926,11 @@ namespace Abronium
         /// </summary>
         public override bool Touch(PhysicsItem mo)
         {
-            if (Owner.GetWeapon().IsHeld() && mo.IsLocked())
+            if (Owner.GetRopeGun().IsHeld() && mo.IsLocked())
             {
                 if (this.connectedTarget == null || !connectedTarget.IsInitialized)
                 {
-                    if (mo is WorldMapObject && ((WorldMapObject)mo).IsSolid() != null && ((WorldMapObject)mo).IsSolid().GetWeapon() != null && ((WorldMapObject)mo).IsSolid().GetWeapon().GetMagnet() != null && ((WorldMapObject)mo).IsSolid().GetWeapon().GetMagnet().connectedTarget == mo)
+                    if (mo is WorldMapObject && ((WorldMapObject)mo).IsSolid() != null && ((WorldMapObject)mo).IsSolid().GetRopeGun() != null && ((WorldMapObject)mo).IsSolid().GetRopeGun().GetMagnet() != null && ((WorldMapObject)mo).IsSolid().GetRopeGun().GetMagnet().connectedTarget == mo)
                         return false;
 
                     this.connectedTarget = mo;
@@ -972,7 +970,7 @@ namespace Abronium
 
             // Reads the link at pLink - 1, so at least one live link must exist while the magnet
             // updates.
-            RopeLink lastLink = Owner.GetWeapon().GetLinks()[Owner.GetWeapon().IsMovable() - 1];
+            RopeLink lastLink = Owner.GetRopeGun().GetLinks()[Owner.GetRopeGun().IsMovable() - 1];
 
             Vector2 toMagnet = Vector2.Zero;
             toMagnet.X = Position.X - lastLink.Position.X;
@@ -990,7 +988,7 @@ namespace Abronium
             if (distanceSquared > (lastLink.GetHalfExtent() + GetHalfExtent()) * (lastLink.GetHalfExtent() + GetHalfExtent()))
                 Velocity = Vector2.Zero;
 
-            if (!Owner.GetWeapon().IsHeld() && this.connectedTarget != null)
+            if (!Owner.GetRopeGun().IsHeld() && this.connectedTarget != null)
                 this.Attach(null);
 
             if (this.connectedTarget != null)
@@ -1150,7 +1148,7 @@ namespace Abronium
         {
             base.SetUp(map, owner);
             this.initialTeam = owner.GameContext;
-            this.team = GameSession.Match.Teams.GetNextTeamA(owner.GameContext);
+            this.team = GameSession.Match.teams.GetNextTeamA(owner.GameContext);
 
             IsBobbing = false;
             isVisible = false;
@@ -1296,7 +1294,7 @@ namespace Abronium
         public static void LoadContent(GameRoot game, IngameMessageManager messages, ParticleEffectManager particleManager, AbroniumData.Map currentMap)
         {
             GeometricPrimitive.isPrepared = true;
-            GeometricPrimitive.graphicsDevice = game.GetGraphicsDevice();
+            GeometricPrimitive.graphicsDevice = game.ux();
         }
 
         public static void UnloadContent()

@@ -13,7 +13,6 @@ using FarseerPhysics.Dynamics.Joints;
 using FloodedRenderEngine;
 using FloodedRenderEngine.SceneItems;
 
-using AbroniumTypes;
 using AbroniumData;
 using GameTypes;
 using Microsoft.Xna.Framework.Net;
@@ -77,15 +76,15 @@ namespace Abronium
             isSelected = true;
 
             indexMain = -1;
-            if (Context.MaterialIndex.ContainsKey(3))
+            if (Context.tileIndexMap.ContainsKey(3))
             {
-                indexMain = Context.MaterialIndex[3];
+                indexMain = Context.tileIndexMap[3];
             }
 
             indexOverlay = -1;
-            if (Context.MaterialIndex.ContainsKey(2))
+            if (Context.tileIndexMap.ContainsKey(2))
             {
-                indexOverlay = Context.MaterialIndex[2];
+                indexOverlay = Context.tileIndexMap[2];
             }
         }
 
@@ -99,10 +98,10 @@ namespace Abronium
         {
 
             // Draw main.
-            Draw(timeDelta, _spriteBatch, Context.Sprites.Texture, Context.Sprites.Tiles[indexMain].SourceRectangle, Color.White, camera);
+            Draw(timeDelta, _spriteBatch, Context.Material.Texture, Context.Material.Tiles[indexMain].SourceRectangle, Color.White, camera);
 
             // Draw overlayBase.
-            Draw(timeDelta, _spriteBatch, Context.Sprites.Texture, Context.Sprites.Tiles[indexOverlay].SourceRectangle, team.Color, camera);
+            Draw(timeDelta, _spriteBatch, Context.Material.Texture, Context.Material.Tiles[indexOverlay].SourceRectangle, team.Color, camera);
         }
 
         public override void Update(float timeDelta)
@@ -136,27 +135,27 @@ namespace Abronium
                     SoundManager.PlayCueAt(EventCategory.Ingame_Events, "", this);
 
                     otherBase.GetTeam().Score += 1;
-                    GameRef.ShowMessage(IngameMessageType.TeamScored, otherBase.Position);
+                    GameRef.ShowMessage(IngameMessageType.CTFFlag, otherBase.Position);
 
                     // The carrier is told off if the flag is its own team's and rewarded if it
                     // belongs to another team; these counters go into RoundAssists and
                     // RoundDeaths.
                     if (GetTeam().TeamNr == Owner.GameContext.TeamNr)
                     {
-                        Owner.GetSound().TryPlay(-500, 0f, AbroniumRes.Sounds.CTF_MinusPointForCarrierCarrier);
+                        Owner.GetCombo().RegisterHit(-500, 0f, AbroniumRes.Sounds.CTF_MinusPointForCarrierCarrier);
                         Owner.RoundAssists++;
                     }
                     if (GetTeam().TeamNr != Owner.GameContext.TeamNr)
                     {
-                        Owner.GetSound().TryPlay(1000, 1f, AbroniumRes.Sounds.CTF_PointForCarrier);
+                        Owner.GetCombo().RegisterHit(1000, 1f, AbroniumRes.Sounds.CTF_PointForCarrier);
                         Owner.RoundDeaths++;
                     }
 
                     // The flag is detached from the carrier's magnet before it dies so the rope
                     // does not keep hold of it.
-                    if (Owner.GetWeapons().GetRopeMagnet() != null && Owner.GetWeapons().GetRopeMagnet().GetAttached() == this)
+                    if (Owner.GetRopeGun().GetMagnet() != null && Owner.GetRopeGun().GetMagnet().GetAttached() == this)
                     {
-                        Owner.GetWeapons().GetRopeMagnet().Attach(null);
+                        Owner.GetRopeGun().GetMagnet().Attach(null);
                     }
 
                     base.Die(otherBase, false);
@@ -164,7 +163,7 @@ namespace Abronium
             }
 
             // An enemy ship that is already towing this flag passes through it.
-            if (_this is PlayerShip && ((PlayerShip)_this).GameContext != GetTeam() && ((PlayerShip)_this).GetWeapons().GetRopeMagnet() != null && ((PlayerShip)_this).GetWeapons().GetRopeMagnet().GetAttached() == this)
+            if (_this is PlayerShip && ((PlayerShip)_this).GameContext != GetTeam() && ((PlayerShip)_this).GetRopeGun().GetMagnet() != null && ((PlayerShip)_this).GetRopeGun().GetMagnet().GetAttached() == this)
             {
                 return false;
             }
@@ -176,7 +175,7 @@ namespace Abronium
             {
                 // Ownership moves to the touching ship unless the current owner is towing the
                 // flag.
-                if (Owner == null || Owner.GetWeapons().GetRopeMagnet() == null || Owner.GetWeapons().GetRopeMagnet().GetAttached() != this)
+                if (Owner == null || Owner.GetRopeGun().GetMagnet() == null || Owner.GetRopeGun().GetMagnet().GetAttached() != this)
                 {
                     Owner = (PlayerShip)_this;
                 }
@@ -184,7 +183,7 @@ namespace Abronium
             }
             if (_this is GravityProjectile_Attract || _this is GravityProjectile_Repelle)
             {
-                if (Owner == null || Owner.GetWeapons().GetRopeMagnet() == null || Owner.GetWeapons().GetRopeMagnet().GetAttached() != this)
+                if (Owner == null || Owner.GetRopeGun().GetMagnet() == null || Owner.GetRopeGun().GetMagnet().GetAttached() != this)
                 {
                     Owner = ((Projectile)_this).IsSolid();
                 }
@@ -199,7 +198,7 @@ namespace Abronium
             loaded = true;
             // Make sure we loaded the needed content
             if (_root.GetContent() == null)
-                throw new ArgumentNullException(AbroniumRes.Resources.Gen_ContentManager);
+                throw new ArgumentNullException(StringDecoder.GetString(279174098));
 
             CTFFlag.GameRef = _messages;
         }

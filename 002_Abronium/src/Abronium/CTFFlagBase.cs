@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using FloodedRenderEngine;
 using FloodedRenderEngine.SceneItems;
 
-using AbroniumTypes;
 using AbroniumData;
 using GameTypes;
 using Microsoft.Xna.Framework.Net;
@@ -85,21 +84,21 @@ namespace Abronium
             checkForPlayer = 0;
 
             indexMain = -1;
-            if (Context.MaterialIndex.ContainsKey(3))
+            if (Context.tileIndexMap.ContainsKey(3))
             {
-                indexMain = Context.MaterialIndex[3];
+                indexMain = Context.tileIndexMap[3];
             }
 
             indexNotify = -1;
-            if (Context.MaterialIndex.ContainsKey(4))
+            if (Context.tileIndexMap.ContainsKey(4))
             {
-                indexNotify = Context.MaterialIndex[4];
+                indexNotify = Context.tileIndexMap[4];
             }
 
             indexNotify2 = -1;
-            if (Context.MaterialIndex.ContainsKey(5))
+            if (Context.tileIndexMap.ContainsKey(5))
             {
-                indexNotify2 = Context.MaterialIndex[5];
+                indexNotify2 = Context.tileIndexMap[5];
             }
         }
 
@@ -112,24 +111,24 @@ namespace Abronium
                 stolenFlag = false;
 
                 //check if one of my team stands on this spot
-                int count = GameSession.Match.Players.Length;
+                int count = GameSession.Match.players.Length;
                 for (int i = 0; i < count; i++)
                 {
                     // Only visible, initialized ships within 300 units are counted.
-                    if (GameSession.Match.Players[i] != null && GameSession.Match.Players[i].IsVisible() && GameSession.Match.Players[i].Character() != null && GameSession.Match.Players[i].Character().IsInitialized && GameSession.Match.Players[i].Character().GetWeapons() != null && Vector2.Distance(GameSession.Match.Players[i].Character().Position, Position) < 300f)
+                    if (GameSession.Match.players[i] != null && GameSession.Match.players[i].IsVisible && GameSession.Match.players[i].Character() != null && GameSession.Match.players[i].Character().IsInitialized && GameSession.Match.players[i].Character().GetWeapons() != null && Vector2.Distance(GameSession.Match.players[i].Character().Position, Position) < 300f)
                     {
-                        PlayerShip p = GameSession.Match.Players[i].Character();
+                        PlayerShip p = GameSession.Match.players[i].Character();
                         
                         if (p.GameContext.TeamNr == team.TeamNr)
                         {
-                            if (p.GetWeapons().GetRopeMagnet() != null && p.GetWeapons().GetRopeMagnet().IsInitialized && p.GetWeapons().GetRopeMagnet().GetAttached() is CTFFlag && p.GetWeapons().GetRopeMagnet().GetAttached().IsInitialized && ((CTFFlag)p.GetWeapons().GetRopeMagnet().GetAttached()).GetTeam().TeamNr != team.TeamNr)
+                            if (p.GetRopeGun().GetMagnet() != null && p.GetRopeGun().GetMagnet().IsInitialized && p.GetRopeGun().GetMagnet().GetAttached() is CTFFlag && p.GetRopeGun().GetMagnet().GetAttached().IsInitialized && ((CTFFlag)p.GetRopeGun().GetMagnet().GetAttached()).GetTeam().TeamNr != team.TeamNr)
                             {
                                 onBase = true;
                             }
                         }
                         else if(p.GameContext.TeamNr != team.TeamNr)
                         {
-                            if (p.GetWeapons().GetRopeMagnet() == null || !p.GetWeapons().GetRopeMagnet().IsInitialized || p.GetWeapons().GetRopeMagnet().GetAttached() == null || !p.GetWeapons().GetRopeMagnet().GetAttached().IsInitialized)
+                            if (p.GetRopeGun().GetMagnet() == null || !p.GetRopeGun().GetMagnet().IsInitialized || p.GetRopeGun().GetMagnet().GetAttached() == null || !p.GetRopeGun().GetMagnet().GetAttached().IsInitialized)
                             {
                                 stolenFlag = true;
                             }
@@ -187,16 +186,16 @@ namespace Abronium
         public override void DrawMarkers(float timeDelta, SpriteBatch _spriteBatch, Camera camera)
         {
 
-            Draw(timeDelta, _spriteBatch, Context.Sprites.Texture, Context.Sprites.Tiles[indexMain].SourceRectangle, Color.White, camera);
+            Draw(timeDelta, _spriteBatch, Context.Material.Texture, Context.Material.Tiles[indexMain].SourceRectangle, Color.White, camera);
 
             if (onBaseA > 0)
             {
-                Draw(timeDelta, _spriteBatch, Context.Sprites.Texture, Context.Sprites.Tiles[indexNotify].SourceRectangle, new Color(1f,1f,1f) * (onBaseA*blinkCount), camera);
+                Draw(timeDelta, _spriteBatch, Context.Material.Texture, Context.Material.Tiles[indexNotify].SourceRectangle, new Color(1f,1f,1f) * (onBaseA*blinkCount), camera);
             }
 
             if (stolenFlagA > 0)
             {
-                Draw(timeDelta, _spriteBatch, Context.Sprites.Texture, Context.Sprites.Tiles[indexNotify2].SourceRectangle, new Color(1f, 1f, 1f) * (stolenFlagA * blinkCount), camera);
+                Draw(timeDelta, _spriteBatch, Context.Material.Texture, Context.Material.Tiles[indexNotify2].SourceRectangle, new Color(1f, 1f, 1f) * (stolenFlagA * blinkCount), camera);
             }
         }
 

@@ -214,13 +214,13 @@ namespace Abronium {
             int playerCount = 0;
 
             // Search the other player
-            for (int i = 0; i < GameSession.Match.Players.Length; i++) {
+            for (int i = 0; i < GameSession.Match.players.Length; i++) {
                 // If PlayerCount is equal to the playerIndex, take this gamecharacter as target
-                if (i != playerIndex && GameSession.Match.Players[i] != null && GameSession.Match.Players[i].Character != null) {
+                if (i != playerIndex && GameSession.Match.players[i] != null && GameSession.Match.players[i].Character() != null) {
                     // playerCount counts only eligible players, so empty slots and the viewing
                     // player are skipped in the numbering.
                     if (playerCount == this.sectorDrawInfo.FirstPair[0]) {
-                        bombTargetPosition = GameSession.Match.Players[i].Character.Position;
+                        bombTargetPosition = GameSession.Match.players[i].Character().Position;
                         break;
                     }
                     playerCount++;
@@ -237,13 +237,13 @@ namespace Abronium {
                 int playerCount = 0;
 
                 // Search the opponent closest to the bombtarget
-                for (int i = 0; i < GameSession.Match.Players.Length; i++) {
+                for (int i = 0; i < GameSession.Match.players.Length; i++) {
                     // Check is another player, player is available and player from a different team
-                    if (i != playerIndex && GameSession.Match.Players[i] != null && GameSession.Match.Players[i].Character != null
-                        && GameSession.Match.Players[i].Character.GameContext.TeamIndex != GameSession.Match.Players[playerIndex].Character.GameContext.TeamIndex) {
+                    if (i != playerIndex && GameSession.Match.players[i] != null && GameSession.Match.players[i].Character() != null
+                        && GameSession.Match.players[i].Character().GameContext.TeamIndex != GameSession.Match.players[playerIndex].Character().GameContext.TeamIndex) {
                         // If PlayerCount is equal to the playerIndex, take this gamecharacter as target
                         if (playerCount == this.sectorDrawInfo.FirstPair[0]) {
-                            bombTargetPosition = GameSession.Match.Players[i].Character.Position;
+                            bombTargetPosition = GameSession.Match.players[i].Character().Position;
                             break;
                         }
                         playerCount++;

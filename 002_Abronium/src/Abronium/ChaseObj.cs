@@ -14,7 +14,6 @@ using FarseerPhysics.Dynamics.Joints;
 using FloodedRenderEngine;
 using FloodedRenderEngine.SceneItems;
 
-using AbroniumTypes;
 using AbroniumData;
 using GameTypes;
 
@@ -72,11 +71,11 @@ namespace Abronium
             if (ringAlpha > 0)
             {
                 Vector2 origin = new Vector2(200);
-                Draw(timeDelta, _spriteBatch, Context.Sprites.Texture, Context.Sprites.Tiles[Context.MaterialIndex[4]].SourceRectangle, spin, Position, origin, Color.White * ringAlpha, camera);
-                Draw(timeDelta, _spriteBatch, Context.Sprites.Texture, Context.Sprites.Tiles[Context.MaterialIndex[5]].SourceRectangle, -spin, Position, origin, Color.White * ringAlpha, camera);
+                Draw(timeDelta, _spriteBatch, Context.Material.Texture, Context.Material.Tiles[Context.tileIndexMap[4]].SourceRectangle, spin, Position, origin, Color.White * ringAlpha, camera);
+                Draw(timeDelta, _spriteBatch, Context.Material.Texture, Context.Material.Tiles[Context.tileIndexMap[5]].SourceRectangle, -spin, Position, origin, Color.White * ringAlpha, camera);
             }
 
-            Draw(timeDelta, _spriteBatch, Context.Sprites.Texture, Context.Sprites.Tiles[Context.MaterialIndex[3]].SourceRectangle, spin, Position, GetSize(), tint, camera);
+            Draw(timeDelta, _spriteBatch, Context.Material.Texture, Context.Material.Tiles[Context.tileIndexMap[3]].SourceRectangle, spin, Position, GetSize(), tint, camera);
         }
 
         #endregion
@@ -139,7 +138,7 @@ namespace Abronium
                     ((PlayerShip)chaseTarget).Velocity = ((PlayerShip)chaseTarget).Velocity * 0.99f;
 
                     int curCountDown = 0;
-                    if (GameSession.Match.Options.TeamMatch)
+                    if (GameSession.Match.map.TeamMatch)
                     {
                         // Team matches count against the team's shared time, free-for-all against
                         // the holder's own time.
@@ -207,7 +206,7 @@ namespace Abronium
             loaded = true;
 
             if (_root.GetContent() == null)
-                throw new ArgumentNullException(AbroniumRes.Resources.Gen_ContentManager);
+                throw new ArgumentNullException(StringDecoder.GetString(279174098));
         }
 
         public static void UnloadContent()

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using FloodedRenderEngine;
 using FloodedRenderEngine.SceneItems;
 
-using AbroniumTypes;
 using AbroniumData;
 using GameTypes;
 using Microsoft.Xna.Framework.Net;
@@ -61,28 +60,28 @@ namespace Abronium
             isHighlighted = false;
             isVisible = false;
 
-            GameSession.Match.GameEmitables.Add(this);
+            GameSession.Match.effectPool.Add(this);
             // The index is this checkpoint's place in the shared list and is compared with
             // CheckPointTargetIndex to find the active target.
-            index = GameSession.Match.GameEmitables.IndexOf(this);
+            index = GameSession.Match.effectPool.IndexOf(this);
 
             // -1 marks a missing tile; the draw calls index Tiles with these values as they are.
             indexMain = -1;
-            if (Context.MaterialIndex.ContainsKey(3))
+            if (Context.tileIndexMap.ContainsKey(3))
             {
-                indexMain = Context.MaterialIndex[3];
+                indexMain = Context.tileIndexMap[3];
             }
 
             indexOverlayInner = -1;
-            if (Context.MaterialIndex.ContainsKey(2))
+            if (Context.tileIndexMap.ContainsKey(2))
             {
-                indexOverlayInner = Context.MaterialIndex[2];
+                indexOverlayInner = Context.tileIndexMap[2];
             }
 
             indexOverlayOutter = -1;
-            if (Context.MaterialIndex.ContainsKey(4))
+            if (Context.tileIndexMap.ContainsKey(4))
             {
-                indexOverlayOutter = Context.MaterialIndex[4];
+                indexOverlayOutter = Context.tileIndexMap[4];
             }
         }
 
@@ -95,16 +94,16 @@ namespace Abronium
         {
             Color overlayCol = Color.Red;
             // The current target gets a green overlay and every other checkpoint a red one.
-            if (index == GameSession.Match.GameEmitables.CheckPointTargetIndex)
+            if (index == GameSession.Match.effectPool.selectedIndex)
             {
                 overlayCol = Color.Green;
             }
 
-            Draw(timeDelta, _spriteBatch, Context.Sprites.Texture, Context.Sprites.Tiles[indexMain].SourceRectangle, 0f, Position, GetSize(), Color.White, camera);
+            Draw(timeDelta, _spriteBatch, Context.Material.Texture, Context.Material.Tiles[indexMain].SourceRectangle, 0f, Position, GetSize(), Color.White, camera);
 
-            Draw(timeDelta, _spriteBatch, Context.Sprites.Texture, Context.Sprites.Tiles[indexOverlayInner].SourceRectangle, 0f, Position, GetSize(), overlayCol, camera);
+            Draw(timeDelta, _spriteBatch, Context.Material.Texture, Context.Material.Tiles[indexOverlayInner].SourceRectangle, 0f, Position, GetSize(), overlayCol, camera);
 
-            Draw(timeDelta, _spriteBatch, Context.Sprites.Texture, Context.Sprites.Tiles[indexOverlayOutter].SourceRectangle, 0f, Position, GetSize(), Color.White, camera);
+            Draw(timeDelta, _spriteBatch, Context.Material.Texture, Context.Material.Tiles[indexOverlayOutter].SourceRectangle, 0f, Position, GetSize(), Color.White, camera);
         }
 
         public override void Update(float timeDelta)
@@ -114,10 +113,10 @@ namespace Abronium
 
         public override bool Touch(PhysicsItem _this)
         {
-            // Scoring only runs on CTF map types and ignores ships that are dying.
-            if (_this is PlayerShip && GameSession.Match.Options.MapType == MapTypes.CTF && !((PlayerShip)_this).IsDying)
+            // Scoring only runs on CHECKPOINTFREE map types and ignores ships that are dying.
+            if (_this is PlayerShip && GameSession.Match.map.MapType == MapTypes.CHECKPOINTFREE && !((PlayerShip)_this).IsDying)
             {
-                int oldTarget = GameSession.Match.GameEmitables.CheckPointTargetIndex;
+                int oldTarget = GameSession.Match.effectPool.selectedIndex;
                 if (oldTarget == index)
                 {
                     ((PlayerShip)_this).RoundDeaths++;
@@ -127,26 +126,26 @@ namespace Abronium
                         ((PlayerShip)_this).GameContext.Score += 1;
                     }
 
-                    ((PlayerShip)_this).GetSound().TryPlay(600, 0f, string.Empty);
+                    ((PlayerShip)_this).GetCombo().RegisterHit(600, 0f, string.Empty);
 
                     if (ParticleManager != null)
                     {
-                        ParticleManager.SpawnEffect((int)GameTypes.ParticleEffectType.CheckPointTargetHit, Position, ((PlayerShip)_this).GetColor());
+                        ParticleManager.SpawnEffect((int)GameTypes.ParticleEffectType.CheckPointTargetHit, Position, ((PlayerShip)_this).GetTeamColor());
                     }
 
                     // Once the round is over, -1 clears the target so no checkpoint stays active.
-                    if (MatchRules.IsRoundOver(null, GameSession.Match.Players, GameSession.Match.Teams, GameSession.Match.Options.TeamMatch))
+                    if (MatchRules.IsRoundOver(null, GameSession.Match.players, GameSession.Match.teams, GameSession.Match.map.TeamMatch))
                     {
-                        GameSession.Match.GameEmitables.CheckPointTargetIndex = -1;
+                        GameSession.Match.effectPool.selectedIndex = -1;
                     }
                     else
                     {
                         // Keeps asking until a different index comes back, so the same checkpoint
                         // is never picked twice in a row; the loop only ends when another index is
                         // returned.
-                        while (oldTarget == GameSession.Match.GameEmitables.CheckPointTargetIndex)
+                        while (oldTarget == GameSession.Match.effectPool.selectedIndex)
                         {
-                            GameSession.Match.GameEmitables.CheckPointTargetIndex = GameSession.Match.GameEmitables.GetNextFreeCheckPointIndex();
+                            GameSession.Match.effectPool.selectedIndex = GameSession.Match.effectPool.GetRandomIndex();
                         }
                     }
                 }

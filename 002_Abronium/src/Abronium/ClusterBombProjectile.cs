@@ -14,7 +14,6 @@ using FarseerPhysics.Dynamics.Contacts;
 using FloodedRenderEngine;
 using FloodedRenderEngine.SceneItems;
 
-using AbroniumTypes;
 using AbroniumData;
 using GameTypes;
 using Microsoft.Xna.Framework.GamerServices;
@@ -418,7 +417,7 @@ namespace Abronium
             loaded = true;
             // Make sure we loaded the needed content
             if (_content == null)
-                throw new ArgumentNullException(AbroniumRes.Resources.Gen_ContentManager);
+                throw new ArgumentNullException(StringDecoder.GetString(279174098));
 
             mat = ((SceneBase)SceneManager.ActiveScene).GetMaterial("projectiles");
             index = mat.GetTileByName("cluster").TileIndex;

@@ -34,12 +34,12 @@ namespace Abronium
             if (info != null)
             {
                 int id = (int)info.settings[16];
-                PrimaryWeapon = (Weapon)GameSession.Match.Weapons[id].CreateEntity(owner.Position, owner);
+                PrimaryWeapon = (Weapon)GameSession.Match.factions[id].CreateEntity(owner.Position, owner);
 
                 if (info.settings.ContainsKey(46))
                 {
                     int id2 = (int)info.settings[46];
-                    SecondaryWeapon = (Weapon)GameSession.Match.Weapons[id2].CreateEntity(owner.Position, owner);
+                    SecondaryWeapon = (Weapon)GameSession.Match.factions[id2].CreateEntity(owner.Position, owner);
                 }
             }
         }

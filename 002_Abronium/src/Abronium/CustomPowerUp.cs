@@ -101,47 +101,47 @@ namespace Abronium
 			    IngameMessageType powerupType = (IngameMessageType)Context.settings[15];
 				switch (powerupType)
 				{
-					case IngameMessageType.PowerUp_Invisibility:
+					case IngameMessageType.InvisiblePowerUp:
 						((PlayerShip)other).tractorTimer = 11f;
 						break;
-					case(IngameMessageType.PowerUp_Accelaration):
+					case(IngameMessageType.BoostPowerUp):
 					{
 						PlayerShip ship = (PlayerShip)other;
-						ship.Accelaration(true, 10f);
+						ship.ApplySizeEffect(true, 10f);
 					}
 						break;
-					case(IngameMessageType.PowerUp_Instarespawn):
+					case(IngameMessageType.EnergyPowerUp):
 					{
 						PlayerShip ship = (PlayerShip)other;
 						// Instarespawn works by killing the ship so it respawns at once.
-						ship.Kill();
+						ship.Explode();
 					}
 						break;
-					case(IngameMessageType.PowerUp_Health):
+					case(IngameMessageType.BigPowerUp):
 					{
 						PlayerShip ship = (PlayerShip)other;
 						ship.SetLargestDimension(100f);
 					}
 						break;
-					case(IngameMessageType.PowerUp_Decelaration):
+					case(IngameMessageType.SmallPowerUp):
 					{
 						PlayerShip ship = (PlayerShip)other;
-						ship.Accelaration(false, 10f);
+						ship.ApplySizeEffect(false, 10f);
 					}
 						break;
-					case(IngameMessageType.PowerUp_Shield):
+					case(IngameMessageType.ShieldPowerUp):
 					{
 						PlayerShip ship = (PlayerShip)other;
-						ship.ShieldRestore(100f);
+						ship.SetShield(100f);
 					}
 						break;
-					case(IngameMessageType.PowerUp_Weapon):
+					case(IngameMessageType.CustomWeapon):
 					{
 						// Setting 16 indexes the match spawners; the new weapon goes to the
 						// touching ship.
 						var weaponID = (Int32)Context.settings[16];
-						ConnectedWeapons weapon = GameSession.MatchState.Spawners[weaponID].CreateConnectedWeapons((PlayerShip)other);
-						((PlayerShip)other).GetWeaponManager().AddWeapon(weapon);
+						ConnectedWeapons weapon = GameSession.Match.factions[weaponID].CreateConnectedWeapons((PlayerShip)other);
+						((PlayerShip)other).GetWeapons().AddWeapon(weapon);
 						// The weapon case shows a count message and then also the plain message
 						// below.
 						GameState.ShowMessageWithCount(powerupType, Position, weapon.PrimaryWeapon.GetAmmoCost());

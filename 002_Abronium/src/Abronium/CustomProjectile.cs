@@ -218,16 +218,16 @@ namespace Abronium
                     }
 					
 					((PlayerShip)other).ghostTimer = BlastRadius;
-					if (!((PlayerShip)other).IsInvisible()) {
-						((PlayerShip)other).GetTextScoreManager().SetText(-30, 0f, StringDecoder.GetString(279172369));
+					if (!((PlayerShip)other).IsSpawnProtected()) {
+						((PlayerShip)other).GetCombo().RegisterHit(-30, 0f, StringDecoder.GetString(279172369));
 			    
 						// A teammate hit with team matches on and IgnoresTeam off penalises the
 						// owner and returns true without the base handling.
 						if (!IgnoresTeam && AbroniumData.Map.currentTeamMatch && ((PlayerShip)other).GameContext.TeamIndex == Owner.GameContext.TeamIndex) {
-							Owner.GetTextScoreManager().SetText(-30, 0f, StringDecoder.GetString(279172389));
+							Owner.GetCombo().RegisterHit(-30, 0f, StringDecoder.GetString(279172389));
 							return true;
 						}
-						Owner.GetTextScoreManager().SetText(100, 0.5f, String.Empty);
+						Owner.GetCombo().RegisterHit(100, 0.5f, String.Empty);
 					}
                 }
 			}
@@ -283,9 +283,9 @@ namespace Abronium
 						
 					    for (Int32 i = 0; i < (Int32)(ImpactForce * 0.07f); i++) {
 					        if (other != null) {
-					        	GameSession.MatchState.Debris.Spawn(Position, Velocity * -1f, other.GetFixture());
+					        	GameSession.Match.projectileStore.Spawn(Position, Velocity * -1f, other.GetFixture());
 					        } else if (Owner != null) {
-								GameSession.MatchState.Debris.Spawn(Position, Velocity * -1f, Owner.GetFixture());
+								GameSession.Match.projectileStore.Spawn(Position, Velocity * -1f, Owner.GetFixture());
 							}
 					    }
 					}

@@ -25,7 +25,7 @@ namespace Abronium
 		protected static Boolean isWeaponLoaded = false;
 		public static Boolean IsSolid() { return isWeaponLoaded; }
 		public static void SetFixedRotation(Boolean value) { isWeaponLoaded = value; }
-		public override Material WeaponMaterial() { return Context.Material; }
+		public override Material GetMaterial() { return Context.Material; }
 		/// <summary>
 		/// Returns the weapon's tile index, which the power-up message shows as a count.
 		/// </summary>
@@ -37,7 +37,7 @@ namespace Abronium
 
 			Context = data;
 			tile = Context.Material.GetTileByName(Context.Label).TileIndex;
-			projectileDP = GameSession.MatchState.Spawners[(Int32)data.settings[16]];
+			projectileDP = GameSession.Match.factions[(Int32)data.settings[16]];
 			// The weapon is armed only when its projectile has positive damage.
 			if (projectileDP.settings.ContainsKey(28) && 
 			    (Int32)projectileDP.settings[28] > 0) {
@@ -90,7 +90,7 @@ namespace Abronium
 			}
 		}
 
-		protected override void Fire2()
+		protected override void Fire3()
 		{
 
 			//pokud mame heat property, sniz ammo...

@@ -87,7 +87,7 @@ namespace Abronium
 		
 		public static void LoadContent(GameRoot root, IngameMessageManager messages, ParticleEffectManager particles, Map map) {
 			GeometricPrimitive.isPrepared = true;
-			GeometricPrimitive.graphicsDevice = root.GetGraphicsDevice();
+			GeometricPrimitive.graphicsDevice = root.ux();
 		}
 		
 		public static void UnloadContent() {

@@ -87,9 +87,9 @@ namespace Abronium
 			
 			// Particle ids 1 and 18 used in Initialize are registered here, so LoadContent must
 			// run first.
-			particleManager.RegisterParticleSystem(1, ParticleSystemType.UNCOLORED_BURN.ToString());
-			particleManager.RegisterParticleSystem(18, ParticleSystemType.BUILD.ToString());
-			particleManager.RegisterParticleSystem(19, ParticleSystemType.REPAIR.ToString());
+			particleManager.RegisterParticleSystem(1, ParticleSystemType.EnergyBase.ToString());
+			particleManager.RegisterParticleSystem(18, ParticleSystemType.ColorSmoke.ToString());
+			particleManager.RegisterParticleSystem(19, ParticleSystemType.EnergyBaseDriveOver.ToString());
 		}
 		
 		public static void UnloadContent(){

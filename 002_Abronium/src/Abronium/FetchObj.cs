@@ -41,7 +41,7 @@ namespace Abronium
 
 			// Each flag placed in flag mode raises the first score limit by one, so the limit
 			// grows with the flag count.
-			if (AbroniumData.Map.currentGameMode == MapTypes.Flag_Play)
+			if (AbroniumData.Map.currentGameMode == MapTypes.COLLECT)
 				MatchRules.ScoreLimits[0]++;
 			
 			tile = -1;
@@ -91,26 +91,26 @@ namespace Abronium
 				// The base's team scores whoever carries the flag.
 				fetchBase.GetTeam().Score += 1;
 				
-				GameState.ShowMessage(IngameMessageType.simple_FlagPickup, Position);
+				GameState.ShowMessage(IngameMessageType.CTFFlag, Position);
 				
 				if (Owner != null)
 				{
 					// Score text and counters depend on whether the carrier's team matches the
 					// base's team.
 					if (fetchBase.GetTeam().TeamNr != Owner.GameContext.TeamNr) {
-						Owner.GetTextScoreManager().SetText(-200, 0f, StringDecoder.GetString(279168555));
+						Owner.GetCombo().RegisterHit(-200, 0f, StringDecoder.GetString(279168555));
 						Owner.RoundAssists++;
 					}
 					
 					if (fetchBase.GetTeam().TeamNr == Owner.GameContext.TeamNr) {
-						Owner.GetTextScoreManager().SetText(300, 1f, String.Empty);
+						Owner.GetCombo().RegisterHit(300, 1f, String.Empty);
 						Owner.RoundDeaths++;
 					}
 					
 					// Detached from the magnet before removal so the rope does not keep holding
 					// it.
-					if (Owner.GetSystems().GetMagnet() != null && Owner.GetSystems().GetMagnet().GetAttached() == this) {
-						Owner.GetSystems().GetMagnet().Attach(null);
+					if (Owner.GetRopeGun().GetMagnet() != null && Owner.GetRopeGun().GetMagnet().GetAttached() == this) {
+						Owner.GetRopeGun().GetMagnet().Attach(null);
 					}
 				}
 				

@@ -184,8 +184,8 @@ namespace Abronium
 
 			// Outside the map rectangle (MapDimensions times TileSize) the ball is stopped and the
 			// timer is set past the limit, so cycleElapsed is raised on the next update.
-			if (Position.X < 0.0f || Position.X > GameSession.Match.Map.MapDimensions.X * GameSession.Match.Map.TileSize.X ||
-				Position.Y < 0.0f || Position.Y > GameSession.Match.Map.MapDimensions.Y * GameSession.Match.Map.TileSize.Y)
+			if (Position.X < 0.0f || Position.X > GameSession.Match.map.MapDimensions.X * GameSession.Match.map.TileSize.X ||
+				Position.Y < 0.0f || Position.Y > GameSession.Match.map.MapDimensions.Y * GameSession.Match.map.TileSize.Y)
 			{
 				reTargetingTimer = reTargetValue + 1.0F;
 				Velocity = Vector2.Zero;
@@ -305,16 +305,16 @@ namespace Abronium
 			{
 				SoccerGoal _goal = (SoccerGoal)_other;
 				SoundManager.PlayCueAt(EventCategory.Ingame_Events, StringDecoder.GetString(279168542), this);
-				gameContext.ShowMessage(IngameMessageType.IM_Countdown_Second,Position);
+				gameContext.ShowMessage(IngameMessageType.CTFFlag,Position);
 				_goal.IsMovable().Score += 1;
 				if(_goal.GetTeam().TeamNr == Owner.GameContext.TeamNr)
 				{
-					Owner.GetParticles().SpawnEffect(-500,0.0F,StringDecoder.GetString(279182809));
+					Owner.GetCombo().RegisterHit(-500,0.0F,StringDecoder.GetString(279182809));
 					Owner.RoundAssists += 1;
 				}
 				else if (_goal.GetTeam().TeamNr != Owner.GameContext.TeamNr)
 				{
-					Owner.GetParticles().SpawnEffect(1000,1.0F,StringDecoder.GetString(279182825));
+					Owner.GetCombo().RegisterHit(1000,1.0F,StringDecoder.GetString(279182825));
 					Owner.RoundDeaths += 1;
 				}
 				Die(_goal, false);

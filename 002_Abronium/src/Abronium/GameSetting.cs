@@ -6,6 +6,13 @@ namespace Abronium
     /// </summary>
     public class GameSetting
     {
+        public enum GameType
+        {
+            Quickplay,
+            Online,
+            Native
+        }
+
         private GameSettingType settingType;
         private int settingValue;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using AbroniumData.Player;
 using AbroniumData;
 using FloodedRenderEngine;
 using GameTypes;

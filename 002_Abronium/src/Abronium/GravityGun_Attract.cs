@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GameTypes;
 using FloodedRenderEngine;
-using AbroniumData.Items;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -53,7 +52,7 @@ namespace Abronium
 			isContentLoaded = a_value;
 		}
 
-		public override Material GetMaterial2()
+		public override Material GetMaterial()
 		{
 			return tileMaterial;
 		}
@@ -99,7 +98,7 @@ namespace Abronium
 		/// <summary>
 		/// Fires a gravity projectile
 		/// </summary>
-		protected override void fireEffect()
+		protected override void Fire3()
 		{
 			// Ammo (20) is a threshold on the owner's value: firing needs at least that much, and
 			// the value is then raised by the same amount.
@@ -112,7 +111,7 @@ namespace Abronium
 			// The right-hand gizmo is cast to GravityGun_Repelle without a check, so this weapon
 			// requires a repel gun in the right hand. It fires only when that gun is not tethered
 			// and no pair is active already.
-			if (!((GravityGun_Repelle)Owner.GetWeapons().rightHandItem.gizmo).IsTethered() && !setUp)
+			if (!((GravityGun_Repelle)Owner.GetWeapons().SelectedWeapon.PrimaryWeapon).IsTethered() && !setUp)
 			{
 			
 				// The direction comes from the owner's angle in radians, with 0 pointing up
@@ -123,9 +122,9 @@ namespace Abronium
 				// An idle (not initialized) attract projectile is reused before a new one is made;
 				// the primary's Initialize runs first so the second search does not pick the same
 				// one.
-				for (int i = 0; i < Owner.getProjectiles().Count; i++)
+				for (int i = 0; i < Owner.GetProjectiles().Count; i++)
 				{
-					Projectile pt = ((List<Projectile>)Owner.getProjectiles())[i];
+					Projectile pt = ((List<Projectile>)Owner.GetProjectiles())[i];
 					if (!pt.IsInitialized && pt is GravityProjectile_Attract)
 					{
 						primaryProjectile = (GravityProjectile_Attract)pt;
@@ -138,7 +137,7 @@ namespace Abronium
 					primaryProjectile = new GravityProjectile_Attract();
 					primaryProjectile.SetUp((ProjectileSpawner)null,Owner,direction);
 					primaryProjectile.Reset(direction);
-					((List<Projectile>)Owner.getProjectiles()).Add(primaryProjectile);
+					((List<Projectile>)Owner.GetProjectiles()).Add(primaryProjectile);
 				}
 				primaryProjectile.Initialize();
 				// Spawned just beyond the weapon's edge so the two bodies do not start
@@ -148,9 +147,9 @@ namespace Abronium
 				primaryProjectile.IsPrimary = true;
 				
 				secondaryProjectile = null;
-				for (int i = 0; i < Owner.getProjectiles().Count; i++)
+				for (int i = 0; i < Owner.GetProjectiles().Count; i++)
 				{
-					Projectile pt = ((List<Projectile>)Owner.getProjectiles())[i];
+					Projectile pt = ((List<Projectile>)Owner.GetProjectiles())[i];
 					if (!pt.IsInitialized && pt is GravityProjectile_Attract)
 					{
 						secondaryProjectile = (GravityProjectile_Attract)pt;
@@ -163,7 +162,7 @@ namespace Abronium
 					secondaryProjectile = new GravityProjectile_Attract();
 					secondaryProjectile.SetUp((ProjectileSpawner)null,Owner,direction);
 					secondaryProjectile.Reset(direction);
-					((List<Projectile>)Owner.getProjectiles()).Add(secondaryProjectile);
+					((List<Projectile>)Owner.GetProjectiles()).Add(secondaryProjectile);
 				}
 				// The second projectile is made large and placed edge to edge beyond the primary,
 				// along the same direction.
@@ -182,7 +181,7 @@ namespace Abronium
 			// Releasing the left button or falling below the ammo threshold destroys both
 			// projectiles and every tether; every entry in attractedTargets must be a
 			// GravityTether, or the foreach cast throws.
-			if (!Owner.getControlState().mouseLeft || Owner.IsSelected() < Ammo)
+			if (!Owner.GetInput().Fire || Owner.IsSelected() < Ammo)
 			{
 				if (setUp)
 				{

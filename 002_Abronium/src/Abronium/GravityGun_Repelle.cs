@@ -66,7 +66,7 @@ namespace Abronium
 
         #region inherited
 
-        public override Material GetMaterial2()
+        public override Material GetMaterial()
         {
             return SpriteMaterial;
         }
@@ -127,7 +127,7 @@ namespace Abronium
         /// <summary>
         /// try to (re)fire
         /// </summary>
-        protected override void FireWeapon()
+        protected override void Fire3()
         {
             // Fires only while the owner's value from IsSelected() is at least Ammo, and each shot
             // adds Ammo to it, e.g. 20 becomes 40 with Ammo at 20.
@@ -139,7 +139,7 @@ namespace Abronium
             Owner.SetLargestDimension(Owner.IsSelected() + Ammo);
 
             //quit if the attracting gun is firing
-            if (((GravityGun_Attract)Owner.GetMapContainer().ship.secondaryWeapon).IsFiring())
+            if (((GravityGun_Attract)Owner.GetWeapons().SelectedWeapon.SecondaryWeapon).IsFiring())
                 return;
 
             // Only one pair of beams exists at a time; they are released in Update when fire is
@@ -298,7 +298,7 @@ namespace Abronium
             frame = SpriteMaterial.GetTileByName("projectile").TileIndex;
             IconTileIndex = SpriteMaterial.GetTileByName("barrel").TileIndex;
 
-            particleManager.RegisterParticleSystem(GameTypes.ParticleSystemType.fire_fireball, GameTypes.ParticleSystemType.fire_fireball.ToString());
+            particleManager.RegisterParticleSystem((int)GameTypes.ParticleSystemType.fire_fireball, GameTypes.ParticleSystemType.fire_fireball.ToString());
 
             // Tethers share this particle manager statically, so it has to be set before any
             // tether is created.

@@ -141,7 +141,7 @@ namespace Abronium
         {
             // Does nothing unless the owner's secondary weapon is the attract gun, because the
             // cast below relies on that.
-            if (other == null || !(Owner.GetMapContainer().ship.secondaryWeapon is GravityGun_Attract))
+            if (other == null || !(Owner.GetWeapons().SelectedWeapon.SecondaryWeapon is GravityGun_Attract))
                 return false;
 
             if (other is PlayerShip)
@@ -156,7 +156,7 @@ namespace Abronium
                 return false;
             }
 
-            GravityGun_Attract Gun = (GravityGun_Attract)Owner.GetMapContainer().ship.secondaryWeapon;
+            GravityGun_Attract Gun = (GravityGun_Attract)Owner.GetWeapons().SelectedWeapon.SecondaryWeapon;
 
             int i;
             // Adds a tether only when no existing link has this object as its source; the check at
@@ -187,9 +187,9 @@ namespace Abronium
         /// <param name="other">to which the tether will attach</param>
         private void addMagnet(PhysicsItem other)
         {
-            for (int i = 0; i < ((GravityGun_Attract)Owner.GetMapContainer().ship.secondaryWeapon).attractedTargets.Count; i++)
+            for (int i = 0; i < ((GravityGun_Attract)Owner.GetWeapons().SelectedWeapon.SecondaryWeapon).attractedTargets.Count; i++)
             {
-                GravityTether gravMag = (GravityTether)((GravityGun_Attract)Owner.GetMapContainer().ship.secondaryWeapon).attractedTargets[i];
+                GravityTether gravMag = (GravityTether)((GravityGun_Attract)Owner.GetWeapons().SelectedWeapon.SecondaryWeapon).attractedTargets[i];
                 if (!gravMag.IsInitialized)
                 {
                     // Source and target order is (other, Owner) here, while the repelling beam
@@ -199,7 +199,7 @@ namespace Abronium
                 }
             }
             GravityTether magnet = new GravityTether(Owner, other, Owner, false);
-            ((GravityGun_Attract)Owner.GetMapContainer().ship.secondaryWeapon).attractedTargets.Add(magnet);
+            ((GravityGun_Attract)Owner.GetWeapons().SelectedWeapon.SecondaryWeapon).attractedTargets.Add(magnet);
 
         }
 
@@ -229,11 +229,11 @@ namespace Abronium
             {
                 // Re-anchored every frame in front of the ship's basis weapon; the secondary beam
                 // sits 14 units further out.
-                Position = Owner.Position + dir * (Owner.GetMapContainer().ship.basisWeapon.GetHalfExtent() + GetHalfExtent());
+                Position = Owner.Position + dir * (Owner.GetWeapons().SelectedWeapon.PrimaryWeapon.GetHalfExtent() + GetHalfExtent());
             }
             else
             {
-                Position = Owner.Position + dir * (Owner.GetMapContainer().ship.basisWeapon.GetHalfExtent() + 14 + GetHalfExtent());
+                Position = Owner.Position + dir * (Owner.GetWeapons().SelectedWeapon.PrimaryWeapon.GetHalfExtent() + 14 + GetHalfExtent());
             }
 
             base.Update(updateSpeed);

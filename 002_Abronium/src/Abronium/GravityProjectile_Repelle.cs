@@ -130,7 +130,7 @@ namespace Abronium
         public override bool Touch(PhysicsItem other)
         {
             //Checks if not null and if the repelling gun is mounted
-            if (other == null || !(Owner.GetMapContainer().ship.basisWeapon is GravityGun_Repelle))
+            if (other == null || !(Owner.GetWeapons().SelectedWeapon.PrimaryWeapon is GravityGun_Repelle))
                 return false;
            
             if (other is PlayerShip)
@@ -146,7 +146,7 @@ namespace Abronium
             }
 
 
-            GravityGun_Repelle Gun = (GravityGun_Repelle)Owner.GetMapContainer().ship.basisWeapon;
+            GravityGun_Repelle Gun = (GravityGun_Repelle)Owner.GetWeapons().SelectedWeapon.PrimaryWeapon;
 
             int i;
             // Checks for duplicates against the first LinkCount tethers by target; the branch at
@@ -177,9 +177,9 @@ namespace Abronium
         /// <param name="other">to which the tether will attach</param>
         private void addMagnet(PhysicsItem other)
         {
-            for (int i = 0; i < ((GravityGun_Repelle)Owner.GetMapContainer().ship.basisWeapon).Tethers.Count; i++)
+            for (int i = 0; i < ((GravityGun_Repelle)Owner.GetWeapons().SelectedWeapon.PrimaryWeapon).Tethers.Count; i++)
             {
-                GravityTether gravMag = (GravityTether)((GravityGun_Repelle)Owner.GetMapContainer().ship.basisWeapon).Tethers[i];
+                GravityTether gravMag = (GravityTether)((GravityGun_Repelle)Owner.GetWeapons().SelectedWeapon.PrimaryWeapon).Tethers[i];
                 // Reuses the first inactive tether before allocating, so the list does not grow
                 // with every shot.
                 if (!gravMag.IsInitialized)
@@ -191,7 +191,7 @@ namespace Abronium
                 }
             }
             GravityTether magnet = new GravityTether(Owner, Owner, other, true);
-            ((GravityGun_Repelle)Owner.GetMapContainer().ship.basisWeapon).Tethers.Add(magnet);
+            ((GravityGun_Repelle)Owner.GetWeapons().SelectedWeapon.PrimaryWeapon).Tethers.Add(magnet);
 
         }
 
@@ -220,18 +220,18 @@ namespace Abronium
 
             // Bails out before repositioning if any part of the owner-to-weapon chain is null;
             // note that dir above already dereferences Owner.
-            if (Owner == null || Owner.GetMapContainer() == null || Owner.GetMapContainer().ship == null || Owner.GetMapContainer().ship.basisWeapon == null)
+            if (Owner == null || Owner.GetWeapons() == null || Owner.GetWeapons().SelectedWeapon == null || Owner.GetWeapons().SelectedWeapon.PrimaryWeapon == null)
                 return;
 
             if (IsPrimary)
             {
                 // The primary beam sits just past the basis weapon; the collider beam sits 14
                 // units further out.
-                Position = Owner.Position + dir * (Owner.GetMapContainer().ship.basisWeapon.GetHalfExtent() + GetHalfExtent());
+                Position = Owner.Position + dir * (Owner.GetWeapons().SelectedWeapon.PrimaryWeapon.GetHalfExtent() + GetHalfExtent());
             }
             else
             {
-                Position = Owner.Position + dir * (Owner.GetMapContainer().ship.basisWeapon.GetHalfExtent() + 14 + GetHalfExtent());
+                Position = Owner.Position + dir * (Owner.GetWeapons().SelectedWeapon.PrimaryWeapon.GetHalfExtent() + 14 + GetHalfExtent());
             }
             
 

@@ -81,7 +81,7 @@ namespace Abronium
 
                 //only modify if not invulnerable, not already finished and ready to go
 
-                if (p.FinishTime.TotalSeconds <= 0 && !p.IsInvulnerable() && p.IsHidden)
+                if (p.FinishTime.TotalSeconds <= 0 && !p.IsSpawnProtected() && p.IsHidden)
                 {
                     
 
@@ -124,7 +124,7 @@ namespace Abronium
                     }
                     else if (p.LapTimes.Count == MatchRules.GetScoreGoal() - 1)
                     {
-                        p.GetChatMessages().AddMessage(500, 1f, "last lap!");
+                        p.GetCombo().RegisterHit(500, 1f, "last lap!");
                         cachedTime = "last lap! time: " + cachedTime;
 
                         SoundManager.PlayCueAt(EventCategory.Ingame_Events, "ingame_event_objective_currently_completing", this);

@@ -118,7 +118,7 @@ namespace Abronium {
             // The background scene is switched back to active only while this screen is on top and
             // focused, so an open message box or lobby leaves the scene state alone.
             if (!coveredByOtherScreen && !otherScreenHasFocus) {
-                this.GetScreenManager().GetMainMenuScene().SetState(MainMenuScene.SceneState.Active);
+                this.GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.Active);
             }
 
             base.Update(factor, otherScreenHasFocus, coveredByOtherScreen);
@@ -177,10 +177,10 @@ namespace Abronium {
         /// Responds to user menu confirm selection
         /// </summary>
         /// <param name="selectedIndex"></param>
-        protected override void OnEntrySelected(int selectedIndex) {
-            // A negative ActivePlayerIndex means no controlling player is known, so no session is
+        protected override void ActivateItem(int selectedIndex) {
+            // A negative playerIndex means no controlling player is known, so no session is
             // created and a message box is shown instead.
-            if (this.ActivePlayerIndex >= 0) {
+            if (this.playerIndex >= 0) {
                 // Settings are written first so the game mode checked below is the one currently
                 // shown on screen.
                 this.UpdateGameCharacters();
@@ -212,7 +212,7 @@ namespace Abronium {
         private void LaunchSessionInstance(NetworkSession session) {
             // The session is stored on the screen manager before the lobby opens so other screens
             // reach the same instance.
-            this.GetScreenManager().NetworkSession = session;
+            this.GetScreenManager().networkSession = session;
             LobbyScreen lobbyScreen = new LobbyScreen(session);
             lobbyScreen.SetScreenManager(this.GetScreenManager());
             this.GetScreenManager().AddScreen(lobbyScreen);
@@ -252,7 +252,7 @@ namespace Abronium {
                 // screen polls the result and calls UpdateNetworkSession when it completes.
                 IAsyncResult result = NetworkSession.BeginCreate(networkSessionType, 4, 16, remoteGamerCount, networkSessionProperties, null, null);
                 SessionCreateScreen loadingScreen = new SessionCreateScreen(LocalizedStrings.LocalizedText185, result);
-                loadingScreen.SetFinishMethod(this.UpdateNetworkSession);
+                loadingScreen.AddCompletedHandler(this.UpdateNetworkSession);
                
                 this.GetScreenManager().AddScreen(loadingScreen);
             } catch (NetworkException e) {
@@ -260,15 +260,15 @@ namespace Abronium {
                 MessageBoxScreen m = new MessageBoxScreen(LocalizedStrings.LocalizedText062, message);
                 // OK and Cancel both point to the empty CancelMethod, so either button only closes
                 // the box and the player stays on this menu.
-                m.SetCancelMethod(this.CancelMethod);
-                m.SetOKMethod(this.CancelMethod);
+                m.AddCancelled(this.CancelMethod);
+                m.AddAccepted(this.CancelMethod);
                 this.GetScreenManager().AddScreen(m);
                 System.Console.WriteLine(StringDecoder.GetString(279181831) + e.Message);
             } catch (GamerPrivilegeException e) {
                 string message = LocalizedStrings.LocalizedText184;
                 MessageBoxScreen m = new MessageBoxScreen(LocalizedStrings.LocalizedText062, message);
-                m.SetCancelMethod(this.CancelMethod);
-                m.SetOKMethod(this.CancelMethod);
+                m.AddCancelled(this.CancelMethod);
+                m.AddAccepted(this.CancelMethod);
                 this.GetScreenManager().AddScreen(m);
                 System.Console.WriteLine(StringDecoder.GetString(279181861) + e.Message);
             }
@@ -286,15 +286,15 @@ namespace Abronium {
             } catch (NetworkException e) {
                 string message = LocalizedStrings.LocalizedText186;
                 MessageBoxScreen m = new MessageBoxScreen(LocalizedStrings.LocalizedText062, message);
-                m.SetCancelMethod(this.CancelMethod);
-                m.SetOKMethod(this.CancelMethod);
+                m.AddCancelled(this.CancelMethod);
+                m.AddAccepted(this.CancelMethod);
                 this.GetScreenManager().AddScreen(m);
                 System.Console.WriteLine(StringDecoder.GetString(279181831) + e.Message);
             } catch (GamerPrivilegeException e) {
                 string message = LocalizedStrings.LocalizedText184;
                 MessageBoxScreen m = new MessageBoxScreen(LocalizedStrings.LocalizedText062, message);
-                m.SetCancelMethod(this.CancelMethod);
-                m.SetOKMethod(this.CancelMethod);
+                m.AddCancelled(this.CancelMethod);
+                m.AddAccepted(this.CancelMethod);
                 this.GetScreenManager().AddScreen(m);
                 System.Console.WriteLine(StringDecoder.GetString(279181861) + e.Message);
             }
@@ -322,7 +322,7 @@ namespace Abronium {
         /// <summary>
         /// Respond to user Back button press.
         /// </summary>
-        protected override void OnCancel() {
+        protected override void CancelItem() {
             if (!this.IsExiting()) {
                 this.ExitScreen();
             }
@@ -338,17 +338,17 @@ namespace Abronium {
         public override void HandleInput(InputState input) {
             // With a known controlling player only that pad and the keyboard drive the menu;
             // otherwise any pad may accept or cancel.
-            if (this.ActivePlayerIndex > -1) {
-                PlayerIndex player = (PlayerIndex)this.ActivePlayerIndex;
+            if (this.playerIndex > -1) {
+                PlayerIndex player = (PlayerIndex)this.playerIndex;
 
                 // A fresh per-player state is built each frame and handed to the shared InputState
                 // before any of the If* checks read it.
                 InputState2 deviceInput = new InputState2(null, GamePad.GetState(player),
                                                                 Keyboard.GetState());
-                input.UpdateInputState(player, deviceInput);
+                input.ResetRepeat(player, deviceInput);
 
                 // If the user presses the up button (...)
-                if (input.IfMenuUp(player, deviceInput)) {
+                if (input.CheckUpRepeat(player, deviceInput)) {
                     this.currentSelectedEntryIndex--;
 
                     // Moving up from the first row wraps to the last, so the cursor is always in
@@ -359,14 +359,14 @@ namespace Abronium {
                     SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173526));
                 }
                 // ... or down.
-                if (input.IfMenuDown(player, deviceInput)) {
+                if (input.CheckDownRepeat(player, deviceInput)) {
                     // Pre-increment then modulo wraps the last row to 0; for example 3 -> 4 % 4 =
                     // 0.
                     this.currentSelectedEntryIndex = ++this.currentSelectedEntryIndex % this.gameModeMenuItemIndex.Length;
                     SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173526));
                 }
 
-                if (input.IfMenuAccept(player, deviceInput) || input.IfMenuSwitchRight(player, deviceInput)) {
+                if (input.CheckLeftRepeat(player, deviceInput) || input.CheckRightRepeat(player, deviceInput)) {
                     switch (this.currentSelectedEntryIndex) {
                         case 0:
                             // Each option is a two-state toggle: (0 + 1) % 2 = 1 and (1 + 1) % 2 =
@@ -390,25 +390,25 @@ namespace Abronium {
                 // Accept and cancel are taken only near the ends of a transition (position above
                 // 0.9 or below 0.1), so a press while the screen slides is not acted on.
                 if (this.GetTransitionPosition() > 0.9f || this.GetTransitionPosition() < 0.1f) {
-                    if (input.IfMenuAcceptButton(player)) {
+                    if (input.IsConfirm2(player)) {
                         SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173562));
-                        this.OnEntrySelected(this.SelectedEntryIndex);
+                        this.ActivateItem(this.GetSelectedIndex());
                     }
-                    else if (input.IfMenuCancel(player)) {
+                    else if (input.IsCancel(player)) {
                         SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279174254));
-                        this.OnCancel();
+                        this.CancelItem();
                     }
                 }
             }
             else {
                 if (this.GetTransitionPosition() > 0.9f || this.GetTransitionPosition() < 0.1f) {
-                    if (input.MenuAccept()) {
+                    if (input.IsConfirm()) {
                         SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173562));
-                        this.OnEntrySelected(this.SelectedEntryIndex);
+                        this.ActivateItem(this.GetSelectedIndex());
                     }
-                    else if (input.MenuCancel()) {
+                    else if (input.IsCancel()) {
                         SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279174254));
-                        this.OnCancel();
+                        this.CancelItem();
                     }
                 }
             }
@@ -419,7 +419,7 @@ namespace Abronium {
         /// </summary>
         /// <param name="factor"></param>
         public override void Draw(float factor) {
-            Viewport viewport = this.GetScreenManager().GetGraphicsDevice().Viewport;
+            Viewport viewport = this.GetScreenManager().ux().Viewport;
             Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
             Vector2 btnOKPosition = new Vector2(280, 165);
             int FONT_SEPERATOR_SYMBOLS = 83;
@@ -556,12 +556,12 @@ namespace Abronium {
 
             btnPosition.X += 204;
             btnPosition.Y += 471;
-            DrawingManager.DrawOnHudLayer(new DrawRequest(this.GetScreenManager().LeftMouseButton, btnPosition, true, 0, new Vector2(0.4f), new Color(255, 255, 255) * this.GetTransitionAlpha()), 1, DrawingBlendingType.Alpha);
+            DrawingManager.DrawOnHudLayer(new DrawRequest(this.GetScreenManager().iconTexture, btnPosition, true, 0, new Vector2(0.4f), new Color(255, 255, 255) * this.GetTransitionAlpha()), 1, DrawingBlendingType.Alpha);
 
             btnPosition.X += 43;
             btnPosition.Y -= 3;
 
-            DrawingManager.DrawOnHudLayer(new DrawRequest(this.GetScreenManager().GetFont(), LocalizedStrings.LocalizedText014, btnPosition, true, 0, new Vector2(0.5f), new Color(0, 0, 0) * this.GetTransitionAlpha()), 1, DrawingBlendingType.Alpha);
+            DrawingManager.DrawOnHudLayer(new DrawRequest(this.GetScreenManager().GetFont(), LocalizedStrings.LocalizedText014(), btnPosition, true, 0, new Vector2(0.5f), new Color(0, 0, 0) * this.GetTransitionAlpha()), 1, DrawingBlendingType.Alpha);
 
             btnPosition.X += 106;
             btnPosition.Y += 3;
@@ -571,7 +571,7 @@ namespace Abronium {
 
             btnPosition.X += 126;
             btnPosition.Y += 3;
-            DrawingManager.DrawOnHudLayer(new DrawRequest(this.GetScreenManager().LeftButton, btnPosition, true, 0, new Vector2(0.4f), new Color(255, 255, 255) * this.GetTransitionAlpha()), 1, DrawingBlendingType.Alpha);
+            DrawingManager.DrawOnHudLayer(new DrawRequest(this.GetScreenManager().overlayTexture, btnPosition, true, 0, new Vector2(0.4f), new Color(255, 255, 255) * this.GetTransitionAlpha()), 1, DrawingBlendingType.Alpha);
 
             btnPosition.X += 43;
             btnPosition.Y -= 3;
@@ -584,7 +584,7 @@ namespace Abronium {
         /// of the measured text width from the centre and pushed out by the pulsing scale.
         /// </summary>
         private void DrawButtonBackground(Vector2 position, Color fontColor, Vector2 btnMainMenuScaling, String charLength) {
-            DrawingManager.DrawOnHudLayer(new DrawRequest(GameScreen2.CheckBox, new Vector2(position.X - GameScreen2.CheckBox.Width / 2, position.Y - GameScreen2.CheckBox.Height / 2), true, 0, Vector2.One, fontColor), 1, DrawingBlendingType.Alpha);
+            DrawingManager.DrawOnHudLayer(new DrawRequest(GameScreen2.highlightTexture, new Vector2(position.X - GameScreen2.highlightTexture.Width / 2, position.Y - GameScreen2.highlightTexture.Height / 2), true, 0, Vector2.One, fontColor), 1, DrawingBlendingType.Alpha);
 
             float fontLenth = (this.GetScreenManager().GetFont().MeasureString(charLength) * btnMainMenuScaling).X;
             DrawingManager.DrawOnHudLayer(new DrawRequest(this.btnQuestionMark, new Vector2(position.X - fontLenth / 3 - this.btnQuestionMark.Width * this.pulsatingButtonScale, position.Y - this.btnQuestionMark.Height / 5 * this.pulsatingButtonScale), true, 0, this.btnMainMenuPosition, fontColor), 1, DrawingBlendingType.Alpha);
@@ -611,9 +611,9 @@ namespace Abronium {
             // the i * 2 + toggle pairing.
             this.GetMenuEntries().Clear();
 
-            // CheckBox is static and shared by every GameScreen2, so loading it here replaces it
+            // highlightTexture is static and shared by every GameScreen2, so loading it here replaces it
             // for all screens.
-            GameScreen2.CheckBox = this.GetScreenManager().GetContent().Load<Texture2D>(@"UserInterface\Menu\MenuItemBackground");
+            GameScreen2.highlightTexture = this.GetScreenManager().GetContent().Load<Texture2D>(@"UserInterface\Menu\MenuItemBackground");
             btnQuestionMark = this.GetScreenManager().GetContent().Load<Texture2D>(@"UserInterface\Menu\OptionsQuestionMark");
             btnOK = this.GetScreenManager().GetContent().Load<Texture2D>(@"UserInterface\Menu\OptionsMainMenu");
 

@@ -34,7 +34,7 @@ namespace Abronium
             base.SetUp(weaponData, player);
 
             //load default when not set
-            if (weaponData == null || !weaponData.settings.ContainsKey(DefaultObjectOptions.radius))
+            if (weaponData == null || !weaponData.settings.ContainsKey(2))
                 this.SetLargestDimension(20);
             
             // The hover radius starts at half the width and is recalculated each Update while
@@ -42,7 +42,7 @@ namespace Abronium
             this.hoverRadius = this.size.X * 0.5f;
 
             // Damping applies only when the spawner gives no rotation option.
-            if (weaponData == null || !weaponData.settings.ContainsKey(DefaultObjectOptions.rotation))
+            if (weaponData == null || !weaponData.settings.ContainsKey(74))
                 this.SetLinearDamping(0.4f);
 
             

@@ -61,7 +61,7 @@ namespace Abronium
 
         public override void DrawMarkers(float updateSpeed, SpriteBatch spriteBatch, Camera activeCamera)
         {
-            this.DrawOverlay(updateSpeed, ObjectProperties.TentaclesMaterial, ObjectProperties.TentaclesTiles, spriteBatch, activeCamera);
+            this.DrawOverlay(updateSpeed, Context.Material, Context.tileIndexMap, spriteBatch, activeCamera);
         }
 
         public static void LoadContent(GameRoot LoadingManager, IngameMessageManager messageManager, ParticleEffectManager particleManager, Map mc)

@@ -84,13 +84,13 @@ namespace Abronium
                 Color tColor = colorGoal;
                 if (Owner != null)
                 {
-                    tColor = Owner.GetColor();
+                    tColor = Owner.GetTeamColor();
                 }
                 // During the one-second capture window the tint blends from the previous owner's
                 // colour to the new owner's colour.
                 if (m_ExcelMsgActive)
                 {
-                    tColor = Color.Lerp(colorGoal, Owner.GetColor(), m_timeLastExcelNotify);
+                    tColor = Color.Lerp(colorGoal, Owner.GetTeamColor(), m_timeLastExcelNotify);
                 }
 
                 Draw(time, spriteBatch, material.Texture, material.Tiles[materialRef[0]].SourceRectangle, Color.White, camera);
@@ -177,7 +177,7 @@ namespace Abronium
                                     if (AbroniumData.Map.currentTeamMatch)
                                         Owner.GameContext.Score -= 1;
                                     Owner.RoundDeaths--;
-                                    colorGoal = Owner.GetColor();
+                                    colorGoal = Owner.GetTeamColor();
                                 }
                                 Owner = m_t;
                                 if (AbroniumData.Map.currentTeamMatch)
@@ -193,9 +193,9 @@ namespace Abronium
                                 // target as new, which restarts the timer.
                                 lastExcelStationNr = -1;
                                 
-                                Owner.GetBillboard().Add(300, 0f, string.Empty);
+                                Owner.GetCombo().RegisterHit(300, 0f, string.Empty);
                                 if (AudioManager != null)
-                                    AudioManager.SpawnEffect(17, Position, Owner.GetColor());
+                                    AudioManager.SpawnEffect(17, Position, Owner.GetTeamColor());
                                 SoundManager.PlayCueAt(EventCategory.Weapons_fire, "Station_Excel", this);
                             }
 
@@ -241,7 +241,7 @@ namespace Abronium
 
             float tDistance;
 
-            foreach (PlayerProfile tPlayer in GameSession.Match.Players)
+            foreach (PlayerProfile tPlayer in GameSession.Match.players)
             {
                 if (tPlayer != null)
                 {
@@ -304,7 +304,7 @@ namespace Abronium
             if (!m_Loaded)
             {
                 PurifyObject.AudioManager = Effects;
-                PurifyObject.AudioManager.RegisterParticleEffect(17, ParticleEffectType.PurifyEcho.ToString(), 4);
+                PurifyObject.AudioManager.RegisterParticleEffect(17, ParticleEffectType.Spinner.ToString(), 4);
 
                 PurifyObject.Font = SpriteFont;
                 m_Loaded = true;

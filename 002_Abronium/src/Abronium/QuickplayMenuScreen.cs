@@ -13,7 +13,7 @@ namespace Abronium
 {
     public class QuickplayMenuScreen : GameScreen
     {
-        LobbyManager lobbyManager;
+        GameSession lobbyManager;
         MapList mapList;
         MapTypes prevMapType;
         bool wasTrialMode;
@@ -24,14 +24,14 @@ namespace Abronium
         bool detailsOpen;
         string mapModeName;
         float mapsPosX;
-        PlayerSlot[] players;
+        PlayerProfile[] players;
         bool[] leftButtonPressed = new bool[4];
         bool doStart;
         bool firstMenuFocus;
         bool settingsOpened;
         float quickplayPhase;
         int currentLevel;
-        LoadingSpinner signInBox;
+        IconText signInBox;
         Texture2D settingsContainer;
         Texture2D backgroundContainer;
         Texture2D mapTapeHighlight;
@@ -52,20 +52,20 @@ namespace Abronium
         EventHandler<GameStartedEventArgs> OnGameStart;
         EventHandler<GamerJoinedEventArgs> OnGamerJoined;
         EventHandler<SignedInEventArgs> OnSignedIn;
-        GameOptions options;
-        List<MapPreview> mapMiniatures;
+        GameProgress options;
+        List<TexturedSprite> mapMiniatures;
         bool miniaturesChanged;
         float listFade = 1f;
         float menuAlpha = 1f;
         bool isOpening = true;
         float[] itemsButtonAnim = new float[2];
         float[] hoverAnim = new float[3];
-        string[] hudDescriptions = new string[] { StringTable.GetString(279183137), StringTable.GetString(279183153), StringTable.GetString(279181963) };
+        string[] hudDescriptions = new string[] { StringDecoder.GetString(279183137), StringDecoder.GetString(279183153), StringDecoder.GetString(279181963) };
         string[] bestScoreText = new string[2];
         string[] goldMedalText = new string[2];
         string[] silverMedalText = new string[2];
         string[] bronzeMedalText = new string[2];
-        string[] hudText = new string[] { LocalizedText.LocalizedText043(), LocalizedText.LocalizedText039(), LocalizedText.LocalizedText042() };
+        string[] hudText = new string[] { LocalizedStrings.LocalizedText043, LocalizedStrings.LocalizedText039, LocalizedStrings.LocalizedText042 };
         Color[] hudDescriptionColors = new Color[] { new Color(0, 0, 0), new Color(0, 0, 0), new Color(0, 0, 0) };
         bool resetMapsList = true;
 
@@ -73,7 +73,7 @@ namespace Abronium
         {
             // Every later step uses the session, so a null session is rejected up front.
             if (networkSession == null)
-                throw new ArgumentNullException(StringTable.GetString(279175115));
+                throw new ArgumentNullException(StringDecoder.GetString(279175115));
 
             this.session = networkSession;
 
@@ -84,8 +84,8 @@ namespace Abronium
                 networkSession.MaxGamers = 16;
             }
 
-            options = SettingsStore.Config;
-            wasTrialMode = GameOptions.isTrialMode;
+            options = GameHost.Config;
+            wasTrialMode = GameProgress.isTrialMode;
             PlayerIndex playerIndex = (PlayerIndex)options[4].SettingValue;
 
             // First run: default settings are written once when key 5 is missing. Later runs keep
@@ -109,20 +109,20 @@ namespace Abronium
 
             // Kiosk difficulty forces level 0. Every mode except Kiosk and Showcase opens with the
             // mode selector showing.
-            if (GameOptions.difficulty == GameOptions.GameDifficulty.Kiosk)
+            if (GameProgress.difficulty == GameProgress.GameDifficulty.Kiosk)
                 options.SetGameSetting(GameSettingType.DifficultyLevel, 0);
-            else if (GameOptions.difficulty != GameOptions.GameDifficulty.Showcase)
+            else if (GameProgress.difficulty != GameProgress.GameDifficulty.Showcase)
                 settingsOpened = true;
 
             SignedInGamer signedInGamer = Gamer.SignedInGamers[playerIndex];
 
-            players = new PlayerSlot[1];
-            players[0] = new PlayerSlot();
-            players[0].Level((byte)5);
+            players = new PlayerProfile[1];
+            players[0] = new PlayerProfile();
+            players[0].Level = (byte)5;
             players[0].Label(signedInGamer.Gamertag);
-            players[0].Player(playerIndex);
-            players[0].Order(options.GetPlayerIndex());
-            players[0].IsConnected(true);
+            players[0].Player = playerIndex;
+            players[0].Order = options.GetPlayerIndex();
+            players[0].IsConnected = true;
 
             // Finds the local network gamer for the menu's controller and links it to the slot
             // both ways: the slot gets its id and rank, and the gamer's Tag points to the slot.
@@ -131,11 +131,11 @@ namespace Abronium
                 if (networkSession.AllGamers[i].IsLocal)
                 {
                     LocalNetworkGamer local = (LocalNetworkGamer)networkSession.AllGamers[i];
-                    if (local.SignedInGamer.PlayerIndex == players[0].Player())
+                    if (local.SignedInGamer.PlayerIndex == players[0].Player)
                     {
-                        players[0].Rank(i);
-                        players[0].Shade(networkSession.AllGamers[i].Id);
-                        players[0].IsLeader(networkSession.AllGamers[i].IsLocal);
+                        players[0].Rank = i;
+                        players[0].Shade = networkSession.AllGamers[i].Id;
+                        players[0].IsLeader = networkSession.AllGamers[i].IsLocal;
                         local.Tag = players[0];
                     }
                 }
@@ -161,17 +161,17 @@ namespace Abronium
         public override void LoadContent()
         {
             for (int i = 0; i < players.Length; i++)
-                if (players[i] != null && !players[i].IsActive() && players[i].IsLeader())
+                if (players[i] != null && !players[i].IsActive && players[i].IsLeader)
                 {
                     // A missing or unreadable gamer picture is ignored. The slot keeps a null
                     // texture, and CreateNextWorld gives it the gamer icon.
                     try
                     {
-                        GamerProfile profile = Gamer.SignedInGamers[players[i].Player()].GetProfile();
+                        GamerProfile profile = Gamer.SignedInGamers[players[i].Player].GetProfile();
 
                         using (Stream stream = profile.GetGamerPicture())
                         {
-                            players[i].Texture(Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream));
+                            players[i].Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
                             stream.Close();
                         }
                     }
@@ -180,46 +180,46 @@ namespace Abronium
                     }
                 }
 
-            signInBox = new LoadingSpinner(LocalizedText.LocalizedText041(), 0.5f, GetScreenManager().GetSpriteBatch());
+            signInBox = new IconText(LocalizedStrings.LocalizedText041, 0.5f, GetScreenManager().GetSpriteBatch());
 
-            GetScreenManager().GetMenuScene().SetState(MainMenuScene.SceneState.Quickplay);
+            GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.PanelsHidden);
 
             // The list is cloned so that filtering and selecting maps here do not change the
             // shared content instance.
-            mapList = GetScreenManager().GetContent().Load<MapList>(StringTable.GetString(279172041)).Clone() as MapList;
+            mapList = GetScreenManager().GetContent().Load<MapList>(StringDecoder.GetString(279172041)).Clone() as MapList;
 
             mapList.Maps = mapList.GetFilteredMapList(true, 0, 1000);
 
             ChooseMap();
 
-            backgroundContainer = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279172088));
-            settingsContainer = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279171993));
-            mapTapeHighlight = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279172021));
-            mapTape = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279171925));
+            backgroundContainer = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279172088));
+            settingsContainer = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279171993));
+            mapTapeHighlight = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279172021));
+            mapTape = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279171925));
 
-            arrowButton = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279168214));
-            modeCard = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279168243));
-            glowButton = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279168179));
+            arrowButton = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279168214));
+            modeCard = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279168243));
+            glowButton = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279168179));
 
-            gamerIcon = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279181953));
-            botIcon = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279181986));
+            gamerIcon = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279181953));
+            botIcon = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279181986));
 
-            goldMedal = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279182167));
-            silverMedal = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279182201));
-            bronzeMedal = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279182105));
+            goldMedal = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279182167));
+            silverMedal = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279182201));
+            bronzeMedal = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279182105));
 
-            trialIcon = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279171895));
+            trialIcon = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279171895));
 
             mapTextures = new MapTextureCache(GetScreenManager().GetContent(), mapList);
 
-            lockedMap = GetScreenManager().GetContent().Load<Texture2D>(StringTable.GetString(279181889));
+            lockedMap = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279181889));
 
             // The lobby is created only once. A reload keeps the existing lobby and its match.
             if (lobbyManager == null)
             {
-                lobbyManager = new LobbyManager(session);
-                lobbyManager.LoadContent(GetScreenManager().GetGraphicsDevice(), GetScreenManager().GetContent(), GetScreenManager());
-                lobbyManager.GamerSlots = new List<PlayerSlot>();
+                lobbyManager = new GameSession(session);
+                lobbyManager.LoadContent(GetScreenManager().ux(), GetScreenManager().GetContent(), GetScreenManager());
+                lobbyManager.GamerSlots = new List<PlayerProfile>();
                 lobbyManager.TeamList = new Teams();
             }
 
@@ -229,13 +229,13 @@ namespace Abronium
             SignedInGamer.SignedIn += OnSignedIn;
             session.GamerLeft += new EventHandler<GamerLeftEventArgs>(session_GamerLeft);
 
-            mapMiniatures = new List<MapPreview>();
+            mapMiniatures = new List<TexturedSprite>();
  
             for (int i = 0; i < mapList.Maps.Count; i++)
             {
                 // One render target per map, sized to the tape texture plus 5 pixels of width.
-                RenderTarget2D renderTarget = new RenderTarget2D(GetScreenManager().GetGraphicsDevice(), mapTape.Width + 5, mapTape.Height, false, SurfaceFormat.Color, DepthFormat.None);
-                MapPreview mapMini = new MapPreview((Texture2D)renderTarget, GetScreenManager().GetSpriteBatch().GraphicsDevice);
+                RenderTarget2D renderTarget = new RenderTarget2D(GetScreenManager().ux(), mapTape.Width + 5, mapTape.Height, false, SurfaceFormat.Color, DepthFormat.None);
+                TexturedSprite mapMini = new TexturedSprite((Texture2D)renderTarget, GetScreenManager().GetSpriteBatch().GraphicsDevice);
                 mapMini.GetDirectionalLight0().Direction = new Vector3(-0.6f, -0.9f, -0.6f);
                 mapMiniatures.Add(mapMini);
             }
@@ -306,7 +306,7 @@ namespace Abronium
             {
                 RenderTarget2D renderTarget = (RenderTarget2D)mapMiniatures[i].GetPosition();
                 DrawingManager.RenderTargetManager.SwitchTo(renderTarget);
-                GetScreenManager().GetGraphicsDevice().Clear(Color.Transparent);
+                GetScreenManager().ux().Clear(Color.Transparent);
                 GetScreenManager().GetSpriteBatch().Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 
                 int medal = 0;
@@ -341,7 +341,7 @@ namespace Abronium
                     if (mapTextures.GetEntry(mapList.Maps[i].MapType).Preview != null)
                         GetScreenManager().GetSpriteBatch().Draw(mapTextures.GetEntry(mapList.Maps[i].MapType).Preview, new Rectangle((int)lockPos.X, (int)lockPos.Y, 80, 81), color);
 
-                    if (GameOptions.isTrialMode && mapList.Maps[i].MedalsRequired > GameOptions.maxPlayers)
+                    if (GameProgress.isTrialMode && mapList.Maps[i].MedalsRequired > GameProgress.maxPlayers)
                     {
                         lockPos.X += 115f;
                         GetScreenManager().GetSpriteBatch().Draw(trialIcon, lockPos, null, color, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0);   
@@ -357,20 +357,20 @@ namespace Abronium
 
         public void CreateNextWorld()
         {
-            foreach (PlayerSlot player in players)
+            foreach (PlayerProfile player in players)
             {
                 if (player != null && player.Character() != null)
                 {
                     player.Character().Die(null, true);
-                    player.Character().ClearPaths();
+                    player.Character().ResetForMatch();
                 } 
             }
 
-            SettingsStore.Physics.Step(0f);
+            GameHost.Physics.Step(0f);
             
             // A match always has four slots. Any slot not taken by a human gets a bot with a
             // random name.
-            PlayerSlot[] players2 = new PlayerSlot[4];
+            PlayerProfile[] players2 = new PlayerProfile[4];
 
             // Online uses players[0] and players[1], so it relies on players having two entries,
             // as set up by the second-player sign-in.
@@ -378,11 +378,11 @@ namespace Abronium
             {
                 players2[0] = players[0];
                 players2[1] = players[1];
-                players2[2] = new PlayerSlot();
-                players2[3] = new PlayerSlot();
-                players2[2].IsActive(true);
+                players2[2] = new PlayerProfile();
+                players2[3] = new PlayerProfile();
+                players2[2].IsActive = true;
                 players2[2].Label(AiController.GenerateRandomName());
-                players2[3].IsActive(true);
+                players2[3].IsActive = true;
                 players2[3].Label(AiController.GenerateRandomName());
 
                 options.SetGameSetting(GameSettingType.GameMode, 1);
@@ -390,15 +390,15 @@ namespace Abronium
             else if (gameType == GameSetting.GameType.Quickplay)
             {
                 players2[0] = players[0];
-                players2[1] = new PlayerSlot();
-                players2[2] = new PlayerSlot();
-                players2[3] = new PlayerSlot();
+                players2[1] = new PlayerProfile();
+                players2[2] = new PlayerProfile();
+                players2[3] = new PlayerProfile();
 
-                players2[1].IsActive(true);
+                players2[1].IsActive = true;
                 players2[1].Label(AiController.GenerateRandomName());
-                players2[2].IsActive(true);
+                players2[2].IsActive = true;
                 players2[2].Label(AiController.GenerateRandomName());
-                players2[3].IsActive(true);
+                players2[3].IsActive = true;
                 players2[3].Label(AiController.GenerateRandomName());
 
                 options.SetGameSetting(GameSettingType.GameMode, 1);
@@ -408,12 +408,12 @@ namespace Abronium
                 // Native mode takes a session gamer's slot only if it is tagged and not a bot.
                 // Otherwise it creates a bot.
                 for (int i = 0; i < players.Length; i++)
-                    if (session.AllGamers.Count > i && session.AllGamers[i].Tag != null && !((PlayerSlot)session.AllGamers[i].Tag).IsActive())
-                        players2[i] = (PlayerSlot)session.AllGamers[i].Tag;
+                    if (session.AllGamers.Count > i && session.AllGamers[i].Tag != null && !((PlayerProfile)session.AllGamers[i].Tag).IsActive)
+                        players2[i] = (PlayerProfile)session.AllGamers[i].Tag;
                     else
                     {
-                        players2[i] = new PlayerSlot();
-                        players2[i].IsActive(true);
+                        players2[i] = new PlayerProfile();
+                        players2[i].IsActive = true;
                         players2[i].Label(AiController.GenerateRandomName());
                     }
 
@@ -422,11 +422,11 @@ namespace Abronium
 
             // Humans without a picture get the gamer icon, and bots get the bot icon.
             for (int i = 0; i < players2.Length; i++)
-                if (players2[i] != null && players2[i].Texture() == null)
-                    if (players2[i].IsActive())
-                        players2[i].Texture(botIcon);
+                if (players2[i] != null && players2[i].Texture == null)
+                    if (players2[i].IsActive)
+                        players2[i].Texture = botIcon;
                     else
-                        players2[i].Texture(gamerIcon);
+                        players2[i].Texture = gamerIcon;
 
             Teams teams = new Teams();
 
@@ -445,19 +445,19 @@ namespace Abronium
                 players2[2].Character().GameContext = teams[1];
                 players2[3].Character().GameContext = teams[1];
 
-                players2[0].Character().ChangeColor(teams[0].Color);
-                players2[1].Character().ChangeColor(teams[0].Color);
-                players2[2].Character().ChangeColor(teams[1].Color);
-                players2[3].Character().ChangeColor(teams[1].Color);
+                players2[0].Character().SetTeamColor(teams[0].Color);
+                players2[1].Character().SetTeamColor(teams[0].Color);
+                players2[2].Character().SetTeamColor(teams[1].Color);
+                players2[3].Character().SetTeamColor(teams[1].Color);
             }
             else
             {
                 options.SetGameSetting(GameSettingType.TeamMode, 0);
 
-                players2[0].Character().ChangeColor(PlayerShip.TeamColors[0]);
-                players2[1].Character().ChangeColor(PlayerShip.TeamColors[1]);
-                players2[2].Character().ChangeColor(PlayerShip.TeamColors[2]);
-                players2[3].Character().ChangeColor(PlayerShip.TeamColors[3]);
+                players2[0].Character().SetTeamColor(PlayerShip.TeamColors[0]);
+                players2[1].Character().SetTeamColor(PlayerShip.TeamColors[1]);
+                players2[2].Character().SetTeamColor(PlayerShip.TeamColors[2]);
+                players2[3].Character().SetTeamColor(PlayerShip.TeamColors[3]);
 
                 teams.Add(new Team(1, Color.Green));
                 players2[0].Character().GameContext = teams[0];
@@ -482,7 +482,7 @@ namespace Abronium
 
             lobbyManager.PendingMapName = mapList.SelectedMap.Name;
             lobbyManager.PendingMapType = mapList.SelectedMap.MapType;
-            MapVoteDialog.Show(GetScreenManager(), new EventHandler<MapVoteEventArgs>(OnMapVoteClosed), true, lobbyManager, session, mapList.SelectedMap.Name, mapList.SelectedMap.MapType);
+            LobbyScreen2.Show(GetScreenManager(), new EventHandler<GameStartEventArgs>(OnMapVoteClosed), true, lobbyManager, session, mapList.SelectedMap.Name, mapList.SelectedMap.MapType);
         }
 
         private void ReloadMaps()
@@ -510,10 +510,10 @@ namespace Abronium
             // Index 1 holds the two-player (Online) texts and index 0 the single-player
             // (Quickplay) texts. Draw picks them by currentLevel, which matches gameType for these
             // two modes.
-            bestScoreText[1] = string.Format(LocalizedText.LocalizedText045(), NumberFormatter.ToCachedText(phaseSumMaps));
-            goldMedalText[1] = string.Format(LocalizedText.LocalizedText046(), NumberFormatter.ToCachedText(goldSumMaps));
-            silverMedalText[1] = string.Format(LocalizedText.LocalizedText047(), NumberFormatter.ToCachedText(silverSumMaps));
-            bronzeMedalText[1] = string.Format(LocalizedText.LocalizedText044(), NumberFormatter.ToCachedText(bronzeSumMaps));
+            bestScoreText[1] = string.Format(LocalizedStrings.LocalizedText045, NumberText.ToCachedText(phaseSumMaps));
+            goldMedalText[1] = string.Format(LocalizedStrings.LocalizedText046, NumberText.ToCachedText(goldSumMaps));
+            silverMedalText[1] = string.Format(LocalizedStrings.LocalizedText047, NumberText.ToCachedText(silverSumMaps));
+            bronzeMedalText[1] = string.Format(LocalizedStrings.LocalizedText044, NumberText.ToCachedText(bronzeSumMaps));
 
             phaseSumMaps = 0;
             goldSumMaps = 0;
@@ -532,10 +532,10 @@ namespace Abronium
             if (options.medalTallies[0][2] > 0)
                 bronzeSumMaps = (int)((double)options.medalTallies[0][2] / (double)mapList.Maps.Count * 100d);
 
-            bestScoreText[0] = string.Format(LocalizedText.LocalizedText045(), NumberFormatter.ToCachedText(phaseSumMaps));
-            goldMedalText[0] = string.Format(LocalizedText.LocalizedText046(), NumberFormatter.ToCachedText(goldSumMaps));
-            silverMedalText[0] = string.Format(LocalizedText.LocalizedText047(), NumberFormatter.ToCachedText(silverSumMaps));
-            bronzeMedalText[0] = string.Format(LocalizedText.LocalizedText044(), NumberFormatter.ToCachedText(bronzeSumMaps));
+            bestScoreText[0] = string.Format(LocalizedStrings.LocalizedText045, NumberText.ToCachedText(phaseSumMaps));
+            goldMedalText[0] = string.Format(LocalizedStrings.LocalizedText046, NumberText.ToCachedText(goldSumMaps));
+            silverMedalText[0] = string.Format(LocalizedStrings.LocalizedText047, NumberText.ToCachedText(silverSumMaps));
+            bronzeMedalText[0] = string.Format(LocalizedStrings.LocalizedText044, NumberText.ToCachedText(bronzeSumMaps));
 
             // Medal state may have changed, so the baked tape textures are redrawn on the next
             // PreRender.
@@ -543,7 +543,7 @@ namespace Abronium
                 miniaturesChanged = true;
         }
 
-        void OnMapVoteClosed(object sender, MapVoteEventArgs e)
+        void OnMapVoteClosed(object sender, GameStartEventArgs e)
         {
         }
 
@@ -578,7 +578,7 @@ namespace Abronium
         void m_MapOptionsMenu_OnEnd(object sender, EventArgs e)
         {
             int i;
-            GetScreenManager().GetMenuScene().SetState(MainMenuScene.SceneState.Quickplay);
+            GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.PanelsHidden);
 
             if (gameType == GameSetting.GameType.Online)
             {
@@ -644,7 +644,7 @@ namespace Abronium
                 // players. The remaining entries are cleared so old slots do not carry into the
                 // next match.
                 for (int p = 0; p < lobbyManager.GetMatch().players.Length; p++)
-                    if (!lobbyManager.GetMatch().players[p].IsActive())
+                    if (!lobbyManager.GetMatch().players[p].IsActive)
                     {
                         players[i] = lobbyManager.GetMatch().players[p];
                         i++;
@@ -675,8 +675,8 @@ namespace Abronium
             // The finished match is cleared only after the stats have been read from it above.
             lobbyManager.ClearMatch();
 
-            if (GameOptions.isTrialMode)
-                GetScreenManager().ShowPurchaseOffer();
+            if (GameProgress.isTrialMode)
+                GetScreenManager().PushLoadingScreen();
         }
 
         public override void Update(float elapsedTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
@@ -685,7 +685,7 @@ namespace Abronium
                 return;
 
             if (!coveredByOtherScreen && !otherScreenHasFocus && lobbyManager != null && !lobbyManager.IsMapLoaded)
-                GetScreenManager().GetMenuScene().SetState(MainMenuScene.SceneState.Quickplay);
+                GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.PanelsHidden);
 
             // A NetworkException while updating ends the session locally. Later code checks
             // session for null before using it.
@@ -697,7 +697,7 @@ namespace Abronium
                 }
                 catch (NetworkException ex)
                 {
-                    Console.WriteLine(StringTable.GetString(279167683) + ex.ToString());
+                    Console.WriteLine(StringDecoder.GetString(279167683) + ex.ToString());
                     if (session != null && !session.IsDisposed)
                     {
                         session.Dispose();
@@ -721,11 +721,11 @@ namespace Abronium
                     map = lobbyManager.GetMatch().map.Name;
                     prevMapType = lobbyManager.GetMatch().map.MapType;
                     
-                    ResultScreen m = new ResultScreen();
+                    ScoreboardScreen m = new ScoreboardScreen();
                     m.AddClosedHandler(new EventHandler<EventArgs>(m_MapOptionsMenu_OnEnd));
                     GetScreenManager().AddScreen(m);
 
-                    List<PlayerSlot> listPlayer = new List<PlayerSlot>();
+                    List<PlayerProfile> listPlayer = new List<PlayerProfile>();
                     for (int i = 0; i < lobbyManager.GetMatch().players.Length; i++)
                         listPlayer.Add(lobbyManager.GetMatch().players[i]);
 
@@ -735,47 +735,47 @@ namespace Abronium
                     // order.
                     if (lobbyManager.GetMatch().teams.Count > 1)
                     {
-                        if (lobbyManager.GetMatch().map.MapType == MapTypes.TimeTrial || lobbyManager.GetMatch().map.MapType == MapTypes.WithTime)
+                        if (lobbyManager.GetMatch().map.MapType == MapTypes.RACE || lobbyManager.GetMatch().map.MapType == MapTypes.LAPRACE)
                         {
-                            listPlayer.Sort(MapSorter.CompareByRoundTime);
+                            listPlayer.Sort(LobbyScreen3.CompareByRoundTime);
                             listPlayer.Reverse();
                         }
-                        else if (lobbyManager.GetMatch().map.MapType == MapTypes.Puzzle)
+                        else if (lobbyManager.GetMatch().map.MapType == MapTypes.CHASE)
                         {
-                            listPlayer.Sort(MapSorter.CompareByRoundTime);
+                            listPlayer.Sort(LobbyScreen3.CompareByRoundTime);
                         }
                         else
                         {
-                            listPlayer.Sort(MapSorter.CompareByRoundScore);
+                            listPlayer.Sort(LobbyScreen3.CompareByRoundScore);
                         }
                         
                     } else {
-                        if (lobbyManager.GetMatch().map.MapType == MapTypes.TimeTrial || lobbyManager.GetMatch().map.MapType == MapTypes.WithTime)
+                        if (lobbyManager.GetMatch().map.MapType == MapTypes.RACE || lobbyManager.GetMatch().map.MapType == MapTypes.LAPRACE)
                         {
-                            listPlayer.Sort(MapSorter.CompareByTime);
+                            listPlayer.Sort(LobbyScreen3.CompareByTime);
                             listPlayer.Reverse();
                         }
-                        else if (lobbyManager.GetMatch().map.MapType == MapTypes.Puzzle)
+                        else if (lobbyManager.GetMatch().map.MapType == MapTypes.CHASE)
                         {
-                            listPlayer.Sort(MapSorter.CompareByTime);
+                            listPlayer.Sort(LobbyScreen3.CompareByTime);
                         }
-                        else if (lobbyManager.GetMatch().map.MapType == MapTypes.Survival)
+                        else if (lobbyManager.GetMatch().map.MapType == MapTypes.DM)
                         {
-                            listPlayer.Sort(MapSorter.CompareByPoints);
+                            listPlayer.Sort(LobbyScreen3.CompareByPoints);
                             listPlayer.Reverse();
                         }
                         else
                         {
-                            listPlayer.Sort(MapSorter.CompareByScore);
+                            listPlayer.Sort(LobbyScreen3.CompareByScore);
                         }
                     }
 
                     // After this, index 0 is the player shown first on the scoreboard.
                     listPlayer.Reverse();
 
-                    GetScreenManager().GetMenuScene().SetState(MainMenuScene.SceneState.Results);
+                    GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.SunHidden);
 
-                    m.BuildScoreboard(lobbyManager.GetMatch().map.MapType, lobbyManager.GetMatch().teams, ResultScreen.ScoreboardMode.Standard, listPlayer.ToArray(), session);
+                    m.BuildScoreboard(lobbyManager.GetMatch().map.MapType, lobbyManager.GetMatch().teams, ScoreboardScreen.ScoreboardMode.Standard, listPlayer.ToArray(), session);
 
                 }
                 else
@@ -801,7 +801,7 @@ namespace Abronium
             if (!otherScreenHasFocus && session != null && !session.IsDisposed)
             {
                 // Leaving trial mode removes the trial icons, so the tapes are redrawn.
-                if (wasTrialMode && !GameOptions.isTrialMode)
+                if (wasTrialMode && !GameProgress.isTrialMode)
                 {
                     wasTrialMode = false;
                     miniaturesChanged = true;
@@ -898,14 +898,14 @@ namespace Abronium
             if (!IsContentLoaded)
                 return;
 
-            PlayerIndex playerIndex = (PlayerIndex)SettingsStore.Config[4].SettingValue;
+            PlayerIndex playerIndex = (PlayerIndex)GameHost.Config[4].SettingValue;
 
             // While the second-player prompt is shown, every connected controller is polled. A
             // press here, or one queued by the sign-in event, either asks for a sign-in or adds
             // that controller as player two.
             if (firstMenuFocus)
-                for (int i = 0; i < input.InputDevices.Length; i++)
-                    if (input.InputDevices[i].IsConnected)
+                for (int i = 0; i < input.CurrentGamePad.Length; i++)
+                    if (input.CurrentGamePad[i].IsConnected)
                     {
                         PlayerIndex pi = 0;
                         switch (i)
@@ -926,7 +926,7 @@ namespace Abronium
                         
                         // leftButtonPressed is set by Gamer_SignedIn, so a controller that has
                         // just signed in continues as if A had been pressed.
-                        if (input.InputDevices[i].IsButtonDown(Buttons.A) || leftButtonPressed[i])
+                        if (input.CurrentGamePad[i].IsButtonDown(Buttons.A) || leftButtonPressed[i])
                         {
                             leftButtonPressed[i] = false;
 
@@ -944,32 +944,32 @@ namespace Abronium
                                 SignedInGamer signedInGamer = Gamer.SignedInGamers[playerIndex];
                                 GamerProfile profile = signedInGamer.GetProfile();
 
-                                players = new PlayerSlot[2];
+                                players = new PlayerProfile[2];
 
-                                players[0] = new PlayerSlot();
-                                players[0].Level((byte)5);
+                                players[0] = new PlayerProfile();
+                                players[0].Level = (byte)5;
                                 players[0].Label(signedInGamer.Gamertag);
 
                                 using (Stream stream = profile.GetGamerPicture())
                                 {
-                                    players[0].Texture(Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream));
+                                    players[0].Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
                                     stream.Close();
                                 }
 
-                                players[0].Player(playerIndex);
-                                players[0].Order(options.GetPlayerIndex());
-                                players[0].IsConnected(true);
+                                players[0].Player = playerIndex;
+                                players[0].Order = options.GetPlayerIndex();
+                                players[0].IsConnected = true;
 
                                 for (int j = 0; j < session.AllGamers.Count; j++)
                                 {
                                     if (session.AllGamers[j].IsLocal)
                                     {
                                         LocalNetworkGamer local = (LocalNetworkGamer)session.AllGamers[j];
-                                        if (local.SignedInGamer.PlayerIndex == players[0].Player())
+                                        if (local.SignedInGamer.PlayerIndex == players[0].Player)
                                         {
-                                            players[0].Rank(j);
-                                            players[0].Shade(session.AllGamers[j].Id);
-                                            players[0].IsLeader(session.AllGamers[j].IsLocal);
+                                            players[0].Rank = j;
+                                            players[0].Shade = session.AllGamers[j].Id;
+                                            players[0].IsLeader = session.AllGamers[j].IsLocal;
                                             local.Tag = players[0];
                                         }
                                     }
@@ -978,19 +978,19 @@ namespace Abronium
                                 signedInGamer = Gamer.SignedInGamers[pi];
                                 profile = signedInGamer.GetProfile();
 
-                                players[1] = new PlayerSlot();
-                                players[1].Level((byte)5);
+                                players[1] = new PlayerProfile();
+                                players[1].Level = (byte)5;
                                 players[1].Label(signedInGamer.Gamertag);
 
                                 using (Stream stream = profile.GetGamerPicture())
                                 {
-                                    players[1].Texture(Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream));
+                                    players[1].Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
                                     stream.Close();
                                 }
 
-                                players[1].Player(pi);
-                                players[1].Order(options.GetPlayerIndex());
-                                players[1].IsConnected(true);
+                                players[1].Player = pi;
+                                players[1].Order = options.GetPlayerIndex();
+                                players[1].IsConnected = true;
 
                                 // Adding the local gamer can throw, for example when the session
                                 // is full. It is swallowed, and the loop below then simply finds
@@ -1009,11 +1009,11 @@ namespace Abronium
                                     if (session.AllGamers[j].IsLocal)
                                     {
                                         LocalNetworkGamer local = (LocalNetworkGamer)session.AllGamers[j];
-                                        if (local.SignedInGamer.PlayerIndex == players[1].Player())
+                                        if (local.SignedInGamer.PlayerIndex == players[1].Player)
                                         {
-                                            players[1].Rank(j);
-                                            players[1].Shade(session.AllGamers[j].Id);
-                                            players[1].IsLeader(session.AllGamers[j].IsLocal);
+                                            players[1].Rank = j;
+                                            players[1].Shade = session.AllGamers[j].Id;
+                                            players[1].IsLeader = session.AllGamers[j].IsLocal;
                                             local.Tag = players[1];
                                         }
                                     }
@@ -1074,35 +1074,35 @@ namespace Abronium
                         settingsOpened = false;
                         SignedInGamer signedInGamer = Gamer.SignedInGamers[playerIndex];
 
-                        players = new PlayerSlot[1];
-                        players[0] = new PlayerSlot();
-                        players[0].Level((byte)5);
+                        players = new PlayerProfile[1];
+                        players[0] = new PlayerProfile();
+                        players[0].Level = (byte)5;
                         players[0].Label(signedInGamer.Gamertag);
                         try
                         {
                             GamerProfile profile = signedInGamer.GetProfile();
                             using (Stream stream = profile.GetGamerPicture())
                             {
-                                players[0].Texture(Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream));
+                                players[0].Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
                                 stream.Close();
                             }
                         }
                         catch
                         {}
-                        players[0].Player(playerIndex);
-                        players[0].Order(options.GetPlayerIndex());
-                        players[0].IsConnected(true);
+                        players[0].Player = playerIndex;
+                        players[0].Order = options.GetPlayerIndex();
+                        players[0].IsConnected = true;
 
                         for (int i = 0; i < session.AllGamers.Count; i++)
                         {
                             if (session.AllGamers[i].IsLocal)
                             {
                                 LocalNetworkGamer local = (LocalNetworkGamer)session.AllGamers[i];
-                                if (local.SignedInGamer.PlayerIndex == players[0].Player())
+                                if (local.SignedInGamer.PlayerIndex == players[0].Player)
                                 {
-                                    players[0].Rank(i);
-                                    players[0].Shade(session.AllGamers[i].Id);
-                                    players[0].IsLeader(session.AllGamers[i].IsLocal);
+                                    players[0].Rank = i;
+                                    players[0].Shade = session.AllGamers[i].Id;
+                                    players[0].IsLeader = session.AllGamers[i].IsLocal;
                                     local.Tag = players[0];
                                 }
                             }
@@ -1114,8 +1114,8 @@ namespace Abronium
                         gameType = (GameSetting.GameType)currentLevel;
                         settingsOpened = false;
 
-                        PlayerSlot pg1 = players[0];
-                        PlayerSlot pg2 = null;
+                        PlayerProfile pg1 = players[0];
+                        PlayerProfile pg2 = null;
 
                         if (players.Length > 1)
                             pg2 = players[1];
@@ -1123,7 +1123,7 @@ namespace Abronium
                         // Native mode always uses four slots. Existing human slots are kept in the
                         // first two positions and the rest stay null until CreateNextWorld fills
                         // them with bots.
-                        players = new PlayerSlot[4];
+                        players = new PlayerProfile[4];
 
                         players[0] = pg1;
 
@@ -1182,9 +1182,9 @@ namespace Abronium
                     // instead.
                     if (!IsExiting() && mapList.SelectedMap.MedalsRequired <= medalSum)
                     {
-                        if (GameOptions.isTrialMode && mapList.SelectedMap.MedalsRequired > GameOptions.maxPlayers)
+                        if (GameProgress.isTrialMode && mapList.SelectedMap.MedalsRequired > GameProgress.maxPlayers)
                         {
-                            GetScreenManager().ShowPurchaseOffer();
+                            GetScreenManager().PushLoadingScreen();
                         }
                         else
                         {
@@ -1192,9 +1192,9 @@ namespace Abronium
                             // Only the Enter key marks the player ready here. Gamepad A and Start
                             // start the match without this flag.
                             if (input.IsNewKeyPress(Keys.Enter, playerIndex))
-                                players[0].IsReady(true);
+                                players[0].IsReady = true;
 
-                            SoundManager.PlayCue2(EventCategory.UI_menu, StringTable.GetString(279173562));
+                            SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279173562));
                             
                             // The match is started from Update rather than here, so world creation
                             // runs after input handling has finished this frame.
@@ -1202,7 +1202,7 @@ namespace Abronium
                         }
                     }
                     else
-                        SoundManager.PlayCue2(EventCategory.UI_menu, StringTable.GetString(279181922));
+                        SoundManager.PlayCue2(EventCategory.UI_menu, StringDecoder.GetString(279181922));
                 }
                 else if (input.IsNewButtonPress(Buttons.Y, playerIndex) || input.IsNewKeyPress(Keys.Y, playerIndex))
                 {
@@ -1318,7 +1318,7 @@ namespace Abronium
             // full distance: 300 of 1200.
             float alpha = (float)Math.Pow((double)menuAlpha, 2);
             int menuScrollPosY = resetMapsList ? (int)(1200 * alpha) : (int)(1000 * alpha);
-            Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+            Viewport viewport = GetScreenManager().ux().Viewport;
             Vector2 windowSize = new Vector2(viewport.Width, viewport.Height);
             Vector2 pos = new Vector2((windowSize.X - settingsContainer.Width) / 2f, windowSize.Y - (settingsContainer.Height + 55 - menuScrollPosY));
             Color color = new Color(255, 255, 255) * GetTransitionAlpha();
@@ -1347,7 +1347,7 @@ namespace Abronium
                     if (isSelectedMap)
                         posX = (1 - listFade) * -1200;
 
-                    MapPreview preview = mapMiniatures[i];
+                    TexturedSprite preview = mapMiniatures[i];
                     float modifier = -1;
                     // The modifier is +1 for any column to the right of the selected one. It is
                     // also +1 for the selected column itself while the list is sliding in from the
@@ -1485,7 +1485,7 @@ namespace Abronium
                         if (iconMapType != null)
                             DrawingManager.DrawOnHudLayer(new DrawRequest(iconMapType, pos2, true, 0, new Vector2(80f / iconMapType.Width, 81f / iconMapType.Height) * scale, color2), 1, DrawingBlendingType.AlphaBlend);
 
-                        if (GameOptions.isTrialMode && mapList.Maps[i].MedalsRequired > GameOptions.maxPlayers)
+                        if (GameProgress.isTrialMode && mapList.Maps[i].MedalsRequired > GameProgress.maxPlayers)
                         {
                             pos2.X += 115f;
 
@@ -1501,7 +1501,7 @@ namespace Abronium
                 // gives 0.
                 int posX = (int)(Math.Pow((double)listFade, 2) * -1200);
 
-                GetScreenManager().DimBackground((1 - listFade) * 0.8f, 1);
+                GetScreenManager().FadeScreen((1 - listFade) * 0.8f, 1);
 
                 Vector2 mapPosition = GetScreenManager().GetFont().MeasureString(mapList.SelectedMap.PrintName) * textScale;
                 Vector2 mapPos = new Vector2((int)windowSize.X / 2 - 253 + (150f - mapPosition.X) / 2, (int)windowSize.Y / 2 - 150 + posX);
@@ -1528,16 +1528,16 @@ namespace Abronium
                     DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), mapList.SelectedMap.PrintName, mapPos, color, 0, Vector2.Zero, textScale, SpriteEffects.None, 0f, 1);
                     DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), mapList.SelectedMap.Description, mapDescPos2, color, 0, Vector2.Zero, descTextScale, SpriteEffects.None, 0f, 1);
 
-                    if (mapList.SelectedMap.MapType == MapTypes.TimeTrial || mapList.SelectedMap.MapType == MapTypes.WithTime)
+                    if (mapList.SelectedMap.MapType == MapTypes.RACE || mapList.SelectedMap.MapType == MapTypes.LAPRACE)
                     {
                         if (mapStats.ContainsKey(mapList.SelectedMap.Name))
                             DrawingManager.DrawOnHudLayer(
-                                GetScreenManager().GetFont(), LocalizedText.LocalizedText037() + NumberFormatter.ToPaddedText(mapStats[mapList.SelectedMap.Name].getBestTime().Minutes) + StringTable.GetString(279174268) + NumberFormatter.ToPaddedText(mapStats[mapList.SelectedMap.Name].getBestTime().Seconds) + StringTable.GetString(279174268) + NumberFormatter.ToPaddedText(mapStats[mapList.SelectedMap.Name].getBestTime().Milliseconds), 
+                                GetScreenManager().GetFont(), LocalizedStrings.LocalizedText037 + NumberText.ToPaddedText(mapStats[mapList.SelectedMap.Name].getBestTime().Minutes) + StringDecoder.GetString(279174268) + NumberText.ToPaddedText(mapStats[mapList.SelectedMap.Name].getBestTime().Seconds) + StringDecoder.GetString(279174268) + NumberText.ToPaddedText(mapStats[mapList.SelectedMap.Name].getBestTime().Milliseconds), 
                                 new Vector2((windowSize.X - backgroundContainer.Width) / 2f + 250f, menuScrollPosY + posX + (windowSize.Y - backgroundContainer.Height) / 2f + 50f), 
                                 color, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
                     }
                     else if (mapStats.ContainsKey(mapList.SelectedMap.Name))
-                        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedText.LocalizedText036() + NumberFormatter.ToCachedText(mapStats[mapList.SelectedMap.Name].BestScore), 
+                        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText036 + NumberText.ToCachedText(mapStats[mapList.SelectedMap.Name].BestScore), 
                             new Vector2((windowSize.X - backgroundContainer.Width) / 2f + 250f, menuScrollPosY + posX + (windowSize.Y - backgroundContainer.Height) / 2f + 50f),
                             color, 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
 
@@ -1553,7 +1553,7 @@ namespace Abronium
                     pos2 = new Vector2((int)windowSize.X / 2 - 177, (int)windowSize.Y / 2 + 145 + posX);
                     DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), nameIcon, pos2, color, 0, GetScreenManager().GetFont().MeasureString(nameIcon) * 0.5f, 0.4f, SpriteEffects.None, 0f, 1);
 
-                    if (GameOptions.isTrialMode && mapList.SelectedMap.MedalsRequired > GameOptions.maxPlayers)
+                    if (GameProgress.isTrialMode && mapList.SelectedMap.MedalsRequired > GameProgress.maxPlayers)
                     {
                         pos2.Y -= 240f;
                         pos2.X += 200f;
@@ -1576,44 +1576,44 @@ namespace Abronium
 
             }
 
-            if (GameOptions.difficulty != GameOptions.GameDifficulty.Kiosk)
+            if (GameProgress.difficulty != GameProgress.GameDifficulty.Kiosk)
             {
                 DrawingManager.DrawOnHudLayer(settingsContainer, pos, color, 1);
                 pos.X += 69;
                 pos.Y += 19;
 
-                DrawingManager.DrawOnHudLayer(GetScreenManager().ButtonStart, pos, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().iconTexture, pos, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
                 pos.X += 46;
                 pos.Y -= 3;
 
-                DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedText.LocalizedText014(), pos, new Color(0, 0, 0) * GetTransitionAlpha(), 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText014(), pos, new Color(0, 0, 0) * GetTransitionAlpha(), 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
 
                 pos.X += 143;
                 pos.Y += 3;
 
-                DrawingManager.DrawOnHudLayer(GetScreenManager().ButtonBack, pos, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().overlayTexture, pos, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
                 pos.X += 46;
                 pos.Y -= 3;
 
-                DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedText.LocalizedText025(), pos, new Color(0, 0, 0) * GetTransitionAlpha(), 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText025, pos, new Color(0, 0, 0) * GetTransitionAlpha(), 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
 
                 pos.X += 191;
                 pos.Y += 3;
 
-                DrawingManager.DrawOnHudLayer(GetScreenManager().ButtonX, pos, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().panelTexture, pos, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
                 pos.X += 46;
                 pos.Y -= 3;
 
-                DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedText.LocalizedText048(), pos, new Color(0, 0, 0) * GetTransitionAlpha(), 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText048, pos, new Color(0, 0, 0) * GetTransitionAlpha(), 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
 
                 pos.X += 228;
                 pos.Y += 3;
 
-                DrawingManager.DrawOnHudLayer(GetScreenManager().ButtonY, pos, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().buttonTexture, pos, null, new Color(255, 255, 255) * GetTransitionAlpha(), 0, Vector2.Zero, 0.4f, SpriteEffects.None, 0f, 1);
                 pos.X += 46;
                 pos.Y -= 3;
 
-                DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedText.LocalizedText033(), pos, new Color(0, 0, 0) * GetTransitionAlpha(), 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText033, pos, new Color(0, 0, 0) * GetTransitionAlpha(), 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
             }
 
             // While the mode selector is closed, the highlighted card follows the active mode.
@@ -1647,7 +1647,7 @@ namespace Abronium
 
             if (quickplayPhase > 0)
             {
-                GetScreenManager().DimBackground(0.8f * quickplayPhase, 1);
+                GetScreenManager().FadeScreen(0.8f * quickplayPhase, 1);
 
                 // The arrows fade out at the ends of the three mode cards, matching the clamp in
                 // HandleInput.
@@ -1712,14 +1712,14 @@ namespace Abronium
 
                 DrawingManager.DrawFilledRectangle(1, rectangle, Color.Black * 0.9f, true, DrawingBlendingType.AlphaBlend);
 
-                DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedText.LocalizedText040() + StringTable.GetString(279181937), new Vector2(rectangle.X + 10, rectangle.Y + 20), color, 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0, 1);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), LocalizedStrings.LocalizedText040 + StringDecoder.GetString(279181937), new Vector2(rectangle.X + 10, rectangle.Y + 20), color, 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0, 1);
 
                 signInBox.DrawOnHud(new Vector2(rectangle.X + 10, rectangle.Y + 70), GetTransitionAlpha(), 1);
                 
                 // Without a gamer picture (the profile read may fail), the gamertag is shown
                 // instead.
-                if (players[0].Texture() != null)
-                    DrawingManager.DrawOnHudLayer(players[0].Texture(), new Rectangle(rectangle.X + 90, rectangle.Y + 20, 30, 30), color, 1);
+                if (players[0].Texture != null)
+                    DrawingManager.DrawOnHudLayer(players[0].Texture, new Rectangle(rectangle.X + 90, rectangle.Y + 20, 30, 30), color, 1);
                 else
                     DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), players[0].Label(), new Vector2(rectangle.X + 90, rectangle.Y + 15), color, 0, Vector2.Zero, 0.6f, SpriteEffects.None, 0, 1);
             }
@@ -1790,36 +1790,36 @@ namespace Abronium
                 PacketWriter packet = new PacketWriter();
 
                 for (int i = 0; i < lobbyManager.GamerSlots.Count; i++)
-                    if (lobbyManager.GamerSlots[i].Shade() == e.Gamer.Id)
+                    if (lobbyManager.GamerSlots[i].Shade == e.Gamer.Id)
                     {
                         // The departed gamer's slot is turned into a computer opponent rather than
                         // removed, so match arrays keep their length of four.
-                        lobbyManager.GamerSlots[i].IsActive(true);
-                        lobbyManager.GamerSlots[i].Shade((byte)0);
-                        lobbyManager.GamerSlots[i].Rank(0);
-                        lobbyManager.GamerSlots[i].IsLeader(false);
-                        lobbyManager.GamerSlots[i].IsConnected(false);
+                        lobbyManager.GamerSlots[i].IsActive = true;
+                        lobbyManager.GamerSlots[i].Shade = (byte)0;
+                        lobbyManager.GamerSlots[i].Rank = 0;
+                        lobbyManager.GamerSlots[i].IsLeader = false;
+                        lobbyManager.GamerSlots[i].IsConnected = false;
 
-                        if (options[1].SettingValue != 4 && lobbyManager.GamerSlots[i].Avatar() != null)
-                            lobbyManager.GamerSlots[i].Avatar().NeedsNewAvatar = true;
+                        if (options[1].SettingValue != 4 && lobbyManager.GamerSlots[i].Avatar != null)
+                            lobbyManager.GamerSlots[i].Avatar.NeedsNewAvatar = true;
 
                         // Decides whether the slot gets a fresh random AI name. Either the config
                         // value at index 1 is not 4, or the existing label matches the shape
                         // tested here. RenderLabel is needed afterwards because the label is drawn
                         // from a cached render.
-                        if (SettingsStore.Config[1].SettingValue != 4 || lobbyManager.GamerSlots[i].Index() == 0 && lobbyManager.GamerSlots[i].Label().Contains(StringTable.GetString(279167792)) && (lobbyManager.GamerSlots[i].Label().Length == 8 || lobbyManager.GamerSlots[i].Label().Length == 9))
+                        if (GameHost.Config[1].SettingValue != 4 || lobbyManager.GamerSlots[i].Index == 0 && lobbyManager.GamerSlots[i].Label().Contains(StringDecoder.GetString(279167792)) && (lobbyManager.GamerSlots[i].Label().Length == 8 || lobbyManager.GamerSlots[i].Label().Length == 9))
                         {
                             lobbyManager.GamerSlots[i].Label(AiController.GenerateRandomName());
                             lobbyManager.GamerSlots[i].RenderLabel(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont());
                         }
 
-                        lobbyManager.GamerSlots[i].Texture(botIcon);
+                        lobbyManager.GamerSlots[i].Texture = botIcon;
                         // Readiness is recomputed from scratch: it starts as true and becomes
                         // false if any human-controlled player has not started yet. Bot slots
                         // never block the start.
                         lobbyManager.AllPlayersReady = true;
                         for (int j = 0; j < lobbyManager.GetMatch().players.Length; j++)
-                            if (lobbyManager.GetMatch().players[j] != null && !lobbyManager.GetMatch().players[j].Character().HasStarted() && !lobbyManager.GetMatch().players[j].IsActive())
+                            if (lobbyManager.GetMatch().players[j] != null && !lobbyManager.GetMatch().players[j].Character().sq() && !lobbyManager.GetMatch().players[j].IsActive)
                                 lobbyManager.AllPlayersReady = false;
 
                         if (e.Gamer.IsLocal)

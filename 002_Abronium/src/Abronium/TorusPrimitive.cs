@@ -8,10 +8,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using GameTypes;
-using AbroniumHelpers;
-using AbroniumGameStateClubGui;
 using FloodedRenderEngine.GUI;
-using AbroniumObjects;
 using FloodedRenderEngine.ParticleSystem2d;
 using FloodedRenderEngine.SceneItems;    
 
@@ -104,7 +101,7 @@ namespace Abronium
     {
       // The graphics device is stored for shared use and cleared again on unload.
       isPrepared = true;
-      graphicsDevice = GameRoot.GetGraphicsDevice();
+      graphicsDevice = GameRoot.ux();
     }
     public static void UnloadContent()
     {

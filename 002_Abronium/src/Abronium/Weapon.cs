@@ -9,10 +9,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using GameTypes;
-using AbroniumHelpers;
-using AbroniumGameStateClubGui;
 using FloodedRenderEngine.GUI;
-using AbroniumObjects;
 using FloodedRenderEngine.ParticleSystem2d;
 using FloodedRenderEngine.SceneItems;
 
@@ -92,7 +89,7 @@ namespace Abronium
       // below the cost.
       Owner.SetLargestDimension(Owner.IsSelected() - Ammo);
       if (Ammo > 0)
-        Owner.EnergyNewTextAdd();
+        Owner.DelayHealthRegen();
 
       if (!string.IsNullOrEmpty(FireSound))
       {

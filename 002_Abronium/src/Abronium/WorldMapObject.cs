@@ -6,10 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using GameTypes;
-using AbroniumHelpers;
-using AbroniumGameStateClubGui;
 using FloodedRenderEngine.GUI;
-using AbroniumObjects;
 using FloodedRenderEngine.ParticleSystem2d;
 using FloodedRenderEngine.SceneItems;
 

@@ -1,0 +1,10 @@
+/// <summary>
+/// Describes the screen transition state.
+/// </summary>
+public enum ScreenState
+{
+    TransitionOn,
+    Active,
+    TransitionOff,
+    Hidden
+}
