@@ -233,7 +233,7 @@ public sealed partial class AiController
                     {
                         // Grab the enemy flag only when three things hold: the ship is not already
                         // carrying a CTF flag, the flag is not already held by a teammate, and
-                        // qh() is false.
+                        // IsHeld() is false.
                         if ((this.ship.GetRopeGun().GetMagnet() == null || !(this.ship.GetRopeGun().GetMagnet().GetAttached() is CTFFlag)) && (enemyFlag.IsSolid() == null || enemyFlag.IsSolid().GameContext != this.ship.GameContext || enemyFlag.IsSolid().GetRopeGun().GetMagnet() == null || enemyFlag.IsSolid().GetRopeGun().GetMagnet().GetAttached() != enemyFlag) && !this.ship.GetRopeGun().IsHeld())
                         {
                             Vector2 shipPosition = this.ship.Position;
@@ -453,13 +453,13 @@ public sealed partial class AiController
                     if (this.weaponSwitchTimer < 0f)
                     {
                         this.weaponSwitchTimer = 1f;
-                        // Only when rz() is false, there is more than one weapon, g() exceeds 5,
+                        // Only when IsLinked() is false, there is more than one weapon, IsSelected() exceeds 5,
                         // and a weapon is selected.
                         if (!this.ship.IsLinked() && this.ship.GetWeapons().Count > 1 && this.ship.IsSelected() > 5f && this.ship.GetWeapons().SelectedWeapon != null)
                         {
-                            // The starting bar is the current weapon's b() if g() exceeds it, else
-                            // 0. The loop switches to the first usable weapon that g() can afford
-                            // and whose b() beats the bar, then stops. This is a first fit, not
+                            // The starting bar is the current weapon's IsMovable() if IsSelected() exceeds it, else
+                            // 0. The loop switches to the first usable weapon that IsSelected() can afford
+                            // and whose IsMovable() beats the bar, then stops. This is a first fit, not
                             // the maximum.
                             float bestCost = (this.ship.IsSelected() > this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable()) ? this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() : 0f;
                             foreach (ConnectedWeapons weapon in this.ship.GetWeapons())
@@ -492,7 +492,7 @@ public sealed partial class AiController
                         if (this.state == AiState.NotRecalculating || this.state == AiState.ControlTournament)
                         {
                             this.stateTimer = 0f;
-                            // It chases only when hy() is above 50. ChaseEnemy drops out when hy()
+                            // It chases only when GetShield() is above 50. ChaseEnemy drops out when GetShield()
                             // falls below 40 and the opponent's is higher, so the two thresholds
                             // leave a 10-point band.
                             if (this.ship.GetShield() > 50f && this.opponent != null)
@@ -871,8 +871,8 @@ public sealed partial class AiController
                 }
                 if (this.state == AiState.ChaseEnemy)
                 {
-                    // Give up the chase when the opponent is dying, or when hy() is below 40 and
-                    // the opponent's hy() is higher.
+                    // Give up the chase when the opponent is dying, or when GetShield() is below 40 and
+                    // the opponent's GetShield() is higher.
                     if (this.opponent.Character().IsDying || (this.ship.GetShield() < 40f && this.opponent.Character().GetShield() > this.ship.GetShield()))
                     {
                         this.state = AiState.NotRecalculating;
@@ -1355,7 +1355,7 @@ public sealed partial class AiController
         }
         if (this.combatState == AiState.RecalculatingInterval_Fight)
         {
-            // If the selected weapon costs more than g() allows, cycle through at most Count
+            // If the selected weapon costs more than IsSelected() allows, cycle through at most Count
             // weapons looking for one that can be afforded. If none fits, give up fighting this
             // frame and circle the nearest highlighted power-up.
             if (this.ship.GetWeapons().SelectedWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() > this.ship.IsSelected() && this.ship.GetWeapons().SelectedWeapon.GetWeaponId() != 19)
@@ -1400,7 +1400,7 @@ public sealed partial class AiController
                 }
             }
         }
-        // While sy() is true, movement is zeroed but aim, fire and use still apply.
+        // While IsLinking() is true, movement is zeroed but aim, fire and use still apply.
         if (this.ship.IsLinking())
         {
             result.Move = Vector2.Zero;

@@ -18,7 +18,7 @@ internal sealed class OpeningScreen : CameraTrack
         CameraSteps = new List<CameraMover>();
         CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 0.6f, 2.5f));
         CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.3f, 2f));
-        // Both this pan and the following zoom aim at the position of h[h.oh] as it is when the
+        // Both this pan and the following zoom aim at the position of effectPool[effectPool.selectedIndex] as it is when the
         // track is built.
         CameraSteps.Add(new CameraMover(GameSession.Match.effectPool[GameSession.Match.effectPool.selectedIndex].Position, SpawnKind.PositionToFixed, SettingPair.Empty(), 1.3f, 0f, 2.5f));
         CameraSteps.Add(new CameraMover(GameSession.Match.effectPool[GameSession.Match.effectPool.selectedIndex].Position, SpawnKind.PositionFixed, SettingPair.Empty(), 1.3f, 0f, 5.875f));

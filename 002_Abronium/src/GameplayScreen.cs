@@ -908,7 +908,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             this.hudUpdateCounter++;
         }
 
-        // st() runs on every character every frame, outside the throttled block.
+        // ClearInput() runs on every character every frame, outside the throttled block.
         for (int i = 0; i < match.players.Length; i++)
         {
             if (match.players[i] != null && match.players[i].Character() != null)
@@ -1655,7 +1655,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     {
                         FloodedRenderEngine.Drawing.DrawingManager.ApplyPostProcess(new FloodedRenderEngine.Drawing.PostProcessRequest(this.shockWaveEffect), 3);
                     }
-                    // The damage tint grows as hy() falls below 80: alpha = 1 - hy() * 0.0125, so
+                    // The damage tint grows as GetShield() falls below 80: alpha = 1 - GetShield() * 0.0125, so
                     // 40 gives 0.5 and 0 gives 1. A running FlashAlpha replaces it with black.
                     if (this.ships[viewIndex].GetShield() < 80f || this.ships[viewIndex].FlashAlpha > 0f)
                     {
@@ -2488,7 +2488,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             spriteBatch.End();
 
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
-            // The effect value is the empty part of the bar. Example: hy() 75 gives 1 - 0.75 =
+            // The effect value is the empty part of the bar. Example: GetShield() 75 gives 1 - 0.75 =
             // 0.25.
             this.barEffect.Parameters[StringDecoder.GetString(279174206)].SetValue(1f - this.ships[index].GetShield() / 100f);
             // In Immediate mode the pass applied after Begin stays set for the next Draw. Each bar
@@ -2544,7 +2544,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             spriteBatch.DrawString(this.gameSession.GetHudFont(), this.ships[index].Label, namePosition, Color.White, 0f, Vector2.Zero, nameScale, SpriteEffects.None, 0f);
             if (this.ships[index].GetChargeDirection() > 0 && !this.autoFinish && !this.gameSession.IsRoundOver() && !this.ships[index].IsRespawning)
             {
-                // Values of ry() other than 2, 3 and 4 use statusLabel1.
+                // Values of GetChargeDirection() other than 2, 3 and 4 use statusLabel1.
                 IconText statusLabel = statusLabel1;
                 if (this.ships[index].GetChargeDirection() == 2)
                 {

@@ -26,6 +26,8 @@ namespace FloodedRenderEngine
     public class FloodedAsset
     {
         public string Name { get; set; }
+
+        public string Filename { get; set; }
     }
 
     /// <summary>How long an asset lives. The game only ever passes a cast number.</summary>
@@ -153,8 +155,11 @@ namespace FloodedRenderEngine
     {
         public Avatar(PlayerIndex player, Point size)
         {
+            PlayerIndex = player;
             Scale = Vector2.One;
         }
+
+        public PlayerIndex PlayerIndex { get; set; }
 
         public bool IsLoadComplete { get; private set; }
 
