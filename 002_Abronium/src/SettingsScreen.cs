@@ -341,7 +341,7 @@ public sealed class SettingsScreen : GameScreen
                 }
                 // These range checks run after the skip loop, so a wrapped value is not checked
                 // against the skipped values again.
-                if (originalSettings[3].SettingValue > 9)
+                if (originalSettings[3].SettingValue > 10)
                 {
                     originalSettings.SetGameSetting(GameSettingType.MapSelectionMode, 0);
                 }
