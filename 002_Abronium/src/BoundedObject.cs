@@ -21,6 +21,6 @@ public abstract class BoundedObject : PhysicsItem
 
         // Setting 20 sets the shield, also truncated to an integer.
         if (spawner != null && spawner.settings.ContainsKey(20))
-            shieldValue = (int)spawner.settings[20];
+            shieldValue = (int)(float)spawner.settings[20];
     }
 }

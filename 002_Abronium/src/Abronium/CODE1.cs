@@ -1048,11 +1048,12 @@ namespace Abronium
             XmlSerializer valueSerializer = new XmlSerializer(typeof(TValue));
 
             // An empty element holds no entries, so there is nothing to read.
+            reader.MoveToContent();
             bool wasEmpty = reader.IsEmptyElement;
+            reader.ReadStartElement();
             if (wasEmpty)
                 return;
                 
-            reader.ReadStartElement();
             while (reader.NodeType != XmlNodeType.EndElement)
             {
                 reader.ReadStartElement("item");

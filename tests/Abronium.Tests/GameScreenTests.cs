@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+public class GameScreenTests
+{
+    sealed class Screen : GameScreen
+    {
+        public Screen(double seconds)
+        {
+            SetTransitionOnTime(TimeSpan.FromSeconds(seconds));
+            SetTransitionOffTime(TimeSpan.FromSeconds(seconds));
+        }
+    }
+
+    sealed class Menu : GameScreen2
+    {
+        public int Calls;
+        protected override void ActivateItem(int index) { Calls++; }
+        protected override void CancelItem() { Calls++; }
+        public void UseAnyPlayer() { playerIndex = -1; }
+    }
+
+    static List<GameScreen> Attach(GameScreen screen)
+    {
+        GameRoot root = (GameRoot)RuntimeHelpers.GetUninitializedObject(typeof(GameRoot));
+        List<GameScreen> screens = new List<GameScreen> { screen };
+        typeof(GameRoot).GetField("screens", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(root, screens);
+        typeof(GameRoot).GetField("screensToUpdate", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(root, new List<GameScreen>());
+        screen.SetScreenManager(root);
+        return screens;
+    }
+
+    [Fact]
+    public void ScreenTransitionsOnAndBecomesActive()
+    {
+        Screen screen = new Screen(1);
+        screen.Update(0.5f, false, false);
+        Assert.Equal(1f, screen.GetTransitionPosition());
+
+        screen.LoadContent();
+        screen.Update(0.5f, false, false);
+        Assert.Equal(ScreenState.TransitionOn, screen.GetScreenState());
+        Assert.Equal(0.5f, screen.GetTransitionPosition());
+        Assert.True(screen.IsVisible());
+
+        screen.Update(0.75f, false, false);
+        Assert.Equal(ScreenState.Active, screen.GetScreenState());
+        Assert.Equal(0f, screen.GetTransitionPosition());
+    }
+
+    [Fact]
+    public void CoveredScreenTransitionsOffAndHides()
+    {
+        Screen screen = new Screen(1);
+        screen.LoadContent();
+        screen.Update(1f, false, false);
+        screen.Update(0.5f, false, true);
+        Assert.Equal(ScreenState.TransitionOff, screen.GetScreenState());
+        Assert.False(screen.IsVisible());
+
+        screen.Update(0.5f, false, true);
+        Assert.Equal(ScreenState.Hidden, screen.GetScreenState());
+        Assert.Equal(1f, screen.GetTransitionPosition());
+
+        screen.Update(0.5f, true, false);
+        Assert.Equal(ScreenState.TransitionOn, screen.GetScreenState());
+        Assert.False(screen.IsVisible());
+    }
+
+    [Fact]
+    public void ExitingScreenFadesOffThenIsRemoved()
+    {
+        Screen screen = new Screen(1);
+        List<GameScreen> screens = Attach(screen);
+        screen.LoadContent();
+        screen.Update(1f, false, false);
+        screen.ExitScreen();
+        screen.Update(0.5f, false, false);
+        Assert.Equal(ScreenState.TransitionOff, screen.GetScreenState());
+        Assert.Single(screens);
+
+        screen.Update(0.5f, false, false);
+        Assert.Empty(screens);
+        Assert.False(screen.IsExiting());
+    }
+
+    [Fact]
+    public void ZeroTimeScreenFinishesInOneStepAndExitsAtOnce()
+    {
+        Screen screen = new Screen(0);
+        List<GameScreen> screens = Attach(screen);
+        screen.LoadContent();
+        screen.Update(0f, false, false);
+        Assert.Equal(ScreenState.Active, screen.GetScreenState());
+
+        screen.ExitScreen();
+        Assert.Empty(screens);
+        Assert.False(screen.IsExiting());
+    }
+
+    [Fact]
+    public void MenuIgnoresConfirmAndCancelMidTransition()
+    {
+        Menu menu = (Menu)RuntimeHelpers.GetUninitializedObject(typeof(Menu));
+        menu.UseAnyPlayer();
+        menu.SetTransitionPosition(0.5f);
+        InputState input = new InputState();
+        input.CurrentKeyboard[0] = new KeyboardState(Keys.Enter, Keys.Escape);
+        menu.HandleInput(input);
+        Assert.Equal(0, menu.Calls);
+    }
+}

@@ -1,0 +1,165 @@
+using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Abronium;
+using FarseerPhysics.Dynamics;
+using FarseerPhysics.Dynamics.Contacts;
+using FarseerPhysics.Factories;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+public class MapObjectTests
+{
+    static T U<T>()
+    {
+        return (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
+    }
+
+    static void Set(object target, Type type, string field, object value)
+    {
+        type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    static ConnectedWeapons Weapon(int id)
+    {
+        ConnectedWeapons weapon = U<ConnectedWeapons>();
+        Set(weapon, typeof(ConnectedWeapons), "info", new ProjectileSpawner(id, "x", "0:1", null, null));
+        weapon.PrimaryWeapon = U<CustomWeapon>();
+        return weapon;
+    }
+
+    [Fact]
+    public void FlagIsReadyToReturnAfterLyingStill()
+    {
+        CTFFlag moving = U<CTFFlag>();
+        moving.Velocity = new Vector2(10, 0);
+        moving.Update(20.1f);
+        moving.Update(0.1f);
+        Assert.False(moving.ReadyToReturn);
+
+        CTFFlag still = U<CTFFlag>();
+        still.Update(20.1f);
+        Assert.False(still.ReadyToReturn);
+        still.Update(0.1f);
+        Assert.True(still.ReadyToReturn);
+    }
+
+    [Fact]
+    public void ChaseObjectIsTakenOnlyWhenFree()
+    {
+        ChaseObj chase = U<ChaseObj>();
+        PlayerShip first = U<PlayerShip>();
+        PlayerShip second = U<PlayerShip>();
+        first.Position = new Vector2(100, 50);
+        chase.Touch(first);
+        Assert.Same(first, chase.chaseTarget);
+        Assert.Equal(new Vector2(100, 50), chase.Position);
+
+        chase.Touch(second);
+        Assert.Same(first, chase.chaseTarget);
+
+        chase.isChasing = false;
+        chase.Touch(first);
+        Assert.False(chase.isChasing);
+        chase.Touch(second);
+        Assert.Same(second, chase.chaseTarget);
+    }
+
+    [Fact]
+    public void DyingShipTouchesNoChaseObject()
+    {
+        World world = new World(Vector2.Zero);
+        Fixture shipFixture = FixtureFactory.CreateCircle(world, 1, 1);
+        Fixture chaseFixture = FixtureFactory.CreateCircle(world, 1, 1);
+        PlayerShip ship = U<PlayerShip>();
+        ChaseObj chase = U<ChaseObj>();
+        ship.IsInitialized = chase.IsInitialized = ship.IsDying = true;
+        shipFixture.UserData = ship;
+        chaseFixture.UserData = chase;
+        Contact contact = (Contact)Activator.CreateInstance(typeof(Contact), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { shipFixture, chaseFixture }, null);
+
+        Assert.False(CollisionHandler.ResolveContact(contact));
+        Assert.Null(chase.chaseTarget);
+    }
+
+    [Fact]
+    public void RandomIndexStaysInsideThePool()
+    {
+        MapPool pool = new MapPool();
+        Assert.Equal(0, pool.GetRandomIndex());
+        pool.Add(U<ChaseObj>());
+        pool.Add(U<ChaseObj>());
+        bool[] seen = new bool[2];
+        for (int i = 0; i < 64; i++)
+            seen[pool.GetRandomIndex()] = true;
+        Assert.True(seen[0] && seen[1]);
+    }
+
+    [Fact]
+    public void WeaponCyclingWraps()
+    {
+        PlayerShip owner = U<PlayerShip>();
+        WeaponSelection weapons = new WeaponSelection(new ConnectedWeapons(null, owner), owner);
+        ConnectedWeapons first = Weapon(1), second = Weapon(2), third = Weapon(3);
+        weapons.AddWeapon(first);
+        weapons.AddWeapon(second);
+        weapons.AddWeapon(third);
+        Assert.Equal(3, weapons.Count);
+        Assert.Same(first, weapons.SelectedWeapon);
+
+        weapons.SelectNext();
+        weapons.SelectNext();
+        Assert.Same(third, weapons.SelectedWeapon);
+        weapons.SelectNext();
+        Assert.Same(first, weapons.SelectedWeapon);
+        weapons.SelectPrevious();
+        Assert.Same(third, weapons.SelectedWeapon);
+        Assert.Equal(2, weapons.SelectedIndex);
+    }
+
+    [Fact]
+    public void ScoreTickerSpeedsUpWithTheGap()
+    {
+        PlayerShip ship = U<PlayerShip>();
+        ship.TargetScore = 1000;
+        ship.UpdateScore(0.1f);
+        Assert.Equal(17, ship.GetDisplayedScore());
+
+        ship.TargetScore = 18;
+        ship.UpdateScore(0.1f);
+        Assert.Equal(18, ship.GetDisplayedScore());
+
+        ship.TargetScore = 0;
+        ship.UpdateScore(0.1f);
+        Assert.Equal(16, ship.GetDisplayedScore());
+    }
+
+    [Fact]
+    public void DamageRules()
+    {
+        PlayerShip ship = U<PlayerShip>();
+        PlayerShip shooter = U<PlayerShip>();
+        CustomProjectile projectile = U<CustomProjectile>();
+        Set(projectile, typeof(Projectile), "Owner", shooter);
+        ship.SetShield(100);
+        ship.shieldTimer = 1;
+        Assert.True(ship.Damage(projectile, 10));
+        Assert.Equal(95f, ship.GetShield());
+        Assert.Same(shooter, ship.GetLastAttacker());
+
+        ship.shieldTimer = 0;
+        ship.StringLookup = 1;
+        ship.Damage(null, 10);
+        Assert.Equal(82f, ship.GetShield());
+
+        ship.StringLookup = 0;
+        Set(ship, typeof(PlayerShip), "isLinked", true);
+        ship.Damage(null, 10);
+        Assert.Equal(77f, ship.GetShield());
+
+        Assert.False(ship.Damage(null, 0));
+        Set(ship, typeof(PlayerShip), "spawnProtection", 1f);
+        Assert.False(ship.Damage(null, 10));
+        Assert.Equal(77f, ship.GetShield());
+    }
+}

@@ -1,0 +1,44 @@
+using System.IO;
+using System.Xml;
+using Abronium;
+using Xunit;
+
+public class SaveFileTests
+{
+    static SerializableDictionary<TKey, TValue> RoundTrip<TKey, TValue>(SerializableDictionary<TKey, TValue> saved)
+    {
+        MemoryStream stream = new MemoryStream();
+        using (XmlWriter writer = XmlWriter.Create(stream))
+            saved.WriteXml(writer);
+        stream.Position = 0;
+        SerializableDictionary<TKey, TValue> loaded = new SerializableDictionary<TKey, TValue>();
+        using (XmlReader reader = XmlReader.Create(stream))
+            loaded.ReadXml(reader);
+        return loaded;
+    }
+
+    [Fact]
+    public void EmptyDictionaryReadsBack()
+    {
+        Assert.Empty(RoundTrip(new SerializableDictionary<string, MapStats>()));
+    }
+
+    [Fact]
+    public void SettingsAndMapStatsRoundTrip()
+    {
+        SerializableDictionary<int, GameSetting> settings = new SerializableDictionary<int, GameSetting>();
+        settings.Add(3, new GameSetting(GameSettingType.TeamMode, 2));
+        settings.Add(7, new GameSetting(GameSettingType.GameMode, 5));
+        SerializableDictionary<int, GameSetting> settingsRead = RoundTrip(settings);
+        Assert.Equal(2, settingsRead.Count);
+        Assert.Equal(GameSettingType.TeamMode, settingsRead[3].SettingType);
+        Assert.Equal(5, settingsRead[7].SettingValue);
+
+        SerializableDictionary<string, MapStats> stats = new SerializableDictionary<string, MapStats>();
+        stats.Add("a", new MapStats("a", 2, 12345L, 900));
+        MapStats read = RoundTrip(stats)["a"];
+        Assert.Equal(2, read.Medal);
+        Assert.Equal(12345L, read.BestTime);
+        Assert.Equal(900, read.BestScore);
+    }
+}
