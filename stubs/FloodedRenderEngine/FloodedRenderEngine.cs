@@ -126,23 +126,10 @@ namespace FloodedRenderEngine
     }
 
     /// <summary>
-    /// A list whose removals can be queued while it is iterated and applied afterwards.
+    /// A list of scene items; the game only adds, clears and iterates it.
     /// </summary>
     public class BatchRemovalCollection<T> : List<T>
     {
-        private readonly List<T> pendingRemovals = new List<T>();
-
-        public void QueuePendingRemoval(T item)
-        {
-            pendingRemovals.Add(item);
-        }
-
-        public void ApplyPendingRemovals()
-        {
-            foreach (T item in pendingRemovals)
-                Remove(item);
-            pendingRemovals.Clear();
-        }
     }
 
     public enum AnimationType
