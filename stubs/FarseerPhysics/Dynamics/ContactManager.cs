@@ -46,7 +46,7 @@ namespace FarseerPhysics.Dynamics
                 {
                     Fixture a = fixtures[i];
                     Fixture b = fixtures[j];
-                    if (a.Body == b.Body || (a.Body.BodyType != BodyType.Dynamic && b.Body.BodyType != BodyType.Dynamic) || !a.Body.Enabled || !b.Body.Enabled)
+                    if (a.Body == b.Body || (a.Body.BodyType != BodyType.Dynamic && b.Body.BodyType != BodyType.Dynamic))
                     {
                         continue;
                     }
