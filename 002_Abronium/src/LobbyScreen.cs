@@ -137,6 +137,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 		// This is the shared config object, not a copy, so every SetGameSetting here changes the
 		// global settings.
 		gameSettings = GameHost.Config;
+		isLoadedPlayerIndex = gameSettings[ControllingPlayerKey].SettingValue;
 
 		//инициализация настроек
 		if (!gameSettings.ContainsKey(LobbySetupKey))

@@ -96,7 +96,7 @@ sealed class WorldMapModel : WorldMapObject
 
     public override void Initialize()
     {
-        // Content is a static field set by InitializeShared. InitializeShared must run first, or
+        // Content is a static field set by LoadContent. LoadContent must run first, or
         // these loads fail on a null Content.
         IsInitialized = true;
 
@@ -209,7 +209,7 @@ sealed class WorldMapModel : WorldMapObject
     }
 
 
-    public static void InitializeShared(GameRoot game, IngameMessageManager messages, ParticleEffectManager particles, Map map)
+    public static void LoadContent(GameRoot game, IngameMessageManager messages, ParticleEffectManager particles, Map map)
     {
         // The shared content manager is set only once. Later calls do nothing until IsSolid clears
         // it.
@@ -224,7 +224,7 @@ sealed class WorldMapModel : WorldMapObject
 
     public static new void IsSolid()
     {
-        // Clearing isLoaded lets the next InitializeShared call set Content again. Initialize must
+        // Clearing isLoaded lets the next LoadContent call set Content again. Initialize must
         // not be called between these two steps.
         isLoaded = false;
         Content = null;

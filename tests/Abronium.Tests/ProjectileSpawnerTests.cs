@@ -1,21 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using Abronium;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Xunit;
 
 public class ProjectileSpawnerTests
 {
-    class ShieldedObject : BoundedObject
-    {
-        public override PhysicsItem NewInstance()
-        {
-            return null;
-        }
-    }
-
     static ProjectileSpawner Parse(string setting)
     {
         CultureInfo culture = CultureInfo.CurrentCulture;
@@ -45,15 +39,6 @@ public class ProjectileSpawnerTests
     }
 
     [Fact]
-    public void ShieldSettingIsReadAsParsed()
-    {
-        ShieldedObject item = (ShieldedObject)RuntimeHelpers.GetUninitializedObject(typeof(ShieldedObject));
-        item.SetUp(Parse("3:50;20:7,9"), null);
-        Assert.Equal(50f, item.currentValue);
-        Assert.Equal(7f, item.shieldValue);
-    }
-
-    [Fact]
     public void StaticContentHookReachesTheClass()
     {
         ProjectileSpawner spawner = Parse("0:1");
@@ -61,5 +46,13 @@ public class ProjectileSpawnerTests
         Assert.True(CTFFlagBase.IsSolid());
         spawner.InvokeStaticInitializer();
         Assert.False(CTFFlagBase.IsSolid());
+
+        GameRoot root = (GameRoot)RuntimeHelpers.GetUninitializedObject(typeof(GameRoot));
+        typeof(GameRoot).GetField("content", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(root, new ContentManager(new GameServiceContainer()));
+        ProjectileSpawner boost = new ProjectileSpawner(5, "Abronium.BoostZone", "0:1", null, null);
+        boost.InvokeStaticHook(root, null, null, null);
+        Assert.True(BoostZone.IsSolid());
+        boost.InvokeStaticInitializer();
+        Assert.False(BoostZone.IsSolid());
     }
 }

@@ -50,11 +50,11 @@ namespace Abronium
             return base.Touch(other);
         }
 
-        public static void LoadContent(ContentManager content)
+        public static void LoadContent(GameRoot game, IngameMessageManager messages, FloodedRenderEngine.ParticleEffectManager particles, AbroniumData.Map map)
         {
             // The flag is set before the null check, so it stays true even when this throws.
             BoostActive = true;
-            if (content == null)
+            if (game.GetContent() == null)
                 throw new ArgumentNullException(StringDecoder.GetString(279174098));
         }
 

@@ -592,8 +592,8 @@ namespace Abronium
 
         /// <summary>
         /// Must run before the first shot or draw. It sets the material, the pulled tile index, the
-        /// magnet's particle manager and the ROPE_ATTATCH particle system, and loads RopeLink
-        /// content.
+        /// magnet's particle manager and the ROPE_ATTATCH particle system, and loads RopeLink and
+        /// RopeMagnet content.
         /// </summary>
         public static void LoadContent(GameRoot game, IngameMessageManager messages, ParticleEffectManager particleManager, AbroniumData.Map currentMap)
         {
@@ -614,6 +614,7 @@ namespace Abronium
             particleManager.RegisterParticleSystem((int)GameTypes.ParticleSystemType.RopeMagnet, GameTypes.ParticleSystemType.RopeMagnet.ToString());
 
             RopeLink.LoadContent(game.GetContent());
+            RopeMagnet.LoadContent(game.GetContent());
         }
 
         public static void UnloadContent()

@@ -158,16 +158,18 @@ namespace Abronium
 		}
 
 		public static void LoadContent(
-			ContentManager contentManager,
-			FloodedRenderEngine.ParticleEffectManager _particles
+			GameRoot contentManager,
+			IngameMessageManager messageManager,
+			FloodedRenderEngine.ParticleEffectManager _particles,
+			AbroniumData.Map _world
 			)
 		{
-			if (contentManager == null)
+			if (contentManager.GetContent() == null)
 				throw new ArgumentNullException("contentManager is null");
 
 			ForceField._particles = _particles;
 
-			texture = contentManager.Load<Texture2D>("Sprites/TorlaRa/Items/tile_forcefield");
+			texture = contentManager.GetContent().Load<Texture2D>("Sprites/TorlaRa/Items/tile_forcefield");
 			isContentLoaded = true;
 		}
 

@@ -239,6 +239,8 @@ namespace Abronium
 			// Requires the active scene to be a SceneBase that holds the "Tiles-Test" material
 			// with a "gravgun-attract" tile; otherwise this throws.
 			GravityGun_Attract.groundTileIndex = GravityGun_Attract.tileMaterial.GetTileByName("gravgun-attract").TileIndex;
+
+			GravityProjectile_Attract.LoadContent(contentManager.GetContent());
 		}
 
 		public static void UnloadContent()

@@ -303,6 +303,8 @@ namespace Abronium
             // Tethers share this particle manager statically, so it has to be set before any
             // tether is created.
             GravityTether.ParticleManager = particleManager;
+
+            GravityProjectile_Repelle.LoadContent(LoadingManager.GetContent());
         }
 
         public static void UnloadContent()
