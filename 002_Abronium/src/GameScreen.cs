@@ -31,22 +31,22 @@ public abstract class GameScreen
 
     public TimeSpan GetTransitionOffTime()
     {
-        return transitionOnTime;
+        return transitionOffTime;
     }
 
     protected void SetTransitionOffTime(TimeSpan value)
     {
-        transitionOnTime = value;
+        transitionOffTime = value;
     }
 
     public TimeSpan GetTransitionOnTime()
     {
-        return transitionOffTime;
+        return transitionOnTime;
     }
 
     protected void SetTransitionOnTime(TimeSpan value)
     {
-        transitionOffTime = value;
+        transitionOnTime = value;
     }
 
     // Gets the current position of the screen transition, ranging

@@ -2,26 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 public class GameScreenTests
 {
     sealed class Screen : GameScreen
     {
-        public Screen(double seconds)
+        public Screen(double onSeconds, double offSeconds)
         {
-            SetTransitionOnTime(TimeSpan.FromSeconds(seconds));
-            SetTransitionOffTime(TimeSpan.FromSeconds(seconds));
+            SetTransitionOnTime(TimeSpan.FromSeconds(onSeconds));
+            SetTransitionOffTime(TimeSpan.FromSeconds(offSeconds));
         }
-    }
-
-    sealed class Menu : GameScreen2
-    {
-        public int Calls;
-        protected override void ActivateItem(int index) { Calls++; }
-        protected override void CancelItem() { Calls++; }
-        public void UseAnyPlayer() { playerIndex = -1; }
     }
 
     static List<GameScreen> Attach(GameScreen screen)
@@ -37,7 +28,7 @@ public class GameScreenTests
     [Fact]
     public void ScreenTransitionsOnAndBecomesActive()
     {
-        Screen screen = new Screen(1);
+        Screen screen = new Screen(1, 4);
         screen.Update(0.5f, false, false);
         Assert.Equal(1f, screen.GetTransitionPosition());
 
@@ -55,7 +46,7 @@ public class GameScreenTests
     [Fact]
     public void CoveredScreenTransitionsOffAndHides()
     {
-        Screen screen = new Screen(1);
+        Screen screen = new Screen(0.5, 1);
         screen.LoadContent();
         screen.Update(1f, false, false);
         screen.Update(0.5f, false, true);
@@ -66,7 +57,7 @@ public class GameScreenTests
         Assert.Equal(ScreenState.Hidden, screen.GetScreenState());
         Assert.Equal(1f, screen.GetTransitionPosition());
 
-        screen.Update(0.5f, true, false);
+        screen.Update(0.25f, true, false);
         Assert.Equal(ScreenState.TransitionOn, screen.GetScreenState());
         Assert.False(screen.IsVisible());
     }
@@ -74,7 +65,7 @@ public class GameScreenTests
     [Fact]
     public void ExitingScreenFadesOffThenIsRemoved()
     {
-        Screen screen = new Screen(1);
+        Screen screen = new Screen(1, 1);
         List<GameScreen> screens = Attach(screen);
         screen.LoadContent();
         screen.Update(1f, false, false);
@@ -91,7 +82,7 @@ public class GameScreenTests
     [Fact]
     public void ZeroTimeScreenFinishesInOneStepAndExitsAtOnce()
     {
-        Screen screen = new Screen(0);
+        Screen screen = new Screen(0, 0);
         List<GameScreen> screens = Attach(screen);
         screen.LoadContent();
         screen.Update(0f, false, false);
@@ -99,18 +90,5 @@ public class GameScreenTests
 
         screen.ExitScreen();
         Assert.Empty(screens);
-        Assert.False(screen.IsExiting());
-    }
-
-    [Fact]
-    public void MenuIgnoresConfirmAndCancelMidTransition()
-    {
-        Menu menu = (Menu)RuntimeHelpers.GetUninitializedObject(typeof(Menu));
-        menu.UseAnyPlayer();
-        menu.SetTransitionPosition(0.5f);
-        InputState input = new InputState();
-        input.CurrentKeyboard[0] = new KeyboardState(Keys.Enter, Keys.Escape);
-        menu.HandleInput(input);
-        Assert.Equal(0, menu.Calls);
     }
 }

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Abronium;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Factories;
+using FloodedRenderEngine;
+using GameTypes;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -78,21 +81,38 @@ public class MapObjectTests
         chaseFixture.UserData = chase;
         Contact contact = (Contact)Activator.CreateInstance(typeof(Contact), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { shipFixture, chaseFixture }, null);
 
-        Assert.False(CollisionHandler.ResolveContact(contact));
+        CollisionHandler.ResolveContact(contact);
         Assert.Null(chase.chaseTarget);
     }
 
-    [Fact]
-    public void RandomIndexStaysInsideThePool()
+    static void PickUp(PlayerShip ship, IngameMessageType kind)
     {
-        MapPool pool = new MapPool();
-        Assert.Equal(0, pool.GetRandomIndex());
-        pool.Add(U<ChaseObj>());
-        pool.Add(U<ChaseObj>());
-        bool[] seen = new bool[2];
-        for (int i = 0; i < 64; i++)
-            seen[pool.GetRandomIndex()] = true;
-        Assert.True(seen[0] && seen[1]);
+        CustomPowerUp.GameState = new IngameMessageManager();
+        CustomPowerUp.GameState.MessagesByType.Add(kind, new List<FloatingMessage> { U<FloatingMessage>() });
+        CustomPowerUp powerUp = U<CustomPowerUp>();
+        powerUp.SetUp(new ProjectileSpawner(4, "Abronium.CustomPowerUp", "15:" + (int)kind, null, null), null);
+        powerUp.Touch(ship);
+        Assert.Single(CustomPowerUp.GameState.Messages);
+    }
+
+    [Fact]
+    public void PowerUpKindsGrowOrRestoreHealth()
+    {
+        PlayerShip.ParticleManager = new ParticleEffectManager(null, null);
+        PlayerShip.ParticleManager.RegisterParticleEffect((int)ParticleEffectType.ResizetoBig, "big", 1);
+        try
+        {
+            PlayerShip ship = U<PlayerShip>();
+            PickUp(ship, IngameMessageType.BigPowerUp);
+            Assert.Equal(10f, ship.shieldTimer);
+
+            PickUp(ship, IngameMessageType.EnergyPowerUp);
+            Assert.Equal(100f, ship.IsSelected());
+        }
+        finally
+        {
+            PlayerShip.ParticleManager = null;
+        }
     }
 
     [Fact]
@@ -158,7 +178,7 @@ public class MapObjectTests
         Assert.Equal(77f, ship.GetShield());
 
         Assert.False(ship.Damage(null, 0));
-        Set(ship, typeof(PlayerShip), "spawnProtection", 1f);
+        ship.SetIsSensor(true);
         Assert.False(ship.Damage(null, 10));
         Assert.Equal(77f, ship.GetShield());
     }

@@ -104,20 +104,20 @@ namespace Abronium
 					case IngameMessageType.InvisiblePowerUp:
 						((PlayerShip)other).tractorTimer = 11f;
 						break;
-					case(IngameMessageType.BoostPowerUp):
+					case(IngameMessageType.BigPowerUp):
 					{
 						PlayerShip ship = (PlayerShip)other;
 						ship.ApplySizeEffect(true, 10f);
 					}
 						break;
-					case(IngameMessageType.EnergyPowerUp):
+					case(IngameMessageType.BoostPowerUp):
 					{
 						PlayerShip ship = (PlayerShip)other;
 						// Instarespawn works by killing the ship so it respawns at once.
 						ship.Explode();
 					}
 						break;
-					case(IngameMessageType.BigPowerUp):
+					case(IngameMessageType.EnergyPowerUp):
 					{
 						PlayerShip ship = (PlayerShip)other;
 						ship.SetLargestDimension(100f);
