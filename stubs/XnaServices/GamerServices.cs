@@ -4,24 +4,20 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework.Input;
-
-[assembly: InternalsVisibleTo("Abronium.Tests")]
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
     public static class Guide
     {
-        private static bool purchased;
         private static bool signInRequested;
 
         /// <summary>
-        /// True unless a test has set a purchase; nothing in the game can buy the full version.
+        /// Always true: nothing here can buy the full version.
         /// </summary>
         public static bool IsTrialMode
         {
-            get { return !purchased; }
+            get { return true; }
         }
 
         public static bool IsVisible
@@ -44,14 +40,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static void ShowGameInvite(PlayerIndex player, IEnumerable<Gamer> recipients)
         {
-        }
-
-        /// <summary>
-        /// Test hook only: lets a test act as if the full version had been bought.
-        /// </summary>
-        internal static void SetPurchasedForTest(bool value)
-        {
-            purchased = value;
         }
 
         internal static void CompleteSignIn()

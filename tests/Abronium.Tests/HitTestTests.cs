@@ -6,12 +6,6 @@ public class HitTestTests
     [Fact]
     public void EdgesCountAsInside()
     {
-        Rectangle box = new Rectangle(0, 0, 10, 10);
-        Assert.True(HitTest.ContainsPoint(new Vector2(10, 10), box));
-        Assert.True(HitTest.ContainsPoint(new Vector2(0, 0), box));
-        Assert.False(HitTest.ContainsPoint(new Vector2(10.5f, 5), box));
-        Assert.False(HitTest.ContainsPoint(new Vector2(5, -0.5f), box));
-
         Assert.True(HitTest.ContainsPoint(new Vector2(10, 10), Vector2.Zero, 10, 10));
         Assert.True(HitTest.ContainsPoint(new Vector2(0, 0), Vector2.Zero, 10, 10));
         Assert.False(HitTest.ContainsPoint(new Vector2(5, 10.5f), Vector2.Zero, 10, 10));

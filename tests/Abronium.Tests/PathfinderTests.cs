@@ -1,10 +1,18 @@
+using System;
 using System.Runtime.CompilerServices;
 using AbroniumData;
 using Microsoft.Xna.Framework;
 using Xunit;
 
-public class PathfinderTests
+public class PathfinderTests : IDisposable
 {
+    private readonly Map savedMap = GameSession.Match.map;
+
+    public void Dispose()
+    {
+        GameSession.Match.map = savedMap;
+    }
+
     private static Pathfinder Search(int size, Point goal, params Point[] walls)
     {
         GameSession.Match.map = new Map { AIBlockTiles = new int[size, size], AIBlockMaxOverrideIndex = 3 };

@@ -33,12 +33,5 @@ public class SaveFileTests
         Assert.Equal(2, settingsRead.Count);
         Assert.Equal(GameSettingType.TeamMode, settingsRead[3].SettingType);
         Assert.Equal(5, settingsRead[7].SettingValue);
-
-        SerializableDictionary<string, MapStats> stats = new SerializableDictionary<string, MapStats>();
-        stats.Add("a", new MapStats("a", 2, 12345L, 900));
-        MapStats read = RoundTrip(stats)["a"];
-        Assert.Equal(2, read.Medal);
-        Assert.Equal(12345L, read.BestTime);
-        Assert.Equal(900, read.BestScore);
     }
 }

@@ -14,23 +14,19 @@ public class StandingsTests
         ship.GameContext = team;
         ship.TargetScore = targetScore;
         PlayerProfile profile = (PlayerProfile)RuntimeHelpers.GetUninitializedObject(typeof(PlayerProfile));
-        typeof(PlayerProfile).GetField("character", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(profile, ship);
+        profile.Character(ship);
         return profile;
     }
 
     private static void Invoke(string name, params object[] args)
     {
         Type rules = typeof(PlayerShip).Assembly.GetType("MatchRules");
-        foreach (MethodInfo method in rules.GetMethods(BindingFlags.NonPublic | BindingFlags.Static))
-        {
-            if (method.Name == name && method.GetParameters().Length == args.Length)
-            {
-                ParameterInfo[] parameters = method.GetParameters();
-                if (parameters[args.Length - 1].ParameterType.IsEnum)
-                    args[args.Length - 1] = Enum.ToObject(parameters[args.Length - 1].ParameterType, args[args.Length - 1]);
-                method.Invoke(null, args);
-            }
-        }
+        MethodInfo method = Array.Find(rules.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == name && m.GetParameters().Length == args.Length);
+        Assert.NotNull(method);
+        ParameterInfo[] parameters = method.GetParameters();
+        if (parameters[args.Length - 1].ParameterType.IsEnum)
+            args[args.Length - 1] = Enum.ToObject(parameters[args.Length - 1].ParameterType, args[args.Length - 1]);
+        method.Invoke(null, args);
     }
 
     [Fact]
