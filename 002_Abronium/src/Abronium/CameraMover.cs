@@ -232,7 +232,7 @@ namespace Abronium {
 
         private Vector2 FollowOpponentClosestToBomb(int playerIndex) {
             // Only if teams are enabled
-            if (Map.currentTeamMatch) {
+            if (Map.currentTeamMatch && GameSession.Match.players[playerIndex] != null && GameSession.Match.players[playerIndex].Character() != null) {
                 Vector2 bombTargetPosition = Vector2.Zero;
                 int playerCount = 0;
 
