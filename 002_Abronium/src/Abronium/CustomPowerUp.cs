@@ -74,11 +74,12 @@ namespace Abronium
 		}
 
 		/// <summary>
-		/// Unlike CustomObject, no -1 or null Material check is made: both tiles must be mapped
-		/// before this draws.
+		/// Nothing is drawn unless both tiles are mapped and a Material is set.
 		/// </summary>
 		public override void DrawMarkers(Single elapsed, SpriteBatch spriteBatch, Camera camera)
 		{
+			if (tile1 < 0 || tile2 < 0 || Context.Material == null)
+				return;
 			Vector2 offsetPos = new Vector2(Position.X - 5f, Position.Y + 10);
 			base.Draw(elapsed, spriteBatch, Context.Material.Texture, 
 				new Nullable<Rectangle>(Context.Material.Tiles[tile1].SourceRectangle), GetRotationInternal(), 
