@@ -185,7 +185,7 @@ namespace Abronium
         }
 		public override void Render(Single elapsed, SpriteBatch spriteBatch, Camera camera)
 		{
-			if (Settings.Material != null) {
+			if (Settings.Material != null && tile >= 0) {
 				base.Draw(elapsed, spriteBatch, Settings.Material.Texture, 
 					new Nullable<Rectangle>(Settings.Material.Tiles[tile].SourceRectangle), rotTimer, Position, GetSize(), col, camera);
 			}
