@@ -97,12 +97,13 @@ namespace Abronium
 		}
 		
 		/// <summary>
-		/// Only drops the emitters; the base death handling is not called.
+		/// Drops the emitters and runs the base death handling.
 		/// </summary>
 		public override void Die(PhysicsItem killer, Boolean silent)
 		{
 			primaryEmitter = null;
 			secondaryEmitter = null;
+			base.Die(killer, silent);
 		}
 	}
 }
