@@ -299,20 +299,20 @@ namespace Abronium
 		{
 			
 			// A goal adds one to its team's score whichever team the ball's owner is on. The owner
-			// gets RoundAssists for a goal in its own team's goal and RoundDeaths otherwise. Owner
-			// is read without a null check here.
+			// gets RoundAssists for a goal in its own team's goal and RoundDeaths otherwise. With no
+			// owner only the score changes.
 			if (_other is SoccerGoal)
 			{
 				SoccerGoal _goal = (SoccerGoal)_other;
 				SoundManager.PlayCueAt(EventCategory.Ingame_Events, StringDecoder.GetString(279168542), this);
 				gameContext.ShowMessage(IngameMessageType.CTFFlag,Position);
 				_goal.IsMovable().Score += 1;
-				if(_goal.GetTeam().TeamNr == Owner.GameContext.TeamNr)
+				if(Owner != null && _goal.GetTeam().TeamNr == Owner.GameContext.TeamNr)
 				{
 					Owner.GetCombo().RegisterHit(-500,0.0F,StringDecoder.GetString(279182809));
 					Owner.RoundAssists += 1;
 				}
-				else if (_goal.GetTeam().TeamNr != Owner.GameContext.TeamNr)
+				else if (Owner != null && _goal.GetTeam().TeamNr != Owner.GameContext.TeamNr)
 				{
 					Owner.GetCombo().RegisterHit(1000,1.0F,StringDecoder.GetString(279182825));
 					Owner.RoundDeaths += 1;
