@@ -193,6 +193,7 @@ namespace Abronium
 					{
 						pair.Die(null, true);
 					}
+					attractedTargets.Clear();
 					shotCount = 0;
 					setUp = false;
 				}
