@@ -204,7 +204,7 @@ namespace Abronium
             if (this.Lifetime > 0)
             {
                 this.Lifetime -= updateSpeed;
-                if (this.Lifetime < 0)
+                if (this.Lifetime <= 0)
                     this.Die(null, false);
             }
 
