@@ -260,7 +260,7 @@ public abstract class GameScreen2 : GameScreen
             if (texture != null)
             {
                 DrawRequest drawRequest = new DrawRequest(texture,
-                    new Vector2(entryPosition[2].X + (size.X - texture.Width) / 2,
+                    new Vector2(entryPosition[n].X + (size.X - texture.Width) / 2,
                         position.Y + (pos.Y - texture.Height) / 2),
                     true, 0f, new Vector2(1f, 1f - transition),
                     new Color(255, 255, 255) * GetTransitionAlpha());
