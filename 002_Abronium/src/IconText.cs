@@ -46,12 +46,11 @@ public sealed class IconText
             if (part == StringDecoder.GetString(279179831) || part == StringDecoder.GetString(279179725) || part == StringDecoder.GetString(279179715) || part == StringDecoder.GetString(279179737))
             {
                 partIsIcon = true;
-                size = start;
-                size.X += icons[part].Width * scale;
+                size.X = start.X + icons[part].Width * scale;
 
-                if (size.Y < icons[part].Height * scale)
+                if (size.Y < start.Y + icons[part].Height * scale)
                 {
-                    size.Y += icons[part].Height * scale;
+                    size.Y = start.Y + icons[part].Height * scale;
                 }
             }
             else
