@@ -72,7 +72,7 @@ public sealed class IngameMessageManager
 			List<FloatingMessage> pool = MessagesByType[type];
 			for (int i = 0; i < pool.Count; i++)
 			{
-				if (!pool[i].IsInitialized)
+				if (!pool[i].IsInitialized && !Messages.Contains(pool[i]))
 				{
 					message = pool[i];
 					break;
