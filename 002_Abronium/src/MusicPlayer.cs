@@ -155,6 +155,7 @@ public sealed class MusicPlayer
 		// fading out with 1.5 seconds left.
 		displayTimer = 8f;
 		panelAlpha = 0f;
+		reveal = 0f;
 
 		int index = RandomMath.Random.Next(tracks.Count);
 
