@@ -189,7 +189,10 @@ public abstract class PhysicsItem : SceneItem
         if (fixture == null)
             m_Mass = value;
         else
+        {
             fixture.Shape.MassData.Mass = value;
+            body.ResetMassData();
+        }
     }
 
     protected float GetLinearDamping()
