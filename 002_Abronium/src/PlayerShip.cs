@@ -1089,8 +1089,8 @@ public sealed class PlayerShip : PhysicsItem
 				if (System.Math.Abs(Velocity.X) > maxSpeed || System.Math.Abs(Velocity.Y) > maxSpeed)
 				{
 					Velocity = new Vector2(
-						System.Math.Min(Velocity.X, maxSpeed),
-						System.Math.Min(Velocity.Y, maxSpeed));
+						MathHelper.Clamp(Velocity.X, -maxSpeed, maxSpeed),
+						MathHelper.Clamp(Velocity.Y, -maxSpeed, maxSpeed));
 				}
 
 				if (Velocity.Length() > 400f)
