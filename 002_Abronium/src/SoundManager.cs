@@ -73,7 +73,8 @@ public sealed class SoundManager : GameComponent
 
     public static void ApplyGlobalVariables()
     {
-        // Throws if the engine is null because no audio hardware was found.
+        // Nothing is applied when the engine is null because no audio hardware was found.
+        if (_instance._audioEngine == null) { return; }
         _instance._audioEngine.SetGlobalVariable(StringDecoder.GetString(279172280), GameHost.Config.textScale);
         _instance._audioEngine.SetGlobalVariable(StringDecoder.GetString(279172166), GameHost.Config.uiScale);
     }
@@ -84,14 +85,15 @@ public sealed class SoundManager : GameComponent
     /// <param name="type"></param>
     public static void UnloadBanks(EventCategory type)
     {
-        // Banks are dropped from the tables without being disposed, so disposing the manager later
-        // no longer reaches them.
+        // Banks are disposed before they are dropped from the tables.
         if (_instance._key.ContainsKey((int)type))
         {
+            _instance._key[(int)type].Dispose();
             _instance._key.Remove((int)type);
         }
         if (_instance._programWaveSet.ContainsKey((int)type))
         {
+            _instance._programWaveSet[(int)type].Dispose();
             _instance._programWaveSet.Remove((int)type);
         }
     }
@@ -116,9 +118,8 @@ public sealed class SoundManager : GameComponent
 
     public static Cue GetCue2(EventCategory type, string sound)
     {
-        // The dictionary indexer throws for a category whose banks are not loaded, before the null
-        // checks can return null.
-        if (_instance == null || _instance._audioEngine == null || _instance._key[(int)type] == null || _instance._programWaveSet[(int)type] == null)
+        // A category whose banks are not loaded yields null.
+        if (_instance == null || _instance._audioEngine == null || !_instance._key.ContainsKey((int)type) || !_instance._programWaveSet.ContainsKey((int)type) || _instance._key[(int)type] == null || _instance._programWaveSet[(int)type] == null)
         {
             return null;
         }
@@ -127,7 +128,7 @@ public sealed class SoundManager : GameComponent
 
     public static void PlayCue2(EventCategory type, string sound)
     {
-        if (_instance != null && _instance._audioEngine != null && _instance._key[(int)type] != null && _instance._programWaveSet[(int)type] != null)
+        if (_instance != null && _instance._audioEngine != null && _instance._key.ContainsKey((int)type) && _instance._programWaveSet.ContainsKey((int)type) && _instance._key[(int)type] != null && _instance._programWaveSet[(int)type] != null)
         {
             _instance._key[(int)type].PlayCue(sound);
         }
