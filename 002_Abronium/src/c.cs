@@ -372,7 +372,7 @@ public sealed class FloatingMessage : PhysicsItem
         }
         base.Layer = 2;
         this.SetLargestDimension(10f);
-        this.lifetime = 2f;
+        this.lifetime = this.messageType == IngameMessageType.Bonus ? 3f : 2f;
         this.alpha = 0f;
     }
     public override void Update(float elapsed)
