@@ -145,7 +145,7 @@ namespace Abronium
 
         public override void Render(float timeDelta, SpriteBatch _spriteBatch, Camera camera)
         {
-            if (Settings.Material != null)
+            if (Settings.Material != null && overlayIndex >= 0)
             {
                 Draw(timeDelta, _spriteBatch, Settings.Material.Texture, Settings.Material.Tiles[overlayIndex].SourceRectangle, GetRotationInternal() + iMat, Position, GetSize(), Color.White, camera);
             }

@@ -62,6 +62,8 @@ namespace Abronium
 		
 		public override void DrawMarkers(Single elapsed, SpriteBatch spriteBatch, Camera camera)
 		{
+			if (tile < 0 || Context.Material == null)
+				return;
 			base.Draw(elapsed, spriteBatch, Context.Material.Texture, 
 				new Nullable<Rectangle>(Context.Material.Tiles[tile].SourceRectangle), Color.White, camera);
 		}
