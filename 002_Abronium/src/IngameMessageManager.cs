@@ -32,7 +32,7 @@ public sealed class IngameMessageManager
 			{
 				// Reused entries get the new count through SetTileIndex; new ones take it in the
 				// constructor.
-				if (!pool[i].IsInitialized)
+				if (!pool[i].IsInitialized && !Messages.Contains(pool[i]))
 				{
 					message = pool[i];
 					message.SetTileIndex(count);
