@@ -144,6 +144,7 @@ public sealed class SoundManager : GameComponent
     {
         // Sources more than 1000 units from the listener on the X/Y plane play no sound at all.
         if (Vector2.Distance(new Vector2(_listener.Position.X, _listener.Position.Y), source.Position) > 1000) { return; }
+        if (!_instance._key.ContainsKey((int)type)) { return; }
 
         _emitter.Position = new Vector3(source.Position, 0);
         // Zero orientation vectors keep the emitter direction-neutral; only position and velocity
