@@ -116,6 +116,19 @@ public class MapObjectTests
     }
 
     [Fact]
+    public void ExpiredMessageShownAgainIsListedOnce()
+    {
+        IngameMessageManager messages = new IngameMessageManager();
+        messages.MessagesByType.Add(IngameMessageType.CTFFlag, new List<FloatingMessage> { U<FloatingMessage>(), U<FloatingMessage>() });
+        messages.ShowMessage(IngameMessageType.CTFFlag, Vector2.Zero);
+        messages.UpdateMessages(2.5f);
+        messages.UpdateMessages(0.1f);
+        messages.ShowMessage(IngameMessageType.CTFFlag, Vector2.Zero);
+        messages.UpdateMessages(0.1f);
+        Assert.Single(messages.Messages);
+    }
+
+    [Fact]
     public void WeaponCyclingWraps()
     {
         PlayerShip owner = U<PlayerShip>();
@@ -152,6 +165,18 @@ public class MapObjectTests
         ship.TargetScore = 0;
         ship.UpdateScore(0.1f);
         Assert.Equal(16, ship.GetDisplayedScore());
+    }
+
+    [Fact]
+    public void ProjectileExpiresWhenItsLifetimeRunsOutExactly()
+    {
+        CustomProjectile projectile = U<CustomProjectile>();
+        Set(projectile, typeof(Projectile), "Lifetime", 1f);
+        projectile.IsInitialized = true;
+        projectile.Update(0.5f);
+        Assert.True(projectile.IsInitialized);
+        projectile.Update(0.5f);
+        Assert.False(projectile.IsInitialized);
     }
 
     [Fact]
