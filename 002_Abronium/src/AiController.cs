@@ -453,20 +453,20 @@ public sealed partial class AiController
                     if (this.weaponSwitchTimer < 0f)
                     {
                         this.weaponSwitchTimer = 1f;
-                        // Only when IsLinked() is false, there is more than one weapon, IsSelected() exceeds 5,
+                        // Only when IsLinked() is false, there is more than one weapon, GetHealth() exceeds 5,
                         // and a weapon is selected.
-                        if (!this.ship.IsLinked() && this.ship.GetWeapons().Count > 1 && this.ship.IsSelected() > 5f && this.ship.GetWeapons().SelectedWeapon != null)
+                        if (!this.ship.IsLinked() && this.ship.GetWeapons().Count > 1 && this.ship.GetHealth() > 5f && this.ship.GetWeapons().SelectedWeapon != null)
                         {
-                            // The starting bar is the current weapon's IsMovable() if IsSelected() exceeds it, else
-                            // 0. The loop switches to the first usable weapon that IsSelected() can afford
+                            // The starting bar is the current weapon's IsMovable() if GetHealth() exceeds it, else
+                            // 0. The loop switches to the first usable weapon that GetHealth() can afford
                             // and whose IsMovable() beats the bar, then stops. This is a first fit, not
                             // the maximum.
-                            float bestCost = (this.ship.IsSelected() > this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable()) ? this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() : 0f;
+                            float bestCost = (this.ship.GetHealth() > this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable()) ? this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() : 0f;
                             foreach (ConnectedWeapons weapon in this.ship.GetWeapons())
                             {
                                 if (weapon.PrimaryWeapon.IsArmed())
                                 {
-                                    if ((float)weapon.PrimaryWeapon.IsMovable() < this.ship.IsSelected())
+                                    if ((float)weapon.PrimaryWeapon.IsMovable() < this.ship.GetHealth())
                                     {
                                         if ((float)weapon.PrimaryWeapon.IsMovable() > bestCost)
                                         {
@@ -515,7 +515,7 @@ public sealed partial class AiController
                             // affordable, or is weapon 19.
                             for (int weaponIndex = 0; weaponIndex < this.ship.GetWeapons().Count; weaponIndex++)
                             {
-                                if (this.ship.GetWeapons() != null && this.ship.GetWeapons().SelectedWeapon != null && (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() < this.ship.IsSelected() || this.ship.GetWeapons().SelectedWeapon.GetWeaponId() == 19) && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsArmed())
+                                if (this.ship.GetWeapons() != null && this.ship.GetWeapons().SelectedWeapon != null && (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() < this.ship.GetHealth() || this.ship.GetWeapons().SelectedWeapon.GetWeaponId() == 19) && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsArmed())
                                 {
                                     break;
                                 }
@@ -1355,16 +1355,16 @@ public sealed partial class AiController
         }
         if (this.combatState == AiState.RecalculatingInterval_Fight)
         {
-            // If the selected weapon costs more than IsSelected() allows, cycle through at most Count
+            // If the selected weapon costs more than GetHealth() allows, cycle through at most Count
             // weapons looking for one that can be afforded. If none fits, give up fighting this
             // frame and circle the nearest highlighted power-up.
-            if (this.ship.GetWeapons().SelectedWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() > this.ship.IsSelected() && this.ship.GetWeapons().SelectedWeapon.GetWeaponId() != 19)
+            if (this.ship.GetWeapons().SelectedWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() > this.ship.GetHealth() && this.ship.GetWeapons().SelectedWeapon.GetWeaponId() != 19)
             {
                 // The bound of Count stops the cycle from spinning forever when no weapon is
                 // affordable.
                 for (int weaponIndex = 0; weaponIndex < this.ship.GetWeapons().Count; weaponIndex++)
                 {
-                    if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() <= this.ship.IsSelected())
+                    if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() <= this.ship.GetHealth())
                     {
                         break;
                     }
@@ -1372,7 +1372,7 @@ public sealed partial class AiController
                 }
                 // Still unaffordable after a full cycle. Combat is dropped, and an idle bot is
                 // sent to circle a power-up.
-                if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() > this.ship.IsSelected())
+                if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() > this.ship.GetHealth())
                 {
                     if (this.state == AiState.NotRecalculating)
                     {

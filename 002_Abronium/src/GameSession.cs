@@ -1142,7 +1142,7 @@ public sealed class GameSession : IDisposable
                             if (!positionOnly)
                             {
                                 m_WriteSessionState.Write(ship.GetRotation());
-                                m_WriteSessionState.Write(ship.IsSelected());
+                                m_WriteSessionState.Write(ship.GetHealth());
                                 m_WriteSessionState.Write(ship.GetShield());
                                 m_WriteSessionState.Write(ship.TargetScore);
                                 m_WriteSessionState.Write(ship.PendingPoints);
@@ -1242,7 +1242,7 @@ public sealed class GameSession : IDisposable
                 m_WriteSessionState.Write(ship.Position);
                 m_WriteSessionState.Write(ship.Velocity);
                 m_WriteSessionState.Write(ship.GetRotation());
-                m_WriteSessionState.Write(ship.IsSelected());
+                m_WriteSessionState.Write(ship.GetHealth());
                 m_WriteSessionState.Write(ship.GetShield());
                 m_WriteSessionState.Write(ship.TargetScore);
                 m_WriteSessionState.Write(ship.PendingPoints);
@@ -1786,12 +1786,12 @@ public sealed class GameSession : IDisposable
                 writer.Write(p.Level);
 
                 writer.Write(p.Character().GameContext.TeamNr);
-                writer.Write(p.Character().GetFixedRotation());
+                writer.Write(p.Character().GetAlpha());
                 writer.Write(p.Character().BoostTarget);
                 writer.Write(p.Character().Kills);
                 writer.Write(p.Character().PendingPoints);
                 writer.Write(p.Character().IsDying);
-                writer.Write(p.Character().IsSelected());
+                writer.Write(p.Character().GetHealth());
                 writer.Write(p.Character().RoundDeaths);
                 writer.Write(p.Character().GetIsRespawning());
                 writer.Write(p.Character().PendingScore);
@@ -1967,14 +1967,14 @@ public sealed class GameSession : IDisposable
                 ship.Kills = kills;
                 ship.PendingPoints = pendingPoints;
                 ship.IsDying = dying;
-                ship.SetLargestDimension(largestDimension);
+                ship.SetHealth(largestDimension);
                 ship.RoundDeaths = roundDeaths;
                 ship.SetIsRespawning(dead);
                 ship.PendingScore = pendingScore;
                 ship.NextRacePoint = nextRacePoint;
                 ship.Position = position;
-                ship.SetRotation(angle);
-                ship.SetIsSensor(sensor);
+                ship.SetEnemyAngle(angle);
+                ship.SetSpawnProtected(sensor);
                 ship.TargetScore = targetScore;
                 ship.RoundAssists = roundAssists;
                 ship.SetShield(hitPoints);
@@ -2077,8 +2077,8 @@ public sealed class GameSession : IDisposable
 
                 if (!remoteIsPredicted)
                 {
-                    ship.SetRotation(this.m_ReadSessionState.ReadSingle());
-                    ship.SetLargestDimension(this.m_ReadSessionState.ReadSingle());
+                    ship.SetEnemyAngle(this.m_ReadSessionState.ReadSingle());
+                    ship.SetHealth(this.m_ReadSessionState.ReadSingle());
                     ship.SetShield(this.m_ReadSessionState.ReadSingle());
                     ship.TargetScore = this.m_ReadSessionState.ReadInt32();
                     ship.PendingPoints = this.m_ReadSessionState.ReadInt32();
@@ -2252,12 +2252,12 @@ public sealed class GameSession : IDisposable
         #region HUD - The not-moved parts
         for (int i = 0; i < Match.players.Length; i++)
         {
-            if (Match.players[i] != null && i != index && index < 100 && Vector2.Distance(Match.players[i].Character().Position, Match.players[index].Character().Position) < 400 && Match.players[i].Character().GetFixedRotation() > 0)
+            if (Match.players[i] != null && i != index && index < 100 && Vector2.Distance(Match.players[i].Character().Position, Match.players[index].Character().Position) < 400 && Match.players[i].Character().GetAlpha() > 0)
             {
                 DrawingManager.DrawOnLayer(new DrawRequest(Match.players[i].LabelTexture,
                     Match.players[i].Character().Position + new Vector2(Match.players[i].Character().GetSize().X * 0.2f, Match.players[i].Character().GetSize().Y * 0.2f),
                         false, null, 0, new Vector2(1 / mapCamera.Zoom.X), new Vector2(0, 0),
-                            false, (new Color(255, 255, 255)) * Match.players[i].Character().GetFixedRotation(), false, false, null), 1, DrawingBlendingType.AlphaBlend);
+                            false, (new Color(255, 255, 255)) * Match.players[i].Character().GetAlpha(), false, false, null), 1, DrawingBlendingType.AlphaBlend);
                 if (!Match.players[i].Character().GetIsRespawning() && Match.players[i].Character().GetShield() < 100.0f)
                 {   // black background
                     DrawingManager.DrawFilledRectangle(1,
@@ -2482,21 +2482,21 @@ public sealed class GameSession : IDisposable
                         Vector2 storepos = playerInfo.Character().Position;
                         float storeangle = playerInfo.Character().GetRotation();
                         playerInfo.Character().SetShield(0);
-                        playerInfo.Character().SetLargestDimension(50.0f);
+                        playerInfo.Character().SetHealth(50.0f);
                         if (PlayerEffects != null && PlayerEffects.Length > i && PlayerEffects[i] != null)
                         {
                             PlayerEffects[i].Position = playerPosition;
                         }
                         playerInfo.Character().Position = playerPosition;
-                        playerInfo.Character().SetRotation(0);
+                        playerInfo.Character().SetEnemyAngle(0);
                         int res = playerInfo.Character().Layer;
                         playerInfo.Character().Layer = level;
                         playerInfo.Character().Draw(0.0f, sbatch, mapCamera, false);
                         playerInfo.Character().Layer = res;
-                        playerInfo.Character().SetRotation(storeangle);
+                        playerInfo.Character().SetEnemyAngle(storeangle);
                         playerInfo.Character().Position = storepos;
                         playerInfo.Character().SetShield(storehealth);
-                        playerInfo.Character().SetLargestDimension(storesize);
+                        playerInfo.Character().SetHealth(storesize);
 
                         #region Sparkle
                         Vector2 spos = new Vector2(drawPosition.X, drawPosition.Y + avatarYoffset);

@@ -139,7 +139,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
 
     /// <summary>
     /// Each entry is {laps done, next race point, value, player slot}. The value is finish
-    /// milliseconds for ships whose sq() is true, otherwise remaining on a 0..8000 scale.
+    /// milliseconds for ships whose GetIsFinished() is true, otherwise remaining on a 0..8000 scale.
     /// </summary>
     private List<int[]> racePositions = new List<int[]>();
     private Rectangle minimapRect = Rectangle.Empty;
@@ -679,12 +679,12 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             }
         }
 
-        // Not ready while any present player that is not IsActive() still has sq() false on its
+        // Not ready while any present player that is not IsActive() still has GetIsFinished() false on its
         // Character().
         this.gameSession.AllPlayersReady = true;
         for (int i = 0; i < players.Length; i++)
         {
-            if (players[i] != null && !players[i].Character().sq() && !players[i].IsActive)
+            if (players[i] != null && !players[i].Character().GetIsFinished() && !players[i].IsActive)
             {
                 this.gameSession.AllPlayersReady = false;
             }
@@ -838,13 +838,13 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                 ship.IsHidden = true;
                             }
                         }
-                        if (!ship.sq() && !match.players[i].IsActive)
+                        if (!ship.GetIsFinished() && !match.players[i].IsActive)
                         {
                             this.gameSession.AllPlayersReady = false;
                         }
-                        if (ship.sq())
+                        if (ship.GetIsFinished())
                         {
-                            // Ships whose sq() is true store their finish time in milliseconds
+                            // Ships whose GetIsFinished() is true store their finish time in milliseconds
                             // where the others store remaining. RACEPositionComparer orders the
                             // list from these fields.
                             this.racePositions.Add(new int[] { ship.LapTimes.Count, ship.NextRacePoint, (int)ship.FinishTime.TotalMilliseconds, i });
@@ -889,7 +889,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 this.gameSession.AllPlayersReady = true;
                 for (int i = 0; i < match.players.Length; i++)
                 {
-                    if (match.players[i] != null && !match.players[i].Character().sq() && !match.players[i].IsActive)
+                    if (match.players[i] != null && !match.players[i].Character().GetIsFinished() && !match.players[i].IsActive)
                     {
                         this.gameSession.AllPlayersReady = false;
                     }
@@ -1401,7 +1401,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                             {
                                 for (int ql = 0; ql < match.players.Length; ql++)
                                 {
-                                    if (match.players[ql] != null && !match.players[ql].Character().sq())
+                                    if (match.players[ql] != null && !match.players[ql].Character().GetIsFinished())
                                     {
                                         int pl = 0;
                                         if (mapType == (AbroniumData.MapTypes)3)
@@ -1424,11 +1424,11 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                     }
                                 }
                             }
-                            else if (mapType == (AbroniumData.MapTypes)7 && !ship.sq() && ship.PendingPoints < MatchRules.Quota)
+                            else if (mapType == (AbroniumData.MapTypes)7 && !ship.GetIsFinished() && ship.PendingPoints < MatchRules.Quota)
                             {
                                 ship.PendingPoints++;
                                 int os = AbroniumData.RandomMath.Random.Next(match.players.Length);
-                                if (re == os || match.players[os] == null || match.players[os].Character().sq())
+                                if (re == os || match.players[os] == null || match.players[os].Character().GetIsFinished())
                                 {
                                     ship.RoundKills++;
                                 }
@@ -1438,7 +1438,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                 }
                                 if (ship.PendingPoints >= MatchRules.Quota)
                                 {
-                                    ship.sp(true);
+                                    ship.SetIsFinished(true);
                                 }
                             }
                             else if (mapType == (AbroniumData.MapTypes)5)
@@ -1491,7 +1491,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                             {
                                 for (int ql = 0; ql < match.players.Length; ql++)
                                 {
-                                    if (match.players[ql] != null && !match.players[ql].Character().sq())
+                                    if (match.players[ql] != null && !match.players[ql].Character().GetIsFinished())
                                     {
                                         int pl = 0;
                                         if (mapType == (AbroniumData.MapTypes)3)
@@ -1504,11 +1504,11 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                     }
                                 }
                             }
-                            else if (mapType == (AbroniumData.MapTypes)7 && !ship.sq() && ship.PendingPoints < 3)
+                            else if (mapType == (AbroniumData.MapTypes)7 && !ship.GetIsFinished() && ship.PendingPoints < 3)
                             {
                                 ship.PendingPoints++;
                                 int os = AbroniumData.RandomMath.Random.Next(match.players.Length);
-                                if (rd == os || match.players[os] == null || match.players[os].Character().sq())
+                                if (rd == os || match.players[os] == null || match.players[os].Character().GetIsFinished())
                                 {
                                     ship.RoundKills++;
                                 }
@@ -2215,7 +2215,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 {
                     // An unfinished MapType 3 ship shows its current lap against the goal.
                     // Example: 2 laps done shows 3.
-                    if (match.map.MapType == (AbroniumData.MapTypes)3 && ship.LapTimes.Count < MatchRules.GetScoreGoal() && !ship.sq())
+                    if (match.map.MapType == (AbroniumData.MapTypes)3 && ship.LapTimes.Count < MatchRules.GetScoreGoal() && !ship.GetIsFinished())
                     {
                         this.DrawPair(spriteBatch, textPosition, Color.White, NumberText.ToCachedText(ship.LapTimes.Count + 1), MatchRules.ScoreGoalText);
                         return;
@@ -2237,7 +2237,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 }
                 if (match.map.MapType == (AbroniumData.MapTypes)7)
                 {
-                    if (ship.sq())
+                    if (ship.GetIsFinished())
                     {
                         this.DrawPair(spriteBatch, textPosition, Color.White, StringDecoder.GetString(279174146), StringDecoder.GetString(279174146));
                         return;
@@ -2247,7 +2247,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 }
                 if (match.map.MapType == (AbroniumData.MapTypes)10)
                 {
-                    if (ship.sq())
+                    if (ship.GetIsFinished())
                     {
                         this.DrawPair(spriteBatch, textPosition, Color.White, StringDecoder.GetString(279174146), StringDecoder.GetString(279174146));
                         return;
@@ -2521,14 +2521,14 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             }
 
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
-            // Bar and overlay both show IsSelected() out of 100.
-            this.barEffect.Parameters[StringDecoder.GetString(279174206)].SetValue(1f - this.ships[index].IsSelected() / 100f);
+            // Bar and overlay both show GetHealth() out of 100.
+            this.barEffect.Parameters[StringDecoder.GetString(279174206)].SetValue(1f - this.ships[index].GetHealth() / 100f);
             this.barEffect.CurrentTechnique.Passes[0].Apply();
             spriteBatch.Draw(this.energyBarTexture, this.energyBarRects[index], new Rectangle?(new Rectangle(0, 0, this.energyBarTexture.Width, this.energyBarTexture.Height)), Color.Yellow, 0f, Vector2.Zero, effects, 0f);
             spriteBatch.End();
 
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
-            this.barEffect.Parameters[StringDecoder.GetString(279174206)].SetValue(1f - this.ships[index].IsSelected() / 100f);
+            this.barEffect.Parameters[StringDecoder.GetString(279174206)].SetValue(1f - this.ships[index].GetHealth() / 100f);
             this.barEffect.CurrentTechnique.Passes[0].Apply();
             spriteBatch.Draw(this.energyOverlayTexture, this.energyBarRects[index], new Rectangle?(new Rectangle(0, 0, this.energyOverlayTexture.Width, this.energyOverlayTexture.Height)), Color.Yellow, 0f, Vector2.Zero, effects, 0f);
             spriteBatch.End();
@@ -2569,15 +2569,15 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                         labelPosition.X = 150f + joinHintLabel.GetSize().X * 1.1f;
                     }
                 }
-                statusLabel.DrawAt(spriteBatch, labelPosition, this.ships[index].IsVisible());
+                statusLabel.DrawAt(spriteBatch, labelPosition, this.ships[index].GetChargeLevel());
             }
-            // Round end or sq() shows the status overlay. Otherwise the phase number has priority
-            // over the IsHighlighted() count.
+            // Round end or GetIsFinished() shows the status overlay. Otherwise the phase number has priority
+            // over the GetTimeRemaining() count.
             if (this.gameSession.IsRoundOver())
             {
                 this.DrawStatusOverlay(index);
             }
-            else if (this.ships[index].sq())
+            else if (this.ships[index].GetIsFinished())
             {
                 this.DrawStatusOverlay(index);
             }
@@ -2585,9 +2585,9 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             {
                 this.gameSession.MessageRenderer.DrawCenteredWithBatch(spriteBatch, NumberText.ToCachedText(MatchRules.GetPhase()), new Vector2(this.viewports[index].Width * 0.5f, this.viewports[index].Height * 0.25f), Color.White, 0.7f * this.hudScale);
             }
-            else if (this.ships[index].IsHighlighted() > 0f)
+            else if (this.ships[index].GetTimeRemaining() > 0f)
             {
-                this.gameSession.MessageRenderer.DrawCenteredWithBatch(spriteBatch, NumberText.ToCachedText((int)this.ships[index].IsHighlighted()), new Vector2(this.viewports[index].Width * 0.5f, this.viewports[index].Height * 0.25f), Color.White, 0.7f * this.hudScale);
+                this.gameSession.MessageRenderer.DrawCenteredWithBatch(spriteBatch, NumberText.ToCachedText((int)this.ships[index].GetTimeRemaining()), new Vector2(this.viewports[index].Width * 0.5f, this.viewports[index].Height * 0.25f), Color.White, 0.7f * this.hudScale);
             }
             spriteBatch.End();
         }
@@ -2635,7 +2635,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         PlayerProfile[] players = this.gameSession.GetMatch().players;
         for (int i = 0; i < players.Length; i++)
         {
-            if (players[i] != null && players[i].IsActive && players[i].Character() != null && !players[i].Character().sq())
+            if (players[i] != null && players[i].IsActive && players[i].Character() != null && !players[i].Character().GetIsFinished())
             {
                 // teamIndex -1 accepts any team. The last matching slot wins, not the first.
                 if (teamIndex == -1 || players[i].Character().GameContext == this.gameSession.TeamList[teamIndex])

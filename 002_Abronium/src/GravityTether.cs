@@ -101,7 +101,7 @@ sealed internal class GravityTether : PhysicsItem
             Emitter.Velocity = Velocity * 4;
             Emitter.Update(gameTime);
 
-            Gun.SetLargestDimension(Gun.IsSelected() - gameTime * 20.5f);
+            Gun.SetHealth(Gun.GetHealth() - gameTime * 20.5f);
 
             // The link breaks once its ends are more than 400 units apart.
             if (Vector2.Distance(source.Position, target.Position) > 400)

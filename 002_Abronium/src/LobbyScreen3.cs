@@ -1825,7 +1825,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 cup.AllPlayersReady = true;
 
                 for (Int32 k = 0; k < cup.GetMatch().players.Length; k++) {
-                    if (cup.GetMatch().players[k] != null && !cup.GetMatch().players[k].Character().sq() && !cup.GetMatch().players[k].IsActive) {
+                    if (cup.GetMatch().players[k] != null && !cup.GetMatch().players[k].Character().GetIsFinished() && !cup.GetMatch().players[k].IsActive) {
                         cup.AllPlayersReady = false;
                     }
                 }

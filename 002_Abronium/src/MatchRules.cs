@@ -315,7 +315,7 @@ internal sealed class MatchRules
 					}
 					for (int i = 0; i < players.Length; i++)
 					{
-						if (players[i] != null && players[i].Character().sq())
+						if (players[i] != null && players[i].Character().GetIsFinished())
 						{
 							for (int j = 0; j < players.Length; j++)
 							{
@@ -351,7 +351,7 @@ internal sealed class MatchRules
 						ship.GameContext.Time = default(TimeSpan);
 						ship.FinishTime = default(TimeSpan);
 					}
-					else if (!ship.sq())
+					else if (!ship.GetIsFinished())
 					{
 						if (teamMatch)
 						{
@@ -369,12 +369,12 @@ internal sealed class MatchRules
 							}
 							if (results[i][0] > 0L)
 							{
-								ship.sp(true);
+								ship.SetIsFinished(true);
 							}
 						}
 						else if (results[i][0] > 0L)
 						{
-							ship.sp(true);
+							ship.SetIsFinished(true);
 							// Ships with the same finish time as the previous entry share its
 							// place, and nextPlace does not advance. Example: times 10, 10, 12
 							// give places 1, 1, 2.
@@ -398,7 +398,7 @@ internal sealed class MatchRules
 					}
 					if (results[i][0] > 0L)
 					{
-						ship.sq();
+						ship.GetIsFinished();
 					}
 				}
 
@@ -418,10 +418,10 @@ internal sealed class MatchRules
 					}
 				}
 				// When exactly one racer is still out, it gets a single spin, which is applied
-				// only while IsHighlighted reads zero.
-				if (unfinished == 1 && players[lastUnfinished].Character().IsHighlighted() == 0f)
+				// only while GetTimeRemaining reads zero.
+				if (unfinished == 1 && players[lastUnfinished].Character().GetTimeRemaining() == 0f)
 				{
-					players[lastUnfinished].Character().SetAngularVelocity(20f);
+					players[lastUnfinished].Character().SetTimeRemaining(20f);
 				}
 				if (allFinished)
 				{
@@ -463,7 +463,7 @@ internal sealed class MatchRules
 					PlayerShip ship = players[results[i][1]].Character();
 					// A ship counts as out once it reports finished or its value reaches the
 					// quota; it is placed only once, while its Kills is still zero.
-					if (ship.sq() || results[i][0] >= Quota)
+					if (ship.GetIsFinished() || results[i][0] >= Quota)
 					{
 						if (ship.Kills == 0)
 						{
@@ -474,7 +474,7 @@ internal sealed class MatchRules
 								int place = 1;
 								for (int j = 0; j < results.Count; j++)
 								{
-									if (!players[results[j][1]].Character().sq() && j != i)
+									if (!players[results[j][1]].Character().GetIsFinished() && j != i)
 									{
 										place++;
 									}
@@ -486,10 +486,10 @@ internal sealed class MatchRules
 								ship.Kills = 4;
 								teams.GetNextTeamA(ship.GameContext).Score += 1;
 							}
-							ship.sp(true);
+							ship.SetIsFinished(true);
 						}
 					}
-					if (ship.sq())
+					if (ship.GetIsFinished())
 					{
 						if (teamMatch)
 						{
@@ -647,7 +647,7 @@ internal sealed class MatchRules
 			bool allDone = true;
 			for (int i = 0; i < players.Length; i++)
 			{
-				if (players[i] != null && !players[i].Character().sq())
+				if (players[i] != null && !players[i].Character().GetIsFinished())
 				{
 					allDone = false;
 				}

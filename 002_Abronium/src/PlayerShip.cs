@@ -232,17 +232,17 @@ public sealed class PlayerShip : PhysicsItem
 		return respawnTimer;
 	}
 
-	public new void SetRotationInternal(float value)
+	public void SetRespawnTimer(float value)
 	{
 		respawnTimer = value;
 	}
 
-	public new float IsMovable()
+	public float GetEnemyAngle()
 	{
 		return enemyAimAngle;
 	}
 
-	public new void SetRotation(float value)
+	public void SetEnemyAngle(float value)
 	{
 		enemyAimAngle = value;
 	}
@@ -276,12 +276,12 @@ public sealed class PlayerShip : PhysicsItem
 		}
 	}
 
-	public new float IsVisible()
+	public float GetChargeLevel()
 	{
 		return ChargeLevel;
 	}
 
-	public new void SetLinearDamping(float value)
+	public void SetChargeLevel(float value)
 	{
 		if (value != ChargeLevel)
 		{
@@ -309,12 +309,12 @@ public sealed class PlayerShip : PhysicsItem
 		}
 	}
 
-	public bool sq()
+	public bool GetIsFinished()
 	{
 		return isFinished;
 	}
 
-	public void sp(bool value)
+	public void SetIsFinished(bool value)
 	{
 		if (value != isFinished)
 		{
@@ -323,12 +323,12 @@ public sealed class PlayerShip : PhysicsItem
 		}
 	}
 
-	public new float IsHighlighted()
+	public float GetTimeRemaining()
 	{
 		return timeRemaining;
 	}
 
-	public new void SetAngularVelocity(float value)
+	public void SetTimeRemaining(float value)
 	{
 		if (value != timeRemaining)
 		{
@@ -405,7 +405,7 @@ public sealed class PlayerShip : PhysicsItem
 		return projectiles;
 	}
 
-	public new float IsSelected()
+	public float GetHealth()
 	{
 		return health;
 	}
@@ -413,7 +413,7 @@ public sealed class PlayerShip : PhysicsItem
 	/// <summary>
 	/// Health is clamped at 0 and marks the ship dirty only on a real change.
 	/// </summary>
-	public new void SetLargestDimension(float value)
+	public void SetHealth(float value)
 	{
 		if (value != health)
 		{
@@ -431,7 +431,7 @@ public sealed class PlayerShip : PhysicsItem
 		return spawnProtection > 0f;
 	}
 
-	public new void SetIsSensor(bool value)
+	public void SetSpawnProtected(bool value)
 	{
 		if (value)
 		{
@@ -451,7 +451,7 @@ public sealed class PlayerShip : PhysicsItem
 		teamColor = value;
 	}
 
-	public new float GetFixedRotation()
+	public float GetAlpha()
 	{
 		return alpha;
 	}
@@ -537,7 +537,7 @@ public sealed class PlayerShip : PhysicsItem
 		}
 	}
 
-	public new float GetIsSensor()
+	public float GetAimAngle()
 	{
 		return aimAngle;
 	}
@@ -547,7 +547,7 @@ public sealed class PlayerShip : PhysicsItem
 		aimAngle = value;
 	}
 
-	public new float IsSensor()
+	public float GetTurretAngle()
 	{
 		return turretAngle;
 	}
@@ -631,7 +631,7 @@ public sealed class PlayerShip : PhysicsItem
 			TrailEmitter = new PersonalParticleEmittor(50f, ParticleManager.GetParticleSystem(0), Position, Velocity, true);
 			linkedShip = null;
 			SetChargeDirection(0);
-			SetLinearDamping(0f);
+			SetChargeLevel(0f);
 			isLinked = false;
 			isLinkLeader = false;
 			isLinking = false;
@@ -798,12 +798,12 @@ public sealed class PlayerShip : PhysicsItem
 				linkedShip.isLinked = false;
 				linkedShip.isLinking = false;
 				linkedShip.ChargeDirection = 0;
-				linkedShip.SetLinearDamping(0f);
+				linkedShip.SetChargeLevel(0f);
 				linkedShip.isLinkLeader = false;
 			}
 			isLinking = false;
 			SetChargeDirection(0);
-			SetLinearDamping(0f);
+			SetChargeLevel(0f);
 			isLinked = false;
 			isLinkLeader = false;
 			isLinking = false;
@@ -821,7 +821,7 @@ public sealed class PlayerShip : PhysicsItem
 	/// <summary>
 	/// Brings the ship back to life at the given base position.
 	/// </summary>
-	public new void SetSize(Vector2 basePosition)
+	public void RespawnAt(Vector2 basePosition)
 	{
 		if (!GetIsRespawning())
 		{
@@ -933,7 +933,7 @@ public sealed class PlayerShip : PhysicsItem
 		// if config 2 is set, in the team context.
 		if (timeRemaining > 0f)
 		{
-			SetAngularVelocity(IsHighlighted() - elapsed);
+			SetTimeRemaining(GetTimeRemaining() - elapsed);
 			if (timeRemaining <= 0f)
 			{
 				FinishTime = new TimeSpan(0, 99, 99, 99, 99);
@@ -963,7 +963,7 @@ public sealed class PlayerShip : PhysicsItem
 				}
 				if (basePosition != Vector2.Zero)
 				{
-					SetSize(basePosition);
+					RespawnAt(basePosition);
 				}
 			}
 
@@ -1310,7 +1310,7 @@ public sealed class PlayerShip : PhysicsItem
 		// the follower copies the leader's health.
 		if (healthRegenDelay <= 0f && !IsDying && !isLinked && health < 100f)
 		{
-			SetLargestDimension(System.Math.Min(100f, health + 10f * elapsed));
+			SetHealth(System.Math.Min(100f, health + 10f * elapsed));
 		}
 
 		if (FlashAlpha > 0f && !IsDying)
@@ -1586,7 +1586,7 @@ public sealed class PlayerShip : PhysicsItem
 		}
 
 		SetObjectiveAngle(0f);
-		SetRotation(0f);
+		SetEnemyAngle(0f);
 
 		if (IsDying || FlashAlpha > 0f)
 		{
@@ -1798,7 +1798,7 @@ public sealed class PlayerShip : PhysicsItem
 			}
 
 			// Aim at the closest visible enemy
-			if (IsMovable() == 0f)
+			if (GetEnemyAngle() == 0f)
 			{
 				Vector2 closestEnemyLocation = Vector2.Zero;
 				float distance = 0f;
@@ -1827,7 +1827,7 @@ public sealed class PlayerShip : PhysicsItem
 
 				if (closestEnemyLocation != Vector2.Zero && Vector2.Distance(Position, closestEnemyLocation) < 300f)
 				{
-					SetRotation((float)System.Math.Atan2((double)(closestEnemyLocation.Y - Position.Y), (double)(closestEnemyLocation.X - Position.X)) + MathHelper.ToRadians(90f));
+					SetEnemyAngle((float)System.Math.Atan2((double)(closestEnemyLocation.Y - Position.Y), (double)(closestEnemyLocation.X - Position.X)) + MathHelper.ToRadians(90f));
 				}
 			}
 		}
@@ -1949,7 +1949,7 @@ public sealed class PlayerShip : PhysicsItem
 
 		if (other is Abronium.EnergyBase && IsDying)
 		{
-			SetSize(other.Position);
+			RespawnAt(other.Position);
 		}
 
 		if (other.IsActive() && !other.IsSolid())
@@ -2161,7 +2161,7 @@ public sealed class PlayerShip : PhysicsItem
 		RoundDeaths = 0;
 		FinishTime = default(TimeSpan);
 		LapTimes.Clear();
-		SetAngularVelocity(0f);
+		SetTimeRemaining(0f);
 		PendingScore = 0;
 		PendingPoints = 0;
 		RoundAssists = 0;
@@ -2171,7 +2171,7 @@ public sealed class PlayerShip : PhysicsItem
 		Kills = 0;
 		ReturnProgress = 0f;
 		SetIsRespawning(false);
-		sp(false);
+		SetIsFinished(false);
 		weapons = null;
 
 		if (GameContext != null)
@@ -2190,7 +2190,7 @@ public sealed class PlayerShip : PhysicsItem
 		speedFactor = baseSpeedFactor;
 		SpeedCap = 500f;
 		BoostTarget = 0f;
-		SetLargestDimension(100f);
+		SetHealth(100f);
 		FlashAlpha = 0f;
 		ShieldAlpha = 0f;
 		shieldTimer = 0f;
@@ -2381,20 +2381,20 @@ public sealed class PlayerShip : PhysicsItem
 		{
 			if (ChargeLevel < 1f)
 			{
-				SetLinearDamping(IsVisible() + elapsed * 2f);
+				SetChargeLevel(GetChargeLevel() + elapsed * 2f);
 			}
 			else
 			{
-				SetLinearDamping(1f);
+				SetChargeLevel(1f);
 			}
 		}
 		else if (ChargeLevel > 1f)
 		{
-			SetLinearDamping(IsVisible() - elapsed * 2f);
+			SetChargeLevel(GetChargeLevel() - elapsed * 2f);
 		}
 		else
 		{
-			SetLinearDamping(0f);
+			SetChargeLevel(0f);
 		}
 
 		if (linkCooldown > 0f)
@@ -2413,14 +2413,14 @@ public sealed class PlayerShip : PhysicsItem
 			{
 				// A linked leader loses 10 health per second, so a link cannot last forever. When
 				// health reaches 0 the check below unlinks it.
-				SetLargestDimension(IsSelected() - elapsed * 10f);
+				SetHealth(GetHealth() - elapsed * 10f);
 				linkedShip.Position = Position;
 			}
 			else
 			{
 				// The follower mirrors the leader's health, shield and position every frame, so
 				// damage taken by the pair is shared.
-				SetLargestDimension(linkedShip.health);
+				SetHealth(linkedShip.health);
 				SetShield(linkedShip.shield);
 				Position = linkedShip.Position;
 			}

@@ -107,7 +107,7 @@ public class MapObjectTests
             Assert.Equal(10f, ship.shieldTimer);
 
             PickUp(ship, IngameMessageType.EnergyPowerUp);
-            Assert.Equal(100f, ship.IsSelected());
+            Assert.Equal(100f, ship.GetHealth());
         }
         finally
         {
@@ -203,7 +203,7 @@ public class MapObjectTests
         Assert.Equal(77f, ship.GetShield());
 
         Assert.False(ship.Damage(null, 0));
-        ship.SetIsSensor(true);
+        ship.SetSpawnProtected(true);
         Assert.False(ship.Damage(null, 10));
         Assert.Equal(77f, ship.GetShield());
     }

@@ -121,7 +121,7 @@ namespace Abronium
 					case(IngameMessageType.EnergyPowerUp):
 					{
 						PlayerShip ship = (PlayerShip)other;
-						ship.SetLargestDimension(100f);
+						ship.SetHealth(100f);
 					}
 						break;
 					case(IngameMessageType.SmallPowerUp):

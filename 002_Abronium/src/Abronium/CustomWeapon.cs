@@ -80,7 +80,7 @@ namespace Abronium
 		{
 			if (Context.Material != null)
 			{
-				Single t = Owner.GetIsSensor();
+				Single t = Owner.GetAimAngle();
 				Vector2 offsetPos = Owner.Position;
 				if (Context.tileIndexMap.Count > 0)
 				{
@@ -96,9 +96,9 @@ namespace Abronium
 			//pokud mame heat property, sniz ammo...
 			if (Ammo > 0 && Ammo < 5)
 			{
-				if (Owner.IsSelected() > 0f) {
+				if (Owner.GetHealth() > 0f) {
 					PlayerShip ship = Owner;
-					ship.SetLargestDimension(ship.IsSelected() - Ammo);
+					ship.SetHealth(ship.GetHealth() - Ammo);
 				} else {
 					CooldownRemaining = CooldownTime * 2;
 				}
@@ -106,7 +106,7 @@ namespace Abronium
 
 			// Direction from the owner's angle with 0 pointing up (negative Y), e.g. 0 gives
 			// (0,-1).
-			Vector2 newDir = new Vector2((Single)Math.Sin(Owner.GetIsSensor()), -(Single)Math.Cos(Owner.GetIsSensor()));
+			Vector2 newDir = new Vector2((Single)Math.Sin(Owner.GetAimAngle()), -(Single)Math.Cos(Owner.GetAimAngle()));
 			Projectile tempBullets = null;
 			for (Int32 i = 0; i < Owner.GetProjectiles().Count; i++)
 			{

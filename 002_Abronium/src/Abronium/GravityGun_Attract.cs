@@ -102,11 +102,11 @@ namespace Abronium
 		{
 			// Ammo (20) is a threshold on the owner's value: firing needs at least that much, and
 			// the value is then raised by the same amount.
-			if (Owner.IsSelected() < Ammo)
+			if (Owner.GetHealth() < Ammo)
 			{
 				return;
 			}
-			Owner.SetLargestDimension(Owner.IsSelected() + Ammo);
+			Owner.SetHealth(Owner.GetHealth() + Ammo);
 
 			// The right-hand gizmo is cast to GravityGun_Repelle without a check, so this weapon
 			// requires a repel gun in the right hand. It fires only when that gun is not tethered
@@ -116,7 +116,7 @@ namespace Abronium
 			
 				// The direction comes from the owner's angle in radians, with 0 pointing up
 				// (negative y).
-				Vector2 direction = new Vector2((float)Math.Sin(Owner.GetIsSensor()), -(float)Math.Cos(Owner.GetIsSensor()));
+				Vector2 direction = new Vector2((float)Math.Sin(Owner.GetAimAngle()), -(float)Math.Cos(Owner.GetAimAngle()));
 				if (direction != Vector2.Zero) direction.Normalize();
 				primaryProjectile = null;
 				// An idle (not initialized) attract projectile is reused before a new one is made;
@@ -181,7 +181,7 @@ namespace Abronium
 			// Releasing the left button or falling below the ammo threshold destroys both
 			// projectiles and every tether; every entry in attractedTargets must be a
 			// GravityTether, or the foreach cast throws.
-			if (!Owner.GetInput().Fire || Owner.IsSelected() < Ammo)
+			if (!Owner.GetInput().Fire || Owner.GetHealth() < Ammo)
 			{
 				if (setUp)
 				{

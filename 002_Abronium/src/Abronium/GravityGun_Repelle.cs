@@ -118,7 +118,7 @@ namespace Abronium
         /// <param name="activeCamera"></param>
         public override void DrawWeapon(float updateSpeed, SpriteBatch spriteBatch, Camera activeCamera)
         {
-            float rotation = Owner.GetIsSensor();
+            float rotation = Owner.GetAimAngle();
             Vector2 origin = Owner.Position;
 
             base.Draw(updateSpeed, spriteBatch, SpriteMaterial.Texture, SpriteMaterial.Tiles[frame].SourceRectangle, rotation, origin, GetSize(), Color.White, activeCamera);
@@ -129,14 +129,14 @@ namespace Abronium
         /// </summary>
         protected override void Fire3()
         {
-            // Fires only while the owner's value from IsSelected() is at least Ammo, and each shot
+            // Fires only while the owner's value from GetHealth() is at least Ammo, and each shot
             // adds Ammo to it, e.g. 20 becomes 40 with Ammo at 20.
-            if (Owner.IsSelected() < Ammo)
+            if (Owner.GetHealth() < Ammo)
                 return;
 
             // This runs before the attract-gun and isFiring checks, so the value still rises on
             // calls that return without spawning beams.
-            Owner.SetLargestDimension(Owner.IsSelected() + Ammo);
+            Owner.SetHealth(Owner.GetHealth() + Ammo);
 
             //quit if the attracting gun is firing
             if (((GravityGun_Attract)Owner.GetWeapons().SelectedWeapon.SecondaryWeapon).IsFiring())
@@ -149,7 +149,7 @@ namespace Abronium
 
             // Forward direction from the owner's angle: angle 0 gives (0, -1), which is up on
             // screen.
-            Vector2 directionVector = new Vector2((float)Math.Sin(Owner.GetIsSensor()), -(float)Math.Cos(Owner.GetIsSensor()));
+            Vector2 directionVector = new Vector2((float)Math.Sin(Owner.GetAimAngle()), -(float)Math.Cos(Owner.GetAimAngle()));
             if (directionVector != Vector2.Zero)
                 directionVector.Normalize();
 
@@ -230,7 +230,7 @@ namespace Abronium
 
             //release beams and tethers when fire is let go or the gun is not loaded
 
-            if (!Owner.GetInput().Fire || Owner.IsSelected() < Ammo)
+            if (!Owner.GetInput().Fire || Owner.GetHealth() < Ammo)
             {
                 // Releases everything only once per shot, since isFiring gates it; Die runs with
                 // cleanUp true so no hit effects are applied.

@@ -210,11 +210,11 @@ namespace Abronium
 
         public override void Update(float updateSpeed)
         {
-            base.SetRotationInternal(Owner.GetIsSensor());
+            base.SetRotationInternal(Owner.GetAimAngle());
 
             Velocity = Owner.Velocity;
 
-            Vector2 dir = new Vector2((float)Math.Sin(Owner.GetIsSensor()), -(float)Math.Cos(Owner.GetIsSensor()));
+            Vector2 dir = new Vector2((float)Math.Sin(Owner.GetAimAngle()), -(float)Math.Cos(Owner.GetAimAngle()));
             if (dir != Vector2.Zero)
                 dir.Normalize();
 

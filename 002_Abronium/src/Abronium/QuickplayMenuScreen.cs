@@ -1819,7 +1819,7 @@ namespace Abronium
                         // never block the start.
                         lobbyManager.AllPlayersReady = true;
                         for (int j = 0; j < lobbyManager.GetMatch().players.Length; j++)
-                            if (lobbyManager.GetMatch().players[j] != null && !lobbyManager.GetMatch().players[j].Character().sq() && !lobbyManager.GetMatch().players[j].IsActive)
+                            if (lobbyManager.GetMatch().players[j] != null && !lobbyManager.GetMatch().players[j].Character().GetIsFinished() && !lobbyManager.GetMatch().players[j].IsActive)
                                 lobbyManager.AllPlayersReady = false;
 
                         if (e.Gamer.IsLocal)

@@ -138,7 +138,7 @@ namespace Abronium
             if (this.mag != null && this.mag.IsInitialized)
                 this.mag.Render(gameTime, spriteBatch, cameraPosition);
 
-            float angle = Owner.IsSensor();
+            float angle = Owner.GetTurretAngle();
             Vector2 position = Owner.Position;
             base.Draw(gameTime, spriteBatch, RopeMaterial.Texture, RopeMaterial.Tiles[PULLED_INDEX].SourceRectangle, angle, position, this.GetSize(), new Color(0.8f, 0.7f, 0.1f), cameraPosition);
         }
@@ -299,7 +299,7 @@ namespace Abronium
         {
             if (this.mag == null || !this.mag.IsInitialized)
             {
-                Vector2 dir = new Vector2((float)System.Math.Sin(Owner.IsSensor()), -((float)System.Math.Cos(Owner.IsSensor())));
+                Vector2 dir = new Vector2((float)System.Math.Sin(Owner.GetTurretAngle()), -((float)System.Math.Cos(Owner.GetTurretAngle())));
 
                 if (this.mag == null)
                 {

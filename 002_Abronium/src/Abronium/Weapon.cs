@@ -75,19 +75,19 @@ namespace Abronium
     public virtual void Fire()
     {
       // Firing is blocked while cooling down, or when the cost exceeds 4 and is more than the
-      // owner's value returned by IsSelected.
+      // owner's value returned by GetHealth.
       if (CooldownRemaining > 0.0 ||
-          Ammo > 4 && Owner.IsSelected() < Ammo)
+          Ammo > 4 && Owner.GetHealth() < Ammo)
         return;
 
-      Owner.SetIsSensor(false);
+      Owner.SetSpawnProtected(false);
       // Cooldown restarts before the shot is made, so repeated calls during the shot are rejected.
       CooldownRemaining = CooldownTime;
       Fire3();
 
       // The cost is deducted from the owner's value after firing; a cost of 4 or less can drive it
       // below the cost.
-      Owner.SetLargestDimension(Owner.IsSelected() - Ammo);
+      Owner.SetHealth(Owner.GetHealth() - Ammo);
       if (Ammo > 0)
         Owner.DelayHealthRegen();
 
