@@ -234,7 +234,7 @@ public sealed partial class AiController
                         // Grab the enemy flag only when three things hold: the ship is not already
                         // carrying a CTF flag, the flag is not already held by a teammate, and
                         // IsHeld() is false.
-                        if ((this.ship.GetRopeGun().GetMagnet() == null || !(this.ship.GetRopeGun().GetMagnet().GetAttached() is CTFFlag)) && (enemyFlag.IsSolid() == null || enemyFlag.IsSolid().GameContext != this.ship.GameContext || enemyFlag.IsSolid().GetRopeGun().GetMagnet() == null || enemyFlag.IsSolid().GetRopeGun().GetMagnet().GetAttached() != enemyFlag) && !this.ship.GetRopeGun().IsHeld())
+                        if ((this.ship.GetRopeGun().GetMagnet() == null || !(this.ship.GetRopeGun().GetMagnet().GetAttached() is CTFFlag)) && (enemyFlag.GetOwner() == null || enemyFlag.GetOwner().GameContext != this.ship.GameContext || enemyFlag.GetOwner().GetRopeGun().GetMagnet() == null || enemyFlag.GetOwner().GetRopeGun().GetMagnet().GetAttached() != enemyFlag) && !this.ship.GetRopeGun().IsHeld())
                         {
                             Vector2 shipPosition = this.ship.Position;
                             Vector2 flagPosition = enemyFlag.Position;
@@ -283,7 +283,7 @@ public sealed partial class AiController
                     WorldMapObject fetchObject = (FetchObj)this.FindNearestNamedPowerUp(session, StringDecoder.GetString(279172263), 0);
                     if (fetchObject != null && Vector2.Distance(this.ship.Position, fetchObject.Position) < 300f)
                     {
-                        if ((this.ship.GetRopeGun().GetMagnet() == null || !(this.ship.GetRopeGun().GetMagnet().GetAttached() is FetchObj)) && (fetchObject.IsSolid() == null || fetchObject.IsSolid().GetRopeGun().GetMagnet() == null || fetchObject.IsSolid().GetRopeGun().GetMagnet().GetAttached() != fetchObject) && !this.ship.GetRopeGun().IsHeld())
+                        if ((this.ship.GetRopeGun().GetMagnet() == null || !(this.ship.GetRopeGun().GetMagnet().GetAttached() is FetchObj)) && (fetchObject.GetOwner() == null || fetchObject.GetOwner().GetRopeGun().GetMagnet() == null || fetchObject.GetOwner().GetRopeGun().GetMagnet().GetAttached() != fetchObject) && !this.ship.GetRopeGun().IsHeld())
                         {
                             Vector2 shipPosition = this.ship.Position;
                             Vector2 objectPosition = fetchObject.Position;
@@ -324,7 +324,7 @@ public sealed partial class AiController
                             // A tower is eligible when nobody holds it. In PurifyTwo a tower held
                             // by another team (team match) or squad (free-for-all) is also
                             // eligible.
-                            if (((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid() == null || (session.GetMatch().map.MapType == MapTypes.RECLAIM && ((session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid().GameContext.TeamNr != this.ship.GameContext.TeamNr) || (!session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid().SquadId != this.ship.SquadId))))
+                            if (((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).GetOwner() == null || (session.GetMatch().map.MapType == MapTypes.RECLAIM && ((session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).GetOwner().GameContext.TeamNr != this.ship.GameContext.TeamNr) || (!session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).GetOwner().SquadId != this.ship.SquadId))))
                             {
                                 float distance = Vector2.Distance(session.ObjectiveObjects[0][towerIndex].MapPosition, this.ship.Position);
                                 if (distance < nearestDistance)
@@ -332,7 +332,7 @@ public sealed partial class AiController
                                     nearestDistance = distance;
                                     nearestIndex = towerIndex;
                                 }
-                                if (distance < freeDistance || (session.GetMatch().map.MapType == MapTypes.RECLAIM && distance < unclaimedDistance && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid() == null))
+                                if (distance < freeDistance || (session.GetMatch().map.MapType == MapTypes.RECLAIM && distance < unclaimedDistance && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).GetOwner() == null))
                                 {
                                     bool claimed = false;
                                     // Another active bot whose targetIndex is this tower already
@@ -353,7 +353,7 @@ public sealed partial class AiController
                                             freeDistance = distance;
                                             freeIndex = towerIndex;
                                         }
-                                        if (session.GetMatch().map.MapType == MapTypes.RECLAIM && distance < unclaimedDistance && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).IsSolid() == null)
+                                        if (session.GetMatch().map.MapType == MapTypes.RECLAIM && distance < unclaimedDistance && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][towerIndex].Powerup).GetOwner() == null)
                                         {
                                             unclaimedDistance = distance;
                                             unclaimedIndex = towerIndex;
@@ -864,7 +864,7 @@ public sealed partial class AiController
                     // Drop the tower goal once it is no longer worth attacking. In PurifyOne that
                     // is once anyone holds it; in PurifyTwo, once this ship's team or squad holds
                     // it.
-                    if (this.goalPoint == null || this.goalPoint.Objective < 100 || (this.goalPoint.Objective >= 100 && ((session.GetMatch().map.MapType == MapTypes.CLAIM && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid() != null) || (session.GetMatch().map.MapType == MapTypes.RECLAIM && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid() != null && ((session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid().GameContext.TeamNr == this.ship.GameContext.TeamNr) || (!session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).IsSolid().SquadId == this.ship.SquadId))))))
+                    if (this.goalPoint == null || this.goalPoint.Objective < 100 || (this.goalPoint.Objective >= 100 && ((session.GetMatch().map.MapType == MapTypes.CLAIM && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).GetOwner() != null) || (session.GetMatch().map.MapType == MapTypes.RECLAIM && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).GetOwner() != null && ((session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).GetOwner().GameContext.TeamNr == this.ship.GameContext.TeamNr) || (!session.IsTeamMatch() && ((WorldMapObject)(PurifyObject)session.ObjectiveObjects[0][this.goalPoint.Objective - 100].Powerup).GetOwner().SquadId == this.ship.SquadId))))))
                     {
                         this.state = AiState.NotRecalculating;
                     }

@@ -797,7 +797,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                 if (this.ships[i].GetRopeGun().GetMagnet() == null || this.ships[i].GetRopeGun().GetMagnet().GetAttached() == null || !flag.IsInitialized || flag != this.ships[i].GetRopeGun().GetMagnet().GetAttached())
                                 {
                                     WorldMapObject flagObject = flag;
-                                    if (flagObject.IsSolid() == null || flagObject.IsSolid().GetRopeGun().GetMagnet() == null || flagObject.IsSolid().GetRopeGun().GetMagnet().GetAttached() != flag)
+                                    if (flagObject.GetOwner() == null || flagObject.GetOwner().GetRopeGun().GetMagnet() == null || flagObject.GetOwner().GetRopeGun().GetMagnet().GetAttached() != flag)
                                     {
                                         if (Vector2.Distance(this.ships[i].Position, flag.Position) < 200f)
                                         {
@@ -1981,16 +1981,16 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     if (this.gameSession.ObjectiveObjects[i][j] != null && this.gameSession.ObjectiveObjects[i][j].Powerup != null && ((PhysicsItem)this.gameSession.ObjectiveObjects[i][j].Powerup).IsInitialized)
                     {
                         Color teamColor = Color.Black;
-                        // On MapTypes 8 and 9 an objective takes the colour of its IsSolid()
+                        // On MapTypes 8 and 9 an objective takes the colour of its GetOwner()
                         // holder, or white when it has none.
                         if (AbroniumData.Map.currentGameMode == (AbroniumData.MapTypes)8 ||
                             AbroniumData.Map.currentGameMode == (AbroniumData.MapTypes)9)
                         {
                             teamColor = Color.White;
                             WorldMapObject purifyObject = (PurifyObject)this.gameSession.ObjectiveObjects[i][j].Powerup;
-                            if (purifyObject.IsSolid() != null)
+                            if (purifyObject.GetOwner() != null)
                             {
-                                teamColor = purifyObject.IsSolid().GetTeamColor();
+                                teamColor = purifyObject.GetOwner().GetTeamColor();
                             }
                         }
                         else if (this.gameSession.ObjectiveObjects[i][j].Team > 0)

@@ -1656,7 +1656,7 @@ public sealed class PlayerShip : PhysicsItem
 						if (objective != null && objective.Powerup != null && ((Abronium.FetchObj)objective.Powerup).IsInitialized)
 						{
 							Abronium.WorldMapObject ball = (Abronium.WorldMapObject)(Abronium.FetchObj)objective.Powerup;
-							if (ball.IsSolid() == null || ball.IsSolid().GetRopeGun().GetMagnet() == null || (object)ball.IsSolid().GetRopeGun().GetMagnet().GetAttached() != objective.Powerup)
+							if (ball.GetOwner() == null || ball.GetOwner().GetRopeGun().GetMagnet() == null || (object)ball.GetOwner().GetRopeGun().GetMagnet().GetAttached() != objective.Powerup)
 							{
 								Vector2 start = Position;
 								Vector2 end = ((Abronium.FetchObj)objective.Powerup).Position;
@@ -1705,7 +1705,7 @@ public sealed class PlayerShip : PhysicsItem
 						// In the team variant, purifiers held by opponents also get a pointer.
 						// Opponents are judged by team number in team games and by squad
 						// elsewhere.
-						if (purifier.IsSolid() == null || GameSession.Match.map.MapType == PurifyTeamMode && purifier.IsSolid() != null && (teamGame && purifier.IsSolid().GameContext.TeamNr != GameContext.TeamNr || !teamGame && purifier.IsSolid().SquadId != SquadId))
+						if (purifier.GetOwner() == null || GameSession.Match.map.MapType == PurifyTeamMode && purifier.GetOwner() != null && (teamGame && purifier.GetOwner().GameContext.TeamNr != GameContext.TeamNr || !teamGame && purifier.GetOwner().SquadId != SquadId))
 						{
 							Vector2 end = ((Abronium.PurifyObject)objective.Powerup).Position;
 							DrawPointer(elapsed, spriteBatch, camera, start, end, false, true, new Color(70, 70, 70) * 0.78f);
@@ -2031,7 +2031,7 @@ public sealed class PlayerShip : PhysicsItem
 
 		if (projectile != null)
 		{
-			lastAttacker = projectile.IsSolid();
+			lastAttacker = projectile.GetOwner();
 		}
 		else
 		{

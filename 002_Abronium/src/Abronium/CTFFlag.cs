@@ -185,7 +185,7 @@ namespace Abronium
             {
                 if (Owner == null || Owner.GetRopeGun().GetMagnet() == null || Owner.GetRopeGun().GetMagnet().GetAttached() != this)
                 {
-                    Owner = ((Projectile)_this).IsSolid();
+                    Owner = ((Projectile)_this).GetOwner();
                 }
                 return false;
             }

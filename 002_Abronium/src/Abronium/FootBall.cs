@@ -330,9 +330,9 @@ namespace Abronium
 
 			if (_other is GravityProjectile_Attract || _other is GravityProjectile_Repelle)
 			{
-				// A gravity projectile hands ownership to the ship its IsSolid() returns, and
+				// A gravity projectile hands ownership to the ship its GetOwner() returns, and
 				// returning false keeps that contact from acting as a collision.
-				Owner = ((Projectile)_other).IsSolid();
+				Owner = ((Projectile)_other).GetOwner();
 				return false;
 			}
 

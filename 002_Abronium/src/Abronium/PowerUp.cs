@@ -128,7 +128,7 @@ namespace Abronium
             if (other is GravityProjectile_Attract || (other is GravityProjectile_Repelle))
             {
                 // A touching beam makes its shooter the owner of this power-up.
-                Owner = ((Projectile)other).IsSolid();
+                Owner = ((Projectile)other).GetOwner();
             }
             // Power-ups pass through each other without further handling.
             if (other is PowerUp)

@@ -66,9 +66,8 @@ namespace Abronium
         /// getter method for projectile shooter
         /// </summary>
         /// <returns></returns>
-        public new PlayerShip IsSolid()
+        public PlayerShip GetOwner()
         {
-            // Despite the name, this returns the shooter.
             return Owner;
         }
 
@@ -245,7 +244,7 @@ namespace Abronium
             Projectile p = other as Projectile;
             // Projectiles from the same shooter pass through each other.
             if (p != null)
-                if (p.IsSolid() == this.IsSolid())
+                if (p.GetOwner() == this.GetOwner())
                 return false;
 
             if (other is PlayerShip)

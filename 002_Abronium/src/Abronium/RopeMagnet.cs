@@ -137,14 +137,14 @@ namespace Abronium
             {
                 if (this.connectedTarget == null || !connectedTarget.IsInitialized)
                 {
-                    if (mo is WorldMapObject && ((WorldMapObject)mo).IsSolid() != null && ((WorldMapObject)mo).IsSolid().GetRopeGun() != null && ((WorldMapObject)mo).IsSolid().GetRopeGun().GetMagnet() != null && ((WorldMapObject)mo).IsSolid().GetRopeGun().GetMagnet().connectedTarget == mo)
+                    if (mo is WorldMapObject && ((WorldMapObject)mo).GetOwner() != null && ((WorldMapObject)mo).GetOwner().GetRopeGun() != null && ((WorldMapObject)mo).GetOwner().GetRopeGun().GetMagnet() != null && ((WorldMapObject)mo).GetOwner().GetRopeGun().GetMagnet().connectedTarget == mo)
                         return false;
 
                     this.connectedTarget = mo;
                     mo.SetSensor(true);
 
                     if (mo is WorldMapObject)
-                        ((WorldMapObject)mo).SetOwner(base.IsSolid());
+                        ((WorldMapObject)mo).SetOwner(base.GetOwner());
                 }
             }
             return false;
@@ -212,7 +212,7 @@ namespace Abronium
                 }
 
                 // Lets go once a world object's owner is no longer this magnet's owner.
-                if (this.connectedTarget is WorldMapObject && ((WorldMapObject)this.connectedTarget).IsSolid() != Owner)
+                if (this.connectedTarget is WorldMapObject && ((WorldMapObject)this.connectedTarget).GetOwner() != Owner)
                 {
                     this.Attach(null);
                     return;

@@ -23,7 +23,7 @@ namespace Abronium
     public abstract void DrawMarkers(float elapsed, SpriteBatch spriteBatch,
                                       Camera camera);
     protected WorldMapObject() { }
-    public PlayerShip IsSolid()
+    public PlayerShip GetOwner()
     {
       return Owner;
     }
