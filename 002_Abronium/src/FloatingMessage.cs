@@ -27,8 +27,8 @@ using Abronium;
 public sealed class FloatingMessage : PhysicsItem
 {
     /// <summary>
-    /// Shared by every instance and set by LoadAssets. IsSolid and SetFixedRotation below hide the
-    /// base members and only read or write this flag.
+    /// Shared by every instance and set by LoadAssets. IsContentLoaded and SetContentLoaded below
+    /// only read or write this flag.
     /// </summary>
     protected static bool loaded = false;
     private float alpha;
@@ -44,11 +44,11 @@ public sealed class FloatingMessage : PhysicsItem
     private string text;
     private int tileIndex = -1;
     private static Material material;
-    public new static bool IsSolid()
+    public static bool IsContentLoaded()
     {
         return loaded;
     }
-    public new static void SetFixedRotation(bool value)
+    public static void SetContentLoaded(bool value)
     {
         loaded = value;
     }

@@ -217,12 +217,12 @@ public sealed class PlayerShip : PhysicsItem
 		Color.Salmon,
 	};
 
-	public new static bool IsSolid()
+	public static bool IsContentLoaded()
 	{
 		return isLoaded;
 	}
 
-	public new static void SetFixedRotation(bool value)
+	public static void SetContentLoaded(bool value)
 	{
 		isLoaded = value;
 	}

@@ -10,11 +10,11 @@ using System.Collections.Generic;
 public sealed class Spark2:PhysicsItem
 {
     protected static bool registered=false;
-	public static new bool IsSolid() {
+	public static bool IsContentLoaded() {
 		return registered;
 	}
 
-	public static new void SetFixedRotation(bool value) {
+	public static void SetContentLoaded(bool value) {
 		registered=value;
 	}
     public static ParticleEffectManager particleManager;

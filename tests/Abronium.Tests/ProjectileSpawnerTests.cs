@@ -43,16 +43,16 @@ public class ProjectileSpawnerTests
     {
         ProjectileSpawner spawner = Parse("0:1");
         spawner.InvokeStaticHook(null, null, null, null);
-        Assert.True(CTFFlagBase.IsSolid());
+        Assert.True(CTFFlagBase.IsContentLoaded());
         spawner.InvokeStaticInitializer();
-        Assert.False(CTFFlagBase.IsSolid());
+        Assert.False(CTFFlagBase.IsContentLoaded());
 
         GameRoot root = (GameRoot)RuntimeHelpers.GetUninitializedObject(typeof(GameRoot));
         typeof(GameRoot).GetField("content", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(root, new ContentManager(new GameServiceContainer()));
         ProjectileSpawner boost = new ProjectileSpawner(5, "Abronium.BoostZone", "0:1", null, null);
         boost.InvokeStaticHook(root, null, null, null);
-        Assert.True(BoostZone.IsSolid());
+        Assert.True(BoostZone.IsContentLoaded());
         boost.InvokeStaticInitializer();
-        Assert.False(BoostZone.IsSolid());
+        Assert.False(BoostZone.IsContentLoaded());
     }
 }

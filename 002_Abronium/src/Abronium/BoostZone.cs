@@ -13,12 +13,12 @@ namespace Abronium
         /// These static members use "new", so calls made through a base-class reference do not
         /// reach them.
         /// </summary>
-        public static new bool IsSolid()
+        public static bool IsContentLoaded()
         {
             return BoostActive;
         }
 
-        public static new void SetFixedRotation(bool value)
+        public static void SetContentLoaded(bool value)
         {
             BoostActive = value;
         }

@@ -43,12 +43,12 @@ namespace Abronium
         public CTFFlag()
         { }
 
-        public static new bool IsSolid()
+        public static bool IsContentLoaded()
         {
             return loaded;
         }
 
-        public static new void SetFixedRotation(bool value)
+        public static void SetContentLoaded(bool value)
         {
             loaded = value;
         }

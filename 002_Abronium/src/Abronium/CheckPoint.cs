@@ -32,12 +32,12 @@ namespace Abronium
         public CheckPoint()
         { }
 
-        public static new bool IsSolid()
+        public static bool IsContentLoaded()
         {
             return loaded;
         }
 
-        public static new void SetFixedRotation(bool value)
+        public static void SetContentLoaded(bool value)
         {
             loaded = value;
         }

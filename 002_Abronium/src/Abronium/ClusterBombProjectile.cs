@@ -40,12 +40,12 @@ namespace Abronium
         public ClusterBombProjectile()
         {}
 
-        public static new bool IsSolid()
+        public static bool IsContentLoaded()
         {
             return loaded;
         }
 
-        public static void SetFixedRotation(bool value)
+        public static void SetContentLoaded(bool value)
         {
             loaded = value;
         }
@@ -225,7 +225,7 @@ namespace Abronium
 
             // The fragment content is loaded along with the bomb's, and only if it is not loaded
             // yet.
-            if (!ClusterParticleProjectile.IsSolid())
+            if (!ClusterParticleProjectile.IsContentLoaded())
                 ClusterParticleProjectile.LoadContent(_root.GetContent());
         }
 
@@ -261,12 +261,12 @@ namespace Abronium
         public ClusterParticleProjectile()
         {}
 
-        public static new bool IsSolid()
+        public static bool IsContentLoaded()
         {
             return loaded;
         }
 
-        public static void SetFixedRotation(bool value)
+        public static void SetContentLoaded(bool value)
         {
             loaded = value;
         }

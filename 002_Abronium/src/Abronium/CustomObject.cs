@@ -32,8 +32,8 @@ namespace Abronium
 		/// Shared by every instance: true between LoadContent and UnloadContent.
 		/// </summary>
 		protected static Boolean isObjectLoaded = false;
-		public static Boolean IsSolid() { return isObjectLoaded; }
-		public static void SetFixedRotation(Boolean value) { isObjectLoaded = value; }
+		public static Boolean IsContentLoaded() { return isObjectLoaded; }
+		public static void SetContentLoaded(Boolean value) { isObjectLoaded = value; }
 
 		public override void SetUp(ProjectileSpawner data, PlayerShip owner) {
 		    base.SetUp(data, owner);

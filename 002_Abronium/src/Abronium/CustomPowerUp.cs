@@ -19,8 +19,8 @@ namespace Abronium
 		public static IngameMessageManager GameState;
 		
 		protected static Boolean isPowerUpLoaded = false;
-		public static Boolean IsSolid() { return isPowerUpLoaded; }
-		public static void SetFixedRotation(Boolean value) { isPowerUpLoaded = value; }
+		public static Boolean IsContentLoaded() { return isPowerUpLoaded; }
+		public static void SetContentLoaded(Boolean value) { isPowerUpLoaded = value; }
 
 		//time after which power up will be activated
 		const float activateTime = 10f;

@@ -41,8 +41,8 @@ namespace Abronium
 		public CustomProjectile() : base() { }
 
 		protected static Boolean isProjectileLoaded = false;
-		public static Boolean IsSolid() { return isProjectileLoaded; }
-		public static void SetFixedRotation(Boolean value) { isProjectileLoaded = value; }
+		public static Boolean IsContentLoaded() { return isProjectileLoaded; }
+		public static void SetContentLoaded(Boolean value) { isProjectileLoaded = value; }
         
 		public override void SetUp(ProjectileSpawner data, PlayerShip owner, Vector2 direction)
 		{

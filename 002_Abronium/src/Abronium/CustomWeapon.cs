@@ -23,8 +23,8 @@ namespace Abronium
 		public CustomWeapon() : base() { }
 
 		protected static Boolean isWeaponLoaded = false;
-		public static Boolean IsSolid() { return isWeaponLoaded; }
-		public static void SetFixedRotation(Boolean value) { isWeaponLoaded = value; }
+		public static Boolean IsContentLoaded() { return isWeaponLoaded; }
+		public static void SetContentLoaded(Boolean value) { isWeaponLoaded = value; }
 		public override Material GetMaterial() { return Context.Material; }
 		/// <summary>
 		/// Returns the weapon's tile index, which the power-up message shows as a count.

@@ -15,8 +15,8 @@ namespace Abronium
 	public sealed class EnergyBase : WorldMapObject
     {
 		protected static Boolean isEnergyLoaded = false;
-		public static Boolean IsSolid() { return isEnergyLoaded; }
-		public static void SetFixedRotation(Boolean value) { isEnergyLoaded = value; }
+		public static Boolean IsContentLoaded() { return isEnergyLoaded; }
+		public static void SetContentLoaded(Boolean value) { isEnergyLoaded = value; }
 		
 		private Int32 tile;
 

@@ -22,8 +22,8 @@ namespace Abronium
         {
         }
 
-        public static Boolean IsSolid() { return isFetchBaseLoaded; }
-        public static void SetFixedRotation(Boolean value) { isFetchBaseLoaded = value; }
+        public static Boolean IsContentLoaded() { return isFetchBaseLoaded; }
+        public static void SetContentLoaded(Boolean value) { isFetchBaseLoaded = value; }
         /// <summary>
         /// team that owns this base
         /// </summary>

@@ -21,8 +21,8 @@ namespace Abronium
 		public Boolean PulseReady;
 		
 		protected static Boolean isFetchObjLoaded = false;
-		public static Boolean IsSolid() { return isFetchObjLoaded; }
-		public static void SetFixedRotation(Boolean value) { isFetchObjLoaded = value; }
+		public static Boolean IsContentLoaded() { return isFetchObjLoaded; }
+		public static void SetContentLoaded(Boolean value) { isFetchObjLoaded = value; }
 
 		//time after which power up will be activated
 		const float activateTime = 10f;

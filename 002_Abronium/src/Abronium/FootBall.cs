@@ -43,7 +43,7 @@ namespace Abronium
 
 		/// <summary>
 		/// Shared by every FootBall; LoadContent sets it and UnloadContent clears it, and
-		/// IsSolid/SetFixedRotation only read and write this flag.
+		/// IsContentLoaded/SetContentLoaded only read and write this flag.
 		/// </summary>
 		protected static bool isContentLoaded = false;
 
@@ -52,12 +52,12 @@ namespace Abronium
 		/// </summary>
 		private static float reTargetValue = 10.0F;
 
-		public static new bool IsSolid()
+		public static bool IsContentLoaded()
 		{
 			return isContentLoaded;
 		}
 
-		public static new void SetFixedRotation( bool a_value )
+		public static void SetContentLoaded( bool a_value )
 		{
 			isContentLoaded = a_value;
 		}

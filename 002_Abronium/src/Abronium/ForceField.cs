@@ -46,7 +46,7 @@ namespace Abronium
 		/// Checks if all content is loaded
 		/// </summary>
 		/// <returns>The value isContentLoaded : bool</returns>
-		public static new bool IsSolid()
+		public static bool IsContentLoaded()
 		{
 			return isContentLoaded;
 		}
@@ -54,7 +54,7 @@ namespace Abronium
 		/// <summary>
 		/// Sets the content loaded value
 		/// </summary>
-		public static new void SetFixedRotation(bool a_value)
+		public static void SetContentLoaded(bool a_value)
 		{
 			isContentLoaded = a_value;
 		}

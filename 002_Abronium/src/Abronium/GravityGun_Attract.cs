@@ -42,12 +42,12 @@ namespace Abronium
 		
 		protected static bool isContentLoaded = false;
 
-		public static new bool IsSolid()
+		public static bool IsContentLoaded()
 		{
 			return isContentLoaded;
 		}
 
-		public static new void SetFixedRotation(bool a_value)
+		public static void SetContentLoaded(bool a_value)
 		{
 			isContentLoaded = a_value;
 		}

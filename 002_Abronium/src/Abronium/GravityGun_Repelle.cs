@@ -48,7 +48,7 @@ namespace Abronium
         /// readonly var whether this class is ready
         /// </summary>
         /// <returns></returns>
-        public static new bool IsSolid()
+        public static bool IsContentLoaded()
         {
             return IsLoaded;
         }
@@ -58,7 +58,7 @@ namespace Abronium
         /// while setting IsLoaded to true
         /// </summary>
         /// <param name="_isAbleToUseClass">If loaded or unloaded</param>
-        public static new void SetFixedRotation(bool _isAbleToUseClass)
+        public static void SetContentLoaded(bool _isAbleToUseClass)
         {
             IsLoaded = _isAbleToUseClass;
         }
@@ -287,7 +287,7 @@ namespace Abronium
         {
             // Marks the class loaded before the content check, so it stays flagged loaded even
             // when that check throws.
-            SetFixedRotation(true);
+            SetContentLoaded(true);
 
             if (LoadingManager.GetContent() == null)
                 throw new ArgumentNullException("contentManager");
@@ -309,7 +309,7 @@ namespace Abronium
 
         public static void UnloadContent()
         {
-            SetFixedRotation(false);
+            SetContentLoaded(false);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Abronium
         /// readonly var whether this class is ready
         /// </summary>
         /// <returns>If loaded</returns>
-        public static new bool IsSolid()
+        public static bool IsContentLoaded()
         {
             return IsLoaded;
         }
@@ -54,7 +54,7 @@ namespace Abronium
         /// while setting IsLoaded to true
         /// </summary>
         /// <param name="_isAbleToUseClass">If loaded or unloaded</param>
-        public static new void SetFixedRotation(bool _isAbleToUseClass)
+        public static void SetContentLoaded(bool _isAbleToUseClass)
         {
             IsLoaded = _isAbleToUseClass;
         }
@@ -104,7 +104,7 @@ namespace Abronium
 
         public static void LoadContent(ContentManager contentManager)
         {
-            SetFixedRotation(true);
+            SetContentLoaded(true);
 
             if (contentManager == null)
                 throw new ArgumentNullException("contentManager");
@@ -115,7 +115,7 @@ namespace Abronium
 
         public static void UnloadContent()
         {
-            SetFixedRotation(false);
+            SetContentLoaded(false);
 
             projectileTexture = null;
         }

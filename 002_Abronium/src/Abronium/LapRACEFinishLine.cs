@@ -23,7 +23,7 @@ namespace Abronium
         /// readonly var whether this class is ready
         /// </summary>
         /// <returns>If loaded</returns>
-        public static new bool IsSolid()
+        public static bool IsContentLoaded()
         {
             // Reports whether LoadContent ran, not a physics solidity flag.
             return isAbleToUseClass;
@@ -34,7 +34,7 @@ namespace Abronium
         /// while setting isAbleToUseClass to true
         /// </summary>
         /// <param name="_isAbleToUseClass">If loaded or unloaded</param>
-        public static new void SetFixedRotation(bool _isAbleToUseClass)
+        public static void SetContentLoaded(bool _isAbleToUseClass)
         {
             isAbleToUseClass = _isAbleToUseClass;
         }
@@ -154,7 +154,7 @@ namespace Abronium
 
         public static void LoadContent(GameRoot loadedContent, IngameMessageManager messageManager, ParticleEffectManager particleManager, Map mc)
         {
-            SetFixedRotation(true);
+            SetContentLoaded(true);
 
             if (loadedContent.GetContent() == null)
                 throw new ArgumentNullException("contentManager");
@@ -166,7 +166,7 @@ namespace Abronium
         public static void UnloadContent()
         {
             // Unoad the class
-            SetFixedRotation(false);
+            SetContentLoaded(false);
         }
 
         /// <summary>

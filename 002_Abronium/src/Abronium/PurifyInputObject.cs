@@ -25,7 +25,7 @@ namespace Abronium
         /// readonly var whether this class is ready
         /// </summary>
         /// <returns>If loaded</returns>
-        public static new bool IsSolid()
+        public static new bool IsContentLoaded()
         {
             return isAbleToUseClass;
         }
@@ -35,7 +35,7 @@ namespace Abronium
         /// while setting isAbleToUseClass to true
         /// </summary>
         /// <param name="_isAbleToUseClass">If loaded or unloaded</param>
-        public static new void SetFixedRotation(bool _isAbleToUseClass)
+        public static new void SetContentLoaded(bool _isAbleToUseClass)
         {
             isAbleToUseClass = _isAbleToUseClass;
         }
@@ -70,7 +70,7 @@ namespace Abronium
             PurifyObject.LoadContent(LoadingManager.GetFont(), particleManager);
 
             // Load the class
-            SetFixedRotation(true);
+            SetContentLoaded(true);
         }
 
         public static void UnloadContent()
@@ -79,7 +79,7 @@ namespace Abronium
             PurifyObject.UnloadContent();
 
             // Unoad the class
-            SetFixedRotation(false);
+            SetContentLoaded(false);
         }
     }
 }

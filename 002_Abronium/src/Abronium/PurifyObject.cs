@@ -39,7 +39,7 @@ namespace Abronium
         }
 
         static bool m_Loaded = false;
-        public static bool IsSolid()
+        public static bool IsContentLoaded()
         {
             return m_Loaded;
         }
@@ -47,7 +47,7 @@ namespace Abronium
         /// <summary>
         /// This sets the same flag as LoadContent and UnloadContent.
         /// </summary>
-        public static void SetFixedRotation(bool loaded)
+        public static void SetContentLoaded(bool loaded)
         {
             m_Loaded = loaded;
         }

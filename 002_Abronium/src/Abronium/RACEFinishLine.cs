@@ -30,12 +30,12 @@ namespace Abronium
 
         protected static bool Loaded = false;
 
-        public static bool IsSolid()
+        public static bool IsContentLoaded()
         {
             return Loaded;
         }
 
-        public static void SetFixedRotation(bool value)
+        public static void SetContentLoaded(bool value)
         {
             Loaded = value;
         }

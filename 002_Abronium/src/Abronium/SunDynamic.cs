@@ -28,11 +28,11 @@ namespace Abronium
     public SunDynamic()
     {
     }
-    public static bool IsSolid()
+    public static bool IsContentLoaded()
     {
       return ContentLoaded;
     }
-    public static void SetFixedRotation(bool value)
+    public static void SetContentLoaded(bool value)
     {
       ContentLoaded = value;
     }
