@@ -457,21 +457,21 @@ public sealed partial class AiController
                         // and a weapon is selected.
                         if (!this.ship.IsLinked() && this.ship.GetWeapons().Count > 1 && this.ship.GetHealth() > 5f && this.ship.GetWeapons().SelectedWeapon != null)
                         {
-                            // The starting bar is the current weapon's IsMovable() if GetHealth() exceeds it, else
+                            // The starting bar is the current weapon's GetAmmo() if GetHealth() exceeds it, else
                             // 0. The loop switches to the first usable weapon that GetHealth() can afford
-                            // and whose IsMovable() beats the bar, then stops. This is a first fit, not
+                            // and whose GetAmmo() beats the bar, then stops. This is a first fit, not
                             // the maximum.
-                            float bestCost = (this.ship.GetHealth() > this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable()) ? this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() : 0f;
+                            float bestCost = (this.ship.GetHealth() > this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.GetAmmo()) ? this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.GetAmmo() : 0f;
                             foreach (ConnectedWeapons weapon in this.ship.GetWeapons())
                             {
                                 if (weapon.PrimaryWeapon.IsArmed())
                                 {
-                                    if ((float)weapon.PrimaryWeapon.IsMovable() < this.ship.GetHealth())
+                                    if ((float)weapon.PrimaryWeapon.GetAmmo() < this.ship.GetHealth())
                                     {
-                                        if ((float)weapon.PrimaryWeapon.IsMovable() > bestCost)
+                                        if ((float)weapon.PrimaryWeapon.GetAmmo() > bestCost)
                                         {
                                             this.ship.GetWeapons().Select(weapon);
-                                            bestCost = (float)weapon.PrimaryWeapon.IsMovable();
+                                            bestCost = (float)weapon.PrimaryWeapon.GetAmmo();
                                             break;
                                         }
                                     }
@@ -515,7 +515,7 @@ public sealed partial class AiController
                             // affordable, or is weapon 19.
                             for (int weaponIndex = 0; weaponIndex < this.ship.GetWeapons().Count; weaponIndex++)
                             {
-                                if (this.ship.GetWeapons() != null && this.ship.GetWeapons().SelectedWeapon != null && (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() < this.ship.GetHealth() || this.ship.GetWeapons().SelectedWeapon.GetWeaponId() == 19) && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsArmed())
+                                if (this.ship.GetWeapons() != null && this.ship.GetWeapons().SelectedWeapon != null && (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.GetAmmo() < this.ship.GetHealth() || this.ship.GetWeapons().SelectedWeapon.GetWeaponId() == 19) && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsArmed())
                                 {
                                     break;
                                 }
@@ -1358,13 +1358,13 @@ public sealed partial class AiController
             // If the selected weapon costs more than GetHealth() allows, cycle through at most Count
             // weapons looking for one that can be afforded. If none fits, give up fighting this
             // frame and circle the nearest highlighted power-up.
-            if (this.ship.GetWeapons().SelectedWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() > this.ship.GetHealth() && this.ship.GetWeapons().SelectedWeapon.GetWeaponId() != 19)
+            if (this.ship.GetWeapons().SelectedWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.GetAmmo() > this.ship.GetHealth() && this.ship.GetWeapons().SelectedWeapon.GetWeaponId() != 19)
             {
                 // The bound of Count stops the cycle from spinning forever when no weapon is
                 // affordable.
                 for (int weaponIndex = 0; weaponIndex < this.ship.GetWeapons().Count; weaponIndex++)
                 {
-                    if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() <= this.ship.GetHealth())
+                    if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.GetAmmo() <= this.ship.GetHealth())
                     {
                         break;
                     }
@@ -1372,7 +1372,7 @@ public sealed partial class AiController
                 }
                 // Still unaffordable after a full cycle. Combat is dropped, and an idle bot is
                 // sent to circle a power-up.
-                if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsMovable() > this.ship.GetHealth())
+                if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.GetAmmo() > this.ship.GetHealth())
                 {
                     if (this.state == AiState.NotRecalculating)
                     {

@@ -39,14 +39,14 @@ namespace Abronium
                 Vector3 side1 = new Vector3(normal.Y, normal.Z, normal.X);
                 Vector3 side2 = Vector3.Cross(normal, side1);
 
-                // Indices are offset by the value IsSolid() returns before the face's four
+                // Indices are offset by the value GetCurrentVertex() returns before the face's four
                 // vertices are added.
-                AddIndex(IsSolid() + 0);
-                AddIndex(IsSolid() + 1);
-                AddIndex(IsSolid() + 2);
-                AddIndex(IsSolid() + 0);
-                AddIndex(IsSolid() + 2);
-                AddIndex(IsSolid() + 3);
+                AddIndex(GetCurrentVertex() + 0);
+                AddIndex(GetCurrentVertex() + 1);
+                AddIndex(GetCurrentVertex() + 2);
+                AddIndex(GetCurrentVertex() + 0);
+                AddIndex(GetCurrentVertex() + 2);
+                AddIndex(GetCurrentVertex() + 3);
 
                 AddVertex((normal - side1 - side2) * diameter / 2f, normal);
                 AddVertex((normal - side1 + side2) * diameter / 2f, normal);

@@ -58,13 +58,13 @@ namespace Abronium
             for (Int32 i = 0; i < tessellation - 2; i++)
             {
 	            if (normal.Y > 0f) {
-	                AddIndex(IsSolid());
-	                AddIndex(IsSolid() + (i + 1) % tessellation);
-	                AddIndex(IsSolid() + (i + 2) % tessellation);
+	                AddIndex(GetCurrentVertex());
+	                AddIndex(GetCurrentVertex() + (i + 1) % tessellation);
+	                AddIndex(GetCurrentVertex() + (i + 2) % tessellation);
 	            } else {
-	                AddIndex(IsSolid());
-	                AddIndex(IsSolid() + (i + 2) % tessellation);
-	                AddIndex(IsSolid() + (i + 1) % tessellation);
+	                AddIndex(GetCurrentVertex());
+	                AddIndex(GetCurrentVertex() + (i + 2) % tessellation);
+	                AddIndex(GetCurrentVertex() + (i + 1) % tessellation);
 	            }
             }
             for (Int32 i = 0; i < tessellation; i++)

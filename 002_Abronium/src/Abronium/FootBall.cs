@@ -306,7 +306,7 @@ namespace Abronium
 				SoccerGoal _goal = (SoccerGoal)_other;
 				SoundManager.PlayCueAt(EventCategory.Ingame_Events, StringDecoder.GetString(279168542), this);
 				gameContext.ShowMessage(IngameMessageType.CTFFlag,Position);
-				_goal.IsMovable().Score += 1;
+				_goal.GetScoringTeam().Score += 1;
 				if(Owner != null && _goal.GetTeam().TeamNr == Owner.GameContext.TeamNr)
 				{
 					Owner.GetCombo().RegisterHit(-500,0.0F,StringDecoder.GetString(279182809));

@@ -203,7 +203,7 @@ namespace Abronium
 		/// Queries the index of the current vertex. This starts at
 		/// zero, and increments every time AddVertex is called.
 		/// </summary>
-		protected new int IsSolid()
+		protected int GetCurrentVertex()
 		{
 			return this.vertices.Count;
 		}

@@ -67,8 +67,7 @@ namespace Abronium
         }
 
         /// <summary>
-        /// Returns the live link count, the same value as GetLinkCount. RopeMagnet uses it to find
-        /// the last link.
+        /// Returns the live link count, the same value as GetLinkCount.
         /// </summary>
         public int IsMovable()
         {

@@ -177,7 +177,7 @@ namespace Abronium
 
             // Reads the link at pLink - 1, so at least one live link must exist while the magnet
             // updates.
-            RopeLink lastLink = Owner.GetRopeGun().GetLinks()[Owner.GetRopeGun().IsMovable() - 1];
+            RopeLink lastLink = Owner.GetRopeGun().GetLinks()[Owner.GetRopeGun().GetLinkCount() - 1];
 
             Vector2 toMagnet = Vector2.Zero;
             toMagnet.X = Position.X - lastLink.Position.X;

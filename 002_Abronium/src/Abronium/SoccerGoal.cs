@@ -49,7 +49,7 @@ namespace Abronium
             return initialTeam;
         }
 
-        public Team IsMovable()
+        public Team GetScoringTeam()
         {
             return this.team;
         }

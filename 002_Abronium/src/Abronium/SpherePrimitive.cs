@@ -105,12 +105,12 @@ namespace Abronium
             // Create a fan connecting the top vertex to the top latitude ring.
             for (int i = 0; i < horizontalSegments; i++)
             {
-                // The top fan counts back from IsSolid(): the last vertex is the top pole, and the
+                // The top fan counts back from GetCurrentVertex(): the last vertex is the top pole, and the
                 // ring before it is the top ring.
-                AddIndex(IsSolid() - 1);
+                AddIndex(GetCurrentVertex() - 1);
 
-                AddIndex(IsSolid() - 2 - (i + 1) % horizontalSegments);
-                AddIndex(IsSolid() - 2 - i);
+                AddIndex(GetCurrentVertex() - 2 - (i + 1) % horizontalSegments);
+                AddIndex(GetCurrentVertex() - 2 - i);
             }
         }
 

@@ -28,11 +28,11 @@ namespace Abronium
 
     protected Weapon() { }
 
-    public int IsSolid()
+    public int GetId()
     {
       return Context.Id;
     }
-    public int IsMovable()
+    public int GetAmmo()
     {
       return Ammo;
     }
