@@ -258,7 +258,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         {
             // The team score HUD is only made for team matches with MapType 5 or 1. Elsewhere it
             // stays null and is skipped.
-            if (GameSession.Match.map.MapType == (AbroniumData.MapTypes)5 || GameSession.Match.map.MapType == (AbroniumData.MapTypes)1)
+            if (GameSession.Match.map.MapType == AbroniumData.MapTypes.FB || GameSession.Match.map.MapType == AbroniumData.MapTypes.CTF)
             {
                 teamScoreHud = new TeamScoreHud();
                 teamScoreHud.LoadContent(GetScreenManager().GetContent(), GetScreenManager());
@@ -783,7 +783,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 this.weaponBars[i].Animate(deltaTime * 2f);
                 // Flag cues are only for MapType 1 and for flags of other teams. The near-flag cue
                 // fires within 200 units, and continue skips the second check for that flag.
-                if (this.ships[i] != null && !this.ships[i].IsDisabled && match.map.MapType == (AbroniumData.MapTypes)1)
+                if (this.ships[i] != null && !this.ships[i].IsDisabled && match.map.MapType == AbroniumData.MapTypes.CTF)
                 {
                     for (int j = 0; j < this.gameSession.ObjectiveObjects.Length; j++)
                     {
@@ -816,7 +816,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     }
                 }
             }
-            if (match.map.MapType == (AbroniumData.MapTypes)2 || match.map.MapType == (AbroniumData.MapTypes)3)
+            if (match.map.MapType == AbroniumData.MapTypes.RACE || match.map.MapType == AbroniumData.MapTypes.LAPRACE)
             {
                 this.racePositions.Clear();
                 this.gameSession.AllPlayersReady = true;
@@ -863,11 +863,11 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                             // On MapType 3 a next point with LengthToThisPoint 0, other than point
                             // 0, closes the lap. Progress is then measured back from the full lap
                             // length.
-                            if (match.map.MapType == (AbroniumData.MapTypes)3 && nextPoint.LengthToThisPoint == 0f && ship.NextRacePoint != 0)
+                            if (match.map.MapType == AbroniumData.MapTypes.LAPRACE && nextPoint.LengthToThisPoint == 0f && ship.NextRacePoint != 0)
                             {
                                 progress = (ship.LapTimes.Count * match.map.TotalLapLength + (match.map.TotalLapLength - distance)) / totalLength;
                             }
-                            else if (match.map.MapType == (AbroniumData.MapTypes)3 && ship.IsHidden && ship.NextRacePoint == 0)
+                            else if (match.map.MapType == AbroniumData.MapTypes.LAPRACE && ship.IsHidden && ship.NextRacePoint == 0)
                             {
                                 progress = ((ship.LapTimes.Count + 1) * match.map.TotalLapLength + (nextPoint.LengthToThisPoint - distance)) / totalLength;
                             }
@@ -1359,9 +1359,9 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 this.gameSession.GetScoreSnapshot().Clear();
                 var match = this.gameSession.GetMatch();
                 AbroniumData.MapTypes mapType = match.map.MapType;
-                if (mapType == (AbroniumData.MapTypes)2 ||
-                    mapType == (AbroniumData.MapTypes)3 ||
-                    mapType == (AbroniumData.MapTypes)4)
+                if (mapType == AbroniumData.MapTypes.RACE ||
+                    mapType == AbroniumData.MapTypes.LAPRACE ||
+                    mapType == AbroniumData.MapTypes.CHASE)
                 {
                     for (int i = 0; i < match.players.Length; i++)
                     {
@@ -1371,7 +1371,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                         }
                     }
                 }
-                else if (mapType == (AbroniumData.MapTypes)7)
+                else if (mapType == AbroniumData.MapTypes.DM)
                 {
                     for (int i = 0; i < match.players.Length; i++)
                     {
@@ -1391,20 +1391,20 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                         if (match.players[re] != null)
                         {
                             PlayerShip ship = match.players[re].Character();
-                            if (mapType == (AbroniumData.MapTypes)1)
+                            if (mapType == AbroniumData.MapTypes.CTF)
                             {
                                 ship.GameContext.Score += 1;
                                 ship.RoundDeaths += 1;
                                 ship.TargetScore += 1000;
                             }
-                            else if (mapType == (AbroniumData.MapTypes)2 || mapType == (AbroniumData.MapTypes)3)
+                            else if (mapType == AbroniumData.MapTypes.RACE || mapType == AbroniumData.MapTypes.LAPRACE)
                             {
                                 for (int ql = 0; ql < match.players.Length; ql++)
                                 {
                                     if (match.players[ql] != null && !match.players[ql].Character().GetIsFinished())
                                     {
                                         int pl = 0;
-                                        if (mapType == (AbroniumData.MapTypes)3)
+                                        if (mapType == AbroniumData.MapTypes.LAPRACE)
                                         {
                                             // pl is the number of race points still to cover: laps
                                             // left after the current one times points per lap,
@@ -1424,7 +1424,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                     }
                                 }
                             }
-                            else if (mapType == (AbroniumData.MapTypes)7 && !ship.GetIsFinished() && ship.PendingPoints < MatchRules.Quota)
+                            else if (mapType == AbroniumData.MapTypes.DM && !ship.GetIsFinished() && ship.PendingPoints < MatchRules.Quota)
                             {
                                 ship.PendingPoints++;
                                 int os = AbroniumData.RandomMath.Random.Next(match.players.Length);
@@ -1441,27 +1441,27 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                     ship.SetIsFinished(true);
                                 }
                             }
-                            else if (mapType == (AbroniumData.MapTypes)5)
+                            else if (mapType == AbroniumData.MapTypes.FB)
                             {
                                 ship.GameContext.Score += 1;
                                 ship.RoundDeaths += 1;
                                 ship.TargetScore += 1000;
                             }
-                            else if (mapType == (AbroniumData.MapTypes)6)
+                            else if (mapType == AbroniumData.MapTypes.FETCH)
                             {
                                 ship.GameContext.Score += 1;
                                 ship.RoundDeaths++;
                                 ship.TargetScore += 300;
                                 AbroniumData.Map.startTicks += TimeSpan.FromSeconds(6);
                             }
-                            else if (mapType == (AbroniumData.MapTypes)10)
+                            else if (mapType == AbroniumData.MapTypes.CHECKPOINTFREE)
                             {
                                 ship.GameContext.Score += 1;
                                 ship.RoundDeaths++;
                                 ship.TargetScore += 600;
                                 AbroniumData.Map.startTicks += TimeSpan.FromSeconds(10);
                             }
-                            else if (mapType == (AbroniumData.MapTypes)9 || mapType == (AbroniumData.MapTypes)8)
+                            else if (mapType == AbroniumData.MapTypes.RECLAIM || mapType == AbroniumData.MapTypes.CLAIM)
                             {
                                 // The capture count stops at ScoreLimits[0], but the clock is
                                 // still pushed 6 s forward.
@@ -1474,7 +1474,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                 }
                                 AbroniumData.Map.startTicks += TimeSpan.FromSeconds(6);
                             }
-                            else if (mapType == (AbroniumData.MapTypes)4)
+                            else if (mapType == AbroniumData.MapTypes.CHASE)
                             {
                                 ship.GameContext.Time += TimeSpan.FromSeconds(4);
                                 ship.FinishTime += TimeSpan.FromSeconds(4);
@@ -1487,14 +1487,14 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                         if (match.players[rd] != null)
                         {
                             PlayerShip ship = match.players[rd].Character();
-                            if (mapType == (AbroniumData.MapTypes)2 || mapType == (AbroniumData.MapTypes)3)
+                            if (mapType == AbroniumData.MapTypes.RACE || mapType == AbroniumData.MapTypes.LAPRACE)
                             {
                                 for (int ql = 0; ql < match.players.Length; ql++)
                                 {
                                     if (match.players[ql] != null && !match.players[ql].Character().GetIsFinished())
                                     {
                                         int pl = 0;
-                                        if (mapType == (AbroniumData.MapTypes)3)
+                                        if (mapType == AbroniumData.MapTypes.LAPRACE)
                                         {
                                             pl = Math.Max(0, MatchRules.GetScoreGoal() - match.players[ql].Character().LapTimes.Count - 1) * match.map.RACEPoints.Count;
                                         }
@@ -1504,7 +1504,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                     }
                                 }
                             }
-                            else if (mapType == (AbroniumData.MapTypes)7 && !ship.GetIsFinished() && ship.PendingPoints < 3)
+                            else if (mapType == AbroniumData.MapTypes.DM && !ship.GetIsFinished() && ship.PendingPoints < 3)
                             {
                                 ship.PendingPoints++;
                                 int os = AbroniumData.RandomMath.Random.Next(match.players.Length);
@@ -1517,17 +1517,17 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                                     match.players[os].Character().PendingScore++;
                                 }
                             }
-                            else if (mapType == (AbroniumData.MapTypes)4)
+                            else if (mapType == AbroniumData.MapTypes.CHASE)
                             {
                                 ship.FinishTime += TimeSpan.FromSeconds(4);
                             }
-                            else if (mapType == (AbroniumData.MapTypes)10)
+                            else if (mapType == AbroniumData.MapTypes.CHECKPOINTFREE)
                             {
                                 ship.RoundDeaths++;
                                 ship.TargetScore += 600;
                                 AbroniumData.Map.startTicks += TimeSpan.FromSeconds(10);
                             }
-                            else if (mapType == (AbroniumData.MapTypes)9 || mapType == (AbroniumData.MapTypes)8)
+                            else if (mapType == AbroniumData.MapTypes.RECLAIM || mapType == AbroniumData.MapTypes.CLAIM)
                             {
                                 if (MatchRules.ScoreCaps[0] < MatchRules.ScoreLimits[0])
                                 {
@@ -1981,10 +1981,10 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     if (this.gameSession.ObjectiveObjects[i][j] != null && this.gameSession.ObjectiveObjects[i][j].Powerup != null && ((PhysicsItem)this.gameSession.ObjectiveObjects[i][j].Powerup).IsInitialized)
                     {
                         Color teamColor = Color.Black;
-                        // On MapTypes 8 and 9 an objective takes the colour of its GetOwner()
+                        // On CLAIM and RECLAIM maps an objective takes the colour of its GetOwner()
                         // holder, or white when it has none.
-                        if (AbroniumData.Map.currentGameMode == (AbroniumData.MapTypes)8 ||
-                            AbroniumData.Map.currentGameMode == (AbroniumData.MapTypes)9)
+                        if (AbroniumData.Map.currentGameMode == AbroniumData.MapTypes.CLAIM ||
+                            AbroniumData.Map.currentGameMode == AbroniumData.MapTypes.RECLAIM)
                         {
                             teamColor = Color.White;
                             WorldMapObject purifyObject = (PurifyObject)this.gameSession.ObjectiveObjects[i][j].Powerup;
@@ -2014,7 +2014,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             }
         }
         // The MapType 10 target gets a 6-pixel red mark while an index is selected.
-        if (match.map.MapType == (AbroniumData.MapTypes)10 && match.effectPool.selectedIndex >= 0)
+        if (match.map.MapType == AbroniumData.MapTypes.CHECKPOINTFREE && match.effectPool.selectedIndex >= 0)
         {
             markerSize = 6;
             Vector2 targetPosition = match.effectPool[match.effectPool.selectedIndex].Position;
@@ -2060,8 +2060,8 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             this.hudTexture = this.hudTarget;
             GetScreenManager().ux().Clear(Color.Black);
             GetScreenManager().ux().Viewport = oldView;
-            if (this.gameSession.GetMatch().map.MapType == (AbroniumData.MapTypes)3 ||
-                this.gameSession.GetMatch().map.MapType == (AbroniumData.MapTypes)2)
+            if (this.gameSession.GetMatch().map.MapType == AbroniumData.MapTypes.LAPRACE ||
+                this.gameSession.GetMatch().map.MapType == AbroniumData.MapTypes.RACE)
             {
                 this.hudTimer = 0.065f;
                 return;
@@ -2108,7 +2108,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 spriteBatch.End();
                 return;
             }
-            if (match.map.MapType == (AbroniumData.MapTypes)2 || match.map.MapType == (AbroniumData.MapTypes)3)
+            if (match.map.MapType == AbroniumData.MapTypes.RACE || match.map.MapType == AbroniumData.MapTypes.LAPRACE)
             {
                 Viewport viewport = GetScreenManager().ux().Viewport;
                 Vector2 barCenter = new Vector2(viewport.Width * 0.5f, GetScreenManager().ux().Viewport.Height * 0.1f);
@@ -2145,7 +2145,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     }
                 }
             }
-            else if (this.gameSession.IsTeamMatch() && match.map.MapType != (AbroniumData.MapTypes)7)
+            else if (this.gameSession.IsTeamMatch() && match.map.MapType != AbroniumData.MapTypes.DM)
             {
                 Viewport viewport = GetScreenManager().ux().Viewport;
                 // Team cards start at 36.5% of the width and are spaced 20% apart.
@@ -2211,11 +2211,11 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             }
             if (ship.IsInitialized)
             {
-                if (match.map.MapType == (AbroniumData.MapTypes)2 || match.map.MapType == (AbroniumData.MapTypes)3)
+                if (match.map.MapType == AbroniumData.MapTypes.RACE || match.map.MapType == AbroniumData.MapTypes.LAPRACE)
                 {
                     // An unfinished MapType 3 ship shows its current lap against the goal.
                     // Example: 2 laps done shows 3.
-                    if (match.map.MapType == (AbroniumData.MapTypes)3 && ship.LapTimes.Count < MatchRules.GetScoreGoal() && !ship.GetIsFinished())
+                    if (match.map.MapType == AbroniumData.MapTypes.LAPRACE && ship.LapTimes.Count < MatchRules.GetScoreGoal() && !ship.GetIsFinished())
                     {
                         this.DrawPair(spriteBatch, textPosition, Color.White, NumberText.ToCachedText(ship.LapTimes.Count + 1), MatchRules.ScoreGoalText);
                         return;
@@ -2229,13 +2229,13 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     this.DrawTime(time, slot, spriteBatch, textPosition, Color.White, string.Empty);
                     return;
                 }
-                if (match.map.MapType == (AbroniumData.MapTypes)4)
+                if (match.map.MapType == AbroniumData.MapTypes.CHASE)
                 {
                     TimeSpan remaining = MatchRules.TimeLimit - ship.FinishTime;
                     this.DrawTime(remaining, slot, spriteBatch, textPosition, Color.White, string.Empty);
                     return;
                 }
-                if (match.map.MapType == (AbroniumData.MapTypes)7)
+                if (match.map.MapType == AbroniumData.MapTypes.DM)
                 {
                     if (ship.GetIsFinished())
                     {
@@ -2245,7 +2245,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     this.DrawPair(spriteBatch, textPosition, Color.White, NumberText.ToCachedText(MatchRules.GetQuota() - ship.PendingPoints), MatchRules.QuotaText);
                     return;
                 }
-                if (match.map.MapType == (AbroniumData.MapTypes)10)
+                if (match.map.MapType == AbroniumData.MapTypes.CHECKPOINTFREE)
                 {
                     if (ship.GetIsFinished())
                     {
@@ -2255,7 +2255,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     this.DrawPair(spriteBatch, textPosition, Color.White, NumberText.ToCachedText(ship.RoundDeaths), MatchRules.ScoreGoalText);
                     return;
                 }
-                if (match.map.MapType == (AbroniumData.MapTypes)8 || match.map.MapType == (AbroniumData.MapTypes)9)
+                if (match.map.MapType == AbroniumData.MapTypes.CLAIM || match.map.MapType == AbroniumData.MapTypes.RECLAIM)
                 {
                     if (MatchRules.TimerActive)
                     {
@@ -2331,19 +2331,19 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 spriteBatch.Draw(members[1].Texture, new Rectangle((int)position.X + 7, (int)position.Y + 10, 22, 22), null, Color.White);
             }
         }
-        if (match.map.MapType == (AbroniumData.MapTypes)2 || match.map.MapType == (AbroniumData.MapTypes)3)
+        if (match.map.MapType == AbroniumData.MapTypes.RACE || match.map.MapType == AbroniumData.MapTypes.LAPRACE)
         {
             // Team timers use TeamIndex - 1 as their blink slot.
             this.DrawTime(team.Time, team.TeamIndex - 1, spriteBatch, textPosition, Color.White, string.Empty);
             return;
         }
-        if (match.map.MapType == (AbroniumData.MapTypes)4 || match.map.MapType == (AbroniumData.MapTypes)13)
+        if (match.map.MapType == AbroniumData.MapTypes.CHASE || match.map.MapType == AbroniumData.MapTypes.FLEE)
         {
             TimeSpan remaining = MatchRules.TimeLimit - team.Time;
             this.DrawTime(remaining, team.TeamIndex - 1, spriteBatch, textPosition, Color.White, string.Empty);
             return;
         }
-        if (match.map.MapType == (AbroniumData.MapTypes)6 || match.map.MapType == (AbroniumData.MapTypes)8 || match.map.MapType == (AbroniumData.MapTypes)9)
+        if (match.map.MapType == AbroniumData.MapTypes.FETCH || match.map.MapType == AbroniumData.MapTypes.CLAIM || match.map.MapType == AbroniumData.MapTypes.RECLAIM)
         {
             if (MatchRules.TimerActive)
             {
@@ -2364,7 +2364,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             spriteBatch.DrawString(GetScreenManager().GetFont(), text, textPosition, Color.White, 0f, origin, 0.4f, SpriteEffects.None, 0f);
             return;
         }
-        if (match.map.MapType == (AbroniumData.MapTypes)8 || match.map.MapType == (AbroniumData.MapTypes)9 || match.map.MapType == (AbroniumData.MapTypes)11 || match.map.MapType == (AbroniumData.MapTypes)15 || match.map.MapType == (AbroniumData.MapTypes)14)
+        if (match.map.MapType == AbroniumData.MapTypes.CLAIM || match.map.MapType == AbroniumData.MapTypes.RECLAIM || match.map.MapType == AbroniumData.MapTypes.CLEAN || match.map.MapType == AbroniumData.MapTypes.COLLECT || match.map.MapType == AbroniumData.MapTypes.BOSS)
         {
             if (MatchRules.TimerActive)
             {

@@ -13,8 +13,8 @@ sealed class MainMenuScreen3 : CameraTrack
         base.CameraSteps = new List<CameraMover>();
         // Camera steps run in order: two opening moves, one per pair of players, then a closing
         // move.
-        base.CameraSteps.Add(new CameraMover((SpawnKind)3, SettingPair.Empty(), 0.6f, 2.5f));
-        base.CameraSteps.Add(new CameraMover(Vector2.Zero, (SpawnKind)3, SettingPair.Empty(), 0f, 1.6f, 5f));
+        base.CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 0.6f, 2.5f));
+        base.CameraSteps.Add(new CameraMover(Vector2.Zero, SpawnKind.PositionToDynamic, SettingPair.Empty(), 0f, 1.6f, 5f));
         int playerCount = 0;
         for (int i = 0; i < GameSession.Match.players.Length; i++)
         {
@@ -28,13 +28,13 @@ sealed class MainMenuScreen3 : CameraTrack
         float stepTime = 3f / (float)(playerCount - 1);
         for (int i = 0; i < playerCount - 1; i++)
         {
-            base.CameraSteps.Add(new CameraMover((SpawnKind)7, new SettingPair(i, 0, 0, 0), 2f, stepTime));
+            base.CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamicTarget, new SettingPair(i, 0, 0, 0), 2f, stepTime));
         }
-        base.CameraSteps.Add(new CameraMover((SpawnKind)3, SettingPair.Empty(), 1.6f, 3f));
+        base.CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.6f, 3f));
 
         DrawSteps = new List<Banner>();
         // The first banner shows the logo for 2.5 s, the same length as the opening camera move.
-        DrawSteps.Add(new Banner((Banner.BannerStyle)1, string.Empty, logo, 2.5f));
+        DrawSteps.Add(new Banner(Banner.BannerStyle.Race, string.Empty, logo, 2.5f));
         List<int> iconIds = new List<int>();
         iconIds.Add(3);
         iconIds.Add(2);

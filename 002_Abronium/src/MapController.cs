@@ -19,7 +19,7 @@ public sealed class MapController
         isEnabled=true;
         switch (mapType)
         {
-            case (MapTypes)1:
+            case MapTypes.CTF:
                 this.cameraTrack = new StageTwoScreen(content);
                 break;
             case MapTypes.COLLECT:

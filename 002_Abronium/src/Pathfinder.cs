@@ -5,11 +5,11 @@ using System.Collections.Generic;
 
 public sealed partial class Pathfinder
 {
-	private const MapTypes LongSearchMapTypeA = (MapTypes)8;
+	private const MapTypes LongSearchMapTypeA = MapTypes.CLAIM;
 
-	private const MapTypes LongSearchMapTypeB = (MapTypes)9;
+	private const MapTypes LongSearchMapTypeB = MapTypes.RECLAIM;
 
-	private const MapTypes LongSearchMapTypeC = (MapTypes)10;
+	private const MapTypes LongSearchMapTypeC = MapTypes.CHECKPOINTFREE;
 
 	private SearchMode mode = SearchMode.Greedy;
 

@@ -23,23 +23,23 @@ public sealed class PlayerShip : PhysicsItem
 		Large
 	}
 
-	private const AbroniumData.MapTypes CaptureMode = (AbroniumData.MapTypes)1;
-	private const AbroniumData.MapTypes RaceMode = (AbroniumData.MapTypes)2;
-	private const AbroniumData.MapTypes RaceVariantMode = (AbroniumData.MapTypes)3;
-	private const AbroniumData.MapTypes ChaseMode = (AbroniumData.MapTypes)4;
-	private const AbroniumData.MapTypes AssaultMode = (AbroniumData.MapTypes)5;
-	private const AbroniumData.MapTypes FetchMode = (AbroniumData.MapTypes)6;
-	private const AbroniumData.MapTypes SurvivalMode = (AbroniumData.MapTypes)7;
-	private const AbroniumData.MapTypes PurifyMode = (AbroniumData.MapTypes)8;
-	private const AbroniumData.MapTypes PurifyTeamMode = (AbroniumData.MapTypes)9;
-	private const AbroniumData.MapTypes HuntMode = (AbroniumData.MapTypes)10;
-	private const AbroniumData.MapTypes ChaseVariantMode = (AbroniumData.MapTypes)13;
-	private const AbroniumData.MapTypes FetchVariantMode = (AbroniumData.MapTypes)15;
+	private const AbroniumData.MapTypes CaptureMode = AbroniumData.MapTypes.CTF;
+	private const AbroniumData.MapTypes RaceMode = AbroniumData.MapTypes.RACE;
+	private const AbroniumData.MapTypes RaceVariantMode = AbroniumData.MapTypes.LAPRACE;
+	private const AbroniumData.MapTypes ChaseMode = AbroniumData.MapTypes.CHASE;
+	private const AbroniumData.MapTypes AssaultMode = AbroniumData.MapTypes.FB;
+	private const AbroniumData.MapTypes FetchMode = AbroniumData.MapTypes.FETCH;
+	private const AbroniumData.MapTypes SurvivalMode = AbroniumData.MapTypes.DM;
+	private const AbroniumData.MapTypes PurifyMode = AbroniumData.MapTypes.CLAIM;
+	private const AbroniumData.MapTypes PurifyTeamMode = AbroniumData.MapTypes.RECLAIM;
+	private const AbroniumData.MapTypes HuntMode = AbroniumData.MapTypes.CHECKPOINTFREE;
+	private const AbroniumData.MapTypes ChaseVariantMode = AbroniumData.MapTypes.FLEE;
+	private const AbroniumData.MapTypes FetchVariantMode = AbroniumData.MapTypes.COLLECT;
 
 	private const DrawingBlendingType LayerBlending = (DrawingBlendingType)2;
 	private const DrawingBlendingType FlashBlending = (DrawingBlendingType)3;
 
-	private const GameProgress.GameDifficulty AssistedDifficulty = (GameProgress.GameDifficulty)1;
+	private const GameProgress.GameDifficulty AssistedDifficulty = GameProgress.GameDifficulty.Gamepad;
 	private const OuterFixture DeathText = (OuterFixture)3;
 	private const OuterBody NearbyBody = (OuterBody)0;
 

@@ -10,18 +10,18 @@ internal sealed class RaceLevel : CameraTrack
 	{
 		Texture2D texture2D = content.Load<Texture2D>(StringDecoder.GetString(279180608));
 		CameraSteps = new List<CameraMover>();
-		CameraSteps.Add(new CameraMover((SpawnKind)3, SettingPair.Empty(), 0.6f, 3.33f));
+		CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 0.6f, 3.33f));
 		// Spreads 7.08 seconds evenly across the race points; a map without race points divides by
 		// zero.
 		float num = 7.08f / (float)map.RACEPoints.Count;
 		foreach (RACEPoint item in map.RACEPoints)
 		{
-			CameraSteps.Add(new CameraMover(item.MapPosition, (SpawnKind)2, SettingPair.Empty(), 1f, 0f, num));
+			CameraSteps.Add(new CameraMover(item.MapPosition, SpawnKind.PositionDynamic, SettingPair.Empty(), 1f, 0f, num));
 		}
-		CameraSteps.Add(new CameraMover((SpawnKind)0, SettingPair.Empty(), 0f, 1f));
-		CameraSteps.Add(new CameraMover((SpawnKind)3, SettingPair.Empty(), 1.6f, 3.33f));
+		CameraSteps.Add(new CameraMover(SpawnKind.PositionFixed, SettingPair.Empty(), 0f, 1f));
+		CameraSteps.Add(new CameraMover(SpawnKind.PositionToDynamic, SettingPair.Empty(), 1.6f, 3.33f));
 		DrawSteps = new List<Banner>();
-		DrawSteps.Add(new Banner((Banner.BannerStyle)1, string.Empty, texture2D, 2.5f));
+		DrawSteps.Add(new Banner(Banner.BannerStyle.Race, string.Empty, texture2D, 2.5f));
 		DrawSteps.Add(new Banner(new List<int>(), string.Empty, 1.04f));
 		DrawSteps.Add(new Banner(new List<int>(), LocalizedStrings.LocalizedText080, 3.95f));
 		List<int> list = new List<int>();

@@ -144,7 +144,7 @@ public sealed class Spark2:PhysicsItem
         // Must run before any spark is initialized, since Initialize reads the particle manager.
         registered = true;
         particleManager = peffect;
-        particleManager.RegisterParticleSystem(17, ((ParticleSystemType)17).ToString());
+        particleManager.RegisterParticleSystem(17, ParticleSystemType.Wreckage.ToString());
     }
 
     public static void Unregister()

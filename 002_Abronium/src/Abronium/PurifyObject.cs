@@ -125,7 +125,7 @@ namespace Abronium
             {
                 // The nearest-target scan runs at most every 0.6 seconds; m_responseTime is
                 // clamped at zero so it can be compared exactly with 0.
-                if (AbroniumData.Map.currentGameMode != (AbroniumData.MapTypes)8 || Owner == null)
+                if (AbroniumData.Map.currentGameMode != AbroniumData.MapTypes.CLAIM || Owner == null)
                 {
                     m_responseTime = (float)Math.Max(0.0, (double)m_responseTime - (double)time);
                     if ((double)m_responseTime == 0.0)
@@ -143,7 +143,7 @@ namespace Abronium
                 {
                     if ((m_t != null) && (!m_t.IsDying))
                     {
-                        if (AbroniumData.Map.currentGameMode != (AbroniumData.MapTypes)8 || Owner == null)
+                        if (AbroniumData.Map.currentGameMode != AbroniumData.MapTypes.CLAIM || Owner == null)
                         {
                             purifying = true;
                             m_isReactivating = true;
