@@ -182,7 +182,7 @@ public sealed partial class AiController
             {
                 this.stateTimer = 0f;
                 this.currentPoint = this.nextPoint;
-                this.nextPoint = session.GetMatch().map.AIPointsHolder.getNextAIPoint(this.currentPoint, this.routePoint, this.ship.StringLookup > 0f);
+                this.nextPoint = session.GetMatch().map.AIPointsHolder.getNextAIPoint(this.currentPoint, this.routePoint, this.ship.shrinkTimer > 0f);
             }
         }
         // Arriving at the goal clears goal and route. The state code then decides what to do next.
@@ -1427,9 +1427,9 @@ public sealed partial class AiController
             {
                 this.routePoint = session.GetMatch().map.AIPointsHolder.getNavigatorDirection(this.currentPoint, this.goalPoint);
             }
-            // The last argument says whether StringLookup is positive, and it is passed the same
+            // The last argument says whether shrinkTimer is positive, and it is passed the same
             // way wherever the next point is computed.
-            this.nextPoint = session.GetMatch().map.AIPointsHolder.getNextAIPoint(this.currentPoint, this.routePoint, this.ship.StringLookup > 0f);
+            this.nextPoint = session.GetMatch().map.AIPointsHolder.getNextAIPoint(this.currentPoint, this.routePoint, this.ship.shrinkTimer > 0f);
         }
     }
 

@@ -120,7 +120,7 @@ public sealed partial class Pathfinder
 		{
 			bool forceExpand = false;
 
-			if (character is PlayerShip && ((PlayerShip)character).StringLookup > 0f)
+			if (character is PlayerShip && ((PlayerShip)character).shrinkTimer > 0f)
 			{
 				// forceExpand is set only on the first tick that raises searchDepth from 0.
 				if (searchDepth == 0)

@@ -148,8 +148,8 @@ public sealed class PlayerShip : PhysicsItem
 	public float linkCooldown;
 	public float slowTimer;
 	public float tractorTimer;
-	public float StringLookup;
-	public float shieldTimer;
+	public float shrinkTimer;
+	public float growTimer;
 	public float ghostTimer;
 	private float rumbleLeft;
 	private float rumbleRight;
@@ -592,13 +592,13 @@ public sealed class PlayerShip : PhysicsItem
 			BoostTarget = 0f;
 			FlashAlpha = 0f;
 			ShieldAlpha = 0f;
-			shieldTimer = 0f;
+			growTimer = 0f;
 			ghostTimer = 0f;
 			tractorTimer = 0f;
 			rumbleLeft = 0f;
 			rumbleRight = 0f;
 			slowTimer = 0f;
-			StringLookup = 0f;
+			shrinkTimer = 0f;
 			linkCooldown = 4f;
 			NextRacePoint = -1;
 			IsHidden = false;
@@ -709,7 +709,7 @@ public sealed class PlayerShip : PhysicsItem
 			ThrustEffect = null;
 		}
 
-		StringLookup = 0f;
+		shrinkTimer = 0f;
 		FlashAlpha = 1f;
 
 		if (ParticleManager != null)
@@ -1201,7 +1201,7 @@ public sealed class PlayerShip : PhysicsItem
 			// Feeds this follower's health to the leader as its grow time every frame.
 			if (isLinked)
 			{
-				linkedShip.shieldTimer = health;
+				linkedShip.growTimer = health;
 			}
 
 			if (!isLinked)
@@ -2005,11 +2005,11 @@ public sealed class PlayerShip : PhysicsItem
 		// Any accepted hit restarts the 4.5 second wait before the shield regenerates.
 		shieldRegenDelay = 4.5f;
 
-		if (shieldTimer > 0f)
+		if (growTimer > 0f)
 		{
 			damage *= 0.5f;
 		}
-		else if (StringLookup > 0f)
+		else if (shrinkTimer > 0f)
 		{
 			damage *= 1.3f;
 		}
@@ -2193,13 +2193,13 @@ public sealed class PlayerShip : PhysicsItem
 		SetHealth(100f);
 		FlashAlpha = 0f;
 		ShieldAlpha = 0f;
-		shieldTimer = 0f;
+		growTimer = 0f;
 		ghostTimer = 0f;
 		tractorTimer = 0f;
 		rumbleLeft = 0f;
 		rumbleRight = 0f;
 		slowTimer = 0f;
-		StringLookup = 0f;
+		shrinkTimer = 0f;
 		linkCooldown = 0f;
 		spawnProtection = 4f;
 		pulse = 1f;
@@ -2494,23 +2494,23 @@ public sealed class PlayerShip : PhysicsItem
 			alpha = 1f;
 		}
 
-		// StringLookup acts as the shrink timer and shieldTimer as the grow timer (see
-		// ApplySizeEffect). Shrinking runs only while it is longer than the grow time.
-		if (StringLookup > 0f && StringLookup > shieldTimer)
+		// ApplySizeEffect sets both timers. Shrinking runs only while shrinkTimer is longer than
+		// growTimer.
+		if (shrinkTimer > 0f && shrinkTimer > growTimer)
 		{
 			Shrink(elapsed);
-			shieldTimer = 0f;
-			StringLookup -= elapsed;
+			growTimer = 0f;
+			shrinkTimer -= elapsed;
 		}
 
-		if (shieldTimer > 0f)
+		if (growTimer > 0f)
 		{
 			Grow(elapsed);
-			StringLookup = 0f;
-			shieldTimer -= elapsed;
+			shrinkTimer = 0f;
+			growTimer -= elapsed;
 		}
 
-		if (shieldTimer <= 0f && StringLookup <= 0f && GetHalfExtent() != 34f)
+		if (growTimer <= 0f && shrinkTimer <= 0f && GetHalfExtent() != 34f)
 		{
 			RestoreSize(elapsed);
 		}
@@ -2570,18 +2570,18 @@ public sealed class PlayerShip : PhysicsItem
 	}
 
 	/// <summary>
-	/// A grow effect sets shieldTimer and a shrink effect sets StringLookup. The duration is in
+	/// A grow effect sets growTimer and a shrink effect sets shrinkTimer. The duration is in
 	/// seconds of the size change.
 	/// </summary>
 	public void ApplySizeEffect(bool grow, float duration)
 	{
 		if (grow)
 		{
-			shieldTimer = duration;
+			growTimer = duration;
 			ParticleManager.SpawnEffect(8, this);
 			return;
 		}
-		StringLookup = duration;
+		shrinkTimer = duration;
 		ParticleManager.SpawnEffect(9, this, teamColor);
 	}
 
@@ -2763,14 +2763,14 @@ public sealed class PlayerShip : PhysicsItem
 			}
 
 			// Link complete. Both ships are flagged on both sides. The follower's health is
-			// written into the leader's shieldTimer, which makes the leader grow through
+			// written into the leader's growTimer, which makes the leader grow through
 			// UpdateEffects for as long as that value lasts. The link weapon under key 50 is added
 			// and selected.
 			isLinked = true;
 			isLinking = false;
 			linkedShip.isLinked = true;
 			linkedShip.isLinking = false;
-			linkedShip.shieldTimer = health;
+			linkedShip.growTimer = health;
 			ShieldEffect = ParticleManager.SpawnEffect(2, this, Color.YellowGreen);
 			int linkWeaponId = (int)GameSession.Match.localFaction.settings[50];
 			weapons.Add(GameSession.Match.factions[linkWeaponId].CreateConnectedWeapons(this));
@@ -2792,8 +2792,8 @@ public sealed class PlayerShip : PhysicsItem
 			linkCooldown = 20f;
 			linkedShip.isLinked = false;
 			linkedShip.linkCooldown = 20f;
-			shieldTimer = 0f;
-			linkedShip.shieldTimer = 0f;
+			growTimer = 0f;
+			linkedShip.growTimer = 0f;
 
 			// The loop breaks right after Remove, so the collection is never enumerated after it
 			// changes.

@@ -104,7 +104,7 @@ public class MapObjectTests
         {
             PlayerShip ship = U<PlayerShip>();
             PickUp(ship, IngameMessageType.BigPowerUp);
-            Assert.Equal(10f, ship.shieldTimer);
+            Assert.Equal(10f, ship.growTimer);
 
             PickUp(ship, IngameMessageType.EnergyPowerUp);
             Assert.Equal(100f, ship.GetHealth());
@@ -187,17 +187,17 @@ public class MapObjectTests
         CustomProjectile projectile = U<CustomProjectile>();
         Set(projectile, typeof(Projectile), "Owner", shooter);
         ship.SetShield(100);
-        ship.shieldTimer = 1;
+        ship.growTimer = 1;
         Assert.True(ship.Damage(projectile, 10));
         Assert.Equal(95f, ship.GetShield());
         Assert.Same(shooter, ship.GetLastAttacker());
 
-        ship.shieldTimer = 0;
-        ship.StringLookup = 1;
+        ship.growTimer = 0;
+        ship.shrinkTimer = 1;
         ship.Damage(null, 10);
         Assert.Equal(82f, ship.GetShield());
 
-        ship.StringLookup = 0;
+        ship.shrinkTimer = 0;
         Set(ship, typeof(PlayerShip), "isLinked", true);
         ship.Damage(null, 10);
         Assert.Equal(77f, ship.GetShield());
