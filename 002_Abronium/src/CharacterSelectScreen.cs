@@ -126,7 +126,7 @@ public sealed class CharacterSelectScreen : GameScreen
 
     public override void Draw(float elapsed)
     {
-        Viewport viewport = GetScreenManager().ux().Viewport;
+        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
         Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
         Vector2 textSize = GetScreenManager().GetFont().MeasureString(LocalizedStrings.LocalizedText034);
         // Horizontal offset is 17 % of the free space; the row sits at 75 % of the height plus 1.1

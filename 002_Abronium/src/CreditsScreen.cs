@@ -212,7 +212,7 @@ public sealed class CreditsScreen : GameScreen
         // The backbuffer darkens up to 90% as the transition completes.
         GetScreenManager().FadeScreen(GetTransitionAlpha() * 0.9f, 1);
 
-        Viewport viewport = GetScreenManager().ux().Viewport;
+        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
         Vector2 temp = new Vector2(viewport.Width, viewport.Height);
 
         Vector2 titleSize = GetScreenManager().GetFont().MeasureString(LocalizedStrings.LocalizedText034);

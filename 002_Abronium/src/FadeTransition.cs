@@ -94,7 +94,7 @@ public sealed class FadeTransition : GameScreen
         
         if (isVisual_)
         {
-            Viewport viewport = GetScreenManager().ux().Viewport;
+            Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
             float scale = 0.6f;
             Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
             Vector2 textSize = GetScreenManager().GetFont().MeasureString(LocalizedStrings.LocalizedText034) * scale;

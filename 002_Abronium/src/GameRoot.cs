@@ -92,7 +92,7 @@ public sealed class GameRoot : DrawableGameComponent
     {
         return base.Game;
     }
-    public GraphicsDevice ux()
+    public GraphicsDevice GetGraphicsDevice()
     {
         return base.GraphicsDevice;
     }
@@ -143,8 +143,8 @@ public sealed class GameRoot : DrawableGameComponent
     }
     protected override void LoadContent()
     {
-        this.spriteBatch = new SpriteBatch(this.ux());
-        DrawingManager.LoadContent(this.ux());
+        this.spriteBatch = new SpriteBatch(this.GetGraphicsDevice());
+        DrawingManager.LoadContent(this.GetGraphicsDevice());
         this.backdropTexture = this.content.Load<Texture2D>(StringDecoder.GetString(279182439));
         this.font = this.content.Load<SpriteFont>(StringDecoder.GetString(279169844));
         IconText.LoadIcons(this.content);
@@ -250,7 +250,7 @@ public sealed class GameRoot : DrawableGameComponent
     {
         DrawingManager.RenderTargetManager.SwitchTo(RenderTargetInstance.Main);
         float totalSeconds = (float)gameTime.ElapsedGameTime.TotalSeconds;
-        FloodedCore.DrawIceCreamScene(this.ux(), totalSeconds, SceneManager.ActiveScene);
+        FloodedCore.DrawIceCreamScene(this.GetGraphicsDevice(), totalSeconds, SceneManager.ActiveScene);
         if (this.hasActiveScreen && this.activeScreen.IsContentLoaded)
         {
             this.activeScreen.Draw(totalSeconds);
@@ -290,7 +290,7 @@ public sealed class GameRoot : DrawableGameComponent
         }
         // Everything renders into the main target, which is then copied to the back buffer
         // opaquely at the origin.
-        this.ux().Clear(Color.Black);
+        this.GetGraphicsDevice().Clear(Color.Black);
         DrawingManager.IgnoreClearBeforeRendering = true;
         FloodedCore.RenderIceCream();
         DrawingManager.RenderTargetManager.SwitchTo(RenderTargetInstance.BackBuffer);
@@ -417,7 +417,7 @@ public sealed class GameRoot : DrawableGameComponent
     }
     public void FadeScreen(float alpha, int layer)
     {
-        Viewport viewport = this.ux().Viewport;
+        Viewport viewport = this.GetGraphicsDevice().Viewport;
         DrawingManager.DrawFilledRectangle(layer, Vector2.Zero, new Vector2((float)viewport.Width, (float)viewport.Height), new Color(0, 0, 0) * alpha, true, DrawingBlendingType.NormalBlend);
     }
     public string GetLocalizedAssetPath(string assetName)

@@ -1430,7 +1430,7 @@ public sealed class GameSession : IDisposable
                                         GamerProfile profile = sender.GetProfile();
                                         using (Stream picture = profile.GetGamerPicture())
                                         {
-                                            ((PlayerProfile)sender.Tag).Texture = Texture2D.FromStream(m_Screenmanager.ux(), picture);
+                                            ((PlayerProfile)sender.Tag).Texture = Texture2D.FromStream(m_Screenmanager.GetGraphicsDevice(), picture);
                                             picture.Close();
                                         }
                                     }
@@ -2887,7 +2887,7 @@ public sealed class GameSession : IDisposable
         PendingMapName = prevmap;
         PendingMapType = prevType;
 
-        LoadMap(prevmap, this.m_Screenmanager.GetContent(), this.m_Screenmanager.ux());
+        LoadMap(prevmap, this.m_Screenmanager.GetContent(), this.m_Screenmanager.GetGraphicsDevice());
         SendPositionSnapshot();
     }
 

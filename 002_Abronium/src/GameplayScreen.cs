@@ -229,7 +229,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         this.roundOverRingOuter = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279174479));
 
         MusicPlayer.LoadContent(GetScreenManager().GetContent());
-        this.fullViewport = GetScreenManager().ux().Viewport;
+        this.fullViewport = GetScreenManager().GetGraphicsDevice().Viewport;
 
         // The labels are static and built once, then shared by every instance. PreRender renders
         // them each frame.
@@ -438,7 +438,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         {
             case 1:
                 {
-                    this.viewports[0] = GetScreenManager().ux().Viewport;
+                    this.viewports[0] = GetScreenManager().GetGraphicsDevice().Viewport;
                     // One view fills the screen. The minimap sits 260 from the right and 240 from
                     // the bottom, for example at (1020, 480) on 1280x720.
                     this.minimapRect = new Rectangle(this.viewports[0].Width - 260, this.viewports[0].Height - 240, 200, 200);
@@ -449,10 +449,10 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 {
                     // Two views sit side by side, each half the width. The minimap straddles the
                     // split line.
-                    this.viewports[0] = GetScreenManager().ux().Viewport;
-                    this.viewports[0].Width = GetScreenManager().ux().Viewport.Width / 2;
+                    this.viewports[0] = GetScreenManager().GetGraphicsDevice().Viewport;
+                    this.viewports[0].Width = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
                     this.viewports[1] = this.viewports[0];
-                    this.viewports[1].X = GetScreenManager().ux().Viewport.Width / 2;
+                    this.viewports[1].X = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
                     this.minimapRect = new Rectangle(this.fullViewport.Width / 2 - 95, this.fullViewport.Height / 2 - 95, 200, 200);
                     break;
                 }
@@ -471,30 +471,30 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     // into the empty top-left one.
                     if (order2[0] == 1)
                     {
-                        this.viewports[0] = GetScreenManager().ux().Viewport;
+                        this.viewports[0] = GetScreenManager().GetGraphicsDevice().Viewport;
                         this.viewports[0].Y = 0;
-                        this.viewports[0].X = GetScreenManager().ux().Viewport.Width / 2;
-                        this.viewports[0].Width = GetScreenManager().ux().Viewport.Width / 2;
-                        this.viewports[0].Height = GetScreenManager().ux().Viewport.Height / 2;
+                        this.viewports[0].X = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
+                        this.viewports[0].Width = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
+                        this.viewports[0].Height = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
                         this.minimapRect = new Rectangle((int)(this.fullViewport.Width * 0.25f - 95f), (int)(this.fullViewport.Height * 0.25f - 95f), 200, 200);
                     }
                     else
                     {
-                        this.viewports[0] = GetScreenManager().ux().Viewport;
+                        this.viewports[0] = GetScreenManager().GetGraphicsDevice().Viewport;
                         this.viewports[0].X = 0;
                         this.viewports[0].Y = 0;
-                        this.viewports[0].Width = GetScreenManager().ux().Viewport.Width / 2;
-                        this.viewports[0].Height = GetScreenManager().ux().Viewport.Height / 2;
+                        this.viewports[0].Width = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
+                        this.viewports[0].Height = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
                     }
                     // A 2 here means index 1 is missing. View 1 drops to bottom-left, and the
                     // minimap takes the free top-right quadrant unless it has already been placed.
                     if (order2[1] == 2)
                     {
-                        this.viewports[1] = GetScreenManager().ux().Viewport;
+                        this.viewports[1] = GetScreenManager().GetGraphicsDevice().Viewport;
                         this.viewports[1].X = 0;
-                        this.viewports[1].Y = GetScreenManager().ux().Viewport.Height / 2;
-                        this.viewports[1].Width = GetScreenManager().ux().Viewport.Width / 2;
-                        this.viewports[1].Height = GetScreenManager().ux().Viewport.Height / 2;
+                        this.viewports[1].Y = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
+                        this.viewports[1].Width = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
+                        this.viewports[1].Height = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
                         if (this.minimapRect == Rectangle.Empty)
                         {
                             this.minimapRect = new Rectangle((int)(this.fullViewport.Width * 0.75f - 95f), (int)(this.fullViewport.Height * 0.25f - 95f), 200, 200);
@@ -502,22 +502,22 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     }
                     else
                     {
-                        this.viewports[1] = GetScreenManager().ux().Viewport;
+                        this.viewports[1] = GetScreenManager().GetGraphicsDevice().Viewport;
                         this.viewports[1].Y = 0;
-                        this.viewports[1].X = GetScreenManager().ux().Viewport.Width / 2;
-                        this.viewports[1].Width = GetScreenManager().ux().Viewport.Width / 2;
-                        this.viewports[1].Height = GetScreenManager().ux().Viewport.Height / 2;
+                        this.viewports[1].X = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
+                        this.viewports[1].Width = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
+                        this.viewports[1].Height = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
                     }
                     // A 3 here means the gap came earlier, so view 2 is bottom-right. Otherwise
                     // index 3 is missing, view 2 is bottom-left and the minimap takes
                     // bottom-right.
                     if (order2[2] == 3)
                     {
-                        this.viewports[2] = GetScreenManager().ux().Viewport;
-                        this.viewports[2].Y = GetScreenManager().ux().Viewport.Height / 2;
-                        this.viewports[2].X = GetScreenManager().ux().Viewport.Width / 2;
-                        this.viewports[2].Width = GetScreenManager().ux().Viewport.Width / 2;
-                        this.viewports[2].Height = GetScreenManager().ux().Viewport.Height / 2;
+                        this.viewports[2] = GetScreenManager().GetGraphicsDevice().Viewport;
+                        this.viewports[2].Y = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
+                        this.viewports[2].X = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
+                        this.viewports[2].Width = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
+                        this.viewports[2].Height = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
 
                         if (this.minimapRect == Rectangle.Empty)
                         {
@@ -526,11 +526,11 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                     }
                     else
                     {
-                        this.viewports[2] = GetScreenManager().ux().Viewport;
+                        this.viewports[2] = GetScreenManager().GetGraphicsDevice().Viewport;
                         this.viewports[2].X = 0;
-                        this.viewports[2].Y = GetScreenManager().ux().Viewport.Height / 2;
-                        this.viewports[2].Width = GetScreenManager().ux().Viewport.Width / 2;
-                        this.viewports[2].Height = GetScreenManager().ux().Viewport.Height / 2;
+                        this.viewports[2].Y = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
+                        this.viewports[2].Width = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
+                        this.viewports[2].Height = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
                         this.minimapRect = new Rectangle((int)(this.fullViewport.Width * 0.75f - 95f), (int)(this.fullViewport.Height * 0.75f - 95f), 200, 200);
                     }
 
@@ -539,20 +539,20 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             case 4:
                 {
                     // Four quadrants. View 3 copies view 1's right half and moves down.
-                    this.viewports[0] = GetScreenManager().ux().Viewport;
+                    this.viewports[0] = GetScreenManager().GetGraphicsDevice().Viewport;
                     this.viewports[0].X = 0;
                     this.viewports[0].Y = 0;
-                    this.viewports[0].Width = GetScreenManager().ux().Viewport.Width / 2;
-                    this.viewports[0].Height = GetScreenManager().ux().Viewport.Height / 2;
+                    this.viewports[0].Width = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
+                    this.viewports[0].Height = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
                     this.viewports[1] = this.viewports[0];
-                    this.viewports[1].X = GetScreenManager().ux().Viewport.Width / 2;
-                    this.viewports[1].Height = GetScreenManager().ux().Viewport.Height / 2;
+                    this.viewports[1].X = GetScreenManager().GetGraphicsDevice().Viewport.Width / 2;
+                    this.viewports[1].Height = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
                     this.viewports[2] = this.viewports[0];
-                    this.viewports[2].Y = GetScreenManager().ux().Viewport.Height / 2;
-                    this.viewports[2].Height = GetScreenManager().ux().Viewport.Height / 2;
+                    this.viewports[2].Y = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
+                    this.viewports[2].Height = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
                     this.viewports[3] = this.viewports[1];
-                    this.viewports[3].Y = GetScreenManager().ux().Viewport.Height / 2;
-                    this.viewports[3].Height = GetScreenManager().ux().Viewport.Height / 2;
+                    this.viewports[3].Y = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
+                    this.viewports[3].Height = GetScreenManager().GetGraphicsDevice().Viewport.Height / 2;
                     this.minimapRect = new Rectangle(this.fullViewport.Width / 2 - 95, this.fullViewport.Height / 2 - 95, 200, 200);
                     break;
                 }
@@ -1713,12 +1713,12 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             this.joinHintShown = false;
             if (this.gameSession.AllPlayersReady && !this.autoFinish && !this.gameSession.IsRoundOver() && this.gameSession.CountdownTimer == 0f && this.networkSession.IsHost)
             {
-                hostHintLabel.DrawOnHud(new Vector2(150f, (float)(GetScreenManager().ux().Viewport.Height - 120)), 1f, 1);
+                hostHintLabel.DrawOnHud(new Vector2(150f, (float)(GetScreenManager().GetGraphicsDevice().Viewport.Height - 120)), 1f, 1);
             }
             // These conditions match the join-mid-game branch in HandleInput.
             if (!this.gameSession.IsRoundOver() && !this.autoFinish && this.networkSession.AllowJoinInProgress && this.networkSession.MaxGamers > this.networkSession.AllGamers.Count && Gamer.SignedInGamers.Count > this.networkSession.LocalGamers.Count && GameHost.Config[1].SettingValue != 1 && GameHost.Config[1].SettingValue != 4)
             {
-                joinHintLabel.DrawOnHud(new Vector2(150f, (float)(GetScreenManager().ux().Viewport.Height - 70)), 1f, 1);
+                joinHintLabel.DrawOnHud(new Vector2(150f, (float)(GetScreenManager().GetGraphicsDevice().Viewport.Height - 70)), 1f, 1);
                 this.joinHintShown = true;
             }
             else if (!this.autoFinish && !this.gameSession.IsRoundOver() && this.gameSession.PlayerLimit == 0 && this.gameSession.CountdownTimer <= 0f && GameHost.Config[1].SettingValue != 1 && GameHost.Config[1].SettingValue != 4)
@@ -1727,7 +1727,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 {
                     if (this.networkSession.LocalGamers[j].Tag == null)
                     {
-                        joinHintLabel.DrawOnHud(new Vector2(150f, (float)(GetScreenManager().ux().Viewport.Height - 70)), 1f, 1);
+                        joinHintLabel.DrawOnHud(new Vector2(150f, (float)(GetScreenManager().GetGraphicsDevice().Viewport.Height - 70)), 1f, 1);
                         this.joinHintShown = true;
                         break;
                     }
@@ -1907,7 +1907,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             }
             // Camera 4 and the full viewport are restored for Draw.
             FloodedRenderEngine.Drawing.DrawingManager.ActiveRenderCamera = FloodedRenderEngine.Drawing.DrawingManager.Cameras[4];
-            GetScreenManager().ux().Viewport = this.fullViewport;
+            GetScreenManager().GetGraphicsDevice().Viewport = this.fullViewport;
         }
     }
 
@@ -1920,22 +1920,22 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         // lost the target's contents.
         if (this.minimapTimer < 0f || this.minimapTexture == null || this.minimapTarget.IsContentLost)
         {
-            Viewport oldView = GetScreenManager().ux().Viewport;
+            Viewport oldView = GetScreenManager().GetGraphicsDevice().Viewport;
             if (this.minimapTarget == null)
             {
                 // Created once at the map image's size.
-                this.minimapTarget = new RenderTarget2D(GetScreenManager().ux(), this.gameSession.GetMatch().map.IngameMap.Width, this.gameSession.GetMatch().map.IngameMap.Height, false, SurfaceFormat.Color, DepthFormat.None);
+                this.minimapTarget = new RenderTarget2D(GetScreenManager().GetGraphicsDevice(), this.gameSession.GetMatch().map.IngameMap.Width, this.gameSession.GetMatch().map.IngameMap.Height, false, SurfaceFormat.Color, DepthFormat.None);
             }
             FloodedRenderEngine.Drawing.DrawingManager.RenderTargetManager.SwitchTo(this.minimapTarget);
 
-            GetScreenManager().ux().Clear(Color.Transparent);
+            GetScreenManager().GetGraphicsDevice().Clear(Color.Transparent);
             this.DrawMinimapContent(Vector2.Zero);
             FloodedRenderEngine.Drawing.DrawingManager.RenderTargetManager.SwitchTo((FloodedRenderEngine.Drawing.RenderTargetInstance)0);
             // The texture points at the target itself, so a later redraw replaces its contents.
             this.minimapTexture = this.minimapTarget;
-            GetScreenManager().ux().Clear(Color.Black);
+            GetScreenManager().GetGraphicsDevice().Clear(Color.Black);
             // The caller's viewport is put back after the target switch.
-            GetScreenManager().ux().Viewport = oldView;
+            GetScreenManager().GetGraphicsDevice().Viewport = oldView;
             if (GameProgress.isRunningSlowly)
             {
                 this.minimapTimer = 0.07f;
@@ -2045,21 +2045,21 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         this.hudTimer -= deltaTime;
         if (this.hudTimer < 0f || this.hudTexture == null || this.hudTarget.IsContentLost)
         {
-            Viewport oldView = GetScreenManager().ux().Viewport;
+            Viewport oldView = GetScreenManager().GetGraphicsDevice().Viewport;
             if (this.hudTarget == null)
             {
                 // Sized from the viewport current at first creation, which PreRender has left as
                 // the full screen.
-                this.hudTarget = new RenderTarget2D(GetScreenManager().ux(), oldView.Width, oldView.Height, false, SurfaceFormat.Color, DepthFormat.None);
+                this.hudTarget = new RenderTarget2D(GetScreenManager().GetGraphicsDevice(), oldView.Width, oldView.Height, false, SurfaceFormat.Color, DepthFormat.None);
             }
             FloodedRenderEngine.Drawing.DrawingManager.RenderTargetManager.SwitchTo(this.hudTarget);
 
-            GetScreenManager().ux().Clear(Color.Transparent);
+            GetScreenManager().GetGraphicsDevice().Clear(Color.Transparent);
             this.DrawHudContent(deltaTime);
             FloodedRenderEngine.Drawing.DrawingManager.RenderTargetManager.SwitchTo((FloodedRenderEngine.Drawing.RenderTargetInstance)0);
             this.hudTexture = this.hudTarget;
-            GetScreenManager().ux().Clear(Color.Black);
-            GetScreenManager().ux().Viewport = oldView;
+            GetScreenManager().GetGraphicsDevice().Clear(Color.Black);
+            GetScreenManager().GetGraphicsDevice().Viewport = oldView;
             if (this.gameSession.GetMatch().map.MapType == AbroniumData.MapTypes.LAPRACE ||
                 this.gameSession.GetMatch().map.MapType == AbroniumData.MapTypes.RACE)
             {
@@ -2110,8 +2110,8 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             }
             if (match.map.MapType == AbroniumData.MapTypes.RACE || match.map.MapType == AbroniumData.MapTypes.LAPRACE)
             {
-                Viewport viewport = GetScreenManager().ux().Viewport;
-                Vector2 barCenter = new Vector2(viewport.Width * 0.5f, GetScreenManager().ux().Viewport.Height * 0.1f);
+                Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+                Vector2 barCenter = new Vector2(viewport.Width * 0.5f, GetScreenManager().GetGraphicsDevice().Viewport.Height * 0.1f);
                 spriteBatch.Draw(this.raceProgressTexture, barCenter, null, Color.White, 0f, new Vector2(this.raceProgressTexture.Width * 0.5f, this.raceProgressTexture.Height * 0.5f), 1f, SpriteEffects.None, 0f);
                 for (int i = 0; i < this.racePositions.Count; i++)
                 {
@@ -2147,13 +2147,13 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             }
             else if (this.gameSession.IsTeamMatch() && match.map.MapType != AbroniumData.MapTypes.DM)
             {
-                Viewport viewport = GetScreenManager().ux().Viewport;
+                Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
                 // Team cards start at 36.5% of the width and are spaced 20% apart.
                 Vector2 cardPosition = new Vector2(viewport.Width * 0.365f, cardTop);
                 for (int i = 0; i < match.map.Teams.Count; i++)
                 {
                     this.DrawTeamCard(deltaTime, match.map.Teams[i], cardPosition, spriteBatch, false);
-                    cardPosition.X += GetScreenManager().ux().Viewport.Width * 0.2f;
+                    cardPosition.X += GetScreenManager().GetGraphicsDevice().Viewport.Width * 0.2f;
                 }
             }
             else
@@ -2166,13 +2166,13 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                         playerCount++;
                     }
                 }
-                Viewport viewport = GetScreenManager().ux().Viewport;
+                Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
                 Vector2 cardPosition = new Vector2(viewport.Width * 0.5f - playerCount * 149f * 0.5f, cardTop);
                 // Empty slots still move the position on, leaving a gap where their card would be.
                 for (int i = 0; i < match.players.Length; i++)
                 {
                     this.DrawPlayerCard(deltaTime, match.players[i], i, cardPosition, spriteBatch, false);
-                    cardPosition.X += GetScreenManager().ux().Viewport.Width * 0.14f;
+                    cardPosition.X += GetScreenManager().GetGraphicsDevice().Viewport.Width * 0.14f;
                 }
             }
             // Only the host sees the continue prompt.
@@ -2403,7 +2403,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 this.viewportTargets = new RenderTarget2D[4];
                 for (int i = 0; i < 4; i++)
                 {
-                    this.viewportTargets[i] = new RenderTarget2D(GetScreenManager().ux(), viewport.Width, viewport.Height, false, SurfaceFormat.Color, DepthFormat.None);
+                    this.viewportTargets[i] = new RenderTarget2D(GetScreenManager().GetGraphicsDevice(), viewport.Width, viewport.Height, false, SurfaceFormat.Color, DepthFormat.None);
                 }
             }
             if (this.viewportTextures == null)
@@ -2411,11 +2411,11 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 this.viewportTextures = new Texture2D[4];
             }
             FloodedRenderEngine.Drawing.DrawingManager.RenderTargetManager.SwitchTo(this.viewportTargets[index]);
-            GetScreenManager().ux().Clear(Color.Transparent);
+            GetScreenManager().GetGraphicsDevice().Clear(Color.Transparent);
             this.DrawViewportHudContent(deltaTime, index);
             FloodedRenderEngine.Drawing.DrawingManager.RenderTargetManager.SwitchTo((FloodedRenderEngine.Drawing.RenderTargetInstance)0);
             this.viewportTextures[index] = this.viewportTargets[index];
-            GetScreenManager().ux().Viewport = viewport;
+            GetScreenManager().GetGraphicsDevice().Viewport = viewport;
             // Ships with Kills == 1 re-render every 0.03 s after round end so the rings turn
             // smoothly.
             if (this.gameSession.IsRoundOver() && this.ships[index].Kills == 1)
@@ -2558,8 +2558,8 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 {
                     statusLabel = statusLabel4;
                 }
-                Viewport viewport = GetScreenManager().ux().Viewport;
-                Vector2 labelPosition = new Vector2((viewport.Width - statusLabel.GetSize().X) / 2f, (float)(GetScreenManager().ux().Viewport.Height - 70));
+                Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+                Vector2 labelPosition = new Vector2((viewport.Width - statusLabel.GetSize().X) / 2f, (float)(GetScreenManager().GetGraphicsDevice().Viewport.Height - 70));
                 // When the join hint shows, the bottom-left view's label moves right of it.
                 // Example: a 300-wide hint puts it at 150 + 330 = 480.
                 if (this.joinHintShown)

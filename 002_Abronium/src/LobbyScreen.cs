@@ -1040,8 +1040,8 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 			// or start.
 			if (NetworkSession.IsHost)
 			{
-				Viewport viewport = GetScreenManager().ux().Viewport;
-				Vector2 handPosition = new Vector2(viewport.Width - panel.Width - 67, GetScreenManager().ux().Viewport.Height - panel.Height - 60 + (1000 * transitionOffset));
+				Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
+				Vector2 handPosition = new Vector2(viewport.Width - panel.Width - 67, GetScreenManager().GetGraphicsDevice().Viewport.Height - panel.Height - 60 + (1000 * transitionOffset));
 
 				DrawingManager.DrawOnHudLayer(
 					new DrawRequest(
@@ -1183,9 +1183,9 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 				//сообщение о том, что нужно нажать для приглашения друзей
 				if (gameSettings[SessionModeKey].SettingValue == 2)
 				{
-					Viewport viewport = GetScreenManager().ux().Viewport;
+					Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
 					Vector2 invitePosition_Xbox = new Vector2(viewport.Width - panel.Width - 67,
-						GetScreenManager().ux().Viewport.Height - panel.Height - 60 + (1000 * transitionOffset));
+						GetScreenManager().GetGraphicsDevice().Viewport.Height - panel.Height - 60 + (1000 * transitionOffset));
 
 					invitePosition_Xbox.X = invitePosition_Xbox.X + 220;
 					invitePosition_Xbox.Y = invitePosition_Xbox.Y - 95;
@@ -1218,7 +1218,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 				}
 
 				Vector2 position = new Vector2(
-					(GetScreenManager().ux().Viewport.Width - 250),
+					(GetScreenManager().GetGraphicsDevice().Viewport.Width - 250),
 					100 - (1000 * transitionOffset));
 
 				foreach (Player item in lobbyPlayers)
@@ -1693,7 +1693,7 @@ public sealed class LobbyScreen : GameScreen2, IDisposable
 				// Any failure loading the profile picture falls back to the None texture.
 				using (System.IO.Stream stream = e.Gamer.GetProfile().GetGamerPicture())
 				{
-					gamer.texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
+					gamer.texture = Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream);
 
 					stream.Close();
 				}

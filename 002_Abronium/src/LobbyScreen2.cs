@@ -206,7 +206,7 @@ public sealed class LobbyScreen2 : GameScreen
         if (this.GetScreenManager().GetActiveScreen() != null && this.GetScreenState() == ScreenState.Active && (this.GetScreenManager().GetScreenCount() == 3 || this.GetScreenManager().GetScreenCount() == 2) || this.GetScreenState() == ScreenState.Active && this.GetScreenManager().GetScreenCount() == 2)
             this.readyForInput = true;
         float textScale = 0.6f;
-        Viewport viewport = this.GetScreenManager().ux().Viewport;
+        Viewport viewport = this.GetScreenManager().GetGraphicsDevice().Viewport;
         Vector2 screenSize = new Vector2((float)viewport.Width, (float)viewport.Height);
         Vector2 screenCenter = screenSize * 0.5f;
         Vector2 promptSize = this.GetScreenManager().GetFont().MeasureString(LocalizedStrings.LocalizedText034) * textScale;
@@ -297,7 +297,7 @@ public sealed class LobbyScreen2 : GameScreen
                 loadStarted = true;
                 // LoadMap, gameplay screen creation and its content load run synchronously on the
                 // draw thread, so this frame stalls until they finish.
-                session.LoadMap(mapName, GetScreenManager().GetContent(), GetScreenManager().ux());
+                session.LoadMap(mapName, GetScreenManager().GetContent(), GetScreenManager().GetGraphicsDevice());
                 gameplayScreen = new GameplayScreen(this.networkSession, this.session);
                 gameplayScreen.SetScreenManager(this.GetScreenManager());
                 this.gameplayScreen.LoadContent();

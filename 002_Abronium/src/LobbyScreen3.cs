@@ -109,7 +109,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
 
         SoundManager.LoadBanks(EventCategory.Music_MainMenu);
 
-        cup.LoadContent(GetScreenManager().ux(), GetScreenManager().GetContent(), GetScreenManager());
+        cup.LoadContent(GetScreenManager().GetGraphicsDevice(), GetScreenManager().GetContent(), GetScreenManager());
         AssignAvatars();
 
         foreach (PlayerProfile p in cup.GamerSlots) {
@@ -1434,7 +1434,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 }
             }
             if (placesAvaliable) {
-                controlsText.DrawOnHud(new Vector2(400f, (Single)(GetScreenManager().ux().Viewport.Height - 105)), 1f, layer);
+                controlsText.DrawOnHud(new Vector2(400f, (Single)(GetScreenManager().GetGraphicsDevice().Viewport.Height - 105)), 1f, layer);
             }
         }
 
@@ -1461,7 +1461,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             ScoreboardDrawer.DrawScoreboard(GetScreenManager(), layer, new Vector2(GameProgress.viewportSize.X * 0.5f, GameProgress.viewportSize.Y * 0.435f), selectedTeam, availablePawns, currentIndex, chooser.Gamertag);
         }
 
-        Viewport viewPort = GetScreenManager().ux().Viewport;
+        Viewport viewPort = GetScreenManager().GetGraphicsDevice().Viewport;
         if (m_status.Length > 0) {
             Vector2 vector = GetScreenManager().GetFont().MeasureString(m_status) * 0.6f;
             DrawingManager.DrawOnHudLayer(new DrawRequest(GetScreenManager().GetFont(), m_status, new Vector2((viewPort.Width - vector.X) / 2f, viewPort.Height - (vector.Y + 120f)), true, 0f, new Vector2(0.6f), new Color(255, 255, 255) * GetTransitionAlpha()), layer, DrawingBlendingType.AlphaBlend);
@@ -1881,7 +1881,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             if (pawn != null && pawn.Avatar != null) {
                 if (pawn.Avatar.IsLoadComplete == false || pawn.Avatar.NeedsNewAvatar) {
                     if (pawn.Avatar.IsLoadComplete == false) {
-                        pawn.Avatar.LoadContent(GetScreenManager().GetContent(), GetScreenManager().ux());
+                        pawn.Avatar.LoadContent(GetScreenManager().GetContent(), GetScreenManager().GetGraphicsDevice());
                     }
 
                     if (pawn.Avatar.NeedsNewAvatar) {

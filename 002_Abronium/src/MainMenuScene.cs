@@ -144,7 +144,7 @@ public sealed class MainMenuScene : GameScreen, IDisposable
             asteroid.Layer = 2;
             // Each asteroid is given the whole viewport, from zero to viewportSize, as the area it
             // may drift in.
-            asteroid.Initialize(GetScreenManager().ux(), Vector2.Zero, new Vector2(GameProgress.viewportSize.X, GameProgress.viewportSize.Y));
+            asteroid.Initialize(GetScreenManager().GetGraphicsDevice(), Vector2.Zero, new Vector2(GameProgress.viewportSize.X, GameProgress.viewportSize.Y));
             asteroid.InitAsteroidPosition();
             asteroids.Add(asteroid);
         }
@@ -156,7 +156,7 @@ public sealed class MainMenuScene : GameScreen, IDisposable
         offsetB = Vector4.Zero;
 
         // full screen quad made of two triangles
-        vertexBuffer = new VertexBuffer(GetScreenManager().ux(), typeof(VertexPositionColor), 6, BufferUsage.WriteOnly);
+        vertexBuffer = new VertexBuffer(GetScreenManager().GetGraphicsDevice(), typeof(VertexPositionColor), 6, BufferUsage.WriteOnly);
         // The quad is in 1280x720 pixel coordinates, not the real back-buffer size. Two triangles
         // of three vertices make six entries, matching the buffer size above.
         VertexPositionColor[] vertices = new VertexPositionColor[6];

@@ -379,7 +379,7 @@ public sealed class MainMenuScreen : GameScreen
 		// Darkens what lies behind the menu, up to 90% at full transition.
 		GetScreenManager().FadeScreen(GetTransitionAlpha() * 0.9f, 1);
 		float num = 0.7f;
-		Viewport viewport = GetScreenManager().ux().Viewport;
+		Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
 		Vector2 vector = new Vector2(viewport.Width, viewport.Height);
 		// Title block sits 250 pixels above the screen centre.
 		Vector2 position = vector * 0.5f - new Vector2(0f, 250f);

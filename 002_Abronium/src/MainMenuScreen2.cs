@@ -248,10 +248,10 @@ public sealed class MainMenuScreen2 : GameScreen2
         if (GameProgress.isTrialMode)
         {
             Vector2 position;
-            Viewport viewport = GetScreenManager().ux().Viewport;
+            Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
             // The prompt sits 400 px from the right and 110 px from the bottom; the transition
             // position pushes it down by up to 1000 px so it slides off screen.
-            position = new Vector2(viewport.Width - 400, GetScreenManager().ux().Viewport.Height - 110 + 1000f * GetTransitionPosition());
+            position = new Vector2(viewport.Width - 400, GetScreenManager().GetGraphicsDevice().Viewport.Height - 110 + 1000f * GetTransitionPosition());
 
             DrawingManager.DrawOnHudLayer(new DrawRequest(GetScreenManager().panelTexture, position, true, null, 0f, new Vector2(0.4f), Vector2.Zero, false, new Color(255, 255, 255) * GetTransitionAlpha(), false, false, null), 1, (DrawingBlendingType)2);
 

@@ -290,7 +290,7 @@ public sealed class MapSelectScreen : GameScreen
         GetScreenManager().FadeScreen(GetTransitionAlpha() * 0.5f, 1);
 
         // Получаем значение высоты и длины экрана
-        Viewport viewport = GetScreenManager().ux().Viewport;
+        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
         Vector2 screenSize = new Vector2((float)viewport.Width, (float)viewport.Height);
 
         Color color = new Color(255, 255, 255) * GetTransitionAlpha();

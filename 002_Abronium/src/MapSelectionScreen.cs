@@ -340,7 +340,7 @@ public sealed class MapSelectionScreen : GameScreen
 		// Squared transition position eases the motion. The footer is pushed down by up to 1000 px
 		// while transitioning.
 		float num = (float)System.Math.Pow((double)GetTransitionPosition(), 2.0);
-		Microsoft.Xna.Framework.Graphics.Viewport viewport = GetScreenManager().ux().Viewport;
+		Microsoft.Xna.Framework.Graphics.Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
 		Microsoft.Xna.Framework.Vector2 vector = new Microsoft.Xna.Framework.Vector2((float)viewport.Width, (float)viewport.Height);
 		Microsoft.Xna.Framework.Vector2 vector2 = GetScreenManager().GetFont().MeasureString(this.mapList.SelectedMap.PrintName) * titleScale;
 		// Title is centred in a 150 px column whose left edge is 253 px left of screen centre.

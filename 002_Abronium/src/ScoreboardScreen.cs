@@ -87,7 +87,7 @@ public sealed partial class ScoreboardScreen : GameScreen
     public void BuildScoreboard(MapTypes mapType, Teams teams, ScoreboardMode scoreboardMode, PlayerProfile[] playerList, NetworkSession networkSession)
     {
         mode = scoreboardMode;
-        Viewport viewport = GetScreenManager().ux().Viewport;
+        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
         Vector2 screenSize = new Vector2(viewport.Width, viewport.Height);
 
         this.players = playerList;
@@ -144,7 +144,7 @@ public sealed partial class ScoreboardScreen : GameScreen
                                 try
                                 {
                                     Stream stream = session.FindGamerById(ef.Shade).GetProfile().GetGamerPicture();
-                                    ef.Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
+                                    ef.Texture = Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream);
                                     stream.Close();
                                 }
                                 catch
@@ -299,7 +299,7 @@ public sealed partial class ScoreboardScreen : GameScreen
                             // loop.
                             start = delegate
                                                  {
-                                                     ef2.Avatar.LoadContent(GetScreenManager().GetContent(), GetScreenManager().ux());
+                                                     ef2.Avatar.LoadContent(GetScreenManager().GetContent(), GetScreenManager().GetGraphicsDevice());
                                                      ef2.Avatar.BeginGetAvatarDescription(ef2.IsLeader && !ef2.IsActive ? (Gamer)Gamer.SignedInGamers[ef2.Player] : (Gamer)null);
                                                  };
                         }
@@ -362,7 +362,7 @@ public sealed partial class ScoreboardScreen : GameScreen
                                             try
                                             {
                                                 Stream stream = session.FindGamerById(ef.Shade).GetProfile().GetGamerPicture();
-                                                ef.Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
+                                                ef.Texture = Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream);
                                                 stream.Close();
                                             }
                                             catch
@@ -481,7 +481,7 @@ public sealed partial class ScoreboardScreen : GameScreen
                                                 try
                                                 {
                                                     Stream stream = session.FindGamerById(ef.Shade).GetProfile().GetGamerPicture();
-                                                    ef.Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
+                                                    ef.Texture = Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream);
                                                     stream.Close();
                                                 }
                                                 catch
@@ -572,7 +572,7 @@ public sealed partial class ScoreboardScreen : GameScreen
                                         try
                                         {
                                             Stream stream = session.FindGamerById(ef.Shade).GetProfile().GetGamerPicture();
-                                            ef.Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
+                                            ef.Texture = Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream);
                                             stream.Close();
                                         }
                                         catch

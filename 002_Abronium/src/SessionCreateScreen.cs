@@ -99,7 +99,7 @@ sealed class SessionCreateScreen : GameScreen
     {
         SpriteFont spriteFont = GetScreenManager().GetFont();
 
-        Viewport viewport = GetScreenManager().ux().Viewport;
+        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
         Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
         Vector2 textSize = spriteFont.MeasureString(text_);
         Vector2 position = viewportSize * 0.5f;

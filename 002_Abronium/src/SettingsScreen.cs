@@ -449,7 +449,7 @@ public sealed class SettingsScreen : GameScreen
 
         float selectionFade = 0.6f;
 
-        Viewport viewport = GetScreenManager().ux().Viewport;
+        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
         Vector2 viewPortSize = new Vector2(viewport.Width, viewport.Height);
 
         // Half of the space left around the background is its top-left corner. This centres the

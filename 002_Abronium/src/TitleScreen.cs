@@ -268,7 +268,7 @@ public sealed class TitleScreen : GameScreen2
                     // screen centre.
                     if (titleDrop > 0.98 && !particlesSpawned)
                     {
-                        Viewport viewport = GetScreenManager().ux().Viewport;
+                        Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
                         particles.SpawnEffect(11, new Vector2((viewport.Width - titleTexture.Width) * 0.5f, viewport.Height * 0.5f + 40f), Color.Gray);
                         particles.SpawnEffect(12, new Vector2((viewport.Width + titleTexture.Width) * 0.5f, viewport.Height * 0.5f + 40f), Color.Gray);
                         particlesSpawned = true;
@@ -456,9 +456,9 @@ public sealed class TitleScreen : GameScreen2
 
         if (AssetsLoaded)
         {
-            Viewport viewport = GetScreenManager().ux().Viewport;
+            Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
             // The logo is centred and then shifted 160 px to the right.
-            logoPosition = new Vector2((viewport.Width - menuLogoTexture.Width) / 2 + 160, (float)((GetScreenManager().ux().Viewport.Height - menuLogoTexture.Height) / 2));
+            logoPosition = new Vector2((viewport.Width - menuLogoTexture.Width) / 2 + 160, (float)((GetScreenManager().GetGraphicsDevice().Viewport.Height - menuLogoTexture.Height) / 2));
 
             backgroundEffect.Parameters[StringDecoder.GetString(279171581)].SetValue(GetWaveOffset(elapsedTime, 0.8f) * 0.25f);
             transitionEffect.Parameters[StringDecoder.GetString(279174190)].SetValue(40f);
@@ -482,19 +482,19 @@ public sealed class TitleScreen : GameScreen2
         }
 
         // Subtitle rises from below
-        position = new Vector2((float)((GetScreenManager().ux().Viewport.Width - subtitleTexture.Width) / 2 - 4), (int)shake + 384f + (1f - titleEase) * 600f);
+        position = new Vector2((float)((GetScreenManager().GetGraphicsDevice().Viewport.Width - subtitleTexture.Width) / 2 - 4), (int)shake + 384f + (1f - titleEase) * 600f);
         DrawingManager.DrawOnHudLayer(new DrawRequest(subtitleTexture, position, true, null, 0f, Vector2.One, Vector2.Zero, false, new Color(255, 255, 255) * titleAlpha, false, false, null), 1, DrawingBlendingType.AlphaBlend);
 
-        DrawingManager.DrawOnHudLayer(new DrawRequest(footerTexture, new Vector2(0f, (float)((int)shake + GetScreenManager().ux().Viewport.Height - footerTexture.Height)), true, null, 0f, Vector2.One, Vector2.Zero, false, new Color(255, 255, 255) * footerAlpha, false, false, null), 1, DrawingBlendingType.AlphaBlend);
+        DrawingManager.DrawOnHudLayer(new DrawRequest(footerTexture, new Vector2(0f, (float)((int)shake + GetScreenManager().GetGraphicsDevice().Viewport.Height - footerTexture.Height)), true, null, 0f, Vector2.One, Vector2.Zero, false, new Color(255, 255, 255) * footerAlpha, false, false, null), 1, DrawingBlendingType.AlphaBlend);
 
         // Title drops from above
-        position = new Vector2((float)((GetScreenManager().ux().Viewport.Width - titleTexture.Width) / 2), (int)shake + 279f - (1f - titleEase) * 800f);
+        position = new Vector2((float)((GetScreenManager().GetGraphicsDevice().Viewport.Width - titleTexture.Width) / 2), (int)shake + 279f - (1f - titleEase) * 800f);
         DrawingManager.DrawOnHudLayer(new DrawRequest(titleTexture, position, true, null, 0f, Vector2.One, Vector2.Zero, false, new Color(255, 255, 255) * titleAlpha, false, false, null), 1, DrawingBlendingType.AlphaBlend);
 
         if (revealProgress >= 1f)
         {
             // Anchored to the bottom-right corner and faded by both promptAlpha and menuAlpha.
-            promptText.DrawOnHud(new Vector2(GetScreenManager().ux().Viewport.Width - promptText.GetSize().X - 165f, (float)(GetScreenManager().ux().Viewport.Height - 150)), promptAlpha * menuAlpha, 1);
+            promptText.DrawOnHud(new Vector2(GetScreenManager().GetGraphicsDevice().Viewport.Width - promptText.GetSize().X - 165f, (float)(GetScreenManager().GetGraphicsDevice().Viewport.Height - 150)), promptAlpha * menuAlpha, 1);
         }
 
         if (particles != null)
@@ -562,7 +562,7 @@ public sealed class TitleScreen : GameScreen2
         footerTexture = GetScreenManager().GetContent().Load<Texture2D>(StringDecoder.GetString(279181284));
 
         if (SceneManager.ParticleEffectManager == null)
-            SceneManager.ParticleEffectManager = new ParticleEffectManager(GetScreenManager().GetContent(), GetScreenManager().ux());
+            SceneManager.ParticleEffectManager = new ParticleEffectManager(GetScreenManager().GetContent(), GetScreenManager().GetGraphicsDevice());
 
         particles = SceneManager.ParticleEffectManager;
         particles.RegisterParticleEffect(11, GameTypes.ParticleEffectType.IntroSmokeLeft.ToString(), 1);

@@ -202,7 +202,7 @@ public sealed class VolumeMenuScreen : GameScreen
         GetScreenManager().FadeScreen(GetTransitionAlpha() * 0.9f, 1);
 
         float scale = 0.5f;
-        Viewport v = GetScreenManager().ux().Viewport;
+        Viewport v = GetScreenManager().GetGraphicsDevice().Viewport;
         Vector2 p = new Vector2(v.Width, v.Height);
         // Top-left of a window centred in the viewport, moved by (50, 85) to the first row's
         // label.

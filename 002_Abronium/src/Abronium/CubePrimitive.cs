@@ -65,7 +65,7 @@ namespace Abronium
         public static void LoadContent(GameRoot _root, IngameMessageManager _messages, ParticleEffectManager _particles, AbroniumData.Map _map)
         {
             GeometricPrimitive.isPrepared = true;
-            GeometricPrimitive.graphicsDevice = _root.ux();
+            GeometricPrimitive.graphicsDevice = _root.GetGraphicsDevice();
         }
 
         public static void UnloadContent()

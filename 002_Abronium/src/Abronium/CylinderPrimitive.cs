@@ -87,7 +87,7 @@ namespace Abronium
 		
 		public static void LoadContent(GameRoot root, IngameMessageManager messages, ParticleEffectManager particles, Map map) {
 			GeometricPrimitive.isPrepared = true;
-			GeometricPrimitive.graphicsDevice = root.ux();
+			GeometricPrimitive.graphicsDevice = root.GetGraphicsDevice();
 		}
 		
 		public static void UnloadContent() {

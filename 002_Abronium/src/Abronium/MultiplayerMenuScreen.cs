@@ -419,7 +419,7 @@ namespace Abronium {
         /// </summary>
         /// <param name="factor"></param>
         public override void Draw(float factor) {
-            Viewport viewport = this.GetScreenManager().ux().Viewport;
+            Viewport viewport = this.GetScreenManager().GetGraphicsDevice().Viewport;
             Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
             Vector2 btnOKPosition = new Vector2(280, 165);
             int FONT_SEPERATOR_SYMBOLS = 83;

@@ -171,7 +171,7 @@ namespace Abronium
 
                         using (Stream stream = profile.GetGamerPicture())
                         {
-                            players[i].Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
+                            players[i].Texture = Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream);
                             stream.Close();
                         }
                     }
@@ -218,7 +218,7 @@ namespace Abronium
             if (lobbyManager == null)
             {
                 lobbyManager = new GameSession(session);
-                lobbyManager.LoadContent(GetScreenManager().ux(), GetScreenManager().GetContent(), GetScreenManager());
+                lobbyManager.LoadContent(GetScreenManager().GetGraphicsDevice(), GetScreenManager().GetContent(), GetScreenManager());
                 lobbyManager.GamerSlots = new List<PlayerProfile>();
                 lobbyManager.TeamList = new Teams();
             }
@@ -234,7 +234,7 @@ namespace Abronium
             for (int i = 0; i < mapList.Maps.Count; i++)
             {
                 // One render target per map, sized to the tape texture plus 5 pixels of width.
-                RenderTarget2D renderTarget = new RenderTarget2D(GetScreenManager().ux(), mapTape.Width + 5, mapTape.Height, false, SurfaceFormat.Color, DepthFormat.None);
+                RenderTarget2D renderTarget = new RenderTarget2D(GetScreenManager().GetGraphicsDevice(), mapTape.Width + 5, mapTape.Height, false, SurfaceFormat.Color, DepthFormat.None);
                 TexturedSprite mapMini = new TexturedSprite((Texture2D)renderTarget, GetScreenManager().GetSpriteBatch().GraphicsDevice);
                 mapMini.GetDirectionalLight0().Direction = new Vector3(-0.6f, -0.9f, -0.6f);
                 mapMiniatures.Add(mapMini);
@@ -306,7 +306,7 @@ namespace Abronium
             {
                 RenderTarget2D renderTarget = (RenderTarget2D)mapMiniatures[i].GetPosition();
                 DrawingManager.RenderTargetManager.SwitchTo(renderTarget);
-                GetScreenManager().ux().Clear(Color.Transparent);
+                GetScreenManager().GetGraphicsDevice().Clear(Color.Transparent);
                 GetScreenManager().GetSpriteBatch().Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 
                 int medal = 0;
@@ -952,7 +952,7 @@ namespace Abronium
 
                                 using (Stream stream = profile.GetGamerPicture())
                                 {
-                                    players[0].Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
+                                    players[0].Texture = Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream);
                                     stream.Close();
                                 }
 
@@ -984,7 +984,7 @@ namespace Abronium
 
                                 using (Stream stream = profile.GetGamerPicture())
                                 {
-                                    players[1].Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
+                                    players[1].Texture = Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream);
                                     stream.Close();
                                 }
 
@@ -1083,7 +1083,7 @@ namespace Abronium
                             GamerProfile profile = signedInGamer.GetProfile();
                             using (Stream stream = profile.GetGamerPicture())
                             {
-                                players[0].Texture = Texture2D.FromStream(GetScreenManager().ux(), stream);
+                                players[0].Texture = Texture2D.FromStream(GetScreenManager().GetGraphicsDevice(), stream);
                                 stream.Close();
                             }
                         }
@@ -1318,7 +1318,7 @@ namespace Abronium
             // full distance: 300 of 1200.
             float alpha = (float)Math.Pow((double)menuAlpha, 2);
             int menuScrollPosY = resetMapsList ? (int)(1200 * alpha) : (int)(1000 * alpha);
-            Viewport viewport = GetScreenManager().ux().Viewport;
+            Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
             Vector2 windowSize = new Vector2(viewport.Width, viewport.Height);
             Vector2 pos = new Vector2((windowSize.X - settingsContainer.Width) / 2f, windowSize.Y - (settingsContainer.Height + 55 - menuScrollPosY));
             Color color = new Color(255, 255, 255) * GetTransitionAlpha();

@@ -122,7 +122,7 @@ namespace Abronium
         public static void LoadContent(GameRoot game, IngameMessageManager messages, ParticleEffectManager particleManager, AbroniumData.Map currentMap)
         {
             GeometricPrimitive.isPrepared = true;
-            GeometricPrimitive.graphicsDevice = game.ux();
+            GeometricPrimitive.graphicsDevice = game.GetGraphicsDevice();
         }
 
         public static void UnloadContent()

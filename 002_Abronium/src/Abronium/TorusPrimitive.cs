@@ -101,7 +101,7 @@ namespace Abronium
     {
       // The graphics device is stored for shared use and cleared again on unload.
       isPrepared = true;
-      graphicsDevice = GameRoot.ux();
+      graphicsDevice = GameRoot.GetGraphicsDevice();
     }
     public static void UnloadContent()
     {
