@@ -99,7 +99,7 @@ public sealed class GameRoot : DrawableGameComponent
     /// <summary>
     /// Returns the total seconds accumulated by Update, not the time of the last frame.
     /// </summary>
-    public float uy()
+    public float GetTotalTime()
     {
         return this.totalTime;
     }

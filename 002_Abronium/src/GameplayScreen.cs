@@ -2449,7 +2449,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
     /// </summary>
     private void DrawViewportHudContent(float deltaTime, int index)
     {
-        this.elapsedTime = GetScreenManager().uy();
+        this.elapsedTime = GetScreenManager().GetTotalTime();
         if (this.networkSession != null && !this.networkSession.IsDisposed && this.gameSession != null)
         {
             SpriteBatch spriteBatch = GetScreenManager().GetSpriteBatch();

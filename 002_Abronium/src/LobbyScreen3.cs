@@ -1345,7 +1345,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
         Single transition = (Single)Math.Pow(GetTransitionPosition(), 2d);
         DrawingManager.DrawOnHudLayer(new DrawRequest(scan, Vector2.Zero, true, 0f, Vector2.One, new Color(255, 255, 255) * GetTransitionAlpha()), layer, DrawingBlendingType.AlphaBlend);
         if (networkSession != null && networkSession.IsDisposed == false) {
-            cup.DrawHud(GetScreenManager().uy(), transition, stickyMethodMap, controllerMapTable, GetScreenManager().GetSpriteBatch(), camera, layer);
+            cup.DrawHud(GetScreenManager().GetTotalTime(), transition, stickyMethodMap, controllerMapTable, GetScreenManager().GetSpriteBatch(), camera, layer);
         }
 
         // Shows the join prompt only while nobody is choosing a seat. The conditions mirror the

@@ -945,8 +945,8 @@ public sealed partial class ScoreboardScreen : GameScreen
             // Each beam swings by sin(t * f) * 0.3 - 0.04 radians, roughly between -0.34 and 0.26,
             // around its bottom-centre origin. Each beam in a pair uses a different frequency so
             // the two never move in step.
-            DrawingManager.DrawOnHudLayer(spotlightTexture, VizardBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().uy() * 1.0f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
-            DrawingManager.DrawOnHudLayer(spotlightTexture, VizardBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().uy() * 1.5f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(spotlightTexture, VizardBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().GetTotalTime() * 1.0f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(spotlightTexture, VizardBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().GetTotalTime() * 1.5f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
 
             // The step texture is chosen by rank, so tied players stand on steps of equal height.
             index = ranks[0];
@@ -954,8 +954,8 @@ public sealed partial class ScoreboardScreen : GameScreen
             DrawingManager.DrawOnHudLayer(podiumTextures[index], new Rectangle((int)Vizard_standingPosition.X, (int)Vizard_standingPosition.Y, podiumTextures[index].Width, podiumTextures[index].Height), whiteColor, 1);
 
             Vector2 KovBe_standingPosition = new Vector2(Kov_standingPosition.X + podiumTextures[index].Width * 0.5f, Kov_standingPosition.Y + 100);
-            DrawingManager.DrawOnHudLayer(spotlightTexture, KovBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().uy() * 1.1f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
-            DrawingManager.DrawOnHudLayer(spotlightTexture, KovBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().uy() * 1.4f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(spotlightTexture, KovBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().GetTotalTime() * 1.1f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(spotlightTexture, KovBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().GetTotalTime() * 1.4f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
 
             if (this.ranks.Count > 1)
                 index = this.ranks[1];
@@ -965,8 +965,8 @@ public sealed partial class ScoreboardScreen : GameScreen
             if (this.ranks.Count > 2)
             {
                 Vector2 AsarniBe_standingPosition = new Vector2(Asarni_standingPosition.X + podiumTextures[index].Width * 0.5f, Asarni_standingPosition.Y + 100);
-                DrawingManager.DrawOnHudLayer(spotlightTexture, AsarniBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().uy() * 0.9f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
-                DrawingManager.DrawOnHudLayer(spotlightTexture, AsarniBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().uy() * 1.6f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
+                DrawingManager.DrawOnHudLayer(spotlightTexture, AsarniBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().GetTotalTime() * 0.9f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
+                DrawingManager.DrawOnHudLayer(spotlightTexture, AsarniBe_standingPosition, null, whiteColor, (float)Math.Sin(GetScreenManager().GetTotalTime() * 1.6f) * .3f - .04f, new Vector2(spotlightTexture.Width * 0.5f, spotlightTexture.Height), 1f, SpriteEffects.None, 0f, 1);
 
                 if (this.ranks.Count > 2)
                     index = this.ranks[2];

@@ -34,10 +34,7 @@ internal sealed class TextLabel : LitQuadRenderer
     #endregion
 
     #region Methods
-    /// <summary>
-    /// Hides the base member with the same name and returns the label text, not a position.
-    /// </summary>
-    public new string GetPosition()
+    public string GetText()
     {
         return _text;
     }

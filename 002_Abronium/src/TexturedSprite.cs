@@ -27,7 +27,7 @@ sealed class TexturedSprite:LitQuadRenderer
         SetRotation(new Vector3(0.3f, 0.3f, 0.0f));
     }
 
-    public new Texture2D GetPosition()
+    public Texture2D GetTexture()
     {
         return texture;
     }

@@ -287,7 +287,7 @@ namespace Abronium
             // or when a redraw was requested, the map tapes are painted again before this frame
             // uses them. Only the first target is checked, on the assumption that a reset affects
             // them all at once.
-            if (miniaturesChanged || (mapMiniatures != null && mapMiniatures.Count > 0 && mapMiniatures[0] != null && mapMiniatures[0].GetPosition() != null && ((RenderTarget2D)mapMiniatures[0].GetPosition()).IsContentLost))
+            if (miniaturesChanged || (mapMiniatures != null && mapMiniatures.Count > 0 && mapMiniatures[0] != null && mapMiniatures[0].GetTexture() != null && ((RenderTarget2D)mapMiniatures[0].GetTexture()).IsContentLost))
                 ReloadMapMiniatures();
 
             signInBox.Render(GetScreenManager().GetSpriteBatch());
@@ -304,7 +304,7 @@ namespace Abronium
 
             for (int i = 0; i < mapList.Maps.Count; i++)
             {
-                RenderTarget2D renderTarget = (RenderTarget2D)mapMiniatures[i].GetPosition();
+                RenderTarget2D renderTarget = (RenderTarget2D)mapMiniatures[i].GetTexture();
                 DrawingManager.RenderTargetManager.SwitchTo(renderTarget);
                 GetScreenManager().GetGraphicsDevice().Clear(Color.Transparent);
                 GetScreenManager().GetSpriteBatch().Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
@@ -1362,9 +1362,9 @@ namespace Abronium
                     // units per column, plus the current slide. The y position comes from the row,
                     // 130 units per row. Depth grows by 60 units per column away from the
                     // selection.
-                    preview.SetPosition(new Vector3(new Vector2(preview.GetPosition().Width * 0.5f + 470f + 230 * mapsPosX + ((i / 3) - mapList.Maps.IndexOf(mapList.SelectedMap) / 3) * 230, preview.GetPosition().Height * 0.5f + 150f + 130 * (i % 3) + menuScrollPosY + posX), 500f - ((i / 3) - mapList.Maps.IndexOf(mapList.SelectedMap) / 3) * 60 * modifier - 60f * mapsPosX * modifier + (posX * 0.1f)));
+                    preview.SetPosition(new Vector3(new Vector2(preview.GetTexture().Width * 0.5f + 470f + 230 * mapsPosX + ((i / 3) - mapList.Maps.IndexOf(mapList.SelectedMap) / 3) * 230, preview.GetTexture().Height * 0.5f + 150f + 130 * (i % 3) + menuScrollPosY + posX), 500f - ((i / 3) - mapList.Maps.IndexOf(mapList.SelectedMap) / 3) * 60 * modifier - 60f * mapsPosX * modifier + (posX * 0.1f)));
                     preview.SetRotation(new Vector3((posX * 0.0001f), ((i / 3) - mapList.Maps.IndexOf(mapList.SelectedMap) / 3) * 0.02f + 0.02f * mapsPosX, 0f));
-                    preview.SetSize(preview.GetPosition().Width * 0.9f);
+                    preview.SetSize(preview.GetTexture().Width * 0.9f);
 
                     preview.RenderFrame(elapsedTime, GetScreenManager().GetSpriteBatch());
                 }
