@@ -386,7 +386,7 @@ public sealed class MainMenuScene : GameScreen, IDisposable
                 fade = 0f;
 
             if (sun != null)
-                sun.SetRotationInternal(1f - fade);
+                sun.SetBrightness(1f - fade);
 
             DrawingManager.DrawFilledRectangle(2, Vector2.Zero, new Vector2(1280f, 720f), new Color(0, 0, 0) * fade, true, DrawingBlendingType.AlphaBlend);
         }

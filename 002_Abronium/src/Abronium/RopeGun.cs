@@ -248,13 +248,13 @@ namespace Abronium
                 // magnet with a target reels in until the first long hold.
                 if (this.mag.GetAttached() == null && !pullPhysics)
                 {
-                    this.SetRotation(delta);
+                    this.ReelInLink(delta);
 
                     this.wait = false;
                 }
                 else if (!pullPhysics && this.wait && !Owner.GetInput().Use && this.firstTimeClickShoot)
                 {
-                    this.SetRotation(delta);
+                    this.ReelInLink(delta);
                 }
             }
 
@@ -262,11 +262,11 @@ namespace Abronium
             // needs an attached target and bRetracting cleared.
             if (Owner.GetInput().Aim.Y < -0.1f)
             {
-                this.SetRotationInternal(delta * 0.5f);
+                this.PayOutLink(delta * 0.5f);
             }
             else if (Owner.GetInput().Aim.Y > 0.1f && this.mag != null && this.mag.IsInitialized && this.mag.GetAttached() != null && this.bRetracting == false)
             {
-                this.SetRotation(delta * 0.5f);
+                this.ReelInLink(delta * 0.5f);
             }
 
             if (this.mag != null && this.mag.IsInitialized)
@@ -360,7 +360,7 @@ namespace Abronium
         /// the magnet holds a target. With pLink at 0 the magnet and its target are dropped
         /// instead.
         /// </summary>
-        public void SetRotationInternal(float delta)
+        public void PayOutLink(float delta)
         {
             if (this.timeSinceReleased <= 0)
             {
@@ -400,7 +400,7 @@ namespace Abronium
         /// Reels in one link every linkAdditionTime. For example, 25 links take about 0.25 s to
         /// retract.
         /// </summary>
-        public void SetRotation(float delta)
+        public void ReelInLink(float delta)
         {
             if (this.timeSinceReleased <= 0)
             {

@@ -94,7 +94,7 @@ namespace Abronium
           _ColorColor,
           camera);
     }
-    public void SetRotationInternal(float brightness)
+    public void SetBrightness(float brightness)
     {
       // Brightness scales a white tint, so 0.5 gives mid grey with alpha also halved.
       _ColorColor = new Color(1.0f, 1.0f, 1.0f) * brightness;
