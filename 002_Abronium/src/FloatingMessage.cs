@@ -97,7 +97,6 @@ public sealed class FloatingMessage : PhysicsItem
                 FloatingMessage.effects.SpawnEffect(5, this, Color.Violet);
                 break;
             case IngameMessageType.Bonus:
-                this.lifetime = 3f;
                 FloatingMessage.effects.SpawnEffect(13, this, Color.Yellow);
                 break;
             case IngameMessageType.Capture:
