@@ -18,6 +18,7 @@ public class GameScreenTests
     static List<GameScreen> Attach(GameScreen screen)
     {
         GameRoot root = (GameRoot)RuntimeHelpers.GetUninitializedObject(typeof(GameRoot));
+        GC.SuppressFinalize(root);
         List<GameScreen> screens = new List<GameScreen> { screen };
         typeof(GameRoot).GetField("screens", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(root, screens);
         typeof(GameRoot).GetField("screensToUpdate", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(root, new List<GameScreen>());

@@ -48,6 +48,7 @@ public class ProjectileSpawnerTests
         Assert.False(CTFFlagBase.IsContentLoaded());
 
         GameRoot root = (GameRoot)RuntimeHelpers.GetUninitializedObject(typeof(GameRoot));
+        GC.SuppressFinalize(root);
         typeof(GameRoot).GetField("content", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(root, new ContentManager(new GameServiceContainer()));
         ProjectileSpawner boost = new ProjectileSpawner(5, "Abronium.BoostZone", "0:1", null, null);
         boost.InvokeStaticHook(root, null, null, null);
