@@ -376,9 +376,10 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                 }
             }
             // A group of fewer than two cannot make a round on its own, so the next-lowest group
-            // is added. activeCount still counts only the lowest group.
+            // is added, and activeCount then counts the merged group.
             if (candidates.Count < 2) {
                 candidates.AddRange(previous.ToArray());
+                activeCount = candidates.FindAll(p => p.IsActive).Count;
             }
             // The active/other quotas depend on what share of candidates are active. Worked
             // example: 6 candidates with 2 active. 6 is not 2*2, 2 is not 0 and 2 is not 6. 2 >
@@ -504,6 +505,9 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
             }
             catch (NetworkException e) {
                 Console.WriteLine(StringDecoder.GetString(279167683) + e.ToString());
+                if (IsExiting() == false) {
+                    ExitScreen();
+                }
                 if (networkSession != null && networkSession.IsDisposed == false) {
                     networkSession.Dispose();
                     networkSession = null;
@@ -950,7 +954,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                         foreach (Team team in cup.GetMatch().teams) {
                                             Boolean complete = true;
                                             foreach (PlayerProfile player in players) {
-                                                if (!player.IsActive) {
+                                                if (player != null && player.Character().GameContext == team && !player.IsActive) {
                                                     complete = false;
                                                 }
                                             }
@@ -973,7 +977,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                         foreach (Team team in cup.GetMatch().teams) {
                                             Boolean complete = true;
                                             foreach (PlayerProfile player in players) {
-                                                if (!player.IsActive) {
+                                                if (player != null && player.Character().GameContext == team && !player.IsActive) {
                                                     complete = false;
                                                 }
                                             }
@@ -1056,7 +1060,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                     Boolean indexValueChanged = false;
                                     if (teams[t].Active) {
                                         for (Int32 j = 0; j < players.Length; j++) {
-                                            if (players[j].IsActive && players[j].Character().GameContext == teams[t]) {
+                                            if (players[j] != null && players[j].IsActive && players[j].Character().GameContext == teams[t]) {
                                                 currentIndex = t;
                                                 indexValueChanged = true;
                                                 break;
@@ -1073,7 +1077,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                     Boolean indexValueChanged = false;
                                     if (teams[t].Active) {
                                         for (Int32 j = 0; j < players.Length; j++) {
-                                            if (players[j].IsActive && players[j].Character().GameContext == teams[t]) {
+                                            if (players[j] != null && players[j].IsActive && players[j].Character().GameContext == teams[t]) {
                                                 currentIndex = t;
                                                 indexValueChanged = true;
                                                 break;
@@ -1874,10 +1878,15 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
     /// profile, and everyone else (or a failed request) gets a random one.
     /// </summary>
     private void loadAvatar() {
-        if (cup == null) return;
+        // The main thread may null cup while this runs, so the lobby is read once.
+        GameSession lobby = cup;
+        if (lobby == null) {
+            running = false;
+            return;
+        }
 
-        for (Int32 i = 0; i < cup.SlotGamers.Count; i++) {
-            PlayerProfile pawn = cup.SlotGamers[i];
+        for (Int32 i = 0; i < lobby.SlotGamers.Count; i++) {
+            PlayerProfile pawn = lobby.SlotGamers[i];
             if (pawn != null && pawn.Avatar != null) {
                 if (pawn.Avatar.IsLoadComplete == false || pawn.Avatar.NeedsNewAvatar) {
                     if (pawn.Avatar.IsLoadComplete == false) {

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Abronium;
 using AbroniumData;
+using GameTypes;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -124,5 +127,40 @@ public class StandingsTests
 
         Invoke("AwardTeamPlacements", new List<long[]> { new long[] { 0, 0 }, new long[] { 0, 1 } }, players, teams);
         Assert.Equal(new[] { 0, 0 }, new[] { players[0].Character().Kills, players[2].Character().Kills });
+    }
+
+    [Fact]
+    public async Task NextRoundSeatsTheFewestPlayedTogetherWithTheGroupAddedToThem()
+    {
+        GameProgress config = (GameProgress)RuntimeHelpers.GetUninitializedObject(typeof(GameProgress));
+        typeof(Dictionary<int, GameSetting>).GetConstructor(Type.EmptyTypes).Invoke(config, null);
+        config.SetGameSetting((GameSettingType)1, 0);
+        config.SetGameSetting((GameSettingType)2, 0);
+        GameSession cup = (GameSession)RuntimeHelpers.GetUninitializedObject(typeof(GameSession));
+        cup.GamerSlots = new List<PlayerProfile>();
+        for (int i = 0; i < 4; i++)
+        {
+            PlayerProfile slot = Profile(null, 0);
+            slot.IsVisible = true;
+            slot.IsActive = i < 3;
+            slot.Index = i < 3 ? 1 : 0;
+            cup.GamerSlots.Add(slot);
+        }
+        LobbyScreen3 lobby = (LobbyScreen3)RuntimeHelpers.GetUninitializedObject(typeof(LobbyScreen3));
+        typeof(LobbyScreen3).GetField("config", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lobby, config);
+        typeof(LobbyScreen3).GetField("cup", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lobby, cup);
+        PlayerProfile[] saved = GameSession.Match.players;
+        GameSession.Match.players = new PlayerProfile[4];
+        try
+        {
+            MethodInfo assignSlots = typeof(LobbyScreen3).GetMethod("assignSlots", BindingFlags.Instance | BindingFlags.NonPublic);
+            Task seating = Task.Run(() => assignSlots.Invoke(lobby, null));
+            Assert.Same(seating, await Task.WhenAny(seating, Task.Delay(5000)));
+            Assert.Equal(cup.GamerSlots.Count, Array.FindAll(GameSession.Match.players, p => p != null).Length);
+        }
+        finally
+        {
+            GameSession.Match.players = saved;
+        }
     }
 }
