@@ -687,8 +687,8 @@ namespace Abronium
             if (!coveredByOtherScreen && !otherScreenHasFocus && lobbyManager != null && !lobbyManager.IsMapLoaded)
                 GetScreenManager().GetActiveScreen().SetState(MainMenuScene.SceneState.PanelsHidden);
 
-            // A NetworkException while updating ends the session locally. Later code checks
-            // session for null before using it.
+            // A NetworkException while updating ends the session locally and closes the screen,
+            // as a session end does, and drops a queued start.
             if (session != null && !session.IsDisposed)
             {
                 try
@@ -698,6 +698,9 @@ namespace Abronium
                 catch (NetworkException ex)
                 {
                     Console.WriteLine(StringDecoder.GetString(279167683) + ex.ToString());
+                    if (!IsExiting())
+                        ExitScreen();
+                    doStart = false;
                     if (session != null && !session.IsDisposed)
                     {
                         session.Dispose();
