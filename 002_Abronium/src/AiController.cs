@@ -391,6 +391,10 @@ public sealed partial class AiController
                     {
                         this.combatState = AiState.RecalculatingInterval_Fight;
                     }
+                    else
+                    {
+                        this.combatState = AiState.NotRecalculating;
+                    }
                     break;
                 }
             case MapTypes.RACE:
@@ -515,7 +519,7 @@ public sealed partial class AiController
                             // affordable, or is weapon 19.
                             for (int weaponIndex = 0; weaponIndex < this.ship.GetWeapons().Count; weaponIndex++)
                             {
-                                if (this.ship.GetWeapons() != null && this.ship.GetWeapons().SelectedWeapon != null && (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.GetAmmo() < this.ship.GetHealth() || this.ship.GetWeapons().SelectedWeapon.GetWeaponId() == 19) && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsArmed())
+                                if (this.ship.GetWeapons() != null && this.ship.GetWeapons().SelectedWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.GetAmmo() < this.ship.GetHealth() || this.ship.GetWeapons().SelectedWeapon.GetWeaponId() == 19) && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.IsArmed())
                                 {
                                     break;
                                 }
@@ -1371,10 +1375,10 @@ public sealed partial class AiController
                     this.ship.GetWeapons().SelectNext();
                 }
                 // Still unaffordable after a full cycle. Combat is dropped, and an idle bot is
-                // sent to circle a power-up.
+                // sent to circle a highlighted power-up when there is one.
                 if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.GetAmmo() > this.ship.GetHealth())
                 {
-                    if (this.state == AiState.NotRecalculating)
+                    if (this.state == AiState.NotRecalculating && this.FindNearestActivePowerUp(session) != null)
                     {
                         this.state = AiState.ControlTournament;
                         this.controlPoint = this.FindNearestActivePowerUp(session).Position;

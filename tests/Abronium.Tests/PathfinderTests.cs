@@ -1,9 +1,12 @@
 using System;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using Abronium;
 using AbroniumData;
 using Microsoft.Xna.Framework;
 using Xunit;
 
+[Collection("GameSession.Match")]
 public class PathfinderTests : IDisposable
 {
     private readonly Map savedMap = GameSession.Match.map;
@@ -89,5 +92,47 @@ public class PathfinderTests : IDisposable
         Assert.False(pathfinder.HasArrived());
         ship.Velocity = new Vector2(500f, 0f);
         Assert.True(pathfinder.HasArrived());
+    }
+
+    private static InputState2 SteerOnce(MapTypes mode, Weapon primary, int cost, bool fighting)
+    {
+        GameSession.Match.map = new Map { MapType = mode, AIBlockTiles = new int[4, 4] };
+        GameSession.Match.map.AIPointsHolder.Add(new AIPoint { Objective = 8, MapPosition = new Vector2(96f, 96f) });
+        PlayerShip ship = Ship();
+        PlayerShip foe = Ship();
+        foe.Position = new Vector2(2000f, 60f);
+        foe.IsInitialized = true;
+        PlayerProfile own = (PlayerProfile)RuntimeHelpers.GetUninitializedObject(typeof(PlayerProfile));
+        PlayerProfile other = (PlayerProfile)RuntimeHelpers.GetUninitializedObject(typeof(PlayerProfile));
+        own.Character(ship);
+        other.Character(foe);
+        GameSession.Match.players = new[] { own, other };
+        ConnectedWeapons weapon = new ConnectedWeapons(null, ship) { PrimaryWeapon = primary };
+        if (primary != null)
+            typeof(Weapon).GetField("Ammo", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(primary, cost);
+        typeof(PlayerShip).GetField("weapons", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ship, new WeaponSelection(weapon, ship));
+        GameSession session = (GameSession)RuntimeHelpers.GetUninitializedObject(typeof(GameSession));
+        session.ObjectiveObjects = new[] { new MapObject[0] };
+        AiController bot = new AiController(ship);
+        FieldInfo combatState = typeof(AiController).GetField("combatState", BindingFlags.Instance | BindingFlags.NonPublic);
+        if (fighting)
+            combatState.SetValue(bot, Enum.ToObject(combatState.FieldType, 2));
+        return bot.Steer(session, 0.1f);
+    }
+
+    [Fact]
+    public void BotStopsFightingWithoutANearOpponentOrAWeaponItCanUse()
+    {
+        PlayerProfile[] savedPlayers = GameSession.Match.players;
+        try
+        {
+            Assert.False(SteerOnce(MapTypes.DM, null, 0, false).Fire);
+            Assert.False(SteerOnce(MapTypes.CLAIM, (Weapon)RuntimeHelpers.GetUninitializedObject(typeof(CustomWeapon)), 0, true).Fire);
+            Assert.False(SteerOnce(MapTypes.CLEAN, (Weapon)RuntimeHelpers.GetUninitializedObject(typeof(CustomWeapon)), 10, true).Fire);
+        }
+        finally
+        {
+            GameSession.Match.players = savedPlayers;
+        }
     }
 }

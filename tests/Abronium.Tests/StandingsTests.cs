@@ -9,6 +9,7 @@ using GameTypes;
 using Microsoft.Xna.Framework;
 using Xunit;
 
+[Collection("GameSession.Match")]
 public class StandingsTests
 {
     private static PlayerProfile Profile(Team team, int targetScore)
