@@ -563,6 +563,10 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             PlayerShip.ShockWaveLayer = this.shockWaveEffect;
             for (int i = 0; i < this.ships.Length; i++)
             {
+                if (this.ships[i] == null)
+                {
+                    continue;
+                }
                 // All views in a split layout are the same size, so view 0's size serves every
                 // ship's floating text and particles.
                 this.ships[i].FloatingTexts = new FloatingTextManager(gameSession.GetHudFont(), new Vector2(this.viewports[0].Width, this.viewports[0].Height));
@@ -652,6 +656,10 @@ public sealed class GameplayScreen : GameScreen, IDisposable
 
             for (int l = 0; l < this.ships.Length; l++)
             {
+                if (this.ships[l] == null)
+                {
+                    continue;
+                }
                 this.ships[l].GetCamera().ViewPortPosition = new Point(this.viewports[l].X, this.viewports[l].Y);
                 this.ships[l].GetCamera().ViewPortSize = new Point(this.viewports[l].Width, this.viewports[l].Height);
                 // Zoom scales with the view's share of the screen width, times the map's zoom
@@ -684,7 +692,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
         this.gameSession.AllPlayersReady = true;
         for (int i = 0; i < players.Length; i++)
         {
-            if (players[i] != null && !players[i].Character().GetIsFinished() && !players[i].IsActive)
+            if (players[i] != null && players[i].Character() != null && !players[i].Character().GetIsFinished() && !players[i].IsActive)
             {
                 this.gameSession.AllPlayersReady = false;
             }
@@ -1341,7 +1349,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
 
         // The camera director only starts when every gamer in the session is local and nobody is
         // choosing a team.
-        if (input.IsConfirm() && MapController.isEnabled && !this.gameSession.IsRoundOver() && !this.gameSession.IsLobbyReturn() && !this.autoFinish && this.gameSession.PlayerLimit == 0
+        if (input.IsConfirm() && MapController.isEnabled && this.gameSession != null && !this.gameSession.IsRoundOver() && !this.gameSession.IsLobbyReturn() && !this.autoFinish && this.gameSession.PlayerLimit == 0
             && this.networkSession.LocalGamers.Count == this.networkSession.AllGamers.Count)
         {
             this.gameSession.GetCameraDirector().Activate();
@@ -1349,7 +1357,7 @@ public sealed class GameplayScreen : GameScreen, IDisposable
 
         // Once the host starts auto-finish with X, autoFinish stays true. Every later HandleInput
         // repeats the simulated progress below until MatchRules.IsRoundOver accepts the snapshot.
-        if (this.gameSession.AllPlayersReady && this.gameSession != null && !this.gameSession.IsRoundOver() && this.gameSession.CountdownTimer == 0f && this.networkSession.IsHost)
+        if (this.gameSession != null && this.gameSession.AllPlayersReady && !this.gameSession.IsRoundOver() && this.gameSession.CountdownTimer == 0f && this.networkSession.IsHost)
         {
             if (input.IsNewButtonPress(Buttons.X) || input.IsNewKeyPress(Keys.X) || this.autoFinish)
             {
