@@ -403,11 +403,11 @@ public sealed partial class GameProgress : SerializableDictionary<int, GameSetti
 
 	public void SetGameSetting(GameSettingType settingType, int p)
 	{
-		// The first call for a type adds a GameSetting. Later calls only change SettingValue on
-		// the existing entry.
-		if (!base.ContainsKey((int)settingType))
+		// The first call for a type, or one whose entry is null, stores a new GameSetting. Later
+		// calls only change SettingValue on the existing entry.
+		if (!base.ContainsKey((int)settingType) || base[(int)settingType] == null)
 		{
-			base.Add((int)settingType, new GameSetting(settingType, p));
+			base[(int)settingType] = new GameSetting(settingType, p);
 			return;
 		}
 		GameSetting value = base[(int)settingType];

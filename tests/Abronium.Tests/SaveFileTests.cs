@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Xml;
 using Abronium;
 using Xunit;
@@ -33,5 +37,20 @@ public class SaveFileTests
         Assert.Equal(2, settingsRead.Count);
         Assert.Equal(GameSettingType.TeamMode, settingsRead[3].SettingType);
         Assert.Equal(5, settingsRead[7].SettingValue);
+    }
+
+    [Fact]
+    public void MultiplayerOptionsReplaceANullTeamSetting()
+    {
+        GameProgress config = (GameProgress)RuntimeHelpers.GetUninitializedObject(typeof(GameProgress));
+        typeof(Dictionary<int, GameSetting>).GetConstructor(Type.EmptyTypes).Invoke(config, null);
+        config.Add((int)GameSettingType.TeamMode, null);
+        MultiplayerMenuScreen menu = (MultiplayerMenuScreen)RuntimeHelpers.GetUninitializedObject(typeof(MultiplayerMenuScreen));
+        typeof(MultiplayerMenuScreen).GetField("GameSettings", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, config);
+        typeof(MultiplayerMenuScreen).GetField("gameModeMenuItemIndex", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, new int[4]);
+
+        typeof(MultiplayerMenuScreen).GetMethod("UpdateGameCharacters", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, null);
+
+        Assert.Equal(2, config[GameSettingType.TeamMode].SettingValue);
     }
 }

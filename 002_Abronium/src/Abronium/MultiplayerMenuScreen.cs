@@ -153,8 +153,8 @@ namespace Abronium {
             switch (this.gameModeMenuItemIndex[2]) {
                 case 0:
                     // Team values above 1 are kept, so a team count chosen elsewhere survives;
-                    // only 0, 1 or a missing entry become 2.
-                    if (!this.GameSettings.ContainsKey(GameSettingType.TeamMode) || this.GameSettings[GameSettingType.TeamMode].SettingValue <= 1) {
+                    // only 0, 1 or a missing or null entry become 2.
+                    if (!this.GameSettings.ContainsKey(GameSettingType.TeamMode) || this.GameSettings[GameSettingType.TeamMode] == null || this.GameSettings[GameSettingType.TeamMode].SettingValue <= 1) {
                         this.GameSettings.SetGameSetting(GameSettingType.TeamMode, 2);
                     }
                     break;
