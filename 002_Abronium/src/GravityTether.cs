@@ -48,8 +48,8 @@ sealed internal class GravityTether : PhysicsItem
     }
 
     /// <summary>
-    /// Sets up an existing tether, either a new one or one being reused. For a repelling tether,
-    /// Die later undoes the LinkCount increment made here.
+    /// Sets up an existing tether, either a new one or one being reused. Die later undoes the
+    /// LinkCount or shotCount increment made here.
     /// </summary>
     public void Attach(PlayerShip host, PhysicsItem GA, PhysicsItem GB, bool repell)
     {
@@ -71,7 +71,7 @@ sealed internal class GravityTether : PhysicsItem
         if (Repell)
             (Gun.GetWeapons().SelectedWeapon.PrimaryWeapon as GravityGun_Repelle).LinkCount++;
         else
-            (Gun.GetWeapons().SelectedWeapon.SecondaryWeapon as GravityGun_Attract).shotCount--;
+            (Gun.GetWeapons().SelectedWeapon.SecondaryWeapon as GravityGun_Attract).shotCount++;
 
         IsInitialized = true;
     }

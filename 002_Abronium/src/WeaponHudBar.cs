@@ -96,7 +96,7 @@ internal sealed class WeaponHudBar
             position.X -= Size * scalebase;
         }
 
-        for (int i = 0; i < this.mParent.GetWeapons().Count; i++)
+        for (int i = 0; this.mParent.GetWeapons() != null && i < this.mParent.GetWeapons().Count; i++)
         {
             if (this.mParent.GetWeapons() == null) { continue; }
             if (this.mParent.GetWeapons().Count == 0) { continue; }

@@ -88,7 +88,7 @@ public sealed class WeaponSelection : List<ConnectedWeapons>
             // This reads SelectedWeapon without a null check, so SetSelectedById needs a current
             // selection for any id other than -1.
             if (this.SelectedWeapon.PrimaryWeapon != null)
-                found = this.FindById(this.SelectedWeapon.PrimaryWeapon.GetId());
+                found = this.FindById(weaponId);
             if (found == null)
                 found = GameSession.Match.factions[weaponId].CreateConnectedWeapons(ship);
             this.SelectedWeapon = found;

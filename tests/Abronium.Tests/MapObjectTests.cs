@@ -148,6 +148,45 @@ public class MapObjectTests
         weapons.SelectPrevious();
         Assert.Same(third, weapons.SelectedWeapon);
         Assert.Equal(2, weapons.SelectedIndex);
+
+        weapons.SetSelectedById(2, owner);
+        Assert.Same(second, weapons.SelectedWeapon);
+    }
+
+    [Fact]
+    public void WeaponBarFadingOutAfterTheShipLostItsWeaponsDrawsNothing()
+    {
+        WeaponHudBar bar = new WeaponHudBar(U<PlayerShip>());
+        Set(bar, typeof(WeaponHudBar), "scale", 0.5f);
+        bar.DrawWeaponSlots(2);
+    }
+
+    [Fact]
+    public void CheckPointWithoutItsTilesDrawsNothing()
+    {
+        CheckPoint checkPoint = U<CheckPoint>();
+        checkPoint.SetUp(new ProjectileSpawner(9, "Abronium.CheckPoint", "0:1", null, null) { Material = new Material() }, null);
+        GameSession.Match.effectPool.Remove(checkPoint);
+        checkPoint.DrawMarkers(0f, null, null);
+    }
+
+    [Fact]
+    public void AttractTetherCountsAsAShotUntilItDies()
+    {
+        ParticleEffectManager particles = new ParticleEffectManager(null, null);
+        particles.RegisterParticleSystem(20, "tether");
+        PlayerShip owner = U<PlayerShip>();
+        ConnectedWeapons weapon = U<ConnectedWeapons>();
+        GravityGun_Attract gun = U<GravityGun_Attract>();
+        weapon.SecondaryWeapon = gun;
+        Set(owner, typeof(PlayerShip), "weapons", new WeaponSelection(weapon, owner));
+
+        GravityTether tether = U<GravityTether>();
+        Set(tether, typeof(GravityTether), "Emitter", new PersonalParticleEmittor(80, particles.GetParticleSystem(20), Vector2.Zero, Vector2.Zero, true));
+        tether.Attach(owner, U<PlayerShip>(), owner, false);
+        Assert.Equal(1, gun.shotCount);
+        tether.Die(null, true);
+        Assert.Equal(0, gun.shotCount);
     }
 
     [Fact]

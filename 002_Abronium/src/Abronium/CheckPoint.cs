@@ -65,7 +65,7 @@ namespace Abronium
             // CheckPointTargetIndex to find the active target.
             index = GameSession.Match.effectPool.IndexOf(this);
 
-            // -1 marks a missing tile; the draw calls index Tiles with these values as they are.
+            // -1 marks a missing tile; DrawMarkers draws nothing while any tile is missing.
             indexMain = -1;
             if (Context.tileIndexMap.ContainsKey(3))
             {
@@ -92,6 +92,8 @@ namespace Abronium
 
         public override void DrawMarkers(float timeDelta, SpriteBatch _spriteBatch, Camera camera)
         {
+            if (indexMain < 0 || indexOverlayInner < 0 || indexOverlayOutter < 0)
+                return;
             Color overlayCol = Color.Red;
             // The current target gets a green overlay and every other checkpoint a red one.
             if (index == GameSession.Match.effectPool.selectedIndex)
