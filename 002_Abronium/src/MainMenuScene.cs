@@ -168,7 +168,7 @@ public sealed class MainMenuScene : GameScreen, IDisposable
         vertices[5] = new VertexPositionColor(new Vector3(0f, 720f, 0f), Color.White);
         vertexBuffer.SetData<VertexPositionColor>(vertices);
 
-        backgroundEffect = content.Load<Effect>(StringDecoder.GetString(279170121));
+        backgroundEffect = content.Load<Effect>(StringDecoder.GetString(279170121)).Clone();
         firstTextureParam = backgroundEffect.Parameters[StringDecoder.GetString(279170130)];
         secondTextureParam = backgroundEffect.Parameters[StringDecoder.GetString(279170149)];
         thirdTextureParam = backgroundEffect.Parameters[StringDecoder.GetString(279170168)];

@@ -1013,9 +1013,12 @@ public sealed partial class ScoreboardScreen : GameScreen
                 this.players[0].Avatar.Scale = new Vector2(1, 1);
                 this.players[0].Avatar.DrawOnHud(new Vector2(Vizard_standingPosition.X + podiumTextures[0].Width * 0.5f, Vizard_standingPosition.Y - 102), whiteColor, 1);
 
-                NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), rows[1][0], new Vector2(Kov_standingPosition.X + (podiumTextures[1].Width - cellSizes[1][0].X * jr) / 2, Kov_standingPosition.Y + podiumTextures[1].Height / 2 - cellSizes[1][0].Y * jr / 2), whiteColor, jr);
-                this.players[1].Avatar.Scale = new Vector2(1, 1);
-                this.players[1].Avatar.DrawOnHud(new Vector2(Kov_standingPosition.X + podiumTextures[1].Width * 0.5f, Kov_standingPosition.Y - 102), whiteColor, 1);
+                if (this.rows.Count > 1)
+                {
+                    NumberText.DrawShadowedText(GetScreenManager().GetSpriteBatch(), GetScreenManager().GetFont(), rows[1][0], new Vector2(Kov_standingPosition.X + (podiumTextures[1].Width - cellSizes[1][0].X * jr) / 2, Kov_standingPosition.Y + podiumTextures[1].Height / 2 - cellSizes[1][0].Y * jr / 2), whiteColor, jr);
+                    this.players[1].Avatar.Scale = new Vector2(1, 1);
+                    this.players[1].Avatar.DrawOnHud(new Vector2(Kov_standingPosition.X + podiumTextures[1].Width * 0.5f, Kov_standingPosition.Y - 102), whiteColor, 1);
+                }
 
                 if (this.rows.Count > 2)
                 {

@@ -374,6 +374,16 @@ namespace Abronium
                             return;
                         }
 
+                        // A pool filled by a short rope lacks this link, so it is created as in
+                        // Fire3.
+                        if (this.pLink == this.links.Count)
+                        {
+                            RopeLink added = new RopeLink();
+                            added.SetUp(null, Owner, Vector2.Zero);
+                            added.LinkIndex = this.pLink;
+                            this.links.Add(added);
+                        }
+
                         // The new link starts at the previous link's position, so the chain does
                         // not jump.
                         RopeLink link = this.links[this.pLink];
