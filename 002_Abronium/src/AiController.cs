@@ -1378,10 +1378,11 @@ public sealed partial class AiController
                 // sent to circle a highlighted power-up when there is one.
                 if (this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon != null && this.ship.GetWeapons().SelectedWeapon.PrimaryWeapon.GetAmmo() > this.ship.GetHealth())
                 {
-                    if (this.state == AiState.NotRecalculating && this.FindNearestActivePowerUp(session) != null)
+                    PowerUp powerUp = this.state == AiState.NotRecalculating ? this.FindNearestActivePowerUp(session) : null;
+                    if (powerUp != null)
                     {
                         this.state = AiState.ControlTournament;
-                        this.controlPoint = this.FindNearestActivePowerUp(session).Position;
+                        this.controlPoint = powerUp.Position;
                     }
                     this.combatState = AiState.NotRecalculating;
                 }
