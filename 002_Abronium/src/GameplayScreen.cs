@@ -788,7 +788,10 @@ public sealed class GameplayScreen : GameScreen, IDisposable
             this.musicPlayer.Update(deltaTime * 2f);
             for (int i = 0; i < this.ships.Length; i++)
             {
-                this.weaponBars[i].Animate(deltaTime * 2f);
+                if (this.weaponBars[i] != null)
+                {
+                    this.weaponBars[i].Animate(deltaTime * 2f);
+                }
                 // Flag cues are only for MapType 1 and for flags of other teams. The near-flag cue
                 // fires within 200 units, and continue skips the second check for that flag.
                 if (this.ships[i] != null && !this.ships[i].IsDisabled && match.map.MapType == AbroniumData.MapTypes.CTF)
@@ -1693,8 +1696,11 @@ public sealed class GameplayScreen : GameScreen, IDisposable
                 {
                     this.DrawViewportHud(deltaTime, viewIndex);
                 }
-                this.weaponBars[i].DrawWeaponSlots(2);
-                if (!this.gameSession.IsRoundOver())
+                if (this.weaponBars[i] != null)
+                {
+                    this.weaponBars[i].DrawWeaponSlots(2);
+                }
+                if (this.ships[i] != null && !this.gameSession.IsRoundOver())
                 {
                     if (this.ships[i].FloatingTexts != null)
                     {
