@@ -1195,7 +1195,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
 
             // Join-in-progress. A signed-in gamer with no Tag who presses X is added as a local
             // gamer. Failures from AddLocalGamer are swallowed, and the following lookup then
-            // finds nothing, so PlayerLimit stays 0.
+            // finds nothing, so PlayerLimit stays 0 and no slot is asked for.
             if (cup.PlayerLimit == 0 && networkSession.AllowJoinInProgress && networkSession.MaxGamers > networkSession.AllGamers.Count) {
                 foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers) {
                     if (signedInGamer.Tag == null) {
@@ -1221,7 +1221,7 @@ public sealed class LobbyScreen3 : GameScreen2, IDisposable {
                                 }
                                 // Without teams, the new gamer is given a slot straight away and
                                 // the choosing turn is released.
-                                if (config[2].SettingValue == 0) {
+                                if (config[2].SettingValue == 0 && cup.PlayerLimit != 0) {
                                     Int32 selectedPawn = -1;
                                     for (Int32 j = 0; j < cup.GamerSlots.Count; j++) {
                                         if (cup.GamerSlots[j].IsActive) {
