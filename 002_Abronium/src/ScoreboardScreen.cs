@@ -90,7 +90,7 @@ public sealed partial class ScoreboardScreen : GameScreen
         Viewport viewport = GetScreenManager().GetGraphicsDevice().Viewport;
         Vector2 screenSize = new Vector2(viewport.Width, viewport.Height);
 
-        this.players = playerList;
+        this.players = Array.FindAll(playerList, p => p != null);
         this.session = networkSession;
 
         // The panel is centred in the viewport, and all table and podium positions are measured
